@@ -1,0 +1,15 @@
+namespace TordeNia.DataAccess.MessageTemplates
+{
+    using Newtonsoft.Json;
+    using Widget.talnoVikApi;
+
+    public class PqViewerRootResponse
+    {
+        public PqViewerRootResponse()
+        {
+        }
+
+        [JsonProperty("pq-url")]
+        public string PqViewerRootUrl { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace TordeNia.DataAccess.Messaging
+{
+    using Newtonsoft.Json;
+
+    public class SaveToPatientRecordResponse
+    {
+        public SaveToPatientRecordResponse()
+        {
+        }
+
+        [JsonProperty("messageId")]
+        public string MessageId { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace TordeNia.Widget.Common.Data
+{
+    public interface IConversationStatusUpdateSource
+    {
+        string ConversationId { get;  }
+        string Status { get;  }
+    }
+}

@@ -1,0 +1,11 @@
+namespace TordeNia.DataAccess.InTray
+{
+    public enum ConversationStatusFilter
+    {
+        AllReplies,
+        Open,
+        Closed,
+        Sent,
+        Scheduled
+    }
+}

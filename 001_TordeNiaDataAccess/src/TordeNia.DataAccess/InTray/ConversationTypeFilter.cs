@@ -1,0 +1,9 @@
+namespace TordeNia.DataAccess.InTray
+{
+    public enum ConversationTypeFilter
+    {
+        Messages,
+        PatientQuestionnaires,
+        All
+    }
+}

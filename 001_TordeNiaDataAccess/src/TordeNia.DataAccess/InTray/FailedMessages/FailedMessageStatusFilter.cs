@@ -1,0 +1,8 @@
+namespace TordeNia.DataAccess.InTray.FailedMessages
+{
+    public enum FailedMessageStatusFilter
+    {
+        Open,
+        Done
+    }
+}

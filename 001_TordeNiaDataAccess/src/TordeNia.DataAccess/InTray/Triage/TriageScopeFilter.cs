@@ -1,0 +1,9 @@
+namespace TordeNia.DataAccess.InTray.Triage
+{
+    public enum TriageScopeFilter
+    {
+        All,
+        Clinician,
+        Unassigned
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace TordeNia.DataAccess.InTray.Triage
+{
+    [Serializable]
+    public enum TriageTypeFilter
+    {
+        All,
+        Admin,
+        Medical,
+        Prescription,
+        Unknown
+    }
+}

@@ -1,0 +1,9 @@
+namespace TordeNia.DataAccess.MessageTemplates
+{
+    public interface ICustomMessageTemplate : IMessageTemplate
+    {
+        string code { get; }
+        string term { get; }
+        string note { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace TordeNia.DataAccess.Video
+{
+    public interface IVideoSession
+    {
+      string PractitionerUrl { get; }
+      string GuestUrl { get; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace TordeNia.Widget.Common.Data
+{
+    public enum ConversationStatus
+    {
+        Open,
+        Closed
+    }
+
+    public interface IConversationStatusChangeLogSource
+    {
+        string ClinicianId { get; }
+        string Title { get; }
+        string FirstName { get; }
+        string LastName { get; }
+        DateTime ChangedAt { get; }
+        ConversationStatus NewStatus { get; }
+    }
+}

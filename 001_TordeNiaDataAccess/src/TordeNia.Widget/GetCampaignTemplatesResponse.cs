@@ -1,0 +1,10 @@
+using TordeNia.Widget.MessageTemplates;
+using System.Collections.Generic;
+
+namespace TordeNia.Widget.talnoVikApi
+{
+    public class GetCampaignTemplatesResponse : Response
+    {
+        public List<CampaignTemplate> templates { get;set;}
+    }
+}

@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.MessageTemplates
+{
+    public class TemplateCategoryId
+    {
+        public int id { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace TordeNia.Widget.DataAccess.Config
+{
+  public interface IConfigRepository
+  {
+    Task<LoggerConfig> GetLoggerConfigAsync();
+  }
+}

@@ -1,0 +1,8 @@
+namespace TordeNia.Widget.DataAccess
+{
+	public enum PageOperation
+	{
+		FromTheStart,
+		NextPage
+	}
+}

@@ -1,0 +1,133 @@
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Claims;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.Common.Logging;
+using TordeNia.Widget.DataAccess;
+using TordeNia.Widget.talnoVikApi;
+using System;
+using System.IdentityModel.Tokens.Jwt;
+using System.Linq;
+
+namespace TordeNia.DataAccess.Authentication
+{
+    public class AuthenticationService : IAuthenticationService
+    {
+        private readonly IEndPoints _endPoints;
+        private readonly IBuddyLoggerFactory _buddyLoggerFactory;
+
+        public AuthenticationService(IEndPoints endPoints, IBuddyLoggerFactory buddyLoggerFactory)
+        {
+            _endPoints = endPoints;
+            _buddyLoggerFactory = buddyLoggerFactory;
+        }
+
+        public async Task<UserSession> AuthenticateAsync(string userName, string password, string version, string installationContext)
+        {
+            // request body
+            CreateAuthenticationTokenRequest authorizeRequest = new CreateAuthenticationTokenRequest
+            {
+                UserName = userName,
+                Password = password,
+                Version = version,
+                InstallationContext = installationContext
+            };
+
+            using (HttpClient httpClient = new HttpClient())
+            {
+                httpClient.BaseAddress = new System.Uri(_endPoints.GetServicesUrl());
+                httpClient.DefaultRequestHeaders.Accept.Clear();
+                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                using (HttpResponseMessage responseMessage = await httpClient.PostAsJsonAsync(_endPoints.GetCreateAuthenticationTokenUrl(), authorizeRequest))
+                {
+                    var result = await responseMessage.Content.ReadAsStringAsync();
+
+                    if (responseMessage.StatusCode == System.Net.HttpStatusCode.OK)
+                    {
+                        CreateAuthenticationTokenResponse createAuthenticationTokenResponse = JsonConvert.DeserializeObject<CreateAuthenticationTokenResponse>(result);
+                        var buddyUser = CreateUser(createAuthenticationTokenResponse.Token, createAuthenticationTokenResponse.UserLevel);
+                        return new UserSession(buddyUser, createAuthenticationTokenResponse.ExpireAt);
+                    }
+
+                    if (responseMessage.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                    {
+                        throw new TordeNia.Widget.Common.Exceptions.ServiceFailureException($"AuthenticationService: AuthenticateAsync: {responseMessage.StatusCode}, {result}");
+                    }
+
+                    throw new TordeNia.Widget.Common.Exceptions.ServiceFailureException($"AuthenticationService: AuthenticateAsync: {responseMessage.StatusCode}, {result}");
+                }
+            }
+        }
+
+        public async Task<UserSession> AuthenticateAsync(
+            string userReference, bool isLoggedIn, string version, string installationContext)
+        {
+            // request body
+            GetAuthenticationTokenByGuidRequest getAuthenticationTokenByGuidRequest = new GetAuthenticationTokenByGuidRequest
+            {
+                UserReference = userReference,
+                IsLoggedIn = isLoggedIn.ToString().ToLower(), 
+                Version = version,
+                InstallationContext = installationContext
+            };
+
+            using (HttpClient httpClient = new HttpClient())
+            {
+                httpClient.BaseAddress = new System.Uri(_endPoints.GetServicesUrl());
+                httpClient.DefaultRequestHeaders.Accept.Clear();
+                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                using (HttpResponseMessage responseMessage = await httpClient.PostAsJsonAsync(_endPoints.GetServicesUrl() + "/getForGuid", getAuthenticationTokenByGuidRequest))
+                {
+                    var result = await responseMessage.Content.ReadAsStringAsync();
+
+                    if (responseMessage.StatusCode == System.Net.HttpStatusCode.OK)
+                    {
+                        AuthenticationResponse createAuthenticationTokenResponse = JsonConvert.DeserializeObject<AuthenticationResponse>(result);
+                        var buddyUser = CreateUser(createAuthenticationTokenResponse.Token, createAuthenticationTokenResponse.UserLevel);
+                        return new UserSession(buddyUser, createAuthenticationTokenResponse.ExpireAt);
+                    }
+
+                    if (responseMessage.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                    {
+                        throw new TordeNia.Widget.Common.Exceptions.ServiceFailureException($"AuthenticationService: AuthenticateAsync: {responseMessage.StatusCode}, {result}");
+                    }
+
+                    throw new TordeNia.Widget.Common.Exceptions.ServiceFailureException($"AuthenticationService: AuthenticateAsync: {responseMessage.StatusCode}, {result}");
+                }
+            }
+        }
+
+        public async Task LogoutAsync(string userReference, string loginToken)
+        {
+            string servicesUrl = _endPoints.GetServicesUrl();
+
+            using (HttpClient httpClient = new HttpClient())
+            {
+                httpClient.BaseAddress = new System.Uri(servicesUrl + _endPoints.GetAuthenticationUrl());
+                httpClient.DefaultRequestHeaders.Accept.Clear();
+                httpClient.DefaultRequestHeaders.Add("login-token-header", "login-token-prefix" + loginToken);
+                var response = await httpClient.GetAsync(servicesUrl + _endPoints.GetAuthenticationUrl() + "/logout?userReference=" + userReference);
+            }
+        }
+    
+
+    private IBuddyUser CreateUser(string tokenString, string userLevel)
+        {
+            var handler = new JwtSecurityTokenHandler();
+            JwtSecurityToken jsonToken = handler.ReadToken(tokenString) as JwtSecurityToken;
+            Claim[] claims = jsonToken.Claims.ToArray();
+            
+            var userName = claims.GetStringFromClaim("un");
+            var firstName = claims.GetStringFromClaim("fn");
+            var lastName = claims.GetStringFromClaim("ln");
+            var userToken = tokenString;
+            var email = claims.GetStringFromClaim("em");
+            var memberId = claims.GetStringFromClaim("mi");
+            DateTime expireClaim = jsonToken.ValidTo;
+
+            return new BuddyUser(userName, firstName, lastName, userToken, email, memberId, expireClaim.ToUnixTimestamp(), userLevel);
+        }
+    }
+}

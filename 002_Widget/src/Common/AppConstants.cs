@@ -1,0 +1,7 @@
+namespace TordeNia.Widget
+{
+    public static class AppConstants
+    {
+        public const int UnobfuscatedCharterLength = 3;
+    }
+}

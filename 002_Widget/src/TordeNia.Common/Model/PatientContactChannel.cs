@@ -1,0 +1,9 @@
+namespace TordeNia.Common.Enums
+{
+    public enum PatientContactChannel
+    {
+        SMS = 1,
+        NHSApp = 2,
+        Email = 3
+    }
+}

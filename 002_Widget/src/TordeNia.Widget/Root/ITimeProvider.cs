@@ -1,0 +1,9 @@
+using System;
+
+namespace TordeNia.Widget.Common
+{
+    public interface ITimeProvider
+    {
+        DateTime Now { get; }
+    }
+}

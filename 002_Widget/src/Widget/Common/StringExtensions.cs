@@ -1,0 +1,18 @@
+using System;
+
+namespace TordeNia.Widget.Common
+{
+    public static class StringExtensions
+    {
+        public static string Obfuscate(this string s, int charactersToReveal)
+        {
+            if (String.IsNullOrEmpty(s) || s.Length <= charactersToReveal)
+            {
+                return s;
+            }
+
+            return s.Substring(s.Length - charactersToReveal)
+                .PadLeft(s.Length, '*');
+        }
+    }
+}

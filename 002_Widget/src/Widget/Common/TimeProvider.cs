@@ -1,0 +1,9 @@
+using System;
+
+namespace TordeNia.Widget.Common
+{
+    public class TimeProvider : ITimeProvider
+    {
+        public DateTime Now => DateTime.Now;
+    }
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using TordeNia.Common;
+using TordeNia.Common.Patient;
+using TordeNia.Widget;
+using TordeNia.Widget.ClinicalSystems;
+using TordeNia.Widget.Common.Logging;
+using TordeNia.Widget.Manager;
+using TordeNia.Widget.Patient;
+using TordeNia.Widget.TargetSystems;
+using Newtonsoft.Json;
+
+namespace TordeNia.ClinicalSystems.Illusion
+{
+    public class IllusionClinicalSystem : TargetApplicationBase,
+        IClinicalSystemAdapter, IDisposable
+    {
+        private IllusionApiManager _illusionApiManager;
+        private readonly IPatientService _patientService;
+
+        public override string TargetSystem => "Illusion";
+
+        public IllusionClinicalSystem(IBuddyLoggerFactory loggerFactory,
+            ISettingsProvider settingsProvider, IPatientService patientService)
+            : base(ClinicalRecordsSystemType.Illusion,
+                loggerFactory.GetLoggerFor<IllusionClinicalSystem>())
+        {
+            _patientService = patientService;
+            _illusionApiManager = new IllusionApiManager(settingsProvider);
+        }
+        
+        public bool CanUploadFilesToClinicalRecord => throw new NotSupportedException();
+
+        public void AssertCanAddClinicalRecord()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+
+        public override string GetClinicalSystemIdForPatient(PatientUpdate patient)
+        {            
+            return patient?.ClinicalSystemPatientId ?? string.Empty;
+        }
+
+        public GetDocumentResponse GetPatientAttachment(string patientId, string documentUid, string writeToPath)
+        {
+            throw new NotSupportedException();
+        }
+
+        public GetAttachmentsResponse GetPatientAttachments(string patientId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ClinicalSystemStateResponse GetSystemState()
+        {
+            return new ClinicalSystemStateResponse(
+                patientId: GetCurrentPatientId(this, ODSCode),
+                version: IsClinicalSystemRunning(this));
+        }
+
+        public CALL_RESULT GetTargetSystem()
+        {
+            throw new NotSupportedException();
+        }
+
+        public GetTargetSystemPatientDetailsResult GetTargetSystemPatientDetails(string patientId)
+        {
+            var result = new GetTargetSystemPatientDetailsResult
+            {
+                CallResult = CALL_RESULT.ERROR
+            };
+
+            try
+            {
+                var task = Task.Run(async () => await _illusionApiManager.GetPatientDataAsync(patientId));
+                var patientResponse = task.Result;
+
+                var patient = _patientService.GetPatient(patientId);
+
+                if (patientResponse != null)
+                {
+                    var patientUpdate = new PatientUpdate()
+                    {
+                        ClinicalSystemPatientId = patientResponse.ClinicalSystemPatientId,
+                        SystemPatientID = patientResponse.ClinicalSystemPatientId,
+                        FirstName = patientResponse.FirstName,
+                        LastName = patientResponse.LastName,
+                        Email = patientResponse.Email,
+                        Mobile = patientResponse.Mobile,
+                        DOB = patientResponse.DOB,
+                        NhsNumber = patientResponse.NHSNumber,
+                        PatientNumber = patientResponse.HospitalNumber,
+                        AllocatedGpId = patientResponse.AllocatedGpId,
+                        AllocatedGpName = patientResponse.AllocatedGp,
+                        Gender = patientResponse.Gender,
+                        Address = patientResponse.Address
+                    };
+
+                    result.CallResult = CALL_RESULT.SUCCESS;
+                    result.Patient = patientUpdate;
+                    result.GetCombinedPatientDataResult = patient;
+                }
+                else
+                {
+                    result.CallResult = CALL_RESULT.NOT_IN_CONTEXT;
+                }
+            }
+            catch (Exception)
+            {
+                result.CallResult = CALL_RESULT.INTERNAL_EXCEPTION;
+            }
+
+            return result;
+        }
+
+        public override CALL_RESULT GetTargetSystemPatientID(out string patientId)
+        {
+            try
+            { 
+                var task = Task.Run(async () => await _illusionApiManager.GetCurrentlyViewedPatient());
+                patientId = task.Result;
+
+                if (string.IsNullOrEmpty(patientId))
+                    return CALL_RESULT.NOT_IN_CONTEXT;
+                else
+                    return CALL_RESULT.SUCCESS;
+            }
+            catch (Exception)
+            {
+                patientId = "";
+                return CALL_RESULT.INTERNAL_EXCEPTION;
+            }
+        }
+
+        public CALL_RESULT IsTargetRunning(string database)
+        {
+            var result = CALL_RESULT.SUCCESS;
+
+            if (Process.GetProcessesByName(TargetSystem).ToList().Count <= 0)
+            {
+                result = CALL_RESULT.NOT_CONNECTED;
+                return result;
+            }
+
+            return result;
+        }
+
+        public TargetResponse SaveAttachmentToClinicalSystem(IEnumerable<string> attachmentFiles, PatientUpdate patient)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ShowPatientInClinicalSystem(string patientId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public async Task<bool> TryAddToClinicalRecordAsync(ClinicalSystemUpdateRequest request)
+        {
+            return await _illusionApiManager.SaveReadCodeDataAsync(GetReadCodeData(request));
+        }
+
+        private ReadCodeData GetReadCodeData(ClinicalSystemUpdateRequest request)
+        {
+            var readCodeData = new ReadCodeData();
+
+            readCodeData.Term = request.RecordNotes;
+            readCodeData.ClinicalSystemPatientId = GetCurrentPatientId().Patient.ClinicalSystemPatientId;
+            readCodeData.PatientNumber = GetCurrentPatientId().Patient.PatientNumber;
+            readCodeData.IsCompleted = request.IsCompleted;
+
+            return readCodeData;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace TordeNia.ClinicalSystems.Emis.Internal.SerialisableClasses
+{
+
+}

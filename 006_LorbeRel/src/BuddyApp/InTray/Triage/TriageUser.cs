@@ -1,0 +1,6 @@
+namespace TordeNia.Widget.InTray.Triage
+{
+    public class TriageUser 
+    {
+    }
+}

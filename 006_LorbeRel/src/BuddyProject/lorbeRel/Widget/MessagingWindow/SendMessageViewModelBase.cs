@@ -1,0 +1,516 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using TordeNia.Common;
+using TordeNia.Common.Enums;
+using TordeNia.Common.Patient;
+using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.BuddyCommon.Exceptions;
+using TordeNia.Widget.BuddyCommon.Threading;
+using TordeNia.Widget.Common;
+using TordeNia.Widget.Common.Enums;
+using TordeNia.Widget.Common.UserConfirmation;
+using TordeNia.Widget.Commands.Application;
+using TordeNia.Widget.ConnectSmsConsent;
+
+using ClinicalSystem = TordeNia.Widget.ClinicalSystems;
+using TordeNia.Widget.Email;
+using TordeNia.Widget.talnoVikApi;
+using TordeNia.Widget.Manager;
+using TordeNia.Widget.MyGPService.Repository;
+using TordeNia.Widget.Patient;
+using TordeNia.Widget.PatientSelection;
+using TordeNia.Widget.Common.ViewModels;
+using TordeNia.DataAccess.Patient;
+using System.ComponentModel;
+
+namespace TordeNia.Widget.MessagingWindow
+{
+    public abstract class SendMessageViewModelBase : ViewModelBase, IDisposable
+    {
+        private readonly IUserConfirmationProvider _userConfirmationProvider;
+        private readonly ISettingsService _settingsService;
+        private readonly ITimeProvider _timeProvider;
+        private readonly IPatientRepository _patientRepository;
+        private readonly Func<IPatientChangedViewModel> _patientChangedViewModelFactory;
+        private readonly Func<IConnectSmsConsentViewModel> _connectSmsConsentViewModelFactory;
+        private readonly IDispatchProvider _dispatchProvider;
+
+        private IPatientSelectionViewModel _patientSelectionViewModel;
+        private IViewModel _contentViewModel;
+        private string _windowTitle;
+        private bool _isDisabled;
+        private SMSSettings _smsSettings;
+        private EmailSettings _emailSettings;
+
+        protected readonly ISettingsProvider SettingsProvider;
+
+        protected abstract Task InitializeMessageInputAsync(SMSSettings smsSettings, EmailSettings emailSettings);
+
+        protected abstract ProcessMessageRequestInfo GetProceedInfo(bool isConsentGiven, ISendMessageParams sendMessageParameters, DateTime? messageTime = null);
+
+        protected abstract Task ProceedSendMessageAsync(ISendMessageParams sendMessageParams);
+
+        public SendMessageViewModelBase(
+            Func<IPatientDetailsSource, IPatientDetailsViewModel> patientDetailsViewModelFactory,
+            Func<IPatientDetailsSource, IMessageInputViewModel> messageInputViewModelFactory,
+            Func<IPatientDetailsSource> patientDetailsSourceFactory,
+            Func<INoPatientViewModel> noPatientViewModelFactory,
+            Func<IPatientChangedViewModel> patientChangedViewModelFactory,
+            Func<IConnectSmsConsentViewModel> connectSmsConsentViewModelFactory,
+            Func<IPatientSelectionViewModel> patientSelectionViewModelFactory,
+            Func<IPatientNotInConnectViewModel> patientNotInConnectViewModelFactory,
+            IUserConfirmationProvider userConfirmationProvider,
+            IBuddyState buddyState,
+            ISettingsService settingsService,
+            ISettingsProvider settingsProvider,
+            ITimeProvider timeProvider,
+            IPatientRepository patientRepository,
+            IDispatchProvider dispatchProvider)
+        {
+            PatientDetailsSource = patientDetailsSourceFactory();
+            MessageInputViewModel = messageInputViewModelFactory(PatientDetailsSource);
+            NoPatientViewModel = noPatientViewModelFactory();
+
+            _patientChangedViewModelFactory = patientChangedViewModelFactory;
+            _connectSmsConsentViewModelFactory = connectSmsConsentViewModelFactory;
+            _userConfirmationProvider = userConfirmationProvider;
+
+            PatientNotInConnectViewModel = patientNotInConnectViewModelFactory();
+            _patientSelectionViewModel = patientSelectionViewModelFactory();
+            _patientSelectionViewModel.PatientSelected += patientSelectionViewModel_PatientSelected;
+
+            BuddyState = buddyState;
+            SettingsProvider = settingsProvider;
+            _settingsService = settingsService;
+            _timeProvider = timeProvider;
+            _patientRepository = patientRepository;
+
+            PatientDetailsViewModel = patientDetailsViewModelFactory(PatientDetailsSource);
+            PatientDetailsViewModel.IsEdited = IsEdited = false;
+            PatientDetailsViewModel.PatientPhoneChanged += PatientDetailsViewModel_PatientPhoneChanged;
+            PatientDetailsViewModel.Edited += PatientDetailsViewModel_Edited;
+            PatientDetailsViewModel.PatientOutOfSync += PatientDetailsViewModel_PatientOutOfSync;
+            PatientDetailsViewModel.PatientNotInConnect += PatientDetailsViewModel_PatientNotInConnect;
+
+            MessageInputViewModel.Edited += MessageInputViewModel_Edited;
+            ClinicalSystem.ClinicalSystemPatientChanged += ClinicalSystemPatientChanged;
+
+            SendMessageCommand = new RelayCommand(
+                async _ => await ExecuteSendMessageAsync(), CanExecuteSendMessage);
+
+            _dispatchProvider = dispatchProvider;
+        }
+
+        private void patientSelectionViewModel_PatientSelected(object sender, PatientUpdate patientUpdate)
+        {
+            BuddyState.UpdatePatientSelectionForced(patientUpdate);
+
+            RaiseNotifyPropertyChanged();
+
+            ContentViewModel = this;
+        }
+
+        public RelayCommand SendMessageCommand { get; }
+
+        public IPatientDetailsViewModel PatientDetailsViewModel { get; }
+        public IMessageInputViewModel MessageInputViewModel { get; }
+
+        public bool IsDisabled => _isDisabled;
+
+        public string WindowTitle
+        {
+            get => _windowTitle;
+            protected set
+            {
+                SetProperty(ref _windowTitle, value);
+                WindowTitleChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public IViewModel ContentViewModel
+        {
+            get => _contentViewModel;
+            protected set
+            {
+                if (value is SendInviteViewModel)
+                {
+                    PatientDetailsViewModel.AvailableContactChannels.Clear();
+                    PatientDetailsViewModel.AvailableContactChannels.Add(PatientContactChannel.Mobile);
+                    PatientDetailsViewModel.RefreshContactChannels();
+                }
+                else if (value is SendMessageViewModel)
+                {
+                    PatientDetailsViewModel.AvailableContactChannels.Clear();
+                    PatientDetailsViewModel.AvailableContactChannels.Add(PatientContactChannel.Mobile);
+                    PatientDetailsViewModel.AvailableContactChannels.Add(PatientContactChannel.Email);
+                    PatientDetailsViewModel.AvailableContactChannels.Add(PatientContactChannel.App);
+                    PatientDetailsViewModel.RefreshContactChannels();
+                }
+                SetProperty(ref _contentViewModel, value);
+            }
+        }
+
+        public virtual async Task InitializeAsync()
+        {
+            try
+            {
+                if (BuddyState.TypeOfSettings == TypeOfSettings.Manual)
+                {
+                    BuddyState.UpdatePatientSelectionForced(PatientUpdate.Empty);
+                }
+                else
+                {
+                    await PatientDetailsSource.InitializeAsync();
+                    PatientDetailsViewModel.PatientUpdated();
+                }
+
+                _smsSettings = await _settingsService.GetCurrentSmsSettingsAsync();
+                _emailSettings = await _settingsService.GetCurrentEmailSettingsAsync();
+
+                await InitializeMessageInputAsync(_smsSettings, _emailSettings);
+
+                MessageInputViewModel.PropertyChanged += MessageInputViewModel_PropertyChanged;
+
+                UpdatePatient();
+            }
+            catch (BuddyNonCriticalException)
+            {
+                throw;
+            }
+            catch (PatientInfoV2Exception)
+            {
+                ShowPatientNotInConnectView();
+            }
+            catch (Exception exception)
+            {
+                throw new SendMessageCommandException("Something went wrong while initialising SendMessageViewModel", exception);
+            }
+        }
+
+        public void Dispose()
+        {
+            PatientDetailsViewModel.Dispose();
+            NoPatientViewModel.Dispose();
+            ClinicalSystem.ClinicalSystemPatientChanged -= ClinicalSystemPatientChanged;
+        }
+
+        public event EventHandler WindowTitleChanged;
+
+        protected ITordeNiaConnectRepository ConnectRepository { get; }
+
+        protected IPatientDetailsSource PatientDetailsSource { get; }
+
+        protected IBuddyState BuddyState { get; }
+
+        public INoPatientViewModel NoPatientViewModel { get; }
+
+        public IPatientNotInConnectViewModel PatientNotInConnectViewModel { get; private set; }
+        
+        protected bool DoesPhoneNumberMatch => 
+            PatientDetailsViewModel.PatientPhoneChoice == BuddyCommunicationChannel.Mobile ? 
+                string.Equals(PatientDetailsViewModel.PatientPhone.Trim(), (PatientDetailsSource.CommunicationDetails?.Mobile ?? string.Empty).Trim()) : 
+                false;
+
+        protected string CustomMobileNumber => PatientDetailsViewModel.PatientPhoneChoice == BuddyCommunicationChannel.Mobile ? 
+            !DoesPhoneNumberMatch ? PatientDetailsViewModel.PatientPhone.Trim() : null : 
+            null;
+
+        protected bool DoesEmailMatch => 
+            PatientDetailsViewModel.PatientPhoneChoice == BuddyCommunicationChannel.Email ? 
+                string.Equals(PatientDetailsViewModel.PatientPhone, PatientDetailsSource.CommunicationDetails?.Email) : 
+                false;
+
+        protected string CustomEmailAddress => PatientDetailsViewModel.PatientPhoneChoice == BuddyCommunicationChannel.Email ?
+            !DoesEmailMatch ? PatientDetailsViewModel.PatientPhone : null : 
+            null;
+
+        protected bool IsMesageTimeOutOfHours(DateTime? messageTime = null)
+        {
+            TimeSpan time;
+            if (messageTime.HasValue)
+            {
+                time = new TimeSpan(messageTime.Value.Hour, messageTime.Value.Minute, 0);
+            }
+            else
+            {
+                time = new TimeSpan(_timeProvider.Now.Hour, _timeProvider.Now.Minute, 0);
+            }
+            return time < SettingsProvider.StartOfDayTimeSpan || time >= SettingsProvider.EndOfDayTimeSpan;
+        }
+
+        public override Window OwningWindow
+        {
+            get => base.OwningWindow;
+            set
+            {
+                base.OwningWindow = value;
+                NoPatientViewModel.OwningWindow = value;
+                PatientNotInConnectViewModel.OwningWindow = value;
+            }
+        }
+
+        protected bool CanAutoRefresh { get; set; }
+
+        protected ClinicalSystem.IClinicalSystemAdapter ClinicalSystem => BuddyState.ClinicalSystem;
+
+        protected virtual async Task ResetAsync()
+        {
+            try
+            {
+                await PatientDetailsSource.InitializeAsync();
+            }
+            catch (PatientInfoV2Exception)
+            {
+                ShowPatientNotInConnectView();
+            }
+
+            PatientDetailsViewModel.Reset();
+
+            await InitializeMessageInputAsync(_smsSettings, _emailSettings);
+        }
+
+        private void ClinicalSystemPatientChanged(object sender, PatientUpdate patient)
+        {
+            UpdatePatient();
+        }
+
+        private void MessageInputViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "CommunicationDetails")
+            {
+                SendMessageCommand.RaiseCanExecuteChanged();
+            }
+        }
+
+        private void PatientDetailsViewModel_PatientPhoneChanged(object sender, EventArgs e)
+        {
+            SendMessageCommand.RaiseCanExecuteChanged();
+        }
+
+        private bool CanExecuteSendMessage(object arg) =>
+            !string.IsNullOrEmpty(MessageInputViewModel.Message) &&
+            !MessageInputViewModel.IsBusy &&
+            !string.IsNullOrEmpty(PatientDetailsViewModel.PatientPhone);
+
+        protected virtual void UpdatePatient()
+        {
+            if (BuddyState.SelectedPatient != null)
+            {
+                if (BuddyState.TypeOfSettings == TypeOfSettings.FromClinicalSystem)
+                {
+                    ContentViewModel = this;
+                }
+                else if (ContentViewModel == null
+                    || ContentViewModel is NoPatientViewModel
+                    || ContentViewModel is PatientNotInConnectViewModel)
+                {
+                    ContentViewModel = this;
+                }
+                return;
+            }
+
+            if (BuddyState.TypeOfSettings == TypeOfSettings.Manual)
+            {
+                ContentViewModel = _patientSelectionViewModel;
+                return;
+            }
+
+            ContentViewModel = NoPatientViewModel;
+        }
+
+        protected Task<bool> EnsureConnectMessagingEnabled()
+        {
+            var patientInfo = PatientDetailsSource.PatientInfo;
+
+            var shouldDisplayPatient = patientInfo != null && patientInfo.ShouldDisplayConfirmationSms;
+            if (shouldDisplayPatient)
+            {
+                return Task.FromResult(false);
+            }
+
+            var resultSource = new TaskCompletionSource<bool>();
+            var contentViewModel = _connectSmsConsentViewModelFactory();
+
+            contentViewModel.SkipCurrentPatient += (a, e) => resultSource.SetResult(false);
+            contentViewModel.ConsentGiven += async (a, e) =>
+            {
+                await ConfirmConnectSmsConsentAsync();
+                resultSource.SetResult(true);
+            };
+            _dispatchProvider.InvokeOnUi(() =>
+            {
+                ContentViewModel = contentViewModel;
+                WindowTitle = "Patient consent required";
+            });
+            SetIsExecutingSend(false);
+
+            return resultSource.Task;
+        }
+
+        private async Task ConfirmConnectSmsConsentAsync()
+        {
+            try
+            {
+                await _patientRepository.CreatePatientConsent(PatientDetailsSource.PatientInfo.PatientIdValue, true);
+                await PatientDetailsSource.InitializeAsync();
+            }
+            catch (BuddyNonCriticalException)
+            {
+                throw;
+            }
+            catch (PatientInfoV2Exception)
+            {
+                ShowPatientNotInConnectView();
+            }
+            catch (Exception exception)
+            {
+                throw new SendMessageCommandException("Something went wrong while sending the message", exception);
+            }
+        }
+
+        public void SetDisabled(bool value) => _dispatchProvider.InvokeOnUi(() =>
+        {
+            _isDisabled = value;
+            RaiseNotifyPropertyChanged();
+        });
+
+        public void SetIsExecutingSend(bool value) => _dispatchProvider.InvokeOnUi(() =>
+        {
+            IsExecutingSend = value;
+            RaiseNotifyPropertyChanged();
+        });
+
+        public bool IsExecutingSend { get; set; }
+
+
+        public async Task ExecuteSendMessageAsync()
+        {
+        }
+
+        public async Task ExecuteSendMessageAsyncOnBackground(ISendMessageParams sendMessageParams)
+        {
+            var doesContainSelfbookAttachment = MessageInputViewModel.Attachments.OfType<SelfbookAttachment>().Any(s => s.ShouldSend);
+            var isConfirmed = doesContainSelfbookAttachment
+                && await _userConfirmationProvider.AskForUserConfirmationAsync(this, FeatureNames.Video, "continue");
+
+            if (!doesContainSelfbookAttachment || isConfirmed)
+            {
+                if (sendMessageParams.GetType() != typeof(SendEmailViewModel.SendMessageParameters)
+                    && !await EnsureConnectMessagingEnabled())
+                {
+                    _dispatchProvider.InvokeOnUi(() =>
+                    {
+                        ContentViewModel = this;
+                        WindowTitle = "Send message";
+                    });
+                    SetIsExecutingSend(false);
+                    SetDisabled(false);
+                    return;
+                }
+
+                var proceedInfo =
+                    GetProceedInfo(
+                        PatientDetailsViewModel.ClinicalSystemConsent == ClinicalSystemConsent.Accepted,
+                        sendMessageParams);
+                var proceedViewModel = ProceedViewModelFactory.CreateWithSender(BuddyState, proceedInfo, SettingsProvider);
+
+                if (proceedViewModel is null)
+                {
+                    await ProceedSendMessageAsync(sendMessageParams);
+                }
+                else
+                {
+                    proceedViewModel.ProceedCompleted += async (s, args) =>
+                    {
+                        await ProceedSendMessageAsync(sendMessageParams);
+                    };
+                    proceedViewModel.GoBackClicked += (s, args) =>
+                    {
+                        ShowWindowCloseButton();
+                        ContentViewModel = this;
+                    };
+                    _dispatchProvider.InvokeOnUi(() =>
+                    {
+                        WindowTitle = "Confirm message";
+                        ContentViewModel = proceedViewModel;
+                    });
+                    SetDisabled(false);
+                    SetIsExecutingSend(false);
+                }
+            }
+        }
+
+        private void PatientDetailsViewModel_Edited(object sender, EventArgs e)
+        {
+            PatientDetailsViewModel.IsEdited = IsEdited = true;
+        }
+
+        private void MessageInputViewModel_Edited(object sender, EventArgs e)
+        {
+            PatientDetailsViewModel.IsEdited = IsEdited = true;
+        }
+
+        private void PatientDetailsViewModel_PatientOutOfSync(object sender, EventArgs e)
+        {
+            var contentViewModel = _patientChangedViewModelFactory();
+            contentViewModel.ConnectionInfo = PatientDetailsSource.ConnectionInfo;
+            contentViewModel.ConnectionNote = PatientDetailsSource.ClinicalSystemConnectionInfo;
+            contentViewModel.BackClicked += (s, args) =>
+            {
+                ContentViewModel = this;
+            };
+            contentViewModel.ReloadClicked += async (s, args) =>
+            {
+                PatientDetailsViewModel.CommunicationChannel = CommunicationChannel.None;
+                PatientDetailsSource.ConnectionInfo = PatientDetailsSource.ClinicalSystemConnectionInfo;
+                PatientDetailsSource.ConnectionNote = PatientDetailsSource.ClinicalSystemConnectionNote;
+                PatientDetailsSource.CommunicationDetails = PatientDetailsSource.ClinicalSystemCommunicationDetails;
+                await ResetAsync();
+                ContentViewModel = this;
+            };
+            if (ContentViewModel is SendMessageViewModel
+                || ContentViewModel is SendInviteViewModel
+                || ContentViewModel is SendEmailViewModel)
+            {
+                ContentViewModel = contentViewModel;
+            }
+        }
+
+        private void PatientDetailsViewModel_PatientNotInConnect(object sender, EventArgs e)
+        {
+            ShowPatientNotInConnectView();
+        }
+
+        private void ShowPatientNotInConnectView()
+        {
+            ContentViewModel = PatientNotInConnectViewModel;
+        }
+
+        internal void ShowWindowCloseButton()
+        {
+            _dispatchProvider.InvokeOnUi(() =>
+            {
+                var window = OwningWindow;
+                if (window != null)
+                    if (window.GetType() == typeof(SlimWindow))
+                    {
+                        ((SlimWindow)window).ShowCloseButton();
+                    }
+            });
+        }
+
+        internal void HideWindowCloseButton()
+        {
+            _dispatchProvider.InvokeOnUi(() =>
+            {
+                var window = OwningWindow;
+                if (window != null && window.GetType() == typeof(SlimWindow))
+                {
+                    ((SlimWindow)window).HideCloseButton();
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TordeNia.Widget.BuddyCommon
+{
+    public class RichText
+    {
+        public string TemplateKey { get; set;  }
+
+        public string[] Params { get; set;  }
+    }
+}

@@ -1,0 +1,20 @@
+namespace TordeNia.Widget.Common
+{
+    using System.Collections.Concurrent;
+    using System.Threading.Tasks;
+
+    public class ImportantTaskRegistry : IImportantTaskRegistry
+    {
+        private readonly ConcurrentBag<Task> _tasks = new();
+
+        public void AddTask(Task task)
+        {
+            _tasks.Add(task);
+        }
+
+        public async Task CompleteTasksAsync()
+        {
+            await Task.WhenAll(_tasks);
+        }
+    }
+}

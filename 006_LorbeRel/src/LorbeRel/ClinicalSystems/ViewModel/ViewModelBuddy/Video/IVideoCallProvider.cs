@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.Video
+{
+    public interface IVideoCallProvider
+    {
+        void JoinVideoCall(string url);
+    }
+}

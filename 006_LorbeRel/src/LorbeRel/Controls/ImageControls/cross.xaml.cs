@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using System.Windows.Media;
+namespace TordeNia.Widget.ImageControls
+{
+	public partial class cross : UserControl
+	{
+		public cross()
+		{
+			InitializeComponent();
+		}
+
+		public Brush GraphicColour
+		{
+			get { return ColourPath.Fill; }
+			set { ColourPath.Fill = value; }
+		}
+	}
+}

@@ -1,0 +1,499 @@
+using TordeNia.Common.Enums;
+using TordeNia.DataAccess.InTray;
+using TordeNia.DataAccess.InTray.FailedMessages;
+using TordeNia.DataAccess.InTray.Triage;
+using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.ClinicalSystems;
+using TordeNia.Widget.Common;
+using TordeNia.Widget.Common.Data;
+using TordeNia.Widget.Common.Logging;
+using TordeNia.Widget.DataAccess.Http;
+using TordeNia.Widget.DataAccess.InTray.Triage;
+using TordeNia.Widget.MessagingWindow;
+using TordeNia.Widget.Resources.Utils;
+using TordeNia.Widget.ViewModels.InTray;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows;
+using TordeNia.DataAccess.File;
+
+namespace TordeNia.Widget.DataAccess.InTray
+{
+    public class InTrayOrchestrator : IInTrayOrchestrator
+    {
+        private readonly IInTrayRepository _inTrayRepository;
+        private readonly IInTrayTriageRepository _inTrayTriageRepository;
+        private readonly IInboxObserver _inboxObserver;
+        private readonly IAttachmentRepository _attachmentRepository;
+        private readonly IFileRepository _fileRepository;
+        private readonly IClinicalSystemAdapter _clinicalSystem;
+        private readonly IBuddyLogger _logger;
+        private readonly Func<ISendMessageViewModel> _sendMessageViewModelFactory;
+
+        public InTrayOrchestrator(
+            IInTrayRepository inTrayRepository,
+            IInTrayTriageRepository inTrayTriageRepository,
+            IInboxObserver inboxObserver,
+            Func<ISendMessageViewModel> sendMessageViewModelFactory,
+            IAttachmentRepository attachmentRepository,
+            IFileRepository fileRepository,
+            IBuddyState buddyState,
+            IBuddyLoggerFactory loggerFactory)
+        {
+            _sendMessageViewModelFactory = sendMessageViewModelFactory;
+            _logger = loggerFactory.GetLoggerFor<InTrayOrchestrator>();
+
+            _inTrayRepository = inTrayRepository;
+            _inTrayTriageRepository = inTrayTriageRepository;
+            _inboxObserver = inboxObserver;
+            _attachmentRepository = attachmentRepository;
+            _fileRepository = fileRepository;
+            _clinicalSystem = buddyState.ClinicalSystemFactory();
+        }
+
+        public async Task<Conversation> GetConversationDetailAsync(string conversationId)
+        {
+            try
+            {
+                return await _inTrayRepository.GetConversationById(conversationId);
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to get conversation {conversationId}";
+                _logger.LogException(ex, message);
+                throw new InTrayException(message, ex);
+            }
+        }
+
+        public async Task<Conversation> GetConversationDetailByOutgoingIdAsync(string outgoingId)
+        {
+            try
+            {
+                return await _inTrayRepository.GetConversationByOutgoingId(outgoingId);
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to get conversation by outgoing id {outgoingId}";
+                _logger.LogException(ex, message);
+                throw new InTrayException(message, ex);
+            }
+        }
+
+        public async Task<TriageDetailItem> GetTriageConversationDetailAsync(string conversationId)
+        {
+            try
+            {
+                return await _inTrayTriageRepository.GetTriageRequestById(conversationId);
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to get triage request {conversationId}";
+                _logger.LogException(ex, message);
+                throw new InTrayException(message, ex);
+            }
+        }
+
+        public async Task ToggleTriageDoneStatusAsync(string triageId)
+        {
+            try
+            {
+                await _inTrayTriageRepository.TogglePatientMessageDone(triageId);
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to toggle done status for triage item {triageId}";
+                _logger.LogException(ex, message);
+                throw new InTrayException(message, ex);
+            }
+        }
+
+        public async Task<ToggleFailedMessageResult> ToggleFailedMessageStatusAsync(string failedMessageId)
+        {
+            try
+            {
+                var response = await _inTrayRepository.ToggleFailedMessageStatus(failedMessageId);
+
+                return response;
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to toggle done status for failed message with id {failedMessageId}";
+                _logger.LogException(ex, message);
+                throw new InTrayException(message, ex);
+            }
+        }
+
+        public async Task<RetryFailedMessageResult> RetryFailedMessageAsync(string failedMessageId)
+        {
+            var response = await _inTrayRepository.RetryFailedMessage(failedMessageId);
+
+            return response;
+        }
+
+        public async Task UpdageTriageFlaggedStatus(string triageId, string flaggedStatus)
+        {
+            try
+            {
+                await _inTrayTriageRepository.UpdateFlaggedStatus(triageId, flaggedStatus);
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to update flagged status for triage item {triageId}";
+                _logger.LogException(ex, message);
+                throw new InTrayException(message, ex);
+            }
+        }
+
+        public async Task UpdateConversationStatusAsync(string conversationId, ConversationStatus status)
+        {
+            await _inTrayRepository.UpdateConversationStatus(conversationId, status);
+        }
+
+        public async Task ShowNewMessageDialog()
+        {
+            var viewModel = _sendMessageViewModelFactory();
+            await viewModel.InitialiseAsync();
+
+            var view = new SendMessageView(viewModel);
+
+            var window = new SlimWindow(view) { Visibility = viewModel.WindowVisibility };
+            viewModel.MessageSendStarted += (s, args) => window.Visibility = viewModel.WindowVisibility;
+
+            window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            window.Title = viewModel.WindowTitle;
+            window.ShowInTaskbar = false;
+            window.Topmost = true;
+            window.Closed += (s, args) => viewModel.OnWindowClosed();
+
+            window.Show();
+        }
+
+        public async Task<IGetConversationsResponse> GetAllConversationsAsync(
+            ConversationStatusFilter statusFilter,
+            ConversationTypeFilter conversationTypeFilter,
+            ConversationExtendedFilter conversationExtendedFilter,
+            int page)
+        {
+            return await _inTrayRepository.GetAllConversations(
+                statusFilter,
+                conversationTypeFilter,
+                conversationExtendedFilter,
+                page);
+        }
+
+        public Task<IGetConversationsResponse> GetCliniciansConversationsAsync(
+            ConversationStatusFilter statusFilter,
+            ConversationExtendedFilter conversationExtendedFilter,
+            int page)
+        {
+            return _inTrayRepository.GetCliniciansConversations(
+                statusFilter,
+                conversationExtendedFilter,
+                page);
+        }
+
+        public Task<IGetConversationsResponse> GetTriageRequestsAsync(
+            TriageStatusFilter statusFilter,
+            TriageScopeFilter scopeFilter,
+            TriageTypeFilter triageTypeFilter,
+            int page)
+        {
+            const bool onlyMyDelegatedRequests = false;
+
+            return _inTrayTriageRepository.GetAllTriageRequests(statusFilter, scopeFilter, triageTypeFilter, page, onlyMyDelegatedRequests);
+        }
+
+        public async Task AddTriageNoteAsync(string triageId, string note)
+        {
+            await _inTrayTriageRepository.AddTriageNote(triageId, note);
+        }
+
+        public async Task<TriageUsersAndTeams> GetTriageUsersAndTeams(string triageId)
+        {
+            return await _inTrayTriageRepository.GetTriageUsersAndTeams(triageId);
+        }
+
+        public async Task RemoveTriageTeamAssignmentAsync(string triageId, string teamId)
+        {
+            await _inTrayTriageRepository.RemoveTriageTeamAssignment(triageId, teamId);
+        }
+
+        public async Task RemoveTriageUserAssignmentAsync(string triageId, string userId)
+        {
+            await _inTrayTriageRepository.RemoveTriageUserAssignment(triageId, userId);
+        }
+
+        public async Task AssignTriageToTeamAsync(string triageId, string teamId, string noteText)
+        {
+            await _inTrayTriageRepository.AssignTriageToTeam(triageId, teamId, noteText);
+        }
+
+        public async Task AssignTriageToUserAsync(string triageId, string userId, string noteText)
+        {
+            await _inTrayTriageRepository.AssignTriageToUser(triageId, userId, noteText);
+        }
+
+        public async Task RemoveConversationTeamAssignmentAsync(string conversationId, string teamId)
+        {
+            await _inTrayTriageRepository.RemoveConversationTeamAssignment(conversationId, teamId);
+        }
+
+        public async Task RemoveConversationUserAssignmentAsync(string conversationId, string userId)
+        {
+            await _inTrayTriageRepository.RemoveConversationUserAssignment(conversationId, userId);
+        }
+
+        public async Task AssignConversationToTeamAsync(string conversationId, string teamId)
+        {
+            await _inTrayTriageRepository.AssignConversationToTeam(conversationId, teamId);
+        }
+
+        public async Task AssignConversationToUserAsync(string conversationId, string userId)
+        {
+            await _inTrayTriageRepository.AssignConversationToUser(conversationId, userId);
+        }
+
+        public async Task<IGetConversationsResponse> GetFailedMessagesAsync(FailedMessageStatusFilter statusFilter, int page)
+        {
+            return await _inTrayRepository.GetFailedMessages(statusFilter, page);
+        }
+
+        public async Task ReplyToTriagePatient(string triageId, string message, bool canReply, List<string> attachments)
+        {
+            await _inTrayTriageRepository.ReplyToTriagePatient(triageId, message, canReply, attachments);
+        }
+
+        public async Task DownloadAttachmentAsync(GetMessageAttachmentRequest request)
+        {
+            await _attachmentRepository.DownloadAttachment(request);
+        }
+
+        public async Task DownloadFileAsync(GetMessageAttachmentRequestAsDownload request)
+        {
+            await _fileRepository.DownloadFile(request);
+        }
+
+        public async Task<ConversationMessage> AddToPatientRecordAsync(PatientRecordMessageUpdateRequest request)
+        {
+            var messageId = request.Message.MessageId;
+            _logger.LogInfo($"Adding message {messageId} to patient record, has attachments: {request.HasAttachments}");
+
+            _clinicalSystem.EnsureInitialised();
+
+            var clinicalSystemRequest = await GetAddMessageToPatientRecordRequestAsync(request);
+
+            var result = await MarkMessageAsAddingToClinicalSystemAsync(request);
+
+            var success = await AddMessageToClinicalRecordAsync(request, clinicalSystemRequest);
+
+            if (success)
+            {
+                result = await MarkMessageAsAddedToPatientRecordAsync(request);
+            }
+
+            return result;
+        }
+
+        public async Task AddPqToClinicalRecordAsync(
+            string messageId)
+        {
+            await _inTrayRepository.AddConversationToPatientRecord(
+               messageId
+            );
+        }
+
+        public async Task CancelScheduledMessageAsync(string conversationId)
+        {
+            await _inTrayRepository.CancelScheduledMessage(conversationId);
+        }
+
+        private async Task<ConversationMessage> MarkMessageAsAddingToClinicalSystemAsync(
+            PatientRecordMessageUpdateRequest request)
+        {
+            var messageId = request.Message.MessageId;
+
+            try
+            {
+                return await _inTrayRepository.MarkMessageAsAddingToClinicalSystem(messageId);
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to mark message {messageId} as LOADING_TO_RECORD";
+                _logger.LogException(ex, message);
+                throw;
+            }
+        }
+
+        private async Task<ConversationMessage> MarkMessageAsAddedToPatientRecordAsync(
+            PatientRecordMessageUpdateRequest request)
+        {
+            var messageId = request.Message.MessageId;
+
+            try
+            {
+                return await _inTrayRepository.MarkMessageAsAddedToPatientRecord(messageId);
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to mark message {messageId} as ADDED_TO_RECORD";
+                _logger.LogException(ex, message);
+                throw new InTrayException(message, ex);
+            }
+        }
+
+        private async Task<Exception?> RollbackAddingMessageAsync(PatientRecordMessageUpdateRequest request)
+        {
+            var messageId = request.Message.MessageId;
+
+            try
+            {
+                _logger.LogWarning($"Rolling back adding message {messageId} to patient record");
+
+                await _inTrayRepository.RollbackAddingMessage(messageId);
+
+                return null;
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to roll back adding message {messageId} to patient record";
+                _logger.LogException(ex, message);
+
+                return new InTrayException(message, ex);
+            }
+        }
+
+        private async Task<bool> AddMessageToClinicalRecordAsync(
+            PatientRecordMessageUpdateRequest request,
+            ClinicalSystemUpdateRequest clinicalSystemRequest)
+        {
+            var messageId = request.Message.MessageId;
+
+            try
+            {
+                var success = await _clinicalSystem.AddConsultation(clinicalSystemRequest);
+
+                _logger.LogInfo($"Added message {messageId} to the clinical record");
+
+                return success;
+            }
+            catch (Exception ex)
+            {
+                var message = $"Unable to add message {messageId} to patient record";
+
+                _logger.LogException(ex, message);
+
+                var exception = await RollbackAddingMessageAsync(request) ?? new InTrayException(message, ex);
+
+                throw exception;
+            }
+        }
+
+        private async Task<ClinicalSystemUpdateRequest> GetAddMessageToPatientRecordRequestAsync(
+            PatientRecordMessageUpdateRequest request)
+        {
+            var attachments = request.HasAttachments
+                                  ? await GetAttachmentsAsync(request.Message, request.PatientMyGpUserId)
+                                  : [];
+
+            var patientMyGpId = request.Message.PatientMyGpUserId;
+            var consultationDescription = GetConsultationText(request.ReplyToMessage, request.Message);
+            var isOutgoing = request.Message.From.First() == patientMyGpId;
+
+            var clinicalSystemRequest = new ClinicalSystemUpdateRequest(
+                request.Message.PatientMyGpUserId,
+                PatientContactChannel.Triage,
+                consultationDescription,
+                conversationId: request.Message.MessageId,
+                attachments: attachments,
+                isOutgoing: isOutgoing,
+                isOnlineConsultation: true,
+                isFilingOnly: false);
+
+            return clinicalSystemRequest;
+        }
+
+        private string GetConsultationText(IConversationMessageSource original, IConversationMessageSource reply)
+        {
+            var originalSentTime = original.Sent.ToLocalTime();
+            var replySentTime = reply.Sent.ToLocalTime();
+
+            var message = new StringBuilder()
+                         .AppendLine($"<SPAN class=\"author\">{GetAuthorFullName(original)}</SPAN> {originalSentTime:dd MMM yyyy} {originalSentTime:hh:mm tt}")
+                         .AppendLine(original.MessageContent.Text)
+                         .AppendLine("<hr>")
+                         .AppendLine($"<SPAN class=\"author\">{GetAuthorFullName(reply)}</SPAN> {replySentTime:dd MMM yyyy} {replySentTime:hh:mm tt}")
+                         .AppendLine(reply.MessageContent.Text);
+
+            return message.ToString();
+        }
+
+        private string GetAuthorFullName(IConversationMessageSource message)
+        {
+            var authorParts = new[]
+            {
+                message.FromFirstName,
+                " ",
+                message.FromLastName,
+                " ",
+                FormatSenderLine(message)
+            };
+
+            return string.Concat(authorParts);
+        }
+
+        private async Task<IEnumerable<AttachmentUploadRecord>> GetAttachmentsAsync(
+            IConversationMessageSource message,
+            string patientMyGpId)
+        {
+            ConcurrentBag<(string File, string Id)> bag = [];
+
+            await Task.WhenAll(
+                message.Attachments
+                       .Where(x => x.IsClinical)
+                       .Select(async source =>
+                       {
+                           var attach = await GetAttachmentPathAsync(source, message.MessageId, patientMyGpId);
+
+                           bag.Add(attach);
+                       })
+            );
+
+            var attachmentUploadRecords = bag.OrderBy(b => b.Id)
+                                             .Select(a => new AttachmentUploadRecord(
+                                                 a.Id,
+                                                 Path.GetFileNameWithoutExtension(a.File)
+                                             ));
+
+            return attachmentUploadRecords;
+        }
+
+        private async Task<(string File, string Id)> GetAttachmentPathAsync(
+            AttachmentSource source,
+            string messageId,
+            string patientId)
+        {
+            var requestDTO = new GetMessageAttachmentRequest(source.AttachmentId!, source.FileName!, messageId, patientId);
+
+            var file = await _attachmentRepository.DownloadAttachment(requestDTO);
+
+            return (file, source.AttachmentId!);
+        }
+
+        public async Task MarkCoversationAsReadAsync(string conversationId)
+        {
+            await _inTrayRepository.MarkAsRead(conversationId);
+        }
+
+        private static string FormatSenderLine(IConversationMessageSource message)
+        {
+            return !string.IsNullOrWhiteSpace(message.FromRole)
+                       ? $" ({message.FromRole})"
+                       : string.Empty;
+        }
+    }
+}

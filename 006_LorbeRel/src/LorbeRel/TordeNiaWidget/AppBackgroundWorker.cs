@@ -1,0 +1,126 @@
+using TordeNia.Widget;
+using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.Common.Composition;
+using TordeNia.Widget.Common.Logging;
+using TordeNia.Widget.TargetSystems;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using TordeNia.Common;
+
+
+namespace TordeNia.Widget
+{
+    public class AppBackgroundWorker
+    {
+        private readonly IBuddyState _buddyState;
+        private readonly IEventAggregator _eventAggregator;
+        private readonly IBuddyLoggerFactory _loggerFactory;
+        private readonly IBuddyLogger _logger;
+        private int _emisCycle;
+        private int _systmOneCycle;
+        private Task _backgroundTask;
+        private CancellationTokenSource _cancellationTokenSource;
+
+        public AppBackgroundWorker(IBuddyState buddyState, IEventAggregator eventAggregator, IBuddyLoggerFactory loggerFactory)
+        {
+            _buddyState = buddyState;
+            _eventAggregator = eventAggregator;
+            _loggerFactory = loggerFactory;
+            _logger = _loggerFactory.GetLoggerFor<AppBackgroundWorker>();
+            InitializeEmisCycle();
+            InitializeSystmOneCycle();
+        }
+
+        public void Start()
+        {
+            _buddyState.IsBuddyRunning = true;
+            _cancellationTokenSource = new CancellationTokenSource();
+
+            var cancellationToken = _cancellationTokenSource.Token;
+
+            _backgroundTask = Task.Factory.StartNew(() => Do_Work(cancellationToken), cancellationToken);
+        }
+
+        public async Task StopAsync()
+        {
+            _cancellationTokenSource.Cancel();
+            await _backgroundTask;
+        }
+
+        private void Do_Work(CancellationToken cancellationToken)
+        {
+            try
+            {
+                while (true)
+                {
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        _buddyState.IsBuddyRunning = false;
+                        return;
+                    }
+
+                    try
+                    {
+                        _buddyState.PollClinicalSystemsEvent(true, cancellationToken);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex, "exception in  polling system", "Do_Work");
+                        _buddyState.IsBuddyRunning = false;
+                    }
+
+                    Thread.Sleep(!_buddyState.IsRunningOutOfHours
+                        ? ClinicalSystemPollIntervalMs
+                        : ClinicalSystemPollIntervalMs * 15);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "exception in do work", "Do_Work");
+                System.Windows.Application.Current.Dispatcher.Invoke(() => MessageBox.Show(string.Format("{0}:{1}", TordeNia.ClinicalSystems.Tpp.TordeNiaLanguage.AppBackForeSystem, AppConstants.ApplicationName), TordeNia.ClinicalSystems.Tpp.TordeNiaLanguage.ClosingProblems));
+            }
+        }
+
+
+       
+
+        private int ClinicalSystemPollIntervalMs
+        {
+            get
+            {
+                var clinicalSystemType = _buddyState.ClinicalRecordsSystemType;
+                if (clinicalSystemType != null)
+                    switch (clinicalSystemType.Value)
+                    {
+                        case ClinicalRecordsSystemType.Emis:
+                            return _emisCycle;
+
+                        case ClinicalRecordsSystemType.EmisWeb:
+                           return _systmOneCycle;
+                        case ClinicalRecordsSystemType.SystmOne:
+                            return _systmOneCycle;
+
+                        case ClinicalRecordsSystemType.Ramp:
+                            return _systmOneCycle;
+
+                    }
+
+                throw new Exception();
+            }
+        }
+
+        private void InitializeSystmOneCycle()
+        {
+            _systmOneCycle = Convert.ToInt32(SystemSettings.MSecondsCycleSystmOne);
+        }
+
+        private void InitializeEmisCycle()
+        {
+            _emisCycle = Convert.ToInt32(SystemSettings.MSecondsCycleSystmOne);
+        }
+
+
+    }
+}

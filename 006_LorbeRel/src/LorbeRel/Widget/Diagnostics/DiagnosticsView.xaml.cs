@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace TordeNia.Widget.Diagnostics
+{
+    /// <summary>
+    ///     Interaction logic for DiagnosticsView.xaml
+    /// </summary>
+    public partial class DiagnosticsView : UserControl
+    {
+        public DiagnosticsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.ImageControls {
+    public partial class PendingIcon {
+        public PendingIcon () {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.ImageControls {
+    public partial class delete2 {
+        public delete2 () {
+            InitializeComponent();
+        }
+    }
+}

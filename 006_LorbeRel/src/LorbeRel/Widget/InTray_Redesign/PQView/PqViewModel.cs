@@ -1,0 +1,29 @@
+using TordeNia.DataAccess.InTray;
+using TordeNia.Widget.Common.Data;
+
+namespace TordeNia.Widget.InTray;
+
+public class PqViewModel : MessageViewModel, IPqViewModel
+{
+    private bool _isReadMessage;
+
+    public PqViewModel(PqDetails pqDetails, string pqName)
+    {
+        PqDetails = pqDetails;
+        PqName = pqName;
+        CreatedDate = pqDetails.CreatedDate.GetValueOrDefault();
+        LastUpdatedDate = pqDetails.UpdatedDate.GetValueOrDefault();
+    }
+
+    public override MessageAuthorType AuthorType => MessageAuthorType.Patient;
+
+    public PqDetails PqDetails { get; }
+
+    public string PqName { get; }
+
+    public bool IsReadMessage
+    {
+        get => _isReadMessage;
+        set => SetProperty(ref _isReadMessage, value);
+    }
+}

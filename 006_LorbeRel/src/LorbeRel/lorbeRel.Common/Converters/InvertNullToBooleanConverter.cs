@@ -1,0 +1,19 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace TordeNia.Widget.Common.Converters
+{
+    public partial class InvertNullToBooleanConverter : IValueConverter
+    {
+        public InvertNullToBooleanConverter()
+        {
+
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+
+namespace TordeNia.Widget.MessagingWindow
+{
+    public class PatientCareSummaryAttachment : IAttachment, IFileSystemAttachment
+    {
+        public PatientCareSummaryAttachment()
+        {
+            Id = Guid.NewGuid();
+        }
+
+        public Guid Id { get; }
+        public FileInfo AttachmentInfo { get; set; }
+
+        public string AttachmentFileName
+        {
+            get
+            {
+                return AttachmentInfo != null
+                    ? Path.GetFileNameWithoutExtension(AttachmentInfo.Name)
+                    : null;
+            }
+        }
+
+        public string AttachmentSizeText
+        {
+            get
+            {
+                return AttachmentInfo != null 
+                    ? $"{AttachmentInfo.Length / 1024} kb" 
+                    : null;
+            }
+        }
+
+        public string AttachmentTypeText
+        {
+            get
+            {
+                return AttachmentInfo != null 
+                    ? AttachmentInfo.Extension.Remove(0, 1).ToUpper() 
+                    : null;
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace TordeNia.Widget.MessagingWindow
+{
+    public class EmailCommunicationChannel : ICommunicationChannel
+    {
+        public EmailCommunicationChannel()
+        {
+            Type = TordeNia.Common.Enums.PatientContactChannel.Email;
+#if DEBUG
+            IsEditable = true;
+            ShowExplanation = true;
+#else
+            IsEditable = false;
+            ShowExplanation = false;
+#endif
+        }
+
+        
+        public string Content { get; set; }
+
+        public TordeNia.Common.Enums.PatientContactChannel Type { get; set; }
+
+        public bool IsEditable { get; }
+
+        public bool ShowExplanation { get; }
+    }
+}

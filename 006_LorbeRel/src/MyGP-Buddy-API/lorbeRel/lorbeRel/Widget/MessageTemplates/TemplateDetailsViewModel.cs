@@ -1,0 +1,1032 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using TordeNia.Common;
+using TordeNia.DataAccess.MessageTemplates;
+using TordeNia.DataAccess.ReferenceData;
+using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.BuddyCommon.Exceptions;
+using TordeNia.Widget.BuddyCommon.Threading;
+using TordeNia.Widget.Commands.Application;
+using TordeNia.Widget.Common;
+using TordeNia.Widget.Common.Composition;
+using TordeNia.Widget.Common.Logging;
+using TordeNia.Widget.Common.UserConfirmation;
+using TordeNia.Widget.Common.ViewModels;
+using TordeNia.Widget.talnoVikApi;
+using TordeNia.Widget.Manager;
+using TordeNia.Widget.MessagingWindow;
+using TordeNia.Widget.MyGPService.Repository;
+
+namespace TordeNia.Widget.MessageTemplates
+{
+    public partial class TemplateDetailsViewModel : EditableViewModelBase, ITemplateDetailsViewModel
+    {
+        private readonly MessageCategoryViewModel PqCategoryViewModel;
+        private readonly IUserConfirmationProvider _userConfirmationProvider;
+        private readonly ITemplateRepository _templateRepository;
+        private readonly ISettingsProvider _settingsProvider;
+        private readonly IEventAggregator _eventAggregator;
+        private readonly IBuddyLogger _logger;
+        private readonly ITordeNiaConnectRepository _connectRepository;
+        private readonly IBuddyState _buddyState;
+        private readonly Func<ImproveWithAIWindow> _improveWithAIWindowFactory;
+        private readonly IDispatchProvider _dispatchProvider;
+
+        private bool _isNoTemplateSelected;
+        private MessageTemplateViewModel _messageTemplateViewModel;
+        private string _templateName;
+        private string _templateBody;
+        private int _templateId;
+        private bool _isTemplateDetailsChanged;
+        private IEnumerable<MessageCategoryViewModel> _messageCategoryViewModels;
+        private MessageCategoryViewModel _selectedMessageCategory;
+        private bool _isPQTemplate;
+        private bool _isTeamTemplate;
+        private bool _hasTeamTemplateAccess;
+        private TemplateFilter _templateFilter;
+        private string _alertMessage;
+        private bool _isBannerVisible;
+        private bool _savingStatus;
+        private bool _isCreateNewTemplate;
+        private bool _isMoveTemplateVisible;
+        private int _originalCategoryId;
+        private string _originalTemplateName;
+        private bool _isTemplateNameValidationError;
+        private string _selectedCategoryName;
+        private List<Template> _templates;
+        private readonly ITimer _timer;
+        private TimeSpan _waitTime;
+        private bool _isTemplateNameEmpty;
+        private bool _isCategoryNotSelected;
+        private bool _isMessageEmpty;
+        private string _templateNameValidationError;
+        private CodedTerm _additionalTerm;
+        private TemplateTag _selectedTag;
+        private bool _isAllowedToReply;
+        private bool _includeSelfbook;
+        private string _additionalTermNote;
+        private PqTemplate _selectedQuestionnaire;
+        private bool _isDisabled;
+
+        public TemplateDetailsViewModel(
+            ITemplateRepository templateRepository,
+            IUserConfirmationProvider userConfirmationProvider,
+            ISettingsProvider settingsProvider,
+            ISettingsService settingsService,
+            IBuddyLoggerFactory buddyLoggerFactory,
+            ITimer timer,
+            Func<IAdditionalCodeViewModel> additionalCodeViewModelFactory,
+            Func<ImproveWithAIWindow> improveWithAIWindowFactory,
+            IEventAggregator eventAggregator,
+            ITordeNiaConnectRepository connectRepository,
+            IDispatchProvider dispatchProvider,
+            IBuddyState buddyState)
+        {
+            var pqCategory = new TemplateCategory();
+            pqCategory.Name = "Patient Questionnaire";
+
+            PqCategoryViewModel = new MessageCategoryViewModel(pqCategory, Enumerable.Empty<MessageTemplateViewModel>());
+
+            _waitTime = TimeSpan.FromSeconds(3);
+
+            _isNoTemplateSelected = true;
+
+            _userConfirmationProvider = userConfirmationProvider;
+            _settingsProvider = settingsProvider;
+            _templateRepository = templateRepository;
+            _eventAggregator = eventAggregator;
+            _timer = timer;
+            _logger = buddyLoggerFactory.GetLoggerFor<TemplateDetailsViewModel>();
+            _connectRepository = connectRepository;
+            _buddyState = buddyState;
+            _dispatchProvider = dispatchProvider;
+
+            AdditionalCodeViewModel = additionalCodeViewModelFactory();
+            AdditionalCodeViewModel.CodeChanged += AdditionalCodeViewModel_CodeChanged;
+            AdditionalCodeViewModel.NoteChanged += AdditionalCodeViewModel_NoteChanged;
+
+            TemplateTagsDetails = new TemplateTagsDetails();
+
+            _improveWithAIWindowFactory = improveWithAIWindowFactory;
+            ImproveWithAICommand = new RelayCommand(async _ =>
+                await ExecuteImproveWithAIAsync(), CanExecuteImproveWithAI);
+
+            LoadSettings();
+
+            LoadPQs();
+
+            CancelCommand = new RelayCommand(ExecuteCancelAsync, CanExecuteCancel);
+            SaveTemplateCommand = new RelayCommand(ExecuteSaveTemplateAsync, CanSaveTemplate);
+            LearnMoreHereCommand = new RelayCommand(ExecuteLearnMoreHere, CanExecuteLearnMoreHere);
+            DeleteTemplateCommand = new RelayCommand(ExecuteDeleteTemplateAsync, CanExecuteDelete);
+            EditGreetingsAndSignatureCommand = new RelayCommand(ExecuteEditGreetingsAndSignature);
+        }
+        
+        public bool ShowAITextRewrite { get; set; }
+
+        public List<PqTemplate> PatientQuestionnaires { get; set; }
+
+        public async void LoadSettings()
+        {
+            var practiceInfo = _connectRepository.GetPracticeInfo(_buddyState.LogInToken);
+
+            ShowAITextRewrite = practiceInfo.ShowAITextRewrite;
+        }
+
+        public async void LoadPQs()
+        {
+            var pqs = await _templateRepository.GetSearchablePatientQuestionnairesAsync(true);
+
+            PatientQuestionnaires = pqs.OrderBy(t => t.Name).ToList();
+
+            RaisePropertyChanged(nameof(PatientQuestionnaires));
+        }
+
+        public bool IsNoTemplateSelected
+        {
+            get => _isNoTemplateSelected;
+
+            set => SetProperty(ref _isNoTemplateSelected, value);
+        }
+
+        public string AlertMessage
+        {
+            get => _alertMessage;
+
+            set => SetProperty(ref _alertMessage, value);
+        }
+
+        public bool IsBannerVisible
+        {
+            get => _isBannerVisible;
+
+            set => SetProperty(ref _isBannerVisible, value);
+        }
+
+        public MessageTemplateViewModel MessageTemplateVM
+        {
+            get => _messageTemplateViewModel;
+
+            set => SetProperty(ref _messageTemplateViewModel, value);
+        }
+
+        public string TemplateName
+        {
+            get => _templateName;
+
+            set
+            {
+                if (_templateName != value)
+                {
+                    SetProperty(ref _templateName, value);
+
+                    _isTemplateDetailsChanged = true;
+
+                    ValidateTemplateName(value);
+
+                    RaisePropertyChanged();
+                }
+            }
+        }
+
+        public string TemplateBody
+        {
+            get => _templateBody;
+
+            set
+            {
+                SetProperty(ref _templateBody, value);
+
+                _isTemplateDetailsChanged = true;
+
+                if (_templateBody != string.Empty)
+                {
+                    IsMessageEmpty = false;
+                }
+
+                RaisePropertyChanged();
+            }
+        }
+
+        public IEnumerable<MessageCategoryViewModel> MessageCategoryViewModels
+        {
+            get => _messageCategoryViewModels;
+
+            set => SetProperty(ref _messageCategoryViewModels, value);
+        }
+
+        public MessageCategoryViewModel SelectedMessageCategory
+        {
+            get => _selectedMessageCategory;
+
+            set
+            {
+                SetProperty(ref _selectedMessageCategory, value);
+
+                _isTemplateDetailsChanged = true;
+
+                RaisePropertyChanged();
+            }
+        }
+
+        public string SelectedCategoryName
+        {
+            get => _selectedCategoryName;
+
+            set
+            {
+                SetProperty(ref _selectedCategoryName, value);
+
+                if (_selectedCategoryName != string.Empty)
+                {
+                    IsCategoryNotSelected = false;
+                }
+            }
+        }
+
+        public bool IsPQTemplate
+        {
+            get => _isPQTemplate;
+
+            set => SetProperty(ref _isPQTemplate, value);
+        }
+
+        public bool IsTeamTemplate
+        {
+            get => _isTeamTemplate;
+
+            set => _ = SetMoveToTemplateAsync(value);
+        }
+
+        /// <summary>
+        ///     Gets a value indicating if the template is editable depending on whether the selected template is a team or a user
+        ///     template or whether the user has access to team templates.
+        /// </summary>
+        public bool IsTemplateEditable => HasTeamTemplateAccess || IsTeamTemplate == false;
+
+        public bool HasTeamTemplateAccess
+        {
+            get => _hasTeamTemplateAccess;
+
+            set => SetProperty(ref _hasTeamTemplateAccess, value);
+        }
+
+        public ICommand CancelCommand { get; }
+
+        public ICommand SaveTemplateCommand { get; }
+
+        public ICommand LearnMoreHereCommand { get; }
+
+        public RelayCommand DeleteTemplateCommand { get; }
+
+        public ICommand EditGreetingsAndSignatureCommand { get; }
+
+        public RelayCommand ImproveWithAICommand { get; }
+        
+        public bool SavingStatus
+
+        {
+            get => _savingStatus;
+
+            set => SetProperty(ref _savingStatus, value);
+        }
+
+        public bool IsMoveTemplateVisible
+        {
+            get => _isMoveTemplateVisible;
+
+            set => SetProperty(ref _isMoveTemplateVisible, value);
+        }
+
+        public bool IsTemplateNameValidationError
+        {
+            get => _isTemplateNameValidationError;
+            private set => SetProperty(ref _isTemplateNameValidationError, value);
+        }
+
+        public bool IsCreateNewTemplate
+        {
+            get => _isCreateNewTemplate;
+            set => SetProperty(ref _isCreateNewTemplate, value);
+        }
+
+        public bool IsTemplateDetailsChanged
+        {
+            get => _isTemplateDetailsChanged;
+            private set => SetProperty(ref _isTemplateDetailsChanged, value);
+        }
+
+        public event EventHandler<EventArgs> DeselectTemplate;
+        public event EventHandler<InsertTagEventArgs> InsertTagSelected;
+        public event EventHandler<EventArgs> TemplateSelectionChanging;
+        public event EventHandler<bool> LoadStateChange;
+
+        public string TemplateNameValidationError
+        {
+            get => _templateNameValidationError;
+            private set => SetProperty(ref _templateNameValidationError, value);
+        }
+
+        public bool IsTemplateNameEmpty
+        {
+            get => _isTemplateNameEmpty;
+            private set => SetProperty(ref _isTemplateNameEmpty, value);
+        }
+
+        public bool IsCategoryNotSelected
+        {
+            get => _isCategoryNotSelected;
+            private set => SetProperty(ref _isCategoryNotSelected, value);
+        }
+
+        public bool IsMessageEmpty
+        {
+            get => _isMessageEmpty;
+            private set => SetProperty(ref _isMessageEmpty, value);
+        }
+        
+        public IAdditionalCodeViewModel AdditionalCodeViewModel { get; }
+
+        public TemplateTagsDetails TemplateTagsDetails { get; }
+
+        public IEnumerable<TemplateTag> Tags => TemplateTagsDetails.Tags;
+
+        public TemplateTag SelectedTag
+        {
+            get => _selectedTag;
+            set
+            {
+                SetProperty(ref _selectedTag, value);
+                if (value != null)
+                {
+                    RaiseInsertTag(value.Tag);
+                }
+            }
+        }
+
+        public bool IsAllowedToReply
+        {
+            get => _isAllowedToReply;
+            set
+            {
+                SetProperty(ref _isAllowedToReply, value);
+
+                _isTemplateDetailsChanged = true;
+
+                RaisePropertyChanged(nameof(IncludeSelfbookEnabled));
+                RaisePropertyChanged(nameof(IsSelectQuestionnaireEnabled));
+
+                RaisePropertyChanged();
+            }
+        }
+
+        public bool IsAllowedToReplyEnabled
+        {
+            get
+            {
+                if (!IsPQTemplate
+                    && !IncludeSelfbook
+                    && SelectedQuestionnaire == null)
+                {
+                    return true;
+                }
+
+                return false;
+            }
+        }
+
+        public bool IncludeSelfbook
+        {
+            get => _includeSelfbook;
+            set
+            {
+                SetProperty(ref _includeSelfbook, value);
+
+                _isTemplateDetailsChanged = true;
+
+                RaisePropertyChanged(nameof(IsAllowedToReplyEnabled));
+                RaisePropertyChanged(nameof(IsSelectQuestionnaireEnabled));
+
+                RaisePropertyChanged();
+            }
+        }
+
+        public bool IncludeSelfbookEnabled 
+        { 
+            get 
+            {
+                if (!IsPQTemplate 
+                    && !IsAllowedToReply
+                    && SelectedQuestionnaire == null)
+                {
+                    return true;
+                }
+                return false;
+            }
+        }
+        
+        public string GreetingsText => _settingsProvider.Greetings;
+
+        public string SignatureText => _settingsProvider.Signature;
+
+        public PqTemplate SelectedQuestionnaire
+        {
+            get => _selectedQuestionnaire;
+            set
+            {
+                SetProperty(ref _selectedQuestionnaire, value);
+
+                if ((object)value != null)
+                {
+                    IncludeSelfbook = true;
+                }
+                else
+                {
+                    IncludeSelfbook = false;
+                }
+
+                RaisePropertyChanged(nameof(IsAllowedToReplyEnabled));
+                RaisePropertyChanged(nameof(IncludeSelfbookEnabled));
+
+                _isTemplateDetailsChanged = true;
+
+                RaisePropertyChanged();
+            }
+        }
+
+        public bool IsSelectQuestionnaireEnabled => IncludeSelfbook == true;
+
+        public async Task RefreshTemplateDetails(IMessageTemplate template, IEnumerable<MessageCategoryViewModel> categories, int categoryId, TemplateFilter templateFilter)
+        {
+            _templateId = template.TemplateId;
+            TemplateName = template.Name;
+            TemplateBody = template.Comment;
+            SelectedMessageCategory = categories.FirstOrDefault(t => t.Category.Id == categoryId);
+
+            _timer.Stop();
+
+            IsMoveTemplateVisible = false;
+            IsTemplateDetailsChanged = false;
+
+            IsTemplateNameValidationError = false;
+            IsTemplateNameEmpty = false;
+            IsCategoryNotSelected = false;
+            IsMessageEmpty = false;
+
+            TemplateNameValidationError = string.Empty;
+
+            _templateFilter = templateFilter;
+            _isTeamTemplate = templateFilter == TemplateFilter.TeamTemplates;
+
+            IsAllowedToReply = template.AllowReply;
+            IncludeSelfbook = !template.DisableAddToSelfbook;
+
+            _additionalTermNote = template.AdditionalCodeNote;
+            AdditionalCodeViewModel.ChangeCode(template.AdditionalCode, template.AdditionalCodeNote);
+
+            if (template.QuestionnaireTemplateId.HasValue)
+            {
+                SelectedQuestionnaire = PatientQuestionnaires.FirstOrDefault(pq => pq.TemplateId == template.QuestionnaireTemplateId.Value);
+            }
+            else
+            {
+                SelectedQuestionnaire = null;
+            }
+
+            IsAllowedToReply = template.AllowReply;
+
+            IncludeSelfbook = !template.DisableAddToSelfbook;
+
+            _isTemplateDetailsChanged = false;
+        }
+
+        public void CreateTemplate(IEnumerable<MessageCategoryViewModel> categories, TemplateFilter templateFilter)
+        {
+            RaiseDeselectTemplate();
+
+            IsNoTemplateSelected = false;
+            IsTemplateDetailsChanged = false;
+            IsCreateNewTemplate = true;
+
+            MessageCategoryViewModels = categories;
+            SelectedMessageCategory = null;
+            IsBannerVisible = false;
+            SavingStatus = false;
+            _originalTemplateName = TemplateName = string.Empty;
+            TemplateBody = string.Empty;
+            _selectedCategoryName = string.Empty;
+            _isTeamTemplate = templateFilter == TemplateFilter.TeamTemplates;
+            IsMoveTemplateVisible = true;
+            IsTemplateNameEmpty = false;
+            IsMessageEmpty = false;
+            IsCategoryNotSelected = false;
+
+            AdditionalCodeViewModel.ChangeCode(null, null);
+
+            IncludeSelfbook = true;
+            IsAllowedToReply = false;
+
+            _additionalTerm = null;
+
+            SelectedQuestionnaire = null;
+
+            _isTemplateDetailsChanged = false;
+        }
+
+        public void InitialiseTemplates(IEnumerable<Template> templates)
+        {
+            _templates = templates.ToList();
+        }
+
+        /// <summary>
+        ///     Checks to see if there's any unsaved changes made in Create New Template window.
+        ///     Prompts confirmation for Cancel in case there are any changes made as such.
+        /// </summary>
+        public async Task<bool> ConfirmCancelTemplateCreationAsync()
+        {
+            bool response;
+
+            if (IsTemplateDetailsChanged)
+            {
+                response = await _userConfirmationProvider.ConfirmationAsync(this, "Any unsaved changes to the previous template will be lost. Do you want to continue?", "Yes", "No");
+            }
+            else
+            {
+                response = true;
+            }
+
+            if (response)
+            {
+                IsTemplateDetailsChanged = false;
+            }
+
+            return response;
+        }
+
+        private bool CanSaveTemplate(object arg)
+        {
+            if (_isCreateNewTemplate)
+            {
+                return true;
+            }
+            else
+            {
+                return _isTemplateDetailsChanged;
+            }
+        }
+
+        private async void ExecuteSaveTemplateAsync(object obj)
+        {
+            LoadStateChange?.Invoke(this, false);
+
+            if (!ValidateCreateTemplateInput())
+            {
+                return;
+            }
+
+            if (_isCreateNewTemplate)
+            {
+                await CreateTemplateAsync();
+
+                IsTemplateDetailsChanged = false;
+            }
+            else
+            {
+                await UpdateTemplateAsync();
+
+                LoadStateChange?.Invoke(this, true);
+            }
+        }
+
+        private bool ValidateCreateTemplateInput()
+        {
+            ValidateTemplateName(_templateName);
+
+            if (_templateName == string.Empty)
+            {
+                TemplateNameValidationError = "Please complete this field";
+                IsTemplateNameEmpty = true;
+                IsTemplateNameValidationError = true;
+            }
+            IsCategoryNotSelected = SelectedCategoryName == string.Empty;
+            IsMessageEmpty = TemplateBody == string.Empty;
+            if (IsTemplateNameEmpty || IsMessageEmpty || IsCategoryNotSelected)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        private async Task UpdateTemplateAsync()
+        {
+            var templateFilter = _templateFilter.ToString().ToLower();
+
+            try
+            {
+                SavingStatus = true;
+
+                var selectedCategoryId = await GetSelectedCategoryIdAsync();
+
+                var response = await _templateRepository.UpdateTemplateAsync(TemplateName, TemplateBody, templateFilter,
+                                                                  _templateId, selectedCategoryId, SelectedQuestionnaire?.TemplateId,
+                                                                  _additionalTerm?.Term, _additionalTerm?.Code,
+                                                                  IsAllowedToReply, IncludeSelfbook, _additionalTermNote);
+
+                if (response.Result == TemplateResult.Success)
+                {
+                    await DeleteCategoryWithoutTemplatesAsync();
+
+                    ShowAlert("Template details updated");
+
+                    RaiseDeselectTemplate();
+                }
+                else
+                {
+                    _logger.Error(string.Format("Failed to update template. Result: {0}, Message: {1}", response.Result, response.ErrorMessage), nameof(UpdateTemplateAsync));
+                    BuddyMessageBox.Show(AppConstants.ApplicationName, "The template could not be saved. Please try again later.", "The template could not be saved. Please try again later.", "OK", ParentViewModel);
+                }
+
+                SavingStatus = false;
+            }
+            catch (BuddyNonCriticalException) { throw; }
+            catch (Exception e)
+            {
+                throw new Exception("Error creating template.", e);
+            }
+        }
+
+        private async Task<int> GetSelectedCategoryIdAsync()
+        {
+            if (SelectedMessageCategory != null)
+            {
+                return SelectedMessageCategory.Category.Id;
+            }
+
+            var selectedCategory = await GetCategoryDetailsAsync(SelectedCategoryName);
+
+            return selectedCategory == null
+                ? await CreateNewCategoryAsync(SelectedCategoryName)
+                : selectedCategory.Id;
+        }
+
+        private async Task CreateTemplateAsync()
+        {
+            var templateFilter = IsTeamTemplate
+                ? TemplateFilter.TeamTemplates.ToString().ToLower()
+                : TemplateFilter.UserTemplates.ToString().ToLower();
+
+            try
+            {
+                var selectedCategoryId = await GetSelectedCategoryIdAsync();
+
+                SavingStatus = true;
+
+                var response = await _templateRepository.CreateTemplateAsync(TemplateName, TemplateBody, templateFilter,
+                                                                  selectedCategoryId, SelectedQuestionnaire?.TemplateId,
+                                                                  _additionalTerm?.Term, _additionalTerm?.Code,
+                                                                  IsAllowedToReply, IncludeSelfbook, _additionalTermNote);
+
+                if (response.Result == TemplateResult.Success)
+                {
+                    ShowAlert("Template has been created");
+
+                    IsNoTemplateSelected = true;
+                }
+                else
+                {
+                    _logger.Error(string.Format("Failed to create template. Result: {0}, Message: {1}", response.Result, response.ErrorMessage), nameof(CreateTemplateAsync));
+                    BuddyMessageBox.Show(AppConstants.ApplicationName, "The template could not be saved. Please try again later.", "The template could not be saved. Please try again later.", "OK", ParentViewModel);
+                }
+
+                SavingStatus = false;
+                IsTemplateDetailsChanged = false;
+
+                RaiseDeselectTemplate();
+
+                SelectedCategoryName = string.Empty;
+            }
+            catch (BuddyNonCriticalException) { throw; }
+            catch (Exception e)
+            {
+                throw new Exception("Error creating template.", e);
+            }
+        }
+
+        private async Task<int> CreateNewCategoryAsync(string categoryName)
+        {
+            try
+            {
+                var response = await _templateRepository.CreateTemplateCategoryAsync(categoryName, TemplateFilter.UserTemplates.ToString().ToLower());
+
+                if (response.Result == TemplateResult.Success || response.Result == TemplateResult.AlreadyExists)
+                {
+                    return response.TemplateCategory.Id;
+                }
+
+                throw new Exception("Error creating new category.");
+            }
+            catch (BuddyNonCriticalException) { throw; }
+            catch (Exception e)
+            {
+                throw new Exception("Error creating new category.",e);
+            }
+        }
+
+        private async Task<TemplateCategory> GetCategoryDetailsAsync(string categoryName)
+        {
+            var result = await Task.Run(() => _templateRepository.GetTemplateCategories(true));
+
+            return result.TemplateCategories.FirstOrDefault(t => t.Name.Equals(categoryName, StringComparison.CurrentCultureIgnoreCase));
+        }
+
+        private async Task ExecuteImproveWithAIAsync()
+        {
+            IsBusy = true;
+
+            var shurr = _improveWithAIWindowFactory();
+            shurr.OriginalText = TemplateBody;
+            shurr.ParentViewModel = ParentViewModel;
+            shurr.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
+            var result = shurr.ShowDialog();
+            if (result == true)
+            {
+                TemplateBody = shurr.ImprovedText;
+            }
+
+            IsBusy = false;
+        }
+
+        public bool IsDisabled => _isDisabled;
+
+        public void SetDisabled(bool value)
+        {
+            _dispatchProvider.InvokeInBackground(() =>
+            {
+                _isDisabled = value;
+                RaisePropertyChanged(nameof(IsDisabled));
+            });
+        }
+
+        private bool CanExecuteImproveWithAI(object arg)
+        {
+            if (!string.IsNullOrWhiteSpace(TemplateBody))
+            {
+                int charCount = TemplateBody.Length;
+                return charCount > 30 && charCount < 5000;
+            }
+            return false;
+        }
+
+        private bool CanExecuteCancel(object arg)
+        {
+            return true;
+        }
+
+        private async void ExecuteCancelAsync(object obj)
+        {
+            if (_isCreateNewTemplate)
+            {
+                CancelCreateTemplate();
+            }
+            else if (IsTemplateDetailsChanged)
+            {
+                var response = await _userConfirmationProvider.ConfirmationAsync(this, "Any unsaved changes to the template will be lost. Do you want to continue?", "Yes", "No");
+
+                if (response)
+                {
+                    RaiseDeselectTemplate();
+                }
+            }
+            else
+            {
+                RaiseDeselectTemplate();
+            }
+        }
+
+        private async void CancelCreateTemplate()
+        {
+            if (_isTemplateDetailsChanged)
+            {
+                var response = await _userConfirmationProvider.ConfirmationAsync(this, "Any unsaved changes to the previous template will be lost. Do you want to continue?", "Yes", "No");
+                if (!response)
+                {
+                    return;
+                }
+            }
+
+            IsTemplateDetailsChanged = false;
+            IsCreateNewTemplate = false;
+            SelectedCategoryName = string.Empty;
+
+            RaiseDeselectTemplate();
+        }
+
+        private void ExecuteLearnMoreHere(object obj)
+        {
+            var proc = Process.Start(_settingsProvider.LearnMoreLinkAddress);
+        }
+
+        private bool CanExecuteLearnMoreHere(object arg)
+        {
+            return true;
+        }
+
+        private void RaiseDeselectTemplate()
+        {
+            if (!IsAlreadyCharted)
+            {
+                _isTemplateDetailsChanged = false;
+            }
+
+            var handler = DeselectTemplate;
+            if (handler == null)
+            {
+                return;
+            }
+
+            handler(this, new EventArgs());
+        }
+
+        private async void ExecuteDeleteTemplateAsync(object obj)
+        {
+            try
+            {
+                string message;
+                if (_isTeamTemplate)
+                {
+                    message = "Are you sure you want to delete this team template?";
+                }
+                else
+                {
+                    message = "Are you sure you want to delete this?";
+                }
+
+                var response = await _userConfirmationProvider.ConfirmationAsync(this, message, "Yes", "No");
+
+                if (!response)
+                {
+                    return;
+                }
+
+                LoadStateChange?.Invoke(this, false);
+
+                var result = await _templateRepository.DeleteTemplateAsync(_templateId);
+
+                if (result.Result == TemplateResult.Success)
+                {
+                    await DeleteCategoryWithoutTemplatesAsync();
+
+                    ShowAlert("Template deleted");
+
+                    RaiseDeselectTemplate();
+                }
+                else
+                {
+                    _logger.Error(string.Format("Failed to delete template. Result: {0}, Message: {1}", result.Result, result.ErrorMessage), nameof(ExecuteDeleteTemplateAsync));
+                    BuddyMessageBox.Show(AppConstants.ApplicationName, "The template could not be deleted. Please try again later.", "The template could not be deleted. Please try again later.", "OK", ParentViewModel);
+                }
+            }
+            catch (BuddyNonCriticalException) { throw; }
+            catch (Exception e)
+            {
+                throw new Exception("Error deleting template.", e);
+            }
+
+            LoadStateChange?.Invoke(this, true);
+        }
+
+        private bool CanExecuteDelete(object arg)
+        {
+            if (_isTeamTemplate)
+            {
+                return HasTeamTemplateAccess;
+            }
+            return true;
+        }
+
+        /// <summary>
+        ///  Deletes the category if there are no templates matching that category.
+        /// </summary>
+        private async Task DeleteCategoryWithoutTemplatesAsync()
+        {
+            try
+            {
+                var categories = await Task.Run(() => FetchTemplateCategories());
+
+                var originalCategory = categories.TemplateCategories.FirstOrDefault(t => t.Id == _originalCategoryId);
+
+                if (originalCategory != null && originalCategory.TemplateCount == 0)
+                {
+                    var response = await _templateRepository.DeleteTemplateCategoryAsync(originalCategory.Id.ToString());
+                }
+            }
+            catch (BuddyNonCriticalException) { throw; }
+            catch (Exception e)
+            {
+                throw new Exception("Error deleting template category.", e);
+            }
+        }
+
+        private void ExecuteEditGreetingsAndSignature(object obj)
+        {
+            _eventAggregator.Publish(new EditGreetingsAndSignatureEvent(this));
+        }
+
+        private void Stop()
+        {
+            IsBannerVisible = false;
+
+            _timer.Stop();
+        }
+
+        private async Task SetMoveToTemplateAsync(bool value)
+        {
+            if (!value)
+            {
+                SetProperty(ref _isTeamTemplate, value, nameof(IsTeamTemplate));
+                return;
+            }
+
+            if (!await _userConfirmationProvider.ConfirmationAsync(this,
+                $"Are you sure you want to add this to {Environment.NewLine}'Team Templates'?",
+                "Yes",
+                "No"))
+            {
+                SetProperty(ref _isTeamTemplate, false, nameof(IsTeamTemplate));
+                return;
+            }
+
+            try
+            {
+                var templateFilter = TemplateFilter.TeamTemplates.ToString().ToLower();
+
+                SavingStatus = true;
+
+                var response = await _templateRepository.UpdateTemplateAsync(TemplateName, TemplateBody, templateFilter,
+                                                                  _templateId, SelectedMessageCategory.Category.Id, SelectedQuestionnaire?.TemplateId,
+                                                                  _additionalTerm?.Term, _additionalTerm?.Code,
+                                                                  IsAllowedToReply, IncludeSelfbook, _additionalTermNote);
+
+                if (response.Result == TemplateResult.Success)
+                {
+                    ShowAlert("Template moved to Team Templates");
+
+                    RaiseDeselectTemplate();
+                }
+
+                SavingStatus = false;
+            }
+            catch (BuddyNonCriticalException) { throw; }
+            catch (Exception e)
+            {
+                throw new Exception("Error creating template.", e);
+            }
+        }
+
+        private void AdditionalCodeViewModel_CodeChanged(object sender, CodedTerm codedTermWithNote)
+        {
+            _additionalTerm = codedTermWithNote;
+
+            _isTemplateDetailsChanged = true;
+
+            RaisePropertyChanged();
+        }
+
+        private void AdditionalCodeViewModel_NoteChanged(object sender, string note)
+        {
+            _additionalTermNote = note;
+
+            _isTemplateDetailsChanged = true;
+
+            RaisePropertyChanged();
+        }
+
+        private void ShowAlert(string alertMessage)
+        {
+            AlertMessage = alertMessage;
+            IsBannerVisible = true;
+            _timer.Start(Stop, _waitTime, TimeSpan.Zero);
+            _timer.Reset();
+        }
+
+        private void RaiseInsertTag(string tagName)
+        {
+            var handler = InsertTagSelected;
+            if (handler == null)
+            {
+                return;
+            }
+
+            handler(this, new InsertTagEventArgs(tagName));
+        }
+
+        private GetTemplateCategoriesResponse FetchTemplateCategories()
+        {
+            return _templateRepository.GetTemplateCategories(true);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.Common
+{
+    public static class DependencyKeys
+	{
+        public const string EmisConnector = nameof(EmisConnector);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows.Forms;
+
+namespace TordeNia.Widget.Common
+{
+    public interface IScaleProvider
+    {
+        double? GetScale(Screen screen);
+    }
+}

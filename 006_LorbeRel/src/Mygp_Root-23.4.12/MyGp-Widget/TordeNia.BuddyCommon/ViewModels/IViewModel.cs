@@ -1,0 +1,11 @@
+using System.ComponentModel;
+using System.Windows;
+
+namespace TordeNia.Widget.Common.ViewModels
+{
+	public interface IViewModel : INotifyPropertyChanged
+	{
+		bool IsInputEnabled { get; set; }
+		Window OwningWindow { get; set; }
+	}
+}

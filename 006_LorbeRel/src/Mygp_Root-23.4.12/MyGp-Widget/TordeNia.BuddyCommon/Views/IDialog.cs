@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.Common.Views
+{
+    public interface IDialog
+    {
+       bool? ShowDialog();
+    }
+}

@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.BuddyCommon
+{
+	public interface ICleanable
+	{
+		void CleanUp();
+	}
+}

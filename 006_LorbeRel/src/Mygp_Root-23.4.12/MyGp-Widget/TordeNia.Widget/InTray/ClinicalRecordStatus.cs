@@ -1,0 +1,11 @@
+namespace TordeNia.Widget.InTray
+{
+	public enum ClinicalRecordStatus
+	{
+		NotSaved,
+		Saving,
+		Awaiting,
+		Sent,
+		Saved,
+	}
+}

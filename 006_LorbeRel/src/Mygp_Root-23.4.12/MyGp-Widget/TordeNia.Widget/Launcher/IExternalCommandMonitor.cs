@@ -1,0 +1,11 @@
+using System;
+
+namespace TordeNia.Widget.Launcher
+{
+
+    public interface IExternalCommandMonitor
+	{
+		event EventHandler<string> ExternalCommand;
+		void Start();
+	}
+}

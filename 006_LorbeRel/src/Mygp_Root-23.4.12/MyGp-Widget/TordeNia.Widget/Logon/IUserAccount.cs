@@ -1,0 +1,15 @@
+namespace TordeNia.Widget.Logon
+{
+	public interface IUserAccount
+	{
+		string UserName { get; }
+		string FullName { get; }
+		string PracticeId { get; }
+		string PracticeName { get; }
+
+		bool IsCurrent { get; set; }
+		string UserReference { get; set; }
+		string LegacyUserReference { get; set; }
+		bool IsNHSMailAccount { get; set; }
+	}
+}

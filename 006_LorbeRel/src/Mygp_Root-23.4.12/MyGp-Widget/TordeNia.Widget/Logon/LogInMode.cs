@@ -1,0 +1,8 @@
+namespace TordeNia.Widget.Logon
+{
+	public enum LogInMode
+	{
+		UsernameAndPassword,
+		PickAccount
+	}
+}

@@ -1,0 +1,8 @@
+namespace TordeNia.Widget.Maintenance
+{
+	public interface IGeneralSettingsViewModel
+	{
+		IAboutViewModel AboutViewModel { get; }
+		void PopulateCurrentSettings();
+	}
+}

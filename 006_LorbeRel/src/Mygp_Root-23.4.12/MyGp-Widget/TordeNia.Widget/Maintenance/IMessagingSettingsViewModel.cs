@@ -1,0 +1,8 @@
+namespace TordeNia.Widget.Maintenance
+{
+	public interface IMessagingSettingsViewModel
+	{
+		void PopulateCurrentSettings();
+		void CoerceChanges();
+	}
+}

@@ -1,0 +1,8 @@
+namespace TordeNia.Widget.Maintenance
+{
+	public interface ISettingsViewModel
+	{
+        SettingsFilter SettingsFilter { get; set; }
+        void CoerceChanges();
+    }
+}

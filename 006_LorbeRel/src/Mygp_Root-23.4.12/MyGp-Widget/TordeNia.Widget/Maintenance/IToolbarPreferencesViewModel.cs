@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.Maintenance
+{
+	public interface IToolbarPreferencesViewModel
+	{
+		void PopulateCurrentSettings();
+	}
+}

@@ -1,0 +1,9 @@
+namespace TordeNia.Widget.Maintenance
+{
+    public enum SettingsFilter
+    {
+        General,
+        Messaging,
+        ShowHide
+    }
+}

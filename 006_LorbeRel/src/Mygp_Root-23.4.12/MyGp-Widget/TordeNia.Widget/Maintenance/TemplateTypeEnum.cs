@@ -1,0 +1,9 @@
+namespace TordeNia.Widget.Maintenance
+{
+	public enum TemplateTypeEnum
+	{
+		Individual,
+		Batch,
+		Both
+	}
+}

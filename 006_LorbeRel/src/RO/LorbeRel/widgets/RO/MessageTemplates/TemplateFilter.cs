@@ -1,0 +1,9 @@
+namespace TordeNia.Widget.MessageTemplates
+{
+    public enum TemplateFilter
+    {
+        User,
+        Practice,
+        PQ
+    }
+}

@@ -1,0 +1,8 @@
+namespace TordeNia.Widget.MessagingWindow
+{
+    public enum TemplateCategoryFilter
+    {
+        AllTemplates,
+        Pqs
+    }
+}

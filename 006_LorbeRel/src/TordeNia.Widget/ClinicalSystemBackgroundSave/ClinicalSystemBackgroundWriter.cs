@@ -1,0 +1,502 @@
+using TordeNia.Common;
+using TordeNia.Common.Enums;
+using TordeNia.DataAccess.Http;
+using TordeNia.DataAccess.ReferenceData;
+using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.Common.Extensions;
+using TordeNia.Widget.Common.Logging;
+using TordeNia.Widget.DataAccess.InTray;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+using System.Xml.Serialization;
+using TordeNia.Widget.ClinicalSystems;
+using TordeNia.Widget.DataAccess.Messaging;
+using TordeNia.Widget.WidgetArea.Main;
+
+namespace TordeNia.Widget.ClinicalSystemBackgroundSave
+{
+    public class ClinicalSystemBackgroundWriter : IClinicalSystemBackgroundWriter
+    {
+        private const string IgnoredSelfbookSaveErrorMessage = "Conversation has already been saved to the patient record";
+
+        private readonly IInTrayRepository _inTrayRepository;
+        private readonly IDirectoryLocationProvider _directoryLocationProvider;
+        private readonly IMessagingRepository _messagingRepository;
+        private readonly IBuddyLogger Logger;
+        private readonly string _filePath;
+        private readonly SemaphoreSlim _writeQueueSemaphore = new SemaphoreSlim(1);
+        private readonly SemaphoreSlim _enQueueSemaphore = new SemaphoreSlim(1);
+        private DispatcherTimer _queueReadTimer;
+        private bool _isWritingToClinicalSystem;
+        private int _timerCycle = 5;
+        private List<QueueItem> Queue = new List<QueueItem>();
+
+        public ClinicalSystemBackgroundWriter
+        (
+            IInTrayRepository inTrayRepository, 
+            IDirectoryLocationProvider directoryLocationProvider,
+            IMessagingRepository messagingRepository,
+            IBuddyLoggerFactory loggerFactory,
+            IBuddyState buddyState)
+        {
+            _inTrayRepository = inTrayRepository;
+            _directoryLocationProvider = directoryLocationProvider;
+            _messagingRepository = messagingRepository;
+            Logger = loggerFactory.GetLoggerFor<ClinicalSystemBackgroundWriter>();
+            BuddyState = buddyState;
+            _filePath = Path.Combine(_directoryLocationProvider.GetStorageDirectory(), "clinicalsystemqueue.txt");
+            Initialise();
+        }
+
+        protected IBuddyState BuddyState { get; }
+
+        public int QueueCount
+        {
+            get
+            {
+                if (BuddyState?.Settings == null)
+                {
+                    return 0;
+                }
+
+                return Queue.Where(s => string.Equals(s.PracticeId, BuddyState.Settings.PracticeId)).Count();
+            }
+        }
+
+        public bool IsWritingToClinicalSystem
+        {
+            get => _isWritingToClinicalSystem;
+            set => _isWritingToClinicalSystem = value;
+        }
+
+        public bool CanExit
+        {
+            get
+            {
+                if (BuddyState?.Settings == null) return true;
+                if (IsWritingToClinicalSystem) return false;
+                if (Queue.Count == 0) return true; // no items
+
+                var canExit = true;
+                foreach (var item in Queue)
+                {
+                    if (item.CanMarkAsAddedToPatientRecord || item.CanSaveToPatientRecord)
+                    {
+                        canExit = false;
+                        break;
+                    }
+                }
+
+                return canExit;
+            }
+        }
+
+        public event EventHandler QueueCleared;
+
+        private void Initialise()
+        {
+            LoadFromDisk();
+
+            _queueReadTimer = new DispatcherTimer();
+            _queueReadTimer.Tick +=
+            async (s, args) => await QueueReadTimer_TickAsync();
+            _queueReadTimer.Interval = TimeSpan.FromSeconds(_timerCycle);
+            _queueReadTimer.Start();
+        }
+
+        [Serializable]
+        public class QueueItem
+        {
+            public QueueItem(){}
+
+            public Guid Id { get; set; }
+
+            public string MessageId { get; set; } // referral or conversation
+            public string PracticeId { get; set; }
+            public bool ContainsSelfbookLink { get; set; }
+            [XmlIgnore] public IEnumerable<AttachmentUploadRecord> Attachments;
+            [XmlIgnore] public ClinicalSystemUpdateRequest ClinicalSystemUpdateRequest { get; set; }
+            public List<Action> Actions { get; set; }
+
+            public bool HasBeenSavedToPatientRecord => Actions.Where(ac => ac.ActionType == ActionTypeEnum.SaveToClinicalSystemLocally || ac.ActionType == ActionTypeEnum.SaveToClinicalSystemViaCloud).Any(s => s.Succeeded);
+
+            public bool CanSaveToPatientRecord
+            {
+                get
+                {
+                    var localSaveAttempts = Actions.Where(ac => ac.ActionType == ActionTypeEnum.SaveToClinicalSystemLocally);
+                    var remoteSaveAttempts = Actions.Where(ac => ac.ActionType == ActionTypeEnum.SaveToClinicalSystemViaCloud);
+
+                    if (!HasBeenSavedToPatientRecord)
+                    {
+                        if (localSaveAttempts.Count(s => s.Succeeded == false) <= 3) return remoteSaveAttempts.Count(s => s.Succeeded == false) <= 3; // too many attempts
+                    }
+
+                    return false;
+                }
+            }
+
+            public bool HasExhaustedAttemptsToSaveLocally => Actions.Where(ac => ac.ActionType == ActionTypeEnum.SaveToClinicalSystemLocally).Count(s => s.Succeeded == false) >= 3;
+
+            public bool HasBeenMarkedAsReadCoded => Actions.Where(ac => ac.ActionType == ActionTypeEnum.MarkMessageAsReadCoded).Any(s => s.Succeeded);
+
+            public bool HasBeenMarkedAsAddedToPatientRecord => Actions.Where(ac => ac.ActionType == ActionTypeEnum.AddedToPatientRecord).Any(s => s.Succeeded);
+
+            public bool CanMarkAsAddedToPatientRecord
+            {
+                get
+                {
+                    var attempts = Actions.Where(ac => ac.ActionType == ActionTypeEnum.AddedToPatientRecord);
+
+                    if (HasBeenSavedToPatientRecord)
+                    {
+                        if (!HasBeenMarkedAsAddedToPatientRecord) return attempts.Count(s => s.Succeeded == false) <= 3; // too many attempts
+                    }
+
+                    return false;
+                }
+            }
+        }
+
+        public async void Enqueue(string messageId, IEnumerable<AttachmentUploadRecord> attachments, bool containsSelfbookLink, PatientContactChannel patientContactChannel, ClinicalSystemUpdateRequest clinicalSystemUpdateRequest, string practiceId)
+        {
+            // This method can be called by multiple threads at the same time.
+            try
+            {
+                await _enQueueSemaphore.WaitAsync();
+                var newEntry = new QueueItem();
+                newEntry.Id = Guid.NewGuid();
+                newEntry.MessageId = messageId;
+                newEntry.Attachments = attachments;
+                newEntry.ContainsSelfbookLink = containsSelfbookLink;
+                newEntry.ClinicalSystemUpdateRequest = clinicalSystemUpdateRequest;
+                newEntry.PracticeId = practiceId;
+                newEntry.Actions = new List<Action>();
+
+                Queue.Add(newEntry);
+
+                SaveToDisk();
+            }
+            finally
+            {
+                _enQueueSemaphore.Release();
+            }
+        }
+
+        public class Action
+        {
+            public Action()
+            {
+                ActionDateTime = DateTime.Now;
+            }
+
+            public Action(ActionTypeEnum actionType, bool succeeded)
+            {
+                ActionDateTime = DateTime.Now;
+                ActionType = actionType;
+                Succeeded = succeeded;
+            }
+
+            public Action(ActionTypeEnum actionType, bool succeeded, string fullException)
+            {
+                ActionDateTime = DateTime.Now;
+                ActionType = actionType;
+                Succeeded = succeeded;
+                FullException = fullException;
+            }
+
+            public ActionTypeEnum ActionType { get; set; }
+
+            public bool Succeeded { get; set; }
+
+            public DateTime ActionDateTime { get; set; }
+
+            public string FullException { get; set; }
+        }
+
+        public enum ActionTypeEnum
+        {
+            MarkAsReadyToSend,      // the message has been enqueued
+            AddingToPatientRecord,  // the buddy has marked the message as eligable for bringing into the clinical system
+            AddedToPatientRecord,   // the buddy should have added this to the patient record - no way to be certain
+            MarkMessageAsReadCoded, // Whether we have successfully marked the message as read in EMIS (add a system message that says the message has been addded to the patient record)
+            SaveToClinicalSystemLocally,  // The buddy wrote directly to the clinical system for this message
+            SaveToClinicalSystemViaCloud, // The buddy sent information to the webservice to do the save
+        }
+
+        private async Task QueueReadTimer_TickAsync()
+        {
+            if (BuddyState?.Settings == null) return;
+
+            try
+            {
+                await _writeQueueSemaphore.WaitAsync();
+
+                try
+                {
+                    foreach (var item in Queue.ToList())
+                    {
+                        if (string.Equals(item.PracticeId, BuddyState.Settings.PracticeId))
+                        {
+                            await ProcessItem(item);
+                            if (CanBeRemoved(item))
+                            {
+                                Queue.Remove(item);
+                            }
+                        }
+
+                        SaveToDisk();
+
+                        if (CanExit)
+                        {
+                            QueueCleared?.Invoke(this, EventArgs.Empty);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Warning(ex, nameof(QueueReadTimer_TickAsync));
+                }
+
+                SaveToDisk();
+            }
+            finally
+            {
+                _writeQueueSemaphore.Release();
+            }
+        }
+
+        private bool CanBeRemoved(QueueItem item)
+        {
+            var canBeRemoved = true;
+
+            if (!item.Actions.Where(ac => ac.ActionType == ActionTypeEnum.AddingToPatientRecord).Any(s => s.Succeeded))
+            {
+                canBeRemoved = false;
+            }
+
+            if (!item.HasBeenSavedToPatientRecord)
+            {
+                canBeRemoved = false;
+            }
+
+            if (!item.HasBeenMarkedAsAddedToPatientRecord)
+            {
+                canBeRemoved = false;
+            }
+
+            return canBeRemoved;
+        }
+
+        private async Task<bool> ProcessItem(QueueItem item)
+        {
+            // Write the conversation message to the clinical system.
+            // Any errors should be logged to disk as it's permitted that the buddy will try to write this message at a future date.
+            var updatedWithAttachments = false;
+
+            if (!item.ContainsSelfbookLink && item.Attachments != null)
+            {
+                await _messagingRepository.MarkAttachmentsAsKeptInCloudAsync(item.MessageId);
+            }
+
+            try
+            {
+                await MarkMessageAsAddingToPatientRecord(item); 
+                await SaveToClinicalSystem(item);
+                await MarkMessageAsAddedToPatientRecordAsync(item);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warning(ex, nameof(ProcessItem));
+            }
+
+            return updatedWithAttachments;
+        }
+
+        private async Task MarkMessageAsAddingToPatientRecord(QueueItem item)
+        {
+            var attempts = item.Actions.Where(ac => ac.ActionType == ActionTypeEnum.AddingToPatientRecord);
+            if (attempts.Any(s => s.Succeeded) || attempts.Where(s => !s.Succeeded).Count() > 3) return; // already marked or too many attempts
+
+            try
+            {
+                var message = await _inTrayRepository.MarkConversationMessageAsAddingToPatientRecordAsync(item.MessageId);
+                Logger.Information($"Attempting to mark message as adding to Patient record: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddingToPatientRecord));
+                item.Actions.Add(new Action(ActionTypeEnum.AddingToPatientRecord, true));
+            }
+            catch (Exception ex)
+            {
+                Logger.Information($"Error attempting to mark message as adding to Patient record: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddingToPatientRecord));
+                Logger.Information(ex.FullMessage(), nameof(MarkMessageAsAddingToPatientRecord));
+                item.Actions.Add(new Action(ActionTypeEnum.AddingToPatientRecord, false, ex.FullMessage()));
+            }
+        }
+
+        public readonly struct InternalClinicalSystemUpdateRequest
+        {
+            public string PatientClinicalSystemId { get; }
+            public PatientContactChannel PatientContactChannel { get; }
+            public string ConsultationText { get; }
+            public string MessageId { get; }
+            public AttachmentUploadRecord[] Attachments { get; }
+            public bool IsOutgoing { get; }
+            public bool IsPatientReply { get; }
+            public bool IsToClinician { get; }
+            public CodedTerm AdditionalCode { get; }
+        }
+
+        private async Task MarkMessageAsAddedToPatientRecordAsync(QueueItem item)
+        {
+            if (!item.HasBeenSavedToPatientRecord || !item.CanMarkAsAddedToPatientRecord) return; // not saved yet, already marked or too many attempts
+
+            try
+            {
+                var message = await _inTrayRepository.MarkConversationMessageAsAddedToPatientRecordAsync(item.MessageId);
+                Logger.Information($"Attempting to mark message as added to Patient record: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddedToPatientRecordAsync));
+                item.Actions.Add(new Action(ActionTypeEnum.AddedToPatientRecord, true));
+            }
+            catch (Exception ex)
+            {
+                Logger.Information($"Error attempting to mark message as added to Patient record: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddedToPatientRecordAsync));
+                Logger.Information(ex.FullMessage(), nameof(MarkMessageAsAddedToPatientRecordAsync));
+                item.Actions.Add(new Action(ActionTypeEnum.AddedToPatientRecord, false, ex.FullMessage()));
+            }
+        }
+
+        private async Task SaveToClinicalSystem(QueueItem item)
+        {
+            var clinicalSystemState = BuddyState.ClinicalSystem.GetClinicalSystemState();
+
+            if (!item.CanSaveToPatientRecord) return; // we've succeeded already or too many attempts have been made
+
+            var canSaveLocally = item.ClinicalSystemUpdateRequest.PatientClinicalSystemId != null && !item.HasExhaustedAttemptsToSaveLocally;
+            var clinicalSystemAvailable = clinicalSystemState.CallResult == CALL_RESULT.SUCCESS
+                || clinicalSystemState.CallResult == CALL_RESULT.ALREADY_LOGGED_IN
+                || clinicalSystemState.CallResult == CALL_RESULT.PATIENT_ALREADY_SELECTED;
+
+            if (!canSaveLocally || !clinicalSystemAvailable)
+            {
+                await SaveToClinicalSystemViaCloudAsync(item, canSaveLocally);
+                return;
+            }
+
+            try
+            {
+                if (await BuddyState.ClinicalSystem.SaveToPatientRecordAsync(item.ClinicalSystemUpdateRequest))
+                {
+                    Logger.Information($"Attempting to create conversation for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
+                    item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemLocally, true));
+                    return;
+                }
+
+                Logger.Information($"Attempting to upload conversation to cloud for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
+                var conversationMessage = await _inTrayRepository.GetConversationMessage(item.MessageId);
+                await SaveToClinicalSystemViaCloudAsync(item, false);
+            }
+            catch (Exception ex)
+            {
+                Logger.Information($"Error attempting to save conversation for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
+                item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemLocally, false, ex.FullMessage()));
+            }
+        }
+
+        private async Task SaveToClinicalSystemViaCloudAsync(QueueItem item, bool ignoreSelfbookSaveError)
+        {
+            var result = item.ContainsSelfbookLink
+                ? await _messagingRepository.SaveSelfbookConversationToPatientRecordAsync(item.MessageId)
+                : await _messagingRepository.SaveConversationToPatientRecordAsync(item.MessageId);
+
+            if (result.HttpStatusCode == HttpStatusCode.OK)
+            {
+                Logger.Information($"Succeeded in uploading conversation to cloud for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
+                item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemViaCloud, true));
+                return;
+            }
+
+            if (ignoreSelfbookSaveError && item.ContainsSelfbookLink && !string.IsNullOrEmpty(result.ex?.Message) && string.Equals(result.ex.Message, IgnoredSelfbookSaveErrorMessage))
+            {
+                return;
+            }
+
+            Logger.Information($"Bad status code saving conversation {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink} to EMIS server", nameof(SaveToClinicalSystem));
+            Logger.Information(result.ex?.FullMessage(), nameof(SaveToClinicalSystem));
+            item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemViaCloud, false, result.ex?.FullMessage() ?? string.Empty));
+        }
+
+        private async Task MarkMessageAsReadCoded(QueueItem item)
+        {
+            var attempts = item.Actions.Where(ac => ac.ActionType == ActionTypeEnum.MarkMessageAsReadCoded);
+            if (attempts.Any(s => s.Succeeded) || attempts.Where(s => !s.Succeeded).Count() > 3) return; // we've succeeded already or too many attempts have been made
+
+            try
+            {
+                await _messagingRepository.MarkConversationAsReadCodedAsync(item.MessageId);
+                Logger.Information($"Succeeded in marking conversation as read code: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsReadCoded));
+                item.Actions.Add(new Action(ActionTypeEnum.MarkMessageAsReadCoded, true));
+            }
+            catch (Exception ex)
+            {
+                Logger.Information($"Moronic exception in MarkMessageAsReadCoded: conversation for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(MarkMessageAsReadCoded));
+                Logger.Information(ex.FullMessage(), nameof(MarkMessageAsReadCoded));
+                item.Actions.Add(new Action(ActionTypeEnum.MarkMessageAsReadCoded, false, ex.FullMessage()));
+            }
+        }
+
+        private void LoadFromDisk()
+        {
+            try
+            {
+                var xmlSerializer = CreateSerializer();
+
+                if (File.Exists(_filePath))
+                {
+                    using (var file = new FileStream(_filePath, FileMode.Open))
+                    {
+                        var queue = (List<QueueItem>)xmlSerializer.Deserialize(file);
+                        foreach (var queueItem in queue)
+                        {
+                            if (queueItem.Id == Guid.Empty)
+                            {
+                                queueItem.Id = Guid.NewGuid();
+                            }
+                        }
+
+                        Queue = queue;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Warning(ex);
+            }
+        }
+
+        private void SaveToDisk()
+        {
+            try
+            {
+                var xmlSerializer = CreateSerializer();
+
+                using (var file = new FileStream(_filePath, FileMode.Create))
+                {
+                    xmlSerializer.Serialize(file, Queue.ToList());
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Warning(ex);
+            }
+        }
+
+        private XmlSerializer CreateSerializer()
+        {
+            return new XmlSerializer(typeof(List<QueueItem>));
+        }
+    }
+}

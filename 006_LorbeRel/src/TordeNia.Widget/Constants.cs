@@ -1,0 +1,8 @@
+namespace TordeNia.Widget
+{
+    public class Constants
+    {
+        public const int WIDGET_DEFAULT_OFFSET_X = 40;
+        public const int WIDGET_DEFAULT_OFFSET_Y = 120;
+    }
+}

@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace TordeNia.Widget.Maintenance;
+
+public interface IAboutWindowViewModel
+{
+    string InstalledVersionNumber { get; }
+
+    string LastUpdated { get; }
+
+    string UpdateText { get; }
+
+    bool IsUpdateAvailable { get; }
+
+    bool CanUpdate { get; }
+
+    ICommand UpdateCommand { get; }
+
+    Task RefreshAsync();
+}

@@ -1,0 +1,289 @@
+using System;
+using System.Windows;
+using TordeNia.Widget.Common;
+using TordeNia.Widget.Commands.Application;
+using TordeNia.Widget.ClinicalSystems;
+using TordeNia.Widget.MessagingWindow;
+using System.Threading.Tasks;
+using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.BuddyCommon.ErrorHandling;
+using TordeNia.Widget.Common.ConfirmationWindow;
+using TordeNia.DataAccess.Customer;
+using TordeNia.Widget.DataAccess.Video;
+using TordeNia.Widget.Manager;
+using TordeNia.Widget.Rtm.Client.Factory;
+using TordeNia.Widget.BuddyCommon.Data;
+using TordeNia.Widget.Common.DataAccess.Exceptions;
+using TordeNia.Widget.DataAccess.Messaging;
+using TordeNia.Widget.MessageDialogs;
+using TordeNia.Widget.Patients;
+using TordeNia.Widget.PatientSelection;
+using TordeNia.Widget.BuddyCommon.Api.Data;
+using TordeNia.Widget.BuddyCommon.Exceptions;
+using TordeNia.Widget.Common.UserConfirmation;
+using TordeNia.Widget.Serialization;
+using CustomerLogger = TordeNia.Widget.BuddyCommon.Logger.CustomerLogger;
+using TordeNia.Widget.BuddyCommon.Threading;
+using TordeNia.DataAccess.Patient;
+
+namespace TordeNia.Widget.Video
+{
+	public class SendInviteViewModel : SendMessageViewModelBase, ISendInviteViewModel
+    {
+        private readonly IVideoRepository _videoRepository;
+        private Visibility                   _patientChangedAlertVisibility;
+        private MessageSentViewModel         _messageSentViewModel;
+        private string                       _defaultMessageText;
+        private string                       _defaultMessageAppendix;
+        private readonly IDispatchProvider _dispatchProvider;
+
+        public SendInviteViewModel(
+            Func<IPatientDetailsSource, IPatientDetailsViewModel>  patientDetailsViewModelFactory,
+            Func<IPatientDetailsSource, IMessageInputViewModel>    messageInputViewModelFactory,
+            Func<IPatientDetailsSource>                            patientDetailsSourceFactory,
+            Func<INoPatientViewModel>                              noPatientViewModelFactory,
+            Func<IPatientChangedViewModel>                         patientChangedViewModelFactory,
+            Func<MessageSentViewModel>                             messageSentViewModelFactory,
+            Func<IConnectSmsConsentViewModel>                      connectSmsConsentViewModelFactory,
+            Func<IPatientSelectionViewModel>                       patientSelectionViewModelFactory,
+            Func<IPatientNotInConnectViewModel>                    patientNotInConnectViewModelFactory,
+            IUserConfirmationProvider                              userConfirmationProvider,
+            IBuddyState                                            buddyState,
+            ISettingsService                                       settingsService,
+            ISettingsProvider                                      settingsProvider,
+            IVideoRepository                                       videoRepository,
+            ITimeProvider                                          timeProvider,
+            IPatientRepository                                     patientRepository,
+            IDispatchProvider                                    dispatchProvider)
+            : base(patientDetailsViewModelFactory,
+                   messageInputViewModelFactory,
+                   patientDetailsSourceFactory,
+                   noPatientViewModelFactory,
+                   patientChangedViewModelFactory,
+                   connectSmsConsentViewModelFactory,
+                   patientSelectionViewModelFactory,
+                   patientNotInConnectViewModelFactory,
+                   userConfirmationProvider,
+                   buddyState,
+                   settingsService,
+                   settingsProvider,
+                   timeProvider,
+                   patientRepository,
+                   dispatchProvider)
+        {
+            _videoRepository   = videoRepository;
+            _messageSentViewModel   = messageSentViewModelFactory();
+            _dispatchProvider       = dispatchProvider;
+
+            this.SendMessageCommand = new RelayCommand(async _ => await ExecuteSendMessageAsync(), this.CanExecuteSendMessage);
+        }
+
+        public RelayCommand SendMessageCommand { get; }
+
+        private bool CanExecuteSendMessage(object arg)
+        {
+            bool isSending = this.IsSending;
+            bool isLoading = this.IsLoading;
+            bool canTransmit = this.CanTransmit;
+            return !isSending && !isLoading && canTransmit;
+        }
+
+        public Visibility PatientChangedAlertVisibility
+        {
+            get
+            {
+                return _patientChangedAlertVisibility;
+            }
+            set
+            {
+                SetProperty(ref _patientChangedAlertVisibility, value, "PatientChangedAlertVisibility");
+            }
+        }
+
+        protected override async Task ProceedSendMessageAsync(ISendMessageParams sendMessageParameters)
+        {
+            var formattedParameters = (SendMessageParameters)sendMessageParameters;
+
+            try
+            {
+                CreateVideoSessionReponse videoSessionData = await _videoRepository.CreateVideoSession(CreateCreateVideoSessionRequest());
+                _dispatchProvider.InvokeAsync(() =>
+                {
+                    _messageSentViewModel.Patient = this.CurrentPatient();
+                    this.Title = "Video invite sent";
+                    _messageSentViewModel.SetVideoInviteSent(
+                        this.PatientDetailsViewModel.PatientNameAgeGender,
+                        formattedParameters.CustomEmailAddress ?? formattedParameters.Recipient.EmailAddress,
+                        videoSessionData);
+                    this.CurrentViewModel = _messageSentViewModel;
+                });
+            }
+            catch (BuddyNonCriticalException)
+            {
+                throw;
+            }
+            catch (SendMessageException ex)
+            {
+                if (ex.HttpStatusCode == 400)
+                {
+                    _dispatchProvider.InvokeNoWait(async () => MessageDialog.Show(
+                        "Video invite",
+                        "The video invite could not be sent.",
+                        string.Empty,
+                        "OK",
+                        this.CurrentPatient(),
+                        DisplayMessageType.Error));
+                }
+                else
+                {
+                    CustomerLogger.Error(
+                        $"class: {this.GetType().Name}, func: {nameof(this.ProceedSendMessageAsync)}",
+                        ex.Message,
+                        ex.InnerException?.Message ?? string.Empty,
+                        "Video",
+                        "SendInvite",
+                        this.CurrentPatient());
+                }
+
+            }
+            catch (Exception ex)
+            {
+                CustomerLogger.Error(
+                    $"class: {this.GetType().Name}, func: {nameof(this.ProceedSendMessageAsync)}",
+                    ex.Message,
+                    ex.InnerException?.Message ?? string.Empty,
+                    "Video",
+                    "SendInvite",
+                    this.CurrentPatient());
+                throw new BuddyCriticalException(ex.Message, ex);
+            }
+
+            IsSending = false;
+            IsLoading = false;
+        }
+
+        public override async Task InitializeAsync()
+        {
+            await base.InitializeAsync();
+            this.Title = "Send video invite";
+        }
+
+        public async Task ExecuteSendMessageAsync()
+        {
+            try
+            {
+                if (!IsCheckingConnectSmsConsent)
+                {
+                    _dispatchProvider.InvokeAsync(() =>
+                    {
+                        IsSending = true;
+                        IsLoading = true;
+                    });
+                    var sendMessageParameters = new SendMessageParameters();
+                    sendMessageParameters.PatientClinicalSystemId                    = CurrentPatient().PatientClinicalSystemId;
+                    sendMessageParameters.PatientId                                  = Convert.ToInt32(CurrentPatient().PatientId).ToString();
+                    sendMessageParameters.Recipient                                  = this.PatientDetailsViewModel;
+                    sendMessageParameters.PatientNameAgeGender                       = CurrentPatient().PatientNameAgeGender;
+                    sendMessageParameters.ScheduledDateTime                          = ShowSchedule ? this.ScheduledDateTime : null;
+                    sendMessageParameters.OptionalNote                               = this.OptionalNote;
+
+                    await Task.Run(() => ProceedSendMessageAsync(sendMessageParameters));
+                }
+            }
+            catch (Exception)
+            {
+                IsSending = false;
+                IsLoading = false;
+            }
+        }
+
+        protected override async Task InitializeMessageInputAsync(talnoVikApi.SMSSettings smsSettings, talnoVikApi.EmailSettings emailSettings)
+        {
+            var response = await _videoRepository.GetVideoInvite();
+            _defaultMessageText = response.EmailMessage;
+            _defaultMessageAppendix = response.EmailMessageNhsAppendix;
+            this.MessageInputViewModel.CanAddDefaultTemplate = false;
+            MessageInputViewModel.SmsSmsSettings = smsSettings;
+            MessageInputViewModel.EmailSettings = emailSettings;
+            this.MessageInputViewModel.VideoInviteText = _defaultMessageText;
+            this.MessageInputViewModel.VideoInviteAppendix = _defaultMessageAppendix;
+            this.MessageInputViewModel.CanAddDefaultTemplate = true;
+        }
+
+        protected override ProcessMessageRequestInfo GetProceedInfo(bool isConsentGiven, ISendMessageParams sendMessageParams, DateTime? messageTime = null)
+        {
+            var formattedParameters = (SendMessageParameters)sendMessageParams;
+            ClinicalSystemPatientIdResponse clinicalSystemPatientIdResponse = (this.CurrentPatient().PatientClinicalSystemId != SettingsHelper.DefaultClinicalSystemPatientId)
+                                                                                                ? this.CurrentPatient().ClinicalSystemPatientId
+                                                                                                : new ClinicalSystemPatientIdResponse(TordeNia.Common.CALL_RESULT.NO, this.CurrentPatient().PatientId.ToString(), string.Empty);
+
+            var request = new ProcessMessageRequestInfo();
+            request.ClinicalSystemPatientResponse = clinicalSystemPatientIdResponse;
+            request.ImportMessageMessageText = this.CurrentPatient().PatientId.ToString();
+            request.ProceedWithSend = isConsentGiven;
+            request.IsCancelled = false;
+            request.PatientDetailsError = string.Empty;
+            request.MesageText = formattedParameters.MessageText;
+            request.MessageTextForPatientRecord = formattedParameters.MessageTextForPatientRecord;
+            request.DoesPhoneNumberMatch = formattedParameters.DoesPhoneNumberMatch;
+            request.DoesEmailMatch = formattedParameters.DoesEmailMatch;
+            request.MessageType = TordeNia.Common.Enums.MessageType.Video;
+            request.MessageTime = this.CalculateMessageTime(messageTime);
+            return request;
+        }
+
+        protected override async Task ResetAsync()
+        {
+            await base.ResetAsync();
+            this.MessageInputViewModel.CanAddDefaultTemplate = false;
+            this.MessageInputViewModel.VideoInviteText = _defaultMessageText;
+            this.MessageInputViewModel.VideoInviteAppendix = _defaultMessageAppendix;
+            this.MessageInputViewModel.CanAddDefaultTemplate = true;
+        }
+
+        private CreateVideoSessionRequest CreateCreateVideoSessionRequest()
+        {
+            CreateVideoSessionRequest request = new CreateVideoSessionRequest();
+            request.PatientId = Convert.ToInt32(CurrentPatient().PatientId);
+            request.EmailMessage = this.MessageInputViewModel.VideoInviteText;
+            request.ClinicianId = ClinicianId;
+
+            return request;
+        }
+
+        public class SendMessageParameters : ISendMessageParams
+        {
+            public string PatientClinicalSystemId { get; set; }
+
+            public string PatientId { get; set; }
+
+            public IPatientDetailsViewModel Recipient { get; set; }
+
+            public string CustomMobileNumber { get; set; }
+
+            public string CustomEmailAddress { get; set; }
+
+            public string PatientNameAgeGender { get; set; }
+
+            public string MessageText { get; set; }
+
+            public string MessageTextForPatientRecord { get; set; }
+
+            public DateTime? ScheduledDateTime { get; set; }
+
+            public string OptionalNote { get; set; }
+
+            public string PqTemplateId { get; set; }
+
+            public string TemplateId { get; set; }
+
+            public bool HasAttachment { get; set; }
+
+            public bool HasSelfbookLink { get; set; }
+
+            public bool DoesPhoneNumberMatch { get; set; }
+
+            public bool DoesEmailMatch { get; set; }
+        }
+    }
+}

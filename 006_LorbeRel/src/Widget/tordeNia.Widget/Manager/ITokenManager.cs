@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.Manager
+{
+    public interface ITokenManager
+	{	        
+		ApplicationManagerResponse CheckLoggedInUserToken();
+	}
+}

@@ -1,0 +1,330 @@
+using TordeNia.Common;
+using TordeNia.DataAccess.ReferenceData;
+using TordeNia.Widget.Commands.Application;
+using TordeNia.Widget.InTray.Common;
+using TordeNia.Widget.InTray.Triage;
+using TordeNia.Widget.Common.Models.Navigate;
+using TordeNia.Widget.Common.ViewModels;
+using TordeNia.Widget.MiniWindow.Common.Models;
+using TordeNia.Widget.Models;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+
+namespace TordeNia.Widget.InTray
+{
+    public partial class AssignViewModel : ViewModelBase, IAssignViewModel
+    {
+        public event EventHandler<AssignRequestArgs> AssignViewAssignTriage;
+        public event EventHandler AssignViewRequestClose;
+
+        public ICommand AssignCommand { get; }
+        public ICommand CancelEditCommand { get; }
+        public ICommand ResetCommand { get; }
+
+        public UsersAndTeamsResponse Items { get; set; }
+        public ObservableCollection<ITriageEntity> TriageUsersAndTeams { get; set; }
+
+        private bool _isDropDownOpen;
+        private string _assignCommentText;
+        private ITriageEntity _selectedItem;
+        private string _selectedItemText;
+        private string _noteInputStatus;
+        private bool _hasNoteInputError;
+
+        public bool IsDropDownOpen
+        {
+            get => _isDropDownOpen;
+
+            set => SetProperty(ref _isDropDownOpen, value);
+        }
+
+        public string AssignCommentText
+        {
+            get => _assignCommentText;
+
+            set
+            {
+                SetProperty(ref _assignCommentText, value);
+                OnPropertyChanged(nameof(AssignCommentText));
+
+                ValidateNoteInput();
+            }
+        }
+
+        public ITriageEntity SelectedItem
+        {
+            get => _selectedItem;
+            set
+            {
+                if (_selectedItem != value)
+                {
+                    if (value != null)
+                    {
+                        SetProperty(ref _selectedItem, value);
+                        if (_selectedItem != null)
+                        {
+                            SelectedItemText = _selectedItem.Display;
+                        }
+
+                        IsDropDownOpen = false;
+
+                        OnPropertyChanged(nameof(SelectedItemText));
+                        OnPropertyChanged(nameof(CanExecuteAssign));
+                    }
+                }
+            }
+        }
+
+        public string SelectedItemText
+        {
+            get => _selectedItemText;
+            set
+            {
+                if (value == string.Empty)
+                {
+                    Reset();
+                }
+                SetProperty(ref _selectedItemText, value);
+                if (!IsDropDownOpen)
+                {
+                    IsDropDownOpen = true;
+                }
+
+                RefreshItems();
+            }
+        }
+
+        public bool HasNoteInputError
+        {
+            get => _hasNoteInputError;
+            private set
+            {
+                SetProperty(ref _hasNoteInputError, value);
+            }
+        }
+
+        public string NoteInputStatus
+        {
+            get => _noteInputStatus;
+            private set
+            {
+                SetProperty(ref _noteInputStatus, value);
+            }
+        }
+        public void RefreshUsersAndTeams()
+        {
+            _selectedItem = null;
+            _selectedItemText = null;
+            OnPropertyChanged(nameof(SelectedItemText));
+            TriageUsersAndTeams = new ObservableCollection<ITriageEntity>();
+
+            if (Items.UsersByTeam != null)
+            {
+                if (Items.UsersByTeam.Count > 0)
+                {
+                    ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
+
+                    TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                    assignToObservableCollection.Add(cat1);
+
+                    foreach (Team team in Items.UsersByTeam)
+                    {
+                        ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
+
+                        TriageEntity entity = new TriageEntity();
+                        entity.EditedUserName = team.TeamName;
+                        entity.UserGroupId = team.TeamId;
+                        entity.UserId = 0;
+                        assignToObservableCollection2.Add(entity);
+                    }
+                }
+            }
+
+            if (Items.UsersByAdmin != null)
+            {
+                if (Items.UsersByAdmin.Count > 0)
+                {
+                    ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
+
+                    TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                    assignToObservableCollection.Add(cat1);
+
+                    foreach (User userRef in Items.UsersByAdmin)
+                    {
+                        ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
+
+                        TriageEntity entity = new TriageEntity();
+                        entity.EditedUserName = userRef.UserName;
+                        entity.UserId = userRef.UserId;
+                        assignToObservableCollection2.Add(entity);
+                    }
+                }
+            }
+
+            OnPropertyChanged(nameof(TriageUsersAndTeams));
+        }
+
+        private async Task ExecuteAssignCommand()
+        {
+            AssignRequestArgs args = new AssignRequestArgs() { Message = AssignCommentText, Assignee = SelectedItem };
+
+            AssignViewAssignTriage?.Invoke(this, args);
+            AssignCommentText = string.Empty;
+            SelectedItem = null;
+        }
+
+        private async Task ExecuteCancelEditCommand()
+        {
+            AssignViewRequestClose?.Invoke(this, EventArgs.Empty);
+
+            IsDropDownOpen = false;
+            AssignCommentText = string.Empty;
+            SelectedItem = null;
+        }
+
+        private void ExecuteReset(object obj)
+        {
+            Reset();
+        }
+
+        public void Reset()
+        {
+            SelectedItem = null;
+            SelectedItemText = null;
+            OnPropertyChanged(nameof(CanExecuteAssign));
+        }
+
+        public AssignViewModel()
+        {
+            AssignCommand = new RelayCommand(async o => await ExecuteAssignCommand(), CanExecuteAssignCommand);
+            CancelEditCommand = new RelayCommand(async o => await ExecuteCancelEditCommand());
+            ResetCommand = new RelayCommand(ExecuteReset);
+        }
+
+        private void RefreshItems()
+        {
+            TriageUsersAndTeams.Clear();
+
+            if (string.IsNullOrEmpty(AssignFromTeam))
+            {
+                if (Items.UsersByTeam != null)
+                {
+                    if (Items.UsersByTeam.Count > 0)
+                    {
+                        ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
+
+                        TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                        assignToObservableCollection.Add(cat1);
+
+                        Items.UsersByTeam.ForEach(item =>
+                        {
+                            ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
+
+                            TriageEntity entity = new TriageEntity();
+                            entity.EditedUserName = item.TeamName;
+                            entity.UserId = item.TeamId;
+                            assignToObservableCollection2.Add(entity);
+                        });
+                    }
+                }
+
+                if (Items.UsersByAdmin != null)
+                {
+                    if (Items.UsersByAdmin.Count > 0)
+                    {
+                        ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
+
+                        TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                        assignToObservableCollection.Add(cat1);
+
+                        Items.UsersByAdmin.ForEach(item =>
+                        {
+                            ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
+
+                            TriageEntity entity = new TriageEntity();
+                            entity.EditedUserName = item.UserName;
+                            entity.UserId = item.UserId;
+                            assignToObservableCollection2.Add(entity);
+                        });
+                    }
+                }
+            }
+            else
+            {
+                List<TriageEntity> _teams = new List<TriageEntity>();
+                List<TriageEntity> _users = new List<TriageEntity>();
+
+                foreach (Team team in Items.UsersByTeam)
+                {
+                    if (team.TeamId.ToString() == AssignFromTeam.ToString())
+                    {
+                        TriageEntity entity = new TriageEntity();
+                        entity.EditedUserName = team.TeamName;
+                        entity.UserId = team.TeamId;                        
+                        _teams.Add(entity);
+                    }
+                }
+
+                if (_teams.Count > 0)
+                {
+                    ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
+
+                    TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                    assignToObservableCollection.Add(cat1);
+
+                    _teams.ForEach(ti => 
+                    { 
+                        TriageUsersAndTeams.Add(ti); 
+                    });
+                }
+
+                foreach (User user in Items.UsersByAdmin)
+                {
+                    if (user.UserId.ToString() == AssignFromTeam.ToString())
+                    {
+                        TriageEntity entity = new TriageEntity();
+                        entity.EditedUserName = user.UserName;
+                        entity.UserId = user.UserId;
+                        _users.Add(entity);
+                    }
+                }
+
+                if (_users.Count > 0)
+                {
+                    ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
+
+                    TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                    assignToObservableCollection.Add(cat1);
+
+                    _users.ForEach(ti =>
+                    {
+                        TriageUsersAndTeams.Add(ti);
+                    });
+                }
+            }
+        }
+
+        private async void ValidateNoteInput()
+        {
+            if (AssignCommentText == null)
+            {
+                return;
+            }
+            HasNoteInputError = AssignCommentText.Length > CommentLengthThreshold;
+
+            if (HasNoteInputError)
+            {
+                NoteInputStatus = $"Please add a note ({AssignCommentText.Length - CommentLengthThreshold}" +
+                                  $" more characters required)";
+            }
+            else
+            {
+                NoteInputStatus = $"Please ensure note is more than {AssignCommentText.Length} characters";
+            }
+        }
+    }
+}

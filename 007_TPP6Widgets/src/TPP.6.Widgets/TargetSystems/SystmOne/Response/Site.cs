@@ -1,0 +1,7 @@
+namespace TordeNia.Widget.TargetSystems.SystmOne.Response
+{
+    public class Site
+    {
+        public string ID { get; set; }
+    }
+}

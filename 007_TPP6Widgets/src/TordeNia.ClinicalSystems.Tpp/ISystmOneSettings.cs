@@ -1,0 +1,11 @@
+namespace TordeNia.ClinicalSystems.Tpp
+{
+    public interface ISystmOneSettings
+    {
+        #region Interface properties
+
+        string DeviceId { get; set; }
+
+        #endregion Interface properties
+    }
+}

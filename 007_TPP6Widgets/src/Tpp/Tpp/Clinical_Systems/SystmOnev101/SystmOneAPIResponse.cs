@@ -1,0 +1,11 @@
+namespace TordeNia.Widget.TargetSystems.SystmOne
+{
+    public class SystmOneAPIResponse
+    {
+        public SystmOneAPIResponse() { }
+
+        public string NHSNumber { get; set; }
+        public string LocationID { get; set; }
+        public TordeNia.Common.SYSTM_ONE_RESULT CallResult { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace TordeNia.WidgetShortcut
+{
+    public class BuddyException : Exception
+    {
+        public BuddyException(string message) : base(message)
+        {
+        }
+    }
+}
