@@ -28,7 +28,23 @@ namespace TordeNia.Common
         WRONG_DATABASE = 24,
         NO_ATTACHMENTS = 25,
         CONNECTION_IS_DISPOSED = 26,
-        MULTIPLE_INSTANCES_RUNNING = 27
+        MULTIPLE_INSTANCES_RUNNING = 27,
+        CALL_SUCCEED_CACHED = 28,
+        CALL_SYSTEM_ERROR = 29,
+        CALL_FAILED_DATABASE = 30,
+        STATE_NOT_FOUND = 40,
+        STATE_NOT_VISIBLE = 41,
+        STATE_INITIALIZING = 42,
+        STATE_UNINITIALIZING = 43,
+        STATE_STRUCTURE_CHANGED = 44,
+        STATE_PATIENT_SELECT_STARTED = 45,
+        STATE_PATIENT_SELECT_ENDED = 46,
+        STATE_PATIENT_DETAILS_CALLED = 47,
+
+        // other names the adapters and their callers give the same results
+        SUCCESS = GOOD_RESULT,
+        OK = GOOD_RESULT,
+        CALL_SUCCEED = GOOD_RESULT
     }
 
 

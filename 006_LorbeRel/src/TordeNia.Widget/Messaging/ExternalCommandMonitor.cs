@@ -32,7 +32,7 @@ namespace TordeNia.Widget.Launcher
                         while (true)
                         {
                             string message = await reader.ReadLineAsync();
-                            if (pipeServer.IsConnected)
+                            if (message != null)
                             {
                                 // got a message
                                 ExternalCommand?.Invoke(this, message);
