@@ -36,12 +36,12 @@ namespace TordeNia.DataAccess.Patient
             request.ExcludeSending = excludeSending;
 
             //  Send the request
-            var response = await PostAsync(Endpoints.SetConnectSmsConsentUrl, request);
+            var response = await PostAsync(EndPoints.ExcludeSending, request);
         }
 
         public async Task<PatientSearchResponse> PatientSearchAsync(string searchText)
         {
-            var url = $"{Endpoints.PatientSearchUrl}";
+            var url = $"{EndPoints.ConnectHost}";
             var request = new PatientSearchRequest() { SearchText = searchText};
 
             var response = new PatientSearchResponse();
@@ -52,16 +52,16 @@ namespace TordeNia.DataAccess.Patient
                 {
                     httpClient.BaseAddress = new Uri(url);
                     httpClient.DefaultRequestHeaders.Accept.Clear();
-                    httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("ACCEPT_MEDIA_TYPE"));
-                    httpClient.DefaultRequestHeaders.Add("AUTH_HEADER_NAME", "AUTH_HEADER_PREFIX" + TokenProvider.Token);
+                    httpClient.DefaultRequestHeaders.Accept.Add(EndPoints.AwsAcceptedContent);
+                    httpClient.DefaultRequestHeaders.Add(EndPoints.TokenHeaderKey, TokenProvider.LoggedInToken);
 
-                    var talnoVikResponse = await httpClient.PostAsJsonAsync($"{url}{Endpoints.UserAgentUri}", request);
+                    var talnoVikResponse = await httpClient.PostAsJsonAsync($"{url}{EndPoints.SearchPatients}", request);
 
                     response.StatusCode = talnoVikResponse.StatusCode;
 
                     if (talnoVikResponse.IsSuccessStatusCode)
                     {
-                        response.PatientSearchResponseItems = await talnoVikResponse.Content.ReadAsAsync<System.Collections.Generic.IEnumerable<PatientSearchResponseItem>>();
+                        response.Results = await talnoVikResponse.Content.ReadAsAsync<System.Collections.Generic.IEnumerable<PatientSearchResponseItem>>();
                     }
                 }
             }

@@ -70,7 +70,7 @@ namespace TordeNia.Widget.DataAccess.Http
             catch (Exception e)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(e, requestUri);
+                Logger.Error(e, requestUri);
                 throw new Exception(requestUri, e);
             }
         }
@@ -116,7 +116,7 @@ namespace TordeNia.Widget.DataAccess.Http
             catch (Exception e)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(e, requestUri);
+                Logger.Error(e, requestUri);
                 throw new Exception(requestUri, e);
             }
         }
@@ -183,25 +183,25 @@ namespace TordeNia.Widget.DataAccess.Http
             catch (InvalidOperationException invalidOperationException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(invalidOperationException, requestUri);
+                Logger.Error(invalidOperationException, requestUri);
                 throw new Exception(requestUri, invalidOperationException);
             }
             catch (HttpRequestException httpException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(httpException, requestUri);
+                Logger.Error(httpException, requestUri);
                 throw new Exception(requestUri, httpException);
             }
             catch (ConnectException connectException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(connectException, requestUri);
+                Logger.Error(connectException, requestUri);
                 throw new Exception(requestUri, connectException);
             }
             catch (Exception exception)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(exception, requestUri);
+                Logger.Error(exception, requestUri);
                 throw new Exception(requestUri, exception);
             }
         }
@@ -227,25 +227,25 @@ namespace TordeNia.Widget.DataAccess.Http
             catch (InvalidOperationException invalidOperationException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(invalidOperationException, requestUri);
+                Logger.Error(invalidOperationException, requestUri);
                 throw new Exception(requestUri, invalidOperationException);
             }
             catch (HttpRequestException httpException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(httpException, requestUri);
+                Logger.Error(httpException, requestUri);
                 throw new Exception(requestUri, httpException);
             }
             catch (ConnectException connectException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(connectException, requestUri);
+                Logger.Error(connectException, requestUri);
                 throw new Exception(requestUri, connectException);
             }
             catch (Exception exception)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(exception, requestUri);
+                Logger.Error(exception, requestUri);
                 throw new Exception(requestUri, exception);
             }
         }
@@ -272,25 +272,25 @@ namespace TordeNia.Widget.DataAccess.Http
             catch (InvalidOperationException invalidOperationException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(invalidOperationException, requestUri);
+                Logger.Error(invalidOperationException, requestUri);
                 throw new Exception(requestUri, invalidOperationException);
             }
             catch (HttpRequestException httpException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(httpException, requestUri);
+                Logger.Error(httpException, requestUri);
                 throw new Exception(requestUri, httpException);
             }
             catch (ConnectException connectException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(connectException, requestUri);
+                Logger.Error(connectException, requestUri);
                 throw new Exception(requestUri, connectException);
             }
             catch (Exception exception)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(exception, requestUri);
+                Logger.Error(exception, requestUri);
                 throw new Exception(requestUri, exception);
             }
         }
@@ -338,19 +338,19 @@ namespace TordeNia.Widget.DataAccess.Http
             catch (InvalidOperationException invalidOperationException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(invalidOperationException, requestUri);
+                Logger.Error(invalidOperationException, requestUri);
                 throw new Exception(requestUri, invalidOperationException);
             }
             catch (HttpRequestException httpException)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(httpException, requestUri);
+                Logger.Error(httpException, requestUri);
                 throw new Exception(requestUri, httpException);
             }
             catch (Exception exception)
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
-                Logger.LogError(exception, requestUri);
+                Logger.Error(exception, requestUri);
                 throw new Exception(requestUri, exception);
             }
         }
@@ -368,22 +368,22 @@ namespace TordeNia.Widget.DataAccess.Http
         {
             lock (_clientWarehouseLock)
             {
-                if (_clientWarehouse != null && Equals(_clientWarehouse.Token, TokenProvider.Token))
+                if (_clientWarehouse != null && Equals(_clientWarehouse.LoggedInToken, TokenProvider.LoggedInToken))
                 {
                     return _clientWarehouse.Client;
                 }
 
-                _clientWarehouse = new HttpClientWarehouse(GetNewDefaultHttpClient(), TokenProvider.Token);
+                _clientWarehouse = new HttpClientWarehouse(GetNewDefaultHttpClient(), TokenProvider.LoggedInToken);
                 return _clientWarehouse.Client;
             }
         }
 
-        protected virtual string BaseUrl => EndPoints.BaseUrl;
+        protected virtual string BaseUrl => EndPoints.ConnectHost;
 
         protected virtual Dictionary<string, string> DefaultRequestHeaders => new Dictionary<string, string>
         {
-            { EndPoints.ApiKeyHeaderName, EndPoints.ApiKey },
-            { EndPoints.TokenHeaderName, TokenProvider.Token }
+            { EndPoints.ApiKeyHeaderKey, EndPoints.AwsApiKey },
+            { EndPoints.TokenHeaderKey, TokenProvider.LoggedInToken }
         };
 
         private HttpClient GetNewDefaultHttpClient()
@@ -393,12 +393,12 @@ namespace TordeNia.Widget.DataAccess.Http
 
         protected HttpClient GetNewHttpClient(string hostname)
         {
-            return _clientFactory.CreateClient(hostname, EndPoints.ApiVersion, DefaultRequestHeaders);
+            return _clientFactory.Get(hostname, EndPoints.AwsAcceptedContent, DefaultRequestHeaders);
         }
 
         protected HttpClient GetNewHttpClient()
         {
-            return this._clientFactory.CreateClient(string.Empty, this.EndPoints.ApiVersion, this.DefaultRequestHeaders);
+            return this._clientFactory.Get(string.Empty, this.EndPoints.AwsAcceptedContent, this.DefaultRequestHeaders);
         }
 
         protected static async Task<T> GetDataFromContentAsync<T>(HttpContent content)
@@ -438,7 +438,7 @@ namespace TordeNia.Widget.DataAccess.Http
             }
             catch (Exception exception)
             {
-                Logger.LogError(exception, $"Request: {httpClient?.BaseAddress + endpoint}");
+                Logger.Error(exception, $"Request: {httpClient?.BaseAddress + endpoint}");
             }
 
             return false;

@@ -29,18 +29,18 @@ namespace TordeNia.DataAccess.Authentication
             // request body
             CreateAuthenticationTokenRequest authorizeRequest = new CreateAuthenticationTokenRequest
             {
-                UserName = userName,
-                Password = password,
-                Version = version,
-                InstallationContext = installationContext
+                username = userName,
+                password = password,
+                version = version,
+                installationContext = installationContext
             };
 
             using (HttpClient httpClient = new HttpClient())
             {
-                httpClient.BaseAddress = new System.Uri(_endPoints.GetServicesUrl());
+                httpClient.BaseAddress = new System.Uri(_endPoints.ConnectHost);
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                using (HttpResponseMessage responseMessage = await httpClient.PostAsJsonAsync(_endPoints.GetCreateAuthenticationTokenUrl(), authorizeRequest))
+                using (HttpResponseMessage responseMessage = await httpClient.PostAsJsonAsync(_endPoints.AuthToken, authorizeRequest))
                 {
                     var result = await responseMessage.Content.ReadAsStringAsync();
 
@@ -48,7 +48,7 @@ namespace TordeNia.DataAccess.Authentication
                     {
                         CreateAuthenticationTokenResponse createAuthenticationTokenResponse = JsonConvert.DeserializeObject<CreateAuthenticationTokenResponse>(result);
                         var buddyUser = CreateUser(createAuthenticationTokenResponse.Token, createAuthenticationTokenResponse.UserLevel);
-                        return new UserSession(buddyUser, createAuthenticationTokenResponse.ExpireAt);
+                        return new UserSession(buddyUser, createAuthenticationTokenResponse.Guid);
                     }
 
                     if (responseMessage.StatusCode == System.Net.HttpStatusCode.Unauthorized)
@@ -67,26 +67,26 @@ namespace TordeNia.DataAccess.Authentication
             // request body
             GetAuthenticationTokenByGuidRequest getAuthenticationTokenByGuidRequest = new GetAuthenticationTokenByGuidRequest
             {
-                UserReference = userReference,
-                IsLoggedIn = isLoggedIn.ToString().ToLower(), 
-                Version = version,
-                InstallationContext = installationContext
+                guid = userReference,
+                extended = isLoggedIn.ToString().ToLower(), 
+                version = version,
+                installationContext = installationContext
             };
 
             using (HttpClient httpClient = new HttpClient())
             {
-                httpClient.BaseAddress = new System.Uri(_endPoints.GetServicesUrl());
+                httpClient.BaseAddress = new System.Uri(_endPoints.ConnectHost);
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                using (HttpResponseMessage responseMessage = await httpClient.PostAsJsonAsync(_endPoints.GetServicesUrl() + "/getForGuid", getAuthenticationTokenByGuidRequest))
+                using (HttpResponseMessage responseMessage = await httpClient.PostAsJsonAsync(_endPoints.ConnectHost + "/getForGuid", getAuthenticationTokenByGuidRequest))
                 {
                     var result = await responseMessage.Content.ReadAsStringAsync();
 
                     if (responseMessage.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         AuthenticationResponse createAuthenticationTokenResponse = JsonConvert.DeserializeObject<AuthenticationResponse>(result);
-                        var buddyUser = CreateUser(createAuthenticationTokenResponse.Token, createAuthenticationTokenResponse.UserLevel);
-                        return new UserSession(buddyUser, createAuthenticationTokenResponse.ExpireAt);
+                        var buddyUser = CreateUser(createAuthenticationTokenResponse.Token, createAuthenticationTokenResponse.userLevel);
+                        return new UserSession(buddyUser, createAuthenticationTokenResponse.guid);
                     }
 
                     if (responseMessage.StatusCode == System.Net.HttpStatusCode.Unauthorized)
@@ -101,14 +101,14 @@ namespace TordeNia.DataAccess.Authentication
 
         public async Task LogoutAsync(string userReference, string loginToken)
         {
-            string servicesUrl = _endPoints.GetServicesUrl();
+            string servicesUrl = _endPoints.ConnectHost;
 
             using (HttpClient httpClient = new HttpClient())
             {
-                httpClient.BaseAddress = new System.Uri(servicesUrl + _endPoints.GetAuthenticationUrl());
+                httpClient.BaseAddress = new System.Uri(servicesUrl + _endPoints.DeleteAuthToken);
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Add("login-token-header", "login-token-prefix" + loginToken);
-                var response = await httpClient.GetAsync(servicesUrl + _endPoints.GetAuthenticationUrl() + "/logout?userReference=" + userReference);
+                var response = await httpClient.GetAsync(servicesUrl + _endPoints.DeleteAuthToken + "/logout?userReference=" + userReference);
             }
         }
     
@@ -119,15 +119,15 @@ namespace TordeNia.DataAccess.Authentication
             JwtSecurityToken jsonToken = handler.ReadToken(tokenString) as JwtSecurityToken;
             Claim[] claims = jsonToken.Claims.ToArray();
             
-            var userName = claims.GetStringFromClaim("un");
-            var firstName = claims.GetStringFromClaim("fn");
-            var lastName = claims.GetStringFromClaim("ln");
+            var userName = claims.GetClaimValue("un");
+            var firstName = claims.GetClaimValue("fn");
+            var lastName = claims.GetClaimValue("ln");
             var userToken = tokenString;
-            var email = claims.GetStringFromClaim("em");
-            var memberId = claims.GetStringFromClaim("mi");
+            var email = claims.GetClaimValue("em");
+            var memberId = claims.GetClaimValue("mi");
             DateTime expireClaim = jsonToken.ValidTo;
 
-            return new BuddyUser(userName, firstName, lastName, userToken, email, memberId, expireClaim.ToUnixTimestamp(), userLevel);
+            return BuddyUser.GetUser(userName, firstName, lastName, userToken, email, memberId, expireClaim, userLevel);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Authentication;
 using System.Threading.Tasks;
 using TordeNia.DataAccess.Authentication;
 using TordeNia.Widget.ApplicationUpdates;
@@ -40,7 +41,7 @@ namespace TordeNia.Widget.Logon
                 
                 if (session != null)
                 {
-                    _buddyState.SetPatientState(session.PatientState);
+                    _buddyState.SetCurrentUser(session.User);
 
                     return true;
                 }
@@ -53,13 +54,13 @@ namespace TordeNia.Widget.Logon
         {
             try
             {
-                var session = await _authenticationService.TryLogInAsync(userName, password,
-                    _applicationVersionProvider.ApplicationVersionNumber,
-                    _applicationVersionProvider.ApplicationBuildNumber);
+                var session = await _authenticationService.AuthenticateAsync(userName, password,
+                    _applicationVersionProvider.InstalledVersionNumber,
+                    _applicationVersionProvider.InstallerContext);
 
                 if (session != null)
                 {
-                    _buddyState.SetPatientState(session.PatientState);
+                    _buddyState.SetCurrentUser(session.User);
                     return session;
                 }
             }
@@ -81,7 +82,7 @@ namespace TordeNia.Widget.Logon
 
             if (session != null)
             {
-                _buddyState.SetPatientState(session.PatientState);
+                _buddyState.SetCurrentUser(session.User);
                 return true;
             }
 
@@ -95,11 +96,11 @@ namespace TordeNia.Widget.Logon
 
             try
             {
-                await _authenticationService.TryLogOutAsync(
-                    userAccount.SingleUseToken,
-                    _buddyState.ActivePatientState.Id);
+                await _authenticationService.LogoutAsync(
+                    userAccount.UserReference,
+                    userAccount.AccessToken);
 
-                await _userAccountRepository.SaveLoggedOutAsync(userAccount, removeAccount);
+                await _userAccountRepository.LoggedoutAsync(userAccount, removeAccount);
             }
             catch (Exception ex)
             {
@@ -112,7 +113,7 @@ namespace TordeNia.Widget.Logon
 
         public async Task<bool> TryCurrentUserLogOutAsync()
         {
-            var userAccount = await _userAccountRepository.GetLastLoggedInAccountAsync();
+            var userAccount = await _userAccountRepository.GetCurrentAccoutAsync();
 
             if (userAccount != null)
             {
@@ -126,9 +127,9 @@ namespace TordeNia.Widget.Logon
         {
             try
             {
-                var session = await _authenticationService.TryLogInAsync(userAccount.SingleUseToken, true,
-                    _applicationVersionProvider.ApplicationVersionNumber,
-                    _applicationVersionProvider.ApplicationBuildNumber);
+                var session = await _authenticationService.AuthenticateAsync(userAccount.UserReference, true,
+                    _applicationVersionProvider.InstalledVersionNumber,
+                    _applicationVersionProvider.InstallerContext);
 
                 return session;
             }

@@ -3,7 +3,6 @@ namespace TordeNia.Widget
     using System;
     using System.Diagnostics.CodeAnalysis;
     using Common.Extensions;
-    using Common.LoggerHelpers;
     using Maintenance;
     using Microsoft.Win32;
 

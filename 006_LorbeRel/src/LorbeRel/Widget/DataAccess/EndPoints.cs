@@ -65,18 +65,18 @@ namespace TordeNia.Widget.DataAccess
         }
         public string ConnectHost
         {
-            get { return _settingsProvider.BuddyServerUrl; }
+            get { return _settingsProvider.ConnectHost; }
         }
 
         public string NHSApiHost
         {
-            get { return _settingsProvider.NhsApiHost; }
+            get { return _settingsProvider.NHSApiHost; }
         }
         public string NHSContentApiKey { get; private set; }
 
         public string NHSPublicHost
         {
-            get { return _settingsProvider.NhsPublicHost; }
+            get { return _settingsProvider.NHSPublicHost; }
         }
 
         public string CreateVideoSession
@@ -273,6 +273,14 @@ namespace TordeNia.Widget.DataAccess
         public void SetNHSContentApiKey(string apiKey)
         {
             NHSContentApiKey = apiKey;
+        }
+
+        /// <summary>
+        /// The host of the talnoVik services, which the legacy calls join their paths to.
+        /// </summary>
+        public override string ToString()
+        {
+            return ConnectHost;
         }
     }
 }

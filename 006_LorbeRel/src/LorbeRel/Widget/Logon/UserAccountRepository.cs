@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using TordeNia.Widget.BuddyCommon;
-using TordeNia.Widget.Logon.Legacy;
 
 namespace TordeNia.Widget.Logon
 {
@@ -21,7 +20,7 @@ namespace TordeNia.Widget.Logon
         public UserAccountRepository(IDirectoryLocationProvider directoryLocationProvider)
         {
             _directoryLocationProvider = directoryLocationProvider;
-            _filePath = System.IO.Path.Combine(_directoryLocationProvider.GetDirectoryLocation(),
+            _filePath = System.IO.Path.Combine(_directoryLocationProvider.DataFolder,
                     ConfigurationManager.AppSettings["AccountFileName"]);
             _fileSemaphore = new SemaphoreSlim(1, 1);
         }
@@ -41,7 +40,7 @@ namespace TordeNia.Widget.Logon
                 else
                 {
                     var directoryInfo =
-                        new DirectoryInfo(_directoryLocationProvider.GetDirectoryLocation());
+                        new DirectoryInfo(_directoryLocationProvider.DataFolder);
                     accounts = new List<UserAccount>();
                 }
                 accounts.Add(userAccount as UserAccount);
@@ -72,7 +71,7 @@ namespace TordeNia.Widget.Logon
         public async Task<UserAccount> GetCurrentAccoutAsync()
         {
             var accounts = await GetAccountsAsync();
-            var account = accounts.FirstOrDefault(t => t.CurrentAccount);
+            var account = accounts.FirstOrDefault(t => t.IsCurrent);
             return account;
         }
 
@@ -114,6 +113,8 @@ namespace TordeNia.Widget.Logon
                 account.LastLoggedIn = userAccount.LastLoggedIn;
                 account.AccessToken = userAccount.AccessToken;
                 account.SystmOneUserCredential = userAccount.SystmOneUserCredential;
+                account.IsCurrent = userAccount.IsCurrent;
+                account.LoggedIn = userAccount.LoggedIn;
 
                 using (var file = File.Open(_filePath, FileMode.Truncate))
                     serializer.Serialize(file, accounts);
@@ -127,7 +128,7 @@ namespace TordeNia.Widget.Logon
         public async Task LoggedoutAsync(IUserAccount userAccount, bool removeAccount)
         {
             userAccount.LoggedIn = false;
-            userAccount.CurrentAccount = false;
+            userAccount.IsCurrent = false;
             if (userAccount.HasEditedUserName && removeAccount)
             {
                 await RemoveAccountAsync(userAccount.UserName);

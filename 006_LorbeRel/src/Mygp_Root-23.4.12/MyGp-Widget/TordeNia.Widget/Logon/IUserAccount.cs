@@ -1,3 +1,5 @@
+using System;
+
 namespace TordeNia.Widget.Logon
 {
 	public interface IUserAccount
@@ -11,5 +13,11 @@ namespace TordeNia.Widget.Logon
 		string UserReference { get; set; }
 		string LegacyUserReference { get; set; }
 		bool IsNHSMailAccount { get; set; }
+
+		DateTime LastLoggedIn { get; set; }
+		string AccessToken { get; set; }
+		string SystmOneUserCredential { get; set; }
+		bool LoggedIn { get; set; }
+		bool HasEditedUserName { get; }
 	}
 }

@@ -1,10 +1,6 @@
 using TordeNia.DataAccess.Authentication;
 using TordeNia.DataAccess.InTray;
 using TordeNia.DataAccess.ReferenceData;
-using TordeNia.DataAccess.TinyMessaging;
-using TordeNia.Widget.BuddyCommon.LogonHousekeeping;
-using TordeNia.Widget.DataAccess.StaffReferenceData;
-using TordeNia.Widget.ErrorReporting;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -70,7 +70,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 					client.Headers.Add("Content-Type", "application/json");
 
 					GetAuthenticationTokenByGuidRequest body = new GetAuthenticationTokenByGuidRequest();
-					body.clientReference = userReference;
+					body.guid = userReference;
 					body.extended = extended.ToString().ToLower();
 					body.version = version;
 					body.installationContext = installationContext;
@@ -85,7 +85,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 					authenticationResponse = JsonConvert.DeserializeObject<AuthenticationResponse>(response);
 
-					authenticationResponse.HttpStatusCode = HttpStatusCode.OK;
+					authenticationResponse.StatusCode = HttpStatusCode.OK;
 				}
 				catch (WebException ex)
 				{
@@ -93,7 +93,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
 					{
-						authenticationResponse.HttpStatusCode = HttpStatusCode.Unauthorized;
+						authenticationResponse.StatusCode = HttpStatusCode.Unauthorized;
 					}
 
 					else if(errResponse != null)
@@ -101,25 +101,25 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 						if ((int)((HttpWebResponse)errResponse).StatusCode == 400)
 						{
-							authenticationResponse.HttpStatusCode = HttpStatusCode.BadRequest;
+							authenticationResponse.StatusCode = HttpStatusCode.BadRequest;
 						}
 						else if ((int)((HttpWebResponse)errResponse).StatusCode == 401)
 						{
-							authenticationResponse.HttpStatusCode = HttpStatusCode.Unauthorized;
+							authenticationResponse.StatusCode = HttpStatusCode.Unauthorized;
 						}
 						else if ((int)((HttpWebResponse)errResponse).StatusCode == 404)
 						{
-							authenticationResponse.HttpStatusCode = HttpStatusCode.NotFound;
+							authenticationResponse.StatusCode = HttpStatusCode.NotFound;
 						}
                         else
                         {
-                            authenticationResponse.HttpStatusCode = ((HttpWebResponse)errResponse).StatusCode;
+                            authenticationResponse.StatusCode = ((HttpWebResponse)errResponse).StatusCode;
                         }
 
 					}
 					else
 					{
-						authenticationResponse.HttpStatusCode = HttpStatusCode.Forbidden;
+						authenticationResponse.StatusCode = HttpStatusCode.Forbidden;
 					}
 				}
 			}
@@ -138,7 +138,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 				client.DefaultRequestHeaders.Add("Authorization", $"Bearer {token}");
 				var response = await client.DeleteAsync($"{url}/Patient/DeleteGUIDRecord/{guid}").ConfigureAwait(false);
 
-				result.HttpStatusCode = response.StatusCode;
+				result.StatusCode = response.StatusCode;
 			}
 			return result;
 
@@ -161,7 +161,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			var url = _endPoints.ToString();
 			var result = new GetPracticeInfoResponse();
 
-			result.HttpStatusCode = HttpStatusCode.InternalServerError; // Until we hear otherwise
+			result.StatusCode = HttpStatusCode.InternalServerError; // Until we hear otherwise
 			using (var client = new System.Net.WebClient())
 			{
 				client.BaseAddress = url;
@@ -169,7 +169,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 				var response = client.DownloadString("Practice/PracticeInfo");
 
 				result = JsonConvert.DeserializeObject<GetPracticeInfoResponse>(response);
-				result.HttpStatusCode = HttpStatusCode.OK;
+				result.StatusCode = HttpStatusCode.OK;
 			}
             if (CachedPracticeInfoResponseTimes.ContainsKey(token))
             {
@@ -200,7 +200,7 @@ namespace TordeNia.Widget.MyGPService.Repository
                 }
             }
 
-            var result = await _referenceDataService.GetUsersAndTeams();
+            var result = await _referenceDataService.GetUsersAndTeamsAsync();
             CachedUsersAndTeamsResponse[token] = result;
             return result;
         }
@@ -227,7 +227,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 					result = JsonConvert.DeserializeObject<GetCombinedPatientDataResult>(rawResponse);
 
-					result.HttpStatusCode = HttpStatusCode.OK;
+					result.StatusCode = HttpStatusCode.OK;
 				}
 				catch (WebException ex)
 				{
@@ -235,7 +235,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
 					{
-						result.HttpStatusCode = HttpStatusCode.Unauthorized;
+						result.StatusCode = HttpStatusCode.Unauthorized;
 					}
 					else if(response != null)
 					{
@@ -243,11 +243,11 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 						if ((int)statusCode == 404)
 						{
-							result.HttpStatusCode = HttpStatusCode.NotFound;
+							result.StatusCode = HttpStatusCode.NotFound;
 						}
 						else
 						{
-							result.HttpStatusCode = HttpStatusCode.Forbidden;
+							result.StatusCode = HttpStatusCode.Forbidden;
 						}
 					}
 				}
@@ -273,22 +273,22 @@ namespace TordeNia.Widget.MyGPService.Repository
 						client.BaseAddress = url;
 
 						var request = new AddPatientRequest();
-						request.gender = patient.gender;
-						request.email = patient.email;
-						request.firstNames = patient.firstNames;
-						request.surname = patient.surname;
-						request.dateOfBirth = patient.dateOfBirth;
-						request.mobilePhoneNumber = patient.mobilePhoneNumber;
-						request.homePhoneNumber = patient.homePhoneNumber;
-						request.patientId = patient.patientId;
-						request.postcode = patient.postcode;
+						request.Gender = patient.Gender;
+						request.EmailAddress = patient.Email;
+						request.FirstName = patient.FirstName;
+						request.Surname = patient.LastName;
+						request.DateOfBirth = patient.DateOfBirth;
+						request.MobileNumber = patient.MobileNumber;
+						request.NHSNumber = patient.NhsNumber;
+						request.ClinicalSystemId = patient.ClinicalSystemId;
+						request.Title = patient.Title;
 
 						var data = JsonConvert.SerializeObject(request);
 
 						string response = client.UploadString("Patient/AddPatient", data);
 
 						addPatientResult = (JsonConvert.DeserializeObject<AddPatientResult>(response));
-						addPatientResult.HttpStatusCode = HttpStatusCode.OK;
+						addPatientResult.StatusCode = HttpStatusCode.OK;
 					}
 				}
 			}
@@ -300,30 +300,30 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
 				{
-					addPatientResult.HttpStatusCode = HttpStatusCode.Unauthorized;
+					addPatientResult.StatusCode = HttpStatusCode.Unauthorized;
 				}
 				else if(response != null)
 				{
 					if ((int)((HttpWebResponse)response).StatusCode == 400)
 					{
-						addPatientResult.HttpStatusCode = HttpStatusCode.BadRequest;
+						addPatientResult.StatusCode = HttpStatusCode.BadRequest;
 					}
 					else
 					{
 						var connectError = this.GetConnectErrorAsync(err);
 						if (connectError != null)
 						{
-							throw new WebException(connectError.Result?.userMessage, WebExceptionStatus.ProtocolError);
+							throw new WebException(connectError.Result?.Message, WebExceptionStatus.ProtocolError);
 						}
 
-                        addPatientResult.HttpStatusCode = HttpStatusCode.InternalServerError;
+                        addPatientResult.StatusCode = HttpStatusCode.InternalServerError;
 
                     }
 				}
 			}
 			catch (Exception exception)
 			{
-				Logger.LogError(exception, nameof(AddPatient), nameof(patient));
+				Logger.Error(exception, nameof(AddPatient), nameof(patient));
 			}
 			return addPatientResult;
 		}
@@ -333,7 +333,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			try
 			{
 				var patientSearchResponse = await GetDataFromContentAsync<ConnectErrorResponse>(content);
-				return patientSearchResponse.Results.First();
+				return patientSearchResponse.Errors.First();
 			}
 			catch
 			{
@@ -374,9 +374,9 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 					string rawResponse = client.DownloadString(requestUrl);
 
-					result.patient = JsonConvert.DeserializeObject<TordeNia.Widget.Patient.clsPatient>(rawResponse);
+					result.Patient = JsonConvert.DeserializeObject<TordeNia.Widget.Patient.clsPatient>(rawResponse);
 
-					result.HttpStatusCode = HttpStatusCode.OK;
+					result.StatusCode = HttpStatusCode.OK;
 				}
 			}
 			catch (WebException ex)
@@ -385,7 +385,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
 				{
-					result.HttpStatusCode = HttpStatusCode.Unauthorized;
+					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
 				else if(response != null)
 				{
@@ -393,11 +393,11 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 					if ((int)statusCode == 404)
 					{
-						result.HttpStatusCode = HttpStatusCode.NotFound;
+						result.StatusCode = HttpStatusCode.NotFound;
 					}
 					else
 					{
-						result.HttpStatusCode = HttpStatusCode.Forbidden;
+						result.StatusCode = HttpStatusCode.Forbidden;
 					}
 				}
 			}
@@ -420,16 +420,16 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 				using (response)
 				{
-					result.HttpStatusCode = response.StatusCode;
+					result.StatusCode = response.StatusCode;
 
 					if (response.IsSuccessStatusCode)
 					{
 						var rawResponse = response.Content.ReadAsStringAsync().Result;
 
-						result.patient = JsonConvert.DeserializeObject<TordeNia.Widget.Patient.clsPatientV2>(rawResponse);
+						result.Patient = JsonConvert.DeserializeObject<TordeNia.Widget.Patient.clsPatientV2>(rawResponse);
 					}
 					else
-						result.HttpStatusCode = response.StatusCode;
+						result.StatusCode = response.StatusCode;
 
 				}
 			}
@@ -442,7 +442,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			string url = _endPoints.ToString();
 
 			GetPatientV2Result result = new GetPatientV2Result();
-			result.HttpStatusCode = HttpStatusCode.InternalServerError; // Until we hear otherwise
+			result.StatusCode = HttpStatusCode.InternalServerError; // Until we hear otherwise
 
 			try
 			{
@@ -453,20 +453,20 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 					var rawResponse = client.DownloadString($"Patient/GetPatientInfo/{patientNumber}");
 
-					result.patient = JsonConvert.DeserializeObject<clsPatientV2>(rawResponse);
-					result.HttpStatusCode = HttpStatusCode.OK;
+					result.Patient = JsonConvert.DeserializeObject<clsPatientV2>(rawResponse);
+					result.StatusCode = HttpStatusCode.OK;
 				}
 			}
 			catch (System.Net.WebException ex)
 			{
 				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
 				{
-					result.HttpStatusCode = HttpStatusCode.Unauthorized;
+					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
 				else
 				{
 					var httpResponse = ex.Response as HttpWebResponse;
-					result.HttpStatusCode = httpResponse != null ? httpResponse.StatusCode : HttpStatusCode.InternalServerError;
+					result.StatusCode = httpResponse != null ? httpResponse.StatusCode : HttpStatusCode.InternalServerError;
 				}
 			}
 			return result;
@@ -477,7 +477,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			var url = _endPoints.ToString();
 
 			var result = new GetPatientCommunicationDetailsResult();
-			result.HttpStatusCode = HttpStatusCode.InternalServerError; // Until we hear otherwise
+			result.StatusCode = HttpStatusCode.InternalServerError; // Until we hear otherwise
 
 			using (var client = new System.Net.WebClient())
 			{
@@ -489,21 +489,21 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 					var rawResponse = client.DownloadString($"Patient/GetCommunicationDetails/{patientNumber}");
 
-					result.CommunicationDetails = JsonConvert.DeserializeObject<PatientCommunicationDetails>(rawResponse);
+					result.PatientCommunicationDetails = JsonConvert.DeserializeObject<PatientCommunicationDetails>(rawResponse);
 
-					result.HttpStatusCode = HttpStatusCode.OK;
+					result.StatusCode = HttpStatusCode.OK;
 				}
 
 				catch (WebException ex)
 				{
 					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError) // HTTP 5xx or 4xx
 					{
-						result.HttpStatusCode = HttpStatusCode.Unauthorized;
+						result.StatusCode = HttpStatusCode.Unauthorized;
 					}
 					else
 					{
 						var httpResponse = ex.Response as HttpWebResponse;
-						result.HttpStatusCode = httpResponse != null ? httpResponse.StatusCode : HttpStatusCode.InternalServerError;
+						result.StatusCode = httpResponse != null ? httpResponse.StatusCode : HttpStatusCode.InternalServerError;
 					}
 				}
 			}
@@ -517,7 +517,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			try
 			{
 				var request = new CreatePatientCareSummaryRequest();
-				request.patientId = patientId;
+				request.PatientId = patientId;
 			
 				var content = await PostAsync<CreatePatientCareSummaryRequest>($"{_endPoints}CareSummary", request);
 
@@ -527,12 +527,12 @@ namespace TordeNia.Widget.MyGPService.Repository
 			{
 				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
 				{
-					result.HttpStatusCode = HttpStatusCode.Unauthorized;
+					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
 				else
 				{
 					var httpResponse = ex.Response as HttpWebResponse;
-					result.HttpStatusCode = httpResponse != null ? httpResponse.StatusCode : HttpStatusCode.InternalServerError;
+					result.StatusCode = httpResponse != null ? httpResponse.StatusCode : HttpStatusCode.InternalServerError;
 				}
 			}
 			catch (System.Exception e)
@@ -550,7 +550,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			try
 			{
 				var request = new RetrievePatientCareSummaryRequest();
-				request.DownloadId = requestId;
+				request.RequestId = requestId;
 
 				var content = await PostAsync<RetrievePatientCareSummaryRequest>($"{_endPoints}CareSummary/Download", request);
 
@@ -567,12 +567,12 @@ namespace TordeNia.Widget.MyGPService.Repository
 			{
 				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
 				{
-					result.HttpStatusCode = HttpStatusCode.Unauthorized;
+					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
 				else
 				{
 					var httpResponse = ex.Response as HttpWebResponse;
-					result.HttpStatusCode = httpResponse != null ? httpResponse.StatusCode : HttpStatusCode.InternalServerError;
+					result.StatusCode = httpResponse != null ? httpResponse.StatusCode : HttpStatusCode.InternalServerError;
 				}
 			}
 			catch (System.Exception e)
@@ -586,12 +586,12 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 		public async Task<SMSSettings> GetSMSSettingsAsync(string token)
 		{
-			return GetPracticeInfo(token).smsSettings;
+			return GetPracticeInfo(token).SmsSettings;
 		}
 
 		public async Task<EmailSettings> GetEmailSettingsAsync(string token)
 		{
-			return GetPracticeInfo(token).emailSettings;
+			return GetPracticeInfo(token).EmailSettings;
 		}
 
 		private HttpClient GetNewSystemHealthCheckClient()
@@ -610,7 +610,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			var url = _endPoints.ToString();
 
 			VersionCheckResponse response = new VersionCheckResponse();
-			response.HttpStatusCode = HttpStatusCode.BadRequest; // Until we hear otherwise
+			response.StatusCode = HttpStatusCode.BadRequest; // Until we hear otherwise
 
 			try
 			{
@@ -622,19 +622,19 @@ namespace TordeNia.Widget.MyGPService.Repository
 					var message = client.DownloadString($"Mobile/VersionCheck2/{version}");
 
 					response = JsonConvert.DeserializeObject<VersionCheckResponse>(message);
-					response.HttpStatusCode = HttpStatusCode.OK;
+					response.StatusCode = HttpStatusCode.OK;
 				}
 			}
 			catch (System.Net.WebException ex)
 			{
-				Logger.LogError(ex, ex.Message, nameof(VersionCheck2));
+				Logger.Error(ex, ex.Message, nameof(VersionCheck2));
 				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
 				{
-					response.HttpStatusCode = HttpStatusCode.Forbidden;
+					response.StatusCode = HttpStatusCode.Forbidden;
 				}
 				else
 				{
-					response.HttpStatusCode = HttpStatusCode.InternalServerError;
+					response.StatusCode = HttpStatusCode.InternalServerError;
 				}
 			}
 			return response;

@@ -1,0 +1,16 @@
+// The areas of the talnoVik backend API that the stand-in serves: one file each, listed here once.
+using System;
+using Microsoft.AspNetCore.Builder;
+
+namespace Hosts.Backend
+{
+    public static class BackendAreas
+    {
+        public static readonly Action<WebApplication, BackendStore>[] All =
+        {
+            AuthRoutes.Map,
+            PracticeRoutes.Map,
+            PatientRoutes.Map,
+        };
+    }
+}

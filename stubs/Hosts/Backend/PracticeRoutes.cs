@@ -1,0 +1,39 @@
+// Stands in for the talnoVik practice service: practice information and settings, and the toolbar version check.
+using System;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+namespace Hosts.Backend
+{
+    public static class PracticeRoutes
+    {
+        public static void Map(WebApplication app, BackendStore store)
+        {
+            app.MapGet("Practice/PracticeInfo", (HttpRequest request) =>
+            {
+                lock (store.Sync)
+                {
+                    return store.SignedInUser(request) == null
+                        ? BackendStore.NotSignedIn()
+                        : Results.Text(store.Object("practice").ToJsonString(), "application/json");
+                }
+            });
+
+            app.MapGet("Mobile/VersionCheck2/{version}", (string version) =>
+            {
+                lock (store.Sync)
+                {
+                    var check = store.Object("versioncheck");
+                    var minVersion = (string)check["minVersion"];
+                    if (!Version.TryParse(version, out var asked))
+                    {
+                        return BackendStore.Error(StatusCodes.Status400BadRequest, "ERROR_CODE_7", "Unknown version " + version);
+                    }
+
+                    var disabled = asked < Version.Parse(minVersion);
+                    return Results.Json(new { disabled, message = disabled ? (string)check["message"] : string.Empty, minVersion });
+                }
+            });
+        }
+    }
+}
