@@ -130,10 +130,10 @@ public class WidgetManager : IWidgetManager
     {
         bool roleAttached = false;
 
-        var accounts = await _userAccountRepository.GetUserAccountsAsync();
+        var accounts = await _userAccountRepository.GetAccountsAsync();
 
         this.AccountLogInMode = accounts.Any() ? LogInMode.Auto : LogInMode.Manual;
-        var account = accounts.FirstOrDefault(t => t.IsLastUser);
+        var account = accounts.FirstOrDefault(t => t.IsCurrent);
 
         if (account is null)
         {
@@ -141,7 +141,7 @@ public class WidgetManager : IWidgetManager
             return roleAttached;
         }
 
-        if (!await _accountManager.LoginUserAsync(account))
+        if (!await _accountManager.TryAutoLogInAsync(account))
         {
             roleAttached = true;
             this.AccountLogInMode = LogInMode.OfflineMode;

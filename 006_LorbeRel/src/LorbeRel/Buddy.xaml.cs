@@ -307,7 +307,7 @@ namespace TordeNia.Widget
         private async void ProcessLogOff()
         {
             Cursor = Cursors.Wait;
-            await _accountManager.LogOffAsync();
+            await _accountManager.TryCurrentUserLogOutAsync();
             CloseBuddy();
             Cursor = Cursors.Arrow;
         }

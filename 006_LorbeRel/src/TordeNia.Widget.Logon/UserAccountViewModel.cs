@@ -40,7 +40,7 @@ namespace TordeNia.Widget.Logon
 
         public string PracticeName => _userAccount.PracticeName;
 
-        public bool IsActiveUser => _userAccount.IsActiveUser;
+        public bool IsActiveUser => _userAccount.IsCurrent;
 
         public bool IsActiveAccountSeparatorVisible
         {

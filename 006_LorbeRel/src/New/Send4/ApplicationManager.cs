@@ -101,7 +101,7 @@ namespace TordeNia.Widget.Manager
 
         public async Task<DeleteResponse> DeleteGuidAsync(string guid)
         {
-            return await _myGpRepository.DeleteGuidAsync(_buddyState.GetUser(), guid);
+            return await _myGpRepository.DeleteGUIDAsync(_buddyState.GetUser(), guid);
         }
 
         private void OnTokenCheckTimerExpired(object state)
@@ -264,7 +264,7 @@ namespace TordeNia.Widget.Manager
                 throw new Exception(ERROR_CATCHALL_CREDENTIALS);
             }
 
-            _smsSettings = await _myGpRepository.GetSmsSettings(_buddyState.GetUser());
+            _smsSettings = await _myGpRepository.GetSMSSettingsAsync(_buddyState.GetUser());
 
             return _smsSettings;
         }
@@ -281,7 +281,7 @@ namespace TordeNia.Widget.Manager
                 throw new Exception(ERROR_CATCHALL_CREDENTIALS);
             }
 
-            _emailSettings = await _myGpRepository.GetEmailSettings(_buddyState.GetUser());
+            _emailSettings = await _myGpRepository.GetEmailSettingsAsync(_buddyState.GetUser());
 
             return _emailSettings;
         }
@@ -293,7 +293,7 @@ namespace TordeNia.Widget.Manager
                 throw new Exception(ERROR_CATCHALL_CREDENTIALS);
             }
 
-            var result = _myGpRepository.GetPatientCombinedData(_buddyState.GetUser(), patientId);
+            var result = _myGpRepository.GetCombinedPatientInfo(_buddyState.GetUser(), patientId);
 
             if (result.Status != Status.Success)
             {
@@ -361,7 +361,7 @@ namespace TordeNia.Widget.Manager
                 throw new Exception(ERROR_CATCHALL_CREDENTIALS);
             }
 
-            response = _myGpRepository.GetPatientV2(_buddyState.GetUser().Email, patientId);
+            response = _myGpRepository.GetPatientInfoV2Synch(_buddyState.GetUser().Email, patientId);
 
             if (response.Status == Status.Success)
             {

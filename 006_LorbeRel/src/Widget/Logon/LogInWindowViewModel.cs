@@ -149,7 +149,7 @@ namespace TordeNia.Widget.Logon
             IsScrollbarVisible = ScrollBarVisibility.Visible;
             LoginMode = LogInMode.Unregistered;
             IsActiveUserVisible = UserAccountViewModels.Any() == true ? Visibility.Visible : Visibility.Collapsed; ;
-            LogInViewModel.UserName = UserAccountViewModels.FirstOrDefault(t => t.UserAccount.IsActiveUser)?.UserAccount?.UserName;
+            LogInViewModel.UserName = UserAccountViewModels.FirstOrDefault(t => t.UserAccount.IsCurrent)?.UserAccount?.UserName;
         }
 
         #endregion
@@ -168,9 +168,9 @@ namespace TordeNia.Widget.Logon
 
         private async Task OnLogOutAsync(LogOutEvent logOutEvent)
         {
-            if (String.Equals(UserAccountViewModels.FirstOrDefault(t => t.UserAccount.IsActiveUser)?.UserAccount?.UserName, logOutEvent.UserAccount.UserName))
+            if (String.Equals(UserAccountViewModels.FirstOrDefault(t => t.UserAccount.IsCurrent)?.UserAccount?.UserName, logOutEvent.UserAccount.UserName))
             {
-                if (await _accountManager.SignOutActiveUserAccount())
+                if (await _accountManager.TryCurrentUserLogOutAsync())
                 {
                     HandleVisibilityOfControls();
                     OnFinished();
@@ -179,7 +179,7 @@ namespace TordeNia.Widget.Logon
             }
             else
             {
-                await _accountManager.RemoveUserAccountAsync(logOutEvent.UserAccount, true);
+                await _accountManager.TryLogOutAsync(logOutEvent.UserAccount.UserName, true);
             }
         }
 
@@ -190,15 +190,15 @@ namespace TordeNia.Widget.Logon
 
         private async void RemoveAccountAsync(string userName)
         {
-            var activeAccount = UserAccountViewModels.Where(t => t.UserAccount.IsActiveUser).FirstOrDefault();
+            var activeAccount = UserAccountViewModels.Where(t => t.UserAccount.IsCurrent).FirstOrDefault();
             if (String.Equals(activeAccount?.UserAccount.UserName, userName))
             {
-                if (!await _accountManager.SignOutActiveUserAccount())
+                if (!await _accountManager.TryCurrentUserLogOutAsync())
                 {
                     return;
                 }
 
-                await _userAccountRepository.RemoveUserAccountAsync(userName);
+                await _userAccountRepository.RemoveAccountAsync(userName);
                 UserAccountViewModels.Remove(activeAccount);
                 OnFinished();
                 RaiseCloseBuddyEvent();
@@ -206,7 +206,7 @@ namespace TordeNia.Widget.Logon
             else
             {
                 var toRemove = UserAccountViewModels.Where(t => t.UserAccount.UserName == userName).FirstOrDefault();
-                await _userAccountRepository.RemoveUserAccountAsync(userName);
+                await _userAccountRepository.RemoveAccountAsync(userName);
                 UserAccountViewModels.Remove(toRemove);
                 HandleVisibilityOfControls();
                 if (UserAccountViewModels.Count < 1)
@@ -224,11 +224,11 @@ namespace TordeNia.Widget.Logon
         private async void InitialiseUserAccountsAsync()
         {
             UserAccountViewModels.Clear();
-            var userAccounts = await _userAccountRepository.GetUserAccountsAsync();
+            var userAccounts = await _userAccountRepository.GetAccountsAsync();
 
             if (userAccounts.Any())
             {
-                var activeUser = userAccounts.FirstOrDefault(t => t.IsActiveUser);
+                var activeUser = userAccounts.FirstOrDefault(t => t.IsCurrent);
                 if (activeUser != null)
                 {
                     var isMoreThanOneUser = userAccounts.Count() > 1;
@@ -240,7 +240,7 @@ namespace TordeNia.Widget.Logon
 
                 foreach (var userAccount in userAccounts)
                 {
-                    if (!userAccount.IsActiveUser)
+                    if (!userAccount.IsCurrent)
                     {
                         var userAccountViewModel = _eventAggregator.CreateUserAccountViewModel();
                         userAccountViewModel.SetUserAccount(userAccount);
@@ -313,7 +313,7 @@ namespace TordeNia.Widget.Logon
             }
 
             var selectedAccount = UserAccountViewModels[SelectedAccountIndex];
-            if (selectedAccount.UserAccount == null || (await _accountManager.IsUserSessionAliveAsync(selectedAccount.UserAccount)) == false)
+            if (selectedAccount.UserAccount == null || (await _accountManager.TryLogInAsync(selectedAccount.UserAccount)) == false)
             {
                 UserName = selectedAccount.UserAccount.UserName;
                 LoginMode = LogInMode.Unregistered;
@@ -321,14 +321,14 @@ namespace TordeNia.Widget.Logon
                 return;
             }
 
-            if (UserAccountViewModels[0].UserAccount.IsActiveUser)
+            if (UserAccountViewModels[0].UserAccount.IsCurrent)
             {
-                UserAccountViewModels[0].UserAccount.IsActiveUser = false;
+                UserAccountViewModels[0].UserAccount.IsCurrent = false;
             }
 
-            selectedAccount.UserAccount.IsActiveUser = true;
-            await _userAccountRepository.SetisActiveAsync(selectedAccount.UserAccount);
-            await _userAccountRepository.SetisActiveAsync(UserAccountViewModels[0].UserAccount);
+            selectedAccount.UserAccount.IsCurrent = true;
+            await _userAccountRepository.UpdateAccountAsync(selectedAccount.UserAccount);
+            await _userAccountRepository.UpdateAccountAsync(UserAccountViewModels[0].UserAccount);
             OnFinished();
         }
 

@@ -218,7 +218,7 @@ namespace TordeNia.Widget.Logon
 
         private async void ExecuteLogin(object obj)
         {
-            var userSession = await _accountManager.SignInAsync(UserName, Password);
+            var userSession = await _accountManager.TryLogInAsync(UserName, Password);
 
             if (userSession == null)
             {
@@ -231,7 +231,7 @@ namespace TordeNia.Widget.Logon
 
         private async void ProcessLogin(UserSession userSession, bool isNHSMailAccount = false)
         {
-            var userAccounts = await _userAccountRepository.GetUserAccountsAsync();
+            var userAccounts = await _userAccountRepository.GetAccountsAsync();
 
             var activeUserAccount = userAccounts.FirstOrDefault(t => t.ViewPermissions);
 
@@ -239,7 +239,7 @@ namespace TordeNia.Widget.Logon
             {
                 activeUserAccount.ViewPermissions = false;
 
-                await _userAccountRepository.UpdateUserAccountAsync(activeUserAccount);
+                await _userAccountRepository.UpdateAccountAsync(activeUserAccount);
             }
 
             var matchingUserAccount = userAccounts.FirstOrDefault(t => string.Equals(t.BuddyUsername, UserName, StringComparison.OrdinalIgnoreCase));
@@ -260,7 +260,7 @@ namespace TordeNia.Widget.Logon
                 newUserAccount.IsNHSMailAccount = isNHSMailAccount;
                 newUserAccount.ViewPermissions = true;
 
-                await _userAccountRepository.AddAsync(newUserAccount);
+                await _userAccountRepository.AddAccountAsync(newUserAccount);
             }
             else
             {
@@ -270,7 +270,7 @@ namespace TordeNia.Widget.Logon
                 matchingUserAccount.UserSessionToken = userSession.Token;
                 matchingUserAccount.AccessToken = userSession.Token;
 
-                await _userAccountRepository.UpdateUserAccountAsync(matchingUserAccount);
+                await _userAccountRepository.UpdateAccountAsync(matchingUserAccount);
             }
 
             _dispatchProvider.BeginInvoke(() =>

@@ -63,7 +63,7 @@ namespace TordeNia.Widget.Manager
 
         private ApplicationManagerResponse GetRefreshedToken()
         {
-            var loggedInUser = _userAccountRepository.GetLoggedInUser();
+            var loggedInUser = _userAccountRepository.GetCurrentAccoutAsync();
             return RefreshCurrentUserAuthorizationToken(loggedInUser.Result.UserReference, false);
         }
 
@@ -71,13 +71,13 @@ namespace TordeNia.Widget.Manager
         {
             try
             {
-                var response = _myGpRepository.RefreshAuthorizationToken(userReference, isLoggedIn, _applicationVersionProvider.AvMeshFileVersion, _applicationVersionProvider.AvManagerFileVersion);
+                var response = _myGpRepository.PostAuthenticate(userReference, isLoggedIn, _applicationVersionProvider.InstalledVersionNumber, _applicationVersionProvider.InstallerContext);
                 switch (response.StatusCode)
                 {
                     case HttpStatusCode.OK:
                     case HttpStatusCode.Created:
                     case HttpStatusCode.Accepted:
-                        SetCurrentUser(response.Token, response.UserLevel);
+                        SetCurrentUser(response.Token, response.userLevel);
                         return GetOkAuthTokenResponse(response);
                     case HttpStatusCode.BadRequest:
                     case HttpStatusCode.Forbidden:
