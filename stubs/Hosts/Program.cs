@@ -13,9 +13,12 @@ namespace Hosts
             Console.WriteLine(hosts.Describe());
             Console.WriteLine("Ctrl+C stops them.");
 
+            // Ctrl+C and SIGTERM stop the backend host, and with it this program
             var stop = new TaskCompletionSource();
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.TrySetResult(); };
-            await stop.Task;
+            using (hosts.Backend.Stopping.Register(() => stop.TrySetResult()))
+            {
+                await stop.Task;
+            }
         }
     }
 }

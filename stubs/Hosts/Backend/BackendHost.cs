@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -30,6 +31,9 @@ namespace Hosts.Backend
 
         /// <summary>The base address, ending in '/', e.g. http://127.0.0.1:5080/</summary>
         public string Url { get; }
+
+        /// <summary>Signalled when the host is asked to stop (Ctrl+C, SIGTERM).</summary>
+        public CancellationToken Stopping => _app.Lifetime.ApplicationStopping;
 
         public static async Task<BackendHost> StartAsync(int port)
         {
