@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using TordeNia.Common;
 using TordeNia.Common.Enums;
 using TordeNia.DataAccess.ReferenceData;
@@ -6,6 +8,20 @@ namespace TordeNia.Widget.ClinicalSystems
 {
     public readonly struct ClinicalSystemUpdateRequest
     {
+        public ClinicalSystemUpdateRequest(string patientClinicalSystemId, PatientContactChannel patientContactChannel, string consultationText,
+            string messageId, IEnumerable<AttachmentUploadRecord> attachments, bool isOutgoing, bool isPatientReply, bool isToClinician,
+            CodedTerm additionalCode)
+        {
+            PatientClinicalSystemId = patientClinicalSystemId;
+            PatientContactChannel = patientContactChannel;
+            ConsultationText = consultationText;
+            MessageId = messageId;
+            Attachments = attachments?.ToArray();
+            IsOutgoing = isOutgoing;
+            IsPatientReply = isPatientReply;
+            IsToClinician = isToClinician;
+            AdditionalCode = additionalCode;
+        }
 
         public string PatientClinicalSystemId { get; }
         public PatientContactChannel PatientContactChannel { get; }
@@ -21,6 +37,9 @@ namespace TordeNia.Widget.ClinicalSystems
         public bool IsPatientReply { get; }
 
         public bool IsToClinician { get;}
+
+        public bool IsTriageOutcome { get; }
+
         public CodedTerm AdditionalCode { get; }
     }
 }

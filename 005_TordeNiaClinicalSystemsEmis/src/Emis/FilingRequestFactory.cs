@@ -70,7 +70,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
         private MedicalRecordType GetRecord()
         {
             var record = new MedicalRecordType();
-            record.author = _updateRequest.Author;
+            record.author = new AuthorType { AuthorUserInRoleRN = new IdentType { id = _user.id } };
             record.Item = new[]
             {
                 GetConsultation()
@@ -105,9 +105,9 @@ namespace TordeNia.Widget.TargetSystems.Emis
                 items.Add(GetAdditionalCode(_updateRequest.AdditionalCode));
             }
 
-            if (_updateRequest.HasDocuments)
+            if (_updateRequest.HasAttachments)
             {
-                items.AddRange(_updateRequest.AttachmentRecords.Select(GetAttachmentElement));
+                items.AddRange(_updateRequest.Attachments.Select(GetAttachmentElement));
             }
 
             var consultation = new ConsultationType
@@ -148,7 +148,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
             author.AuthorUserInRoleRN = authorId;
             consultation.author = author;
 
-            consultation.Item = items.ToArray();
+            consultation.ElementList = items.ToArray();
 
             return consultation;
         }
@@ -191,10 +191,10 @@ namespace TordeNia.Widget.TargetSystems.Emis
             author.AuthorUserInRoleRN = authorId;
             attachmentType.author = author;
 
-            attachmentType.attachmentType = $"{Convert.ToString(attachment.AttachmentType)}{attachment.ContentTypeExtension}";
-            attachmentType.attachmentLabel = attachment.Label;
+            attachmentType.attachmentType = System.IO.Path.GetExtension(attachment.FileName);
+            attachmentType.attachmentLabel = attachment.FileName;
 
-            attachmentType.attachmentText = _updateRequest.Message;
+            attachmentType.attachmentText = _updateRequest.ConsultationText;
 
             attachmentElementTypeRecord.Item = attachmentType;
 
@@ -205,7 +205,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
         {
             var filingMessage = string.Empty;
 
-            switch (_updateRequest.Channel)
+            switch (_updateRequest.PatientContactChannel)
             {
                 case TordeNia.Common.Enums.PatientContactChannel.Email:
                     filingMessage = _updateRequest.IsTriageOutcome ? _settingsProvider.GetEmailTriageOutcomeMessageContent() : _settingsProvider.GetEmailReplyMessageContent();
@@ -217,7 +217,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
                     }
                     else
                     {
-                        filingMessage = _updateRequest.IsTextToGp ? _settingsProvider.GetSmsConversationMessageContent() : _settingsProvider.GetSmsMarketingMessageContent();
+                        filingMessage = _updateRequest.IsPatientReply ? _settingsProvider.GetSmsConversationMessageContent() : _settingsProvider.GetSmsMarketingMessageContent();
                     }
                     break;
                 default:
@@ -266,8 +266,8 @@ namespace TordeNia.Widget.TargetSystems.Emis
             ev.author = author;
 
             ev.comment = filingMessage;
-            ev.value = _updateRequest.Message;
-            ev.version = MapReadcode(ReadCodeVersion.Version3).ToString();
+            ev.value = _updateRequest.ConsultationText;
+            ev.version = MapReadcode(ReadCodeVersion.ReadCodeV3_SystemOne).ToString();
             ev.sourceOrganisationRN = DefaultRefId;
 
             ev.code = GetFilingCode();
@@ -324,8 +324,8 @@ namespace TordeNia.Widget.TargetSystems.Emis
             author.date = _assignedDate + "T" + _assignedTime;
             ev.author = author;
 
-            ev.comment = codedTerm.displayTerm;
-            ev.version = MapReadcode(ReadCodeVersion.Version3).ToString();
+            ev.comment = codedTerm.Term;
+            ev.version = MapReadcode(ReadCodeVersion.ReadCodeV3_SystemOne).ToString();
             ev.sourceOrganisationRN = DefaultRefId;
 
             ev.code = GetFilingCode(codedTerm);
@@ -341,7 +341,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
             var xml = string.Empty;
             var description = string.Empty;
 
-            switch (_updateRequest.Channel)
+            switch (_updateRequest.PatientContactChannel)
             {
                 case TordeNia.Common.Enums.PatientContactChannel.Email:
                     xml = _updateRequest.IsTriageOutcome ? _settingsProvider.GetEmailTriageOutcomeFilingXml(_coding) : _settingsProvider.GetEmailReplyFilingXml(_coding);
@@ -355,8 +355,8 @@ namespace TordeNia.Widget.TargetSystems.Emis
                     }
                     else
                     {
-                        xml = _updateRequest.IsTextToGp ? _settingsProvider.GetSmsConversationFilingXml(_coding) : _settingsProvider.GetSmsMarketingFilingXml(_coding);
-                        description = _updateRequest.IsTextToGp ? _settingsProvider.GetSmsConversationFilingShortDescription(_coding) : _settingsProvider.GetSmsMarketingFilingShortDescription(_coding);
+                        xml = _updateRequest.IsPatientReply ? _settingsProvider.GetSmsConversationFilingXml(_coding) : _settingsProvider.GetSmsMarketingFilingXml(_coding);
+                        description = _updateRequest.IsPatientReply ? _settingsProvider.GetSmsConversationFilingShortDescription(_coding) : _settingsProvider.GetSmsMarketingFilingShortDescription(_coding);
                     }
                     break;
                 default:
@@ -378,9 +378,9 @@ namespace TordeNia.Widget.TargetSystems.Emis
         {
             var result = new StringCodeType
             {
-                value = codedTerm.Value,
+                value = codedTerm.Code,
                 scheme = MapReadcode(_coding.ReadCodeVersion),
-                displayTerm = codedTerm.displayTerm,
+                displayTerm = codedTerm.Term,
                 partialReadCodeSelected = true
             };
 
@@ -417,9 +417,9 @@ namespace TordeNia.Widget.TargetSystems.Emis
         {
             switch (readCodeVersion)
             {
-                case ReadCodeVersion.Version2:
+                case ReadCodeVersion.ReadCodeV2_Emis:
                     return StringCodeTypeScheme.CTV2;
-                case ReadCodeVersion.Version3:
+                case ReadCodeVersion.ReadCodeV3_SystemOne:
                     return StringCodeTypeScheme.CTV3;
                 default:
                     return StringCodeTypeScheme.CTV3;

@@ -16,6 +16,7 @@ namespace TordeNia.Widget.TargetSystems
 		public string FileName { get; set; }
 		public string DocumentType { get; set; }
 		public string FileSize { get; set; }
+		public string MimeType { get; set; }
 
 		public string DocumentUID { get; set; }
 		public string Owner { get; set; }

@@ -38,7 +38,7 @@ public class PersonCategoryType : IdentType
 [XmlType(Namespace = "http://www.e-mis.com/emisopen/MedicalRecord")]
 [DesignerCategory("code")]
 [GeneratedCode("xsd", "4.8.3928.0")]
-public class PersonType : IdentType
+public partial class PersonType : IdentType
 {
     public string Mnemonic { get; set; }
 
@@ -268,7 +268,7 @@ public class TestRequestHeaderType : IdentType
 [XmlType(Namespace = "http://www.e-mis.com/emisopen/MedicalRecord")]
 [DesignerCategory("code")]
 [GeneratedCode("xsd", "4.8.3928.0")]
-public class ConsultationType : IdentType
+public partial class ConsultationType : IdentType
 {
     public string AssignedDate { get; set; }
     public short DatePart { get; set; }
@@ -314,7 +314,7 @@ public class ConsultationType : IdentType
 [XmlType(Namespace = "http://www.e-mis.com/emisopen/MedicalRecord", AnonymousType = true)]
 [DesignerCategory("code")]
 [GeneratedCode("xsd", "4.8.3928.0")]
-public class ElementListTypeConsultationElement : IdentType
+public partial class ElementListTypeConsultationElement : IdentType
 {
     public short DisplayOrder { get; set; }
 

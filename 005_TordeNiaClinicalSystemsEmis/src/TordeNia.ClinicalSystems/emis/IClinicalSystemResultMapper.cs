@@ -27,7 +27,9 @@ namespace TordeNia.Widget.TargetSystems.Emis
         public enum EMIS_GET_MEDICALRECORD_OUTCOME {
             ACCESS_ALLOWED=1,
             ACCESS_DENIED=2,
-            PATIENT_NOT_FOUND=3
+            PATIENT_NOT_FOUND=3,
+            Success=ACCESS_ALLOWED,
+            NoMedicalRecord=PATIENT_NOT_FOUND
         };
 
         public enum EMIS_GET_ATTACHMENTS_OUTCOME{
@@ -45,6 +47,9 @@ namespace TordeNia.Widget.TargetSystems.Emis
             UNMATCHED_SUPPLIERID=3,
             AUTOLOGON_SUCCESSFUL=4,
             NO_SUPPLIER_ID=5,
+            Unknown=0,
+            Failure=REFER_TO_ERROR,
+            Success=SUCCESS
         }
 
         public enum EMIS_GET_BASE64_ATTACHMENTDATA_OUTCOME
@@ -63,7 +68,15 @@ namespace TordeNia.Widget.TargetSystems.Emis
             ACCESS_ALLOWED=1,
             ACCESS_DENIED=2,
             NOT_LOGGED_IN=3,
-            PATIENT_NOT_FOUND=4
+            PATIENT_NOT_FOUND=4,
+            OtherError=TECHNICAL_ERROR,
+            Success=ACCESS_ALLOWED
+        }
+
+        public enum EMIS_GET_ORGANISATION_OUTCOME
+        {
+            OtherError=-1,
+            Success=1
         }
 
         public enum EMIS_SWAP_PATIENT_OUTCOME
@@ -72,7 +85,9 @@ namespace TordeNia.Widget.TargetSystems.Emis
             ACCESS_ALLOWED=1, 
             ACCESS_DENIED=2, 
             NOT_LOGGED_IN=3, 
-            PATIENT_NOT_FOUND=4
+            PATIENT_NOT_FOUND=4,
+            OtherError=TECHNICAL_ERROR,
+            Success=ACCESS_ALLOWED
         }
 
         public enum EMIS_GET_PATIENTID_OUTCOME
@@ -81,7 +96,12 @@ namespace TordeNia.Widget.TargetSystems.Emis
             ACCESS_ALLOWED=1, 
             ACCESS_DENIED=2, 
             NO_ACTIVE_PATIENT=3, 
-            SESSION_EXPIRED=4
+            SESSION_EXPIRED=4,
+            Unknown=0,
+            OtherError=TECHNICAL_ERROR,
+            Success=ACCESS_ALLOWED,
+            NoPatientSelected=NO_ACTIVE_PATIENT,
+            NoPatientSessions=5
         }
 
         public enum EMIS_GET_PATIENTDEMOGRAPHIC_OUTCOME

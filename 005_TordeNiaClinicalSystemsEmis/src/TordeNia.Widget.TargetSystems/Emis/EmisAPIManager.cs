@@ -366,16 +366,16 @@ namespace TordeNia.Widget.TargetSystems.Emis
                 {
                     ErrorInformation = DisposedMessage;
                     var res = new TargetResponse();
-                    res.CallResult = CALL_RESULT.Failure;
-                    res.ErrorInformation = DisposedMessage;
+                    res.callresult = CALL_RESULT.Failure;
+                    res.ErrorMessage = DisposedMessage;
                     return res;
                 }
                 else
                     throw;
             }
             var responseObj = new TargetResponse();
-            responseObj.CallResult = _resultMapper.MapClinicalSystemResultID("1", callOutcome);
-            responseObj.ErrorInformation = fileError != null ? fileError.ToString() : string.Empty;
+            responseObj.callresult = _resultMapper.GetTargetSystemResult("1", callOutcome);
+            responseObj.ErrorMessage = fileError != null ? fileError.ToString() : string.Empty;
             return responseObj;
         }
         #endregion
@@ -399,8 +399,8 @@ namespace TordeNia.Widget.TargetSystems.Emis
                 {
                     ErrorInformation = DisposedMessage;
                     var res = new GetAttachmentsResponse();
-                    res.CallResult = CALL_RESULT.Failure;
-                    res.ErrorInformation = DisposedMessage;
+                    res.callresult = CALL_RESULT.Failure;
+                    res.ErrorMessage = DisposedMessage;
                     return res;
                 }
                 else
@@ -417,22 +417,22 @@ namespace TordeNia.Widget.TargetSystems.Emis
                     var attachmentsResult = ((MedicalRecordType)ser.Deserialize(sr));
                     responseObj.Attachments = attachmentsResult.Items.Select(a => new Attachment()
                     {
-                        DocumentID = a.DocumentID,
+                        DocumentUID = a.DocumentID,
                         DocumentName = a.DocumentName,
                         MimeType = a.MimeType,
-                        Size = a.Size,
-                        TargetDate = DateTime.TryParse(String.Concat(a.TargetDate, " ", a.TargetTime), out DateTime targetDate) ? targetDate : DateTime.MinValue,
-                        DocumentType = DocumentConverter.ConvertDocumentType(a.DocumentType)
+                        FileSize = a.Size,
+                        DateWritten = DateTime.TryParse(String.Concat(a.TargetDate, " ", a.TargetTime), out DateTime targetDate) ? targetDate : DateTime.MinValue,
+                        DocumentType = a.DocumentType
                     }).ToList();
-                    responseObj.CallResult = CALL_RESULT.Ok;
+                    responseObj.callresult = CALL_RESULT.Ok;
                 }
             }
             else
             {
                 _logger.Error(String.Format("GetAttachmentsResponse status {0} for patient {1}", callOutcome,
                     patientId), EmisWebEnums.EMIS_GET_MEDICALRECORD_OUTCOME.Success.ToString());
-                responseObj.ErrorInformation = (string)errorCode;
-                responseObj.CallResult = CALL_RESULT.Failure;
+                responseObj.ErrorMessage = (string)errorCode;
+                responseObj.callresult = CALL_RESULT.Failure;
             }
             return responseObj;
         }
@@ -456,7 +456,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
                     ErrorInformation = DisposedMessage;
                     var res = new GetDocumentResponse();
                     res.CallResult = CALL_RESULT.Failure;
-                    res.ErrorInformation = DisposedMessage;
+                    res.ErrorMessage = DisposedMessage;
                     return res;
                 }
                 else
@@ -470,15 +470,15 @@ namespace TordeNia.Widget.TargetSystems.Emis
                 this.SaveAtachedFile(attachmentData, writeToFileName);
                 GetDocumentResponse result = responseObj;
                 var document = new ResponseClass();
-                document.Content = writeToFileName;
+                document.DocumentFile = writeToFileName;
 
-                result.Document = document;
+                result.Response = document;
                 responseObj.CallResult = CALL_RESULT.Ok;
             }
             else
             {
                 responseObj.CallResult = CALL_RESULT.Failure;
-                responseObj.ErrorInformation = (string)attachmentError;
+                responseObj.ErrorMessage = (string)attachmentError;
             }
             return responseObj;
         }
@@ -486,7 +486,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
 
         private void SaveAtachedFile(byte[] attachmentData, string fileName)
         {
-            _fileSystemRepository.WriteToDisk(attachmentData, fileName);
+            _fileSystemRepository.SaveFile(attachmentData, fileName);
         }
     }
 }
