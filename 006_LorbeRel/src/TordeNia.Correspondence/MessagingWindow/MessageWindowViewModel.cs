@@ -282,7 +282,7 @@ namespace TordeNia.Widget.MessagingWindow
                 try
                 {
                     var targetResponse =
-                        _clinicalSystem.SetPatientAttachment(_attachmentInfo.FullName, _recipient);
+                        _clinicalSystem.SaveAttachmentToClinicalSystem(_attachmentInfo.FullName, _recipient);
                 }
                 finally
                 {

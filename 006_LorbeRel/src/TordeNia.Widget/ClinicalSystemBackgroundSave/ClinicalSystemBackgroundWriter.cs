@@ -371,14 +371,14 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
 
         private async Task SaveToClinicalSystem(QueueItem item)
         {
-            var clinicalSystemState = BuddyState.ClinicalSystem.GetClinicalSystemState();
+            var clinicalSystemState = BuddyState.ClinicalSystem.GetSystemState();
 
             if (!item.CanSaveToPatientRecord) return; // we've succeeded already or too many attempts have been made
 
             var canSaveLocally = item.ClinicalSystemUpdateRequest.PatientClinicalSystemId != null && !item.HasExhaustedAttemptsToSaveLocally;
-            var clinicalSystemAvailable = clinicalSystemState.CallResult == CALL_RESULT.SUCCESS
-                || clinicalSystemState.CallResult == CALL_RESULT.ALREADY_LOGGED_IN
-                || clinicalSystemState.CallResult == CALL_RESULT.PATIENT_ALREADY_SELECTED;
+            var clinicalSystemAvailable = clinicalSystemState.GetErrorCode() == CALL_RESULT.SUCCESS
+                || clinicalSystemState.GetErrorCode() == CALL_RESULT.ALREADY_LOGGED_IN
+                || clinicalSystemState.GetErrorCode() == CALL_RESULT.PATIENT_ALREADY_SELECTED;
 
             if (!canSaveLocally || !clinicalSystemAvailable)
             {
@@ -388,7 +388,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
 
             try
             {
-                if (await BuddyState.ClinicalSystem.SaveToPatientRecordAsync(item.ClinicalSystemUpdateRequest))
+                if (await BuddyState.ClinicalSystem.TryAddToClinicalRecordAsync(item.ClinicalSystemUpdateRequest))
                 {
                     Logger.Information($"Attempting to create conversation for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
                     item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemLocally, true));

@@ -110,7 +110,7 @@ namespace TordeNia.Widget.InTray.Triage
 
         public bool IsNHSAdviceAttachmentButtonEnabled => !IsAttachmentButtonEnabled ? true : false;
 
-        protected IClinicalSystemAdapter ClinicalSystem => _buddyState.CurrentClinicalSystem;
+        protected IClinicalSystemAdapter ClinicalSystem => _buddyState.ClinicalSystem;
 
         private async void LoadData()
         {
@@ -212,7 +212,7 @@ namespace TordeNia.Widget.InTray.Triage
                 {
                     var fileAttachment = attachment as FileAttachment;
 
-                    var clinicalSystem = _buddyState.CurrentClinicalSystem;
+                    var clinicalSystem = _buddyState.ClinicalSystem;
                     if (fileAttachment.OriginalFootprint == EventSource.eSourceNHSApp)
                     {
                         var response = await EmisProxyServiceAgentFactory.Create(clinicalSystem).DownloadAttachmentForRecord(fileAttachment.OriginalId,

@@ -26,8 +26,8 @@ namespace TordeNia.Widget.InTray.Triage
             var canSend = false;
 
             // Check the clinical system before the message is sent
-            var clinicalSystemState = ClinicalSystem.GetClinicalSystemState();
-            switch (clinicalSystemState.Result)
+            var clinicalSystemState = ClinicalSystem.GetSystemState();
+            switch (clinicalSystemState.GetErrorCode())
             {
                 case CALL_RESULT.SUCCESS:
                 case CALL_RESULT.NOT_SUPPORTED:
@@ -35,12 +35,12 @@ namespace TordeNia.Widget.InTray.Triage
                     break;
                 case CALL_RESULT.PATIENT_NOT_SELECTED:
                     await _userConfirmationProvider.Confirm(this,
-                        string.Format(ClinicalSystem.GetClinicalSystemState().Message, "Please select the patient in the clinical system."),
+                        string.Format(ClinicalSystem.GetSystemState().GetErrorMessage(), "Please select the patient in the clinical system."),
                         "Send reply");
                     break;
                 case CALL_RESULT.PATIENT_MISMATCH:
                     await _userConfirmationProvider.Confirm(this,
-                        string.Format(ClinicalSystem.GetClinicalSystemState().Message, "Please check the patient in the clinical system."),
+                        string.Format(ClinicalSystem.GetSystemState().GetErrorMessage(), "Please check the patient in the clinical system."),
                         "Send reply");
                     break;
             }

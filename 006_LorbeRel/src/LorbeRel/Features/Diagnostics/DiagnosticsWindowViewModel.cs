@@ -77,11 +77,11 @@ namespace TordeNia.Widget.Diagnostics
             //get the NHS number
             PatientNHSNumber = string.IsNullOrWhiteSpace(_buddyState.PatientDetails?.NHSNumber) ? DASHSTRING : _buddyState.PatientDetails?.NHSNumber;
 
-            CALL_RESULT patientIdResult = _buddyState.ClinicalSystem.GetPatientId(out string patientId);
+            CALL_RESULT patientIdResult = _buddyState.ClinicalSystem.GetTargetSystemPatientID(out string patientId);
             ClinicalSystemId = string.IsNullOrWhiteSpace(patientId) ? DASHSTRING : patientId;
 
             //Is the app connected?
-            CALL_RESULT connectionResult = _buddyState.ClinicalSystem.CheckConnection(_buddyState.PlatformIdentifier);
+            CALL_RESULT connectionResult = _buddyState.ClinicalSystem.GetSystemState().GetErrorCode();
             IsConnected = connectionResult == CALL_RESULT.SUCCESS;
             IsDisconnected = !IsConnected;
 

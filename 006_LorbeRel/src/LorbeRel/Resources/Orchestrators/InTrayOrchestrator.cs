@@ -283,7 +283,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             var messageId = request.Message.MessageId;
             _logger.LogInfo($"Adding message {messageId} to patient record, has attachments: {request.HasAttachments}");
 
-            _clinicalSystem.EnsureInitialised();
+            _clinicalSystem.AssertCanAddClinicalRecord();
 
             var clinicalSystemRequest = await GetAddMessageToPatientRecordRequestAsync(request);
 
@@ -375,7 +375,7 @@ namespace TordeNia.Widget.DataAccess.InTray
 
             try
             {
-                var success = await _clinicalSystem.AddConsultation(clinicalSystemRequest);
+                var success = await _clinicalSystem.TryAddToClinicalRecordAsync(clinicalSystemRequest);
 
                 _logger.LogInfo($"Added message {messageId} to the clinical record");
 

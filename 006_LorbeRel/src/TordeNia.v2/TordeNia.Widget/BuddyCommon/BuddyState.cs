@@ -112,11 +112,11 @@ namespace TordeNia.Widget.BuddyCommon
         {
             get
             {
-                return ClinicalSystem.PatientUpdate();
+                return ClinicalSystem.Patient;
             }
             set
             {
-                ClinicalSystem.AppendPatientUpdate(value);
+                ClinicalSystem.Patient = value;
             }
         }
         public GetCombinedPatientDataResult CurrentPatientDetails { get; set; }
@@ -142,7 +142,7 @@ namespace TordeNia.Widget.BuddyCommon
                     return null;
                 }
 
-                return system.Name;
+                return system.TargetSystem;
             }
         }
 
@@ -156,8 +156,8 @@ namespace TordeNia.Widget.BuddyCommon
                 var adapter = ClinicalSystem;
                 if (adapter != null)
                 {
-                    var availability = adapter.GetAvailabilityState();
-                    return availability.Available;
+                    var availability = adapter.GetSystemState();
+                    return availability.IsAvailable;
                 }
 
                 return false;
@@ -221,7 +221,7 @@ namespace TordeNia.Widget.BuddyCommon
                 {
 
                     var systemState =
-                        ClinicalSystem.GetCurrentClinicalSystemState(CurrentUser);
+                        ClinicalSystem.GetSystemState().GetErrorCode();
 
                     if (systemState != _clincalSystemState)
                     {
@@ -248,8 +248,8 @@ namespace TordeNia.Widget.BuddyCommon
                             break;
                         case CALL_RESULT.SUCCESS:
                             string patientId;
-                            var currentPatientResult = ClinicalSystem.GetCurrentPatient(out patientId);
-                            if (ClinicalSystem.Name == "been24")
+                            var currentPatientResult = ClinicalSystem.GetTargetSystemPatientID(out patientId);
+                            if (ClinicalSystem.TargetSystem == "been24")
                             {
                                 switch (currentPatientResult)
                                 {
@@ -359,7 +359,7 @@ namespace TordeNia.Widget.BuddyCommon
                 {
                     return null;
                 }
-                return (ClinicalRecordsSystemType)system.SystemType;
+                return (ClinicalRecordsSystemType)system.TargetSystemID;
             }
         }
 
@@ -386,7 +386,7 @@ namespace TordeNia.Widget.BuddyCommon
                 }
 
                 String newPatientId ;
-                var result = ClinicalSystem.GetCurrentPatient(out newPatientId);
+                var result = ClinicalSystem.GetTargetSystemPatientID(out newPatientId);
 
                 switch (result)
                 {
@@ -412,17 +412,17 @@ namespace TordeNia.Widget.BuddyCommon
                             return;
                         }
 
-                        if (details.Result == CALL_RESULT.SUCCESS)
+                        if (details.callresult == CALL_RESULT.SUCCESS)
                         {
-                            var patientUpdate = PatientUpdateBuilder.UpdateFrom(details, ClinicalSystem.Name);
+                            var patientUpdate = PatientUpdateBuilder.UpdateFrom(details, ClinicalSystem.TargetSystem);
 
-                            this.CurrentPatientDetails = details.PatientDetails;
+                            this.CurrentPatientDetails = details.CombinedPatientData;
                             this.CurrentPatient = patientUpdate;
                             this.HasPatientRefreshError = false;
                             break;
                         }
 
-                        if (details.Result == CALL_RESULT.USER_NOT_LOGGED_IN)
+                        if (details.callresult == CALL_RESULT.USER_NOT_LOGGED_IN)
                         {
                             _logger.LogError(
                                 "The patient details request resulted in user not logged in, and now the user context is lost");
@@ -432,8 +432,8 @@ namespace TordeNia.Widget.BuddyCommon
                         else
                         {
                             _logger.LogError(
-                                String.Format("The patient details request resulted in {0}:{1}", details.Result,
-                                    details.Result
+                                String.Format("The patient details request resulted in {0}:{1}", details.callresult,
+                                    details.callresult
                                         .ToString())); 
                             this.CurrentPatient = null;
                             this.HasPatientRefreshError = true;

@@ -56,8 +56,8 @@ namespace TordeNia.Widget.MessagingWindow
                 {
                     var attachmentWindow = _clinicalSystemAttachmentWindowFactory();
                     attachmentWindow.Owner = OwningWindow;
-                    attachmentWindow.PatientName = ClinicalSystem.CurrentPatient.FullName;
-                    attachmentWindow.Title = ClinicalSystem.SystemName + Constants.ClinicalSystemAttachmentsTitle;
+                    attachmentWindow.PatientName = ClinicalSystem.Patient.FullName;
+                    attachmentWindow.Title = ClinicalSystem.TargetSystem + Constants.ClinicalSystemAttachmentsTitle;
                     attachmentWindow.Attachments = attachments;
                     attachmentWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
@@ -161,16 +161,16 @@ namespace TordeNia.Widget.MessagingWindow
 
         private List<Attachment> GetAttachmentsFromClinicalSystem()
         {
-            GetAttachmentsResponse response = ClinicalSystem.GetAttachments(ClinicalSystem.CurrentPatient.PatientId);
+            GetAttachmentsResponse response = ClinicalSystem.GetPatientAttachments(ClinicalSystem.GetClinicalSystemIdForPatient(ClinicalSystem.Patient));
 
-            if (response.ResponseType == CALL_RESULT.RESPONSE_STATUS_OK || response.ResponseType == CALL_RESULT.RESPONSE_STATUS_NO_ATTACHMENT)
+            if (response.callresult == CALL_RESULT.RESPONSE_STATUS_OK || response.callresult == CALL_RESULT.RESPONSE_STATUS_NO_ATTACHMENT)
             {
                 return response.Attachments;
             }
 
-            throw new InvalidOperationException(Constants.AttachmentUnavailablePayloadReceived + response.ResponseType);
+            throw new InvalidOperationException(Constants.AttachmentUnavailablePayloadReceived + response.callresult);
         }
 
-        private IClinicalSystemAdapter ClinicalSystem => _buddyState.GetCurrentClinicalSystem();
+        private IClinicalSystemAdapter ClinicalSystem => _buddyState.ClinicalSystem;
     }
 }

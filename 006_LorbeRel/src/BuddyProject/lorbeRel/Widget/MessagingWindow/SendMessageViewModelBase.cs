@@ -95,7 +95,7 @@ namespace TordeNia.Widget.MessagingWindow
             PatientDetailsViewModel.PatientNotInConnect += PatientDetailsViewModel_PatientNotInConnect;
 
             MessageInputViewModel.Edited += MessageInputViewModel_Edited;
-            ClinicalSystem.ClinicalSystemPatientChanged += ClinicalSystemPatientChanged;
+            ClinicalSystem.PatientChanged += ClinicalSystemPatientChanged;
 
             SendMessageCommand = new RelayCommand(
                 async _ => await ExecuteSendMessageAsync(), CanExecuteSendMessage);
@@ -193,7 +193,7 @@ namespace TordeNia.Widget.MessagingWindow
         {
             PatientDetailsViewModel.Dispose();
             NoPatientViewModel.Dispose();
-            ClinicalSystem.ClinicalSystemPatientChanged -= ClinicalSystemPatientChanged;
+            ClinicalSystem.PatientChanged -= ClinicalSystemPatientChanged;
         }
 
         public event EventHandler WindowTitleChanged;

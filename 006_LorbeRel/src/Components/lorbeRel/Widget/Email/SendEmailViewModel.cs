@@ -41,7 +41,7 @@ namespace TordeNia.Widget.Email
                 {
                     await _inTrayRepository.GetMessage(messageId);
 
-                    if (await ClinicalSystem.SaveMessage(csRequest))
+                    if (await ClinicalSystem.TryAddToClinicalRecordAsync(csRequest))
                     {
                         if (!containsSelfbookLink)
                         {

@@ -22,7 +22,7 @@ namespace TordeNia.Widget.InTray.Triage
         private async void CheckAndSend()
         {
             ClinicalSystemPatientIdResponse argPatientResponce = (_buddyState.State != BuddyState.OnLine)
-                ? ClinicalSystem.GetPatientId()
+                ? ClinicalSystem.GetCurrentPatientId()
                 : new ClinicalSystemPatientIdResponse(CALL_RESULT.SUCCESS, _buddyState.CurrentPatient.PatientId, "PATIENT NAME NOT FOUND");
 
             ProcessMessageRequestInfo processMessageRequestInfo = new ProcessMessageRequestInfo();
@@ -33,7 +33,7 @@ namespace TordeNia.Widget.InTray.Triage
             processMessageRequestInfo.Id = IsCompose ? _attachmentSelector.SelectedFile?.FullName ?? string.Empty : string.Empty;
             processMessageRequestInfo.PatientName = _patientDetailsSource.Patient.Name;
             processMessageRequestInfo.IsNonClinicalRequest = NonClinicalCategory;
-            processMessageRequestInfo.ClinicalSystem = ClinicalSystem.Name;
+            processMessageRequestInfo.ClinicalSystem = ClinicalSystem.TargetSystem;
             processMessageRequestInfo.PatientIdResponse = argPatientResponce;
             processMessageRequestInfo.NhsNumber = _patientDetailsSource.Patient.NhsNumber;
             processMessageRequestInfo.ReceivedDateTime = GetReceivedDateTime(DateTime.UtcNow);

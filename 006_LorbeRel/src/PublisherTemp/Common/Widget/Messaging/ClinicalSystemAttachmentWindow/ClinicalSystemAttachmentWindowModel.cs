@@ -87,7 +87,7 @@ namespace TordeNia.Widget.MessagingWindow
 
                 // Always set to patient name passed in
                 PatientName = patientName;
-                Title = ClinicalSystem.Name + " Attachments";
+                Title = ClinicalSystem.TargetSystem + " Attachments";
                 ActionHint = Resources.GetLocale("ActionHintClinicalSystemAttachmentToPatient");
 
                 IEnumerable<ClinicalSystemAttachment> attachments = new List<ClinicalSystemAttachment>();
@@ -269,7 +269,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         private List<ClinicalSystemAttachment> GetAttachmentsFromClinicalSystem(string patientClinicalSystemId)
         {
-            var result = ClinicalSystem.GetPatientAttachmentList(patientClinicalSystemId);
+            var result = ClinicalSystem.GetPatientAttachments(patientClinicalSystemId);
             if (result.Result == CALL_RESULT.CALL_SUCCESS || result.Result == CALL_RESULT.DISABLED_ON_CLINICAL_SYSTEM)
             {
                 var finalAttachmentList = new List<ClinicalSystemAttachment>();
@@ -366,7 +366,7 @@ namespace TordeNia.Widget.MessagingWindow
                     CreateWorkDirectory(_workFolder);
                 }
                 
-                GetDocumentResponse documentResponse = ClinicalSystem.GetDocument(_patientClinicalSystemId, docToDownload, _workFolder);
+                GetDocumentResponse documentResponse = ClinicalSystem.GetPatientAttachment(_patientClinicalSystemId, docToDownload, _workFolder);
 
                 string filepath = string.Empty;
                 if (documentResponse != null)
@@ -458,7 +458,7 @@ namespace TordeNia.Widget.MessagingWindow
                 {
                     docToDownload = s.DocumentUid;
                     fileName = s.Name;
-                    GetDocumentResponse documentResponse = ClinicalSystem.GetDocument(_patientClinicalSystemId, docToDownload, _workFolder);
+                    GetDocumentResponse documentResponse = ClinicalSystem.GetPatientAttachment(_patientClinicalSystemId, docToDownload, _workFolder);
 
                     if (documentResponse != null)
                     {
