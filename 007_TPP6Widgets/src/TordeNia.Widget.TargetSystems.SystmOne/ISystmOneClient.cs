@@ -20,6 +20,8 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
             where TFunctionParameters : FunctionParameters
                     where TResponse : Response.Response;
 
+        /// <summary>The address and port of SystmOne's client integration service</summary>
+        void SetServer(string ipAddress, int port);
     }
     public enum SYSTM_ONE_RESULT
     {

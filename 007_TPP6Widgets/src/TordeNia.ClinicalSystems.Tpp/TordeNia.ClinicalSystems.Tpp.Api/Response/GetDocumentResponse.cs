@@ -18,7 +18,7 @@ namespace TordeNia.Widget.TargetSystems.SystmOne.Response
         /// <value>
         /// The document file base64.
         /// </value>
-        [XmlElement(Order = 3)]
+        [XmlElement]
         public string DocumentFile { get; set; }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace TordeNia.Widget.TargetSystems.SystmOne.Response
         /// <value>
         /// The state of the record.
         /// </value>
-        [XmlElement(Order = 4)]
+        [XmlElement]
         public string RecordState { get; set; }
     }
 

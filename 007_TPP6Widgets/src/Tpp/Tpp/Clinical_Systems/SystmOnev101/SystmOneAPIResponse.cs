@@ -6,6 +6,6 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
 
         public string NHSNumber { get; set; }
         public string LocationID { get; set; }
-        public TordeNia.Common.SYSTM_ONE_RESULT CallResult { get; set; }
+        public SYSTM_ONE_RESULT CallResult { get; set; }
     }
 }

@@ -20,6 +20,8 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
         private TcpClient _tcpClient;
         private DateTime _lastGetPatientRecordRequestTime = DateTime.MinValue;
         private readonly object _requestLock = new object();
+        private string _ipAddress = "systmone-integration.example";
+        private int _port = Constants.SERVER_PORT;
 
         public SystmOneClient(ITimeProvider timeProvider, IBuddyLoggerFactory loggerFactory)
         {
@@ -41,7 +43,7 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
                 }
 				catch (Exception ex)
                 {
-                    _logger.Error(ex, ex.ExceptionReadableMessage(), "Error thrown by SystmOneClient.SendRequestToTCPAsync.");
+                    _logger.Error(ex, ex.GetFullMessage(), "Error thrown by SystmOneClient.SendRequestToTCPAsync.");
                     throw new SystmOneException($"Error running call.");
                 }
             }
@@ -151,7 +153,18 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
 
         private TcpClient CreateTcpClient()
         {
-            return new TcpClient("systmone-integration.example", Constants.SERVER_PORT);
+            return new TcpClient(_ipAddress, _port);
+        }
+
+        public void SetServer(string ipAddress, int port)
+        {
+            lock (_requestLock)
+            {
+                _ipAddress = string.IsNullOrEmpty(ipAddress) ? _ipAddress : ipAddress;
+                _port = port > 0 ? port : _port;
+                _tcpClient?.Close();
+                _tcpClient = null;
+            }
         }
 
         public void Dispose()
