@@ -7,6 +7,16 @@ namespace TordeNia.Widget.TargetSystems.SystmOne.Session
 	public class SystmOneFilingOperation
 	{
 		/// <summary>
+		/// The file, in the storage folder, that holds the pending filing operations
+		/// </summary>
+		public const string FileName = "SystmOneSession.xml";
+
+		/// <summary>
+		/// Gets/sets the id that tells this operation from the others pending
+		/// </summary>
+		public string Id { get; set; } = Guid.NewGuid().ToString();
+
+		/// <summary>
 		/// Gets/sets the NHS Number identifying the target patient
 		/// </summary>
 		public string NhsNumber { get; set; }

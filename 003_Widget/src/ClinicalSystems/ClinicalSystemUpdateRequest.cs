@@ -40,6 +40,8 @@ namespace TordeNia.Widget.ClinicalSystems
 
         public bool IsTriageOutcome { get; }
 
+        public bool IsCompleted { get; }
+
         public CodedTerm AdditionalCode { get; }
     }
 }

@@ -61,9 +61,7 @@ namespace TordeNia.ClinicalSystems.Illusion
 
         public ClinicalSystemStateResponse GetSystemState()
         {
-            return new ClinicalSystemStateResponse(
-                patientId: GetCurrentPatientId(this, ODSCode),
-                version: IsClinicalSystemRunning(this));
+            return new ClinicalSystemStateResponse(IsTargetRunning(ODSCode), TargetSystem);
         }
 
         public CALL_RESULT GetTargetSystem()
@@ -75,7 +73,7 @@ namespace TordeNia.ClinicalSystems.Illusion
         {
             var result = new GetTargetSystemPatientDetailsResult
             {
-                CallResult = CALL_RESULT.ERROR
+                callresult = CALL_RESULT.ERROR
             };
 
             try
@@ -83,19 +81,19 @@ namespace TordeNia.ClinicalSystems.Illusion
                 var task = Task.Run(async () => await _illusionApiManager.GetPatientDataAsync(patientId));
                 var patientResponse = task.Result;
 
-                var patient = _patientService.GetPatient(patientId);
+                var patient = _patientService.syncGetPatientDetails(patientId);
 
                 if (patientResponse != null)
                 {
                     var patientUpdate = new PatientUpdate()
                     {
                         ClinicalSystemPatientId = patientResponse.ClinicalSystemPatientId,
-                        SystemPatientID = patientResponse.ClinicalSystemPatientId,
+                        ClinicalSystemId = patientResponse.ClinicalSystemPatientId,
                         FirstName = patientResponse.FirstName,
                         LastName = patientResponse.LastName,
                         Email = patientResponse.Email,
-                        Mobile = patientResponse.Mobile,
-                        DOB = patientResponse.DOB,
+                        MobileNumber = patientResponse.Mobile,
+                        DateOfBirth = patientResponse.DOB,
                         NhsNumber = patientResponse.NHSNumber,
                         PatientNumber = patientResponse.HospitalNumber,
                         AllocatedGpId = patientResponse.AllocatedGpId,
@@ -104,18 +102,18 @@ namespace TordeNia.ClinicalSystems.Illusion
                         Address = patientResponse.Address
                     };
 
-                    result.CallResult = CALL_RESULT.SUCCESS;
-                    result.Patient = patientUpdate;
-                    result.GetCombinedPatientDataResult = patient;
+                    result.callresult = CALL_RESULT.SUCCESS;
+                    result.patient = patientUpdate;
+                    result.CombinedPatientData = patient;
                 }
                 else
                 {
-                    result.CallResult = CALL_RESULT.NOT_IN_CONTEXT;
+                    result.callresult = CALL_RESULT.NOT_IN_CONTEXT;
                 }
             }
             catch (Exception)
             {
-                result.CallResult = CALL_RESULT.INTERNAL_EXCEPTION;
+                result.callresult = CALL_RESULT.INTERNAL_EXCEPTION;
             }
 
             return result;
@@ -153,7 +151,7 @@ namespace TordeNia.ClinicalSystems.Illusion
             return result;
         }
 
-        public TargetResponse SaveAttachmentToClinicalSystem(IEnumerable<string> attachmentFiles, PatientUpdate patient)
+        public TargetResponse SaveAttachmentToClinicalSystem(string attachmentFile, PatientUpdate patient)
         {
             throw new NotSupportedException();
         }
@@ -172,9 +170,9 @@ namespace TordeNia.ClinicalSystems.Illusion
         {
             var readCodeData = new ReadCodeData();
 
-            readCodeData.Term = request.RecordNotes;
-            readCodeData.ClinicalSystemPatientId = GetCurrentPatientId().Patient.ClinicalSystemPatientId;
-            readCodeData.PatientNumber = GetCurrentPatientId().Patient.PatientNumber;
+            readCodeData.Term = request.ConsultationText;
+            readCodeData.ClinicalSystemPatientId = GetCurrentPatientId().PatientId;
+            readCodeData.PatientNumber = Patient?.PatientNumber;
             readCodeData.IsCompleted = request.IsCompleted;
 
             return readCodeData;

@@ -133,7 +133,7 @@ namespace TordeNia.Widget.TargetSystems.Demo
                     DocumentUID = desections[0],
                     FileName = desections[1],
                     FileSize = desections[2],
-                    DateWritten = desections[5],
+                    DateWritten = DateTime.Parse(desections[5]),
                     Owner = desections[4]
                 };
                 r.Attachments.Add(a);

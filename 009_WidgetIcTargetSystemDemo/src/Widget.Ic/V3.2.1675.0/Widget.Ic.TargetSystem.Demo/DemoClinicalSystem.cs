@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using TordeNia.Widget.Utils;
 using System;
 using System.Linq.Expressions;
 using TordeNia.Common;
@@ -75,7 +74,7 @@ namespace TordeNia.Widget.TargetSystems.Demo
                     PatientUpdate p = new PatientUpdate()
                     {
                         Title = dar.Title,
-                        Surname = dar.Surname,
+                        LastName = dar.Surname,
                         FirstName = dar.Forename,
                         MobileNumber = dar.MobileNumber,
                         NhsNumber = dar.PatientID,
@@ -147,6 +146,9 @@ namespace TordeNia.Widget.TargetSystems.Demo
         }
 
         public bool CanUploadFilesToClinicalRecord => false;
+
+        public bool ShowPatientInClinicalSystem(string patientId) => false;
+
         public CALL_RESULT IsPatientStillInFocus(string patientID)
         {
             CALL_RESULT result = CALL_RESULT.STILL_PATIENT_CONTEXT;

@@ -35,7 +35,7 @@ public class SystmOneSessionRepository : ISystmOneSessionRepository
             }
             else
             {
-                var directory = new DirectoryInfo(_directoryLocationProvider.Directory);
+                var directory = new DirectoryInfo(_directoryLocationProvider.StorageFolder);
                 session = new SystmOneSession();
             }
 
@@ -124,7 +124,7 @@ public class SystmOneSessionRepository : ISystmOneSessionRepository
     }
 
     private string FilePath =>
-        Path.Combine(_directoryLocationProvider.Directory, SystmOneFilingOperation.FileName);
+        Path.Combine(_directoryLocationProvider.StorageFolder, SystmOneFilingOperation.FileName);
 
     private XmlSerializer CreateSerializer() => new(typeof(SystmOneSession));
 }
