@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using TordeNia.Common;
+using TordeNia.Common.Enums;
+using TordeNia.Tests.Hosts;
+using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.ClinicalSystems;
+using TordeNia.Widget.Common;
+using TordeNia.Widget.Patient;
+using TordeNia.Widget.TargetSystems;
+using TordeNia.Widget.TargetSystems.SystmOne;
+using TordeNia.Widget.TargetSystems.SystmOne.Session;
+using Xunit;
+
+namespace TordeNia.Tests.Clinical
+{
+    /// <summary>
+    /// SystmOne through its client integration service (stubs/Hosts/SystmOne answers from its SystmOne.xml):
+    /// patient 9434765919 is open.
+    /// </summary>
+    [Collection(HostsCollection.Name)]
+    public class SystmOneTests
+    {
+        public const string ApiKey = "TPPAPIKEY0000001";
+        private const string OpenPatient = "9434765919";
+        private const string OtherPatient = "9434765870";
+
+        private readonly HostsFixture _hosts;
+        private readonly string _folder = HostsFixture.NewFolder();
+
+        public SystmOneTests(HostsFixture hosts)
+        {
+            _hosts = hosts;
+            _hosts.Hosts.SystmOne.Unit.OpenPatient(OpenPatient);
+        }
+
+        // as DependencyHelper.ConfigureTpp registers it and ApplicationManager.CreateTargetSystem sets it up
+        private SystmOne CreateSystmOne(string apiKey = ApiKey)
+        {
+            var client = new SystmOneClient(new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
+            var systmOne = new SystmOne(_hosts.LoggerFactory, client, Sessions);
+            systmOne.AddSupplierKey(apiKey);
+            systmOne.AddPracticeCode("P81001");
+            systmOne.AddIpAddress("127.0.0.1");
+            systmOne.AddPort(_hosts.Hosts.SystmOne.Port);
+            systmOne.CodingDetails = new Coding("XaIrN", "XaIrO", "SMS from patient", "SMS to patient", "XaPzS", "Email to patient",
+                "XaQ7y", "Email to clinician", ReadCodeVersion.ReadCodeV3_SystemOne);
+            return systmOne;
+        }
+
+        private SystmOneSessionRepository Sessions => new SystmOneSessionRepository(new FolderLocations(_folder));
+
+        [Fact]
+        public void ReadsTheOpenPatientsDetailsFromTheRecord()
+        {
+            var systmOne = CreateSystmOne();
+
+            Assert.True(systmOne.GetSystemState().IsAvailable);
+            Assert.Equal("P81001", systmOne.SiteNumber);
+            Assert.Equal(CALL_RESULT.SUCCESS, systmOne.GetTargetSystemPatientID(out var patientId));
+            var details = systmOne.GetTargetSystemPatientDetails(patientId);
+
+            Assert.Equal(CALL_RESULT.SUCCESS, details.callresult);
+            Assert.Equal(OpenPatient, details.patient.NhsNumber);
+            Assert.Equal(OpenPatient, details.patient.ClinicalSystemId);
+            Assert.Equal("Mrs Jane Example", details.patient.FullName);
+            Assert.Equal("1975-04-12", details.patient.DateOfBirth);
+            Assert.Equal("07700900123", details.patient.MobileNumber);
+            Assert.Equal("12 Mill Lane, Riverside, RV1 2AB", details.patient.Address);
+        }
+
+        [Fact]
+        public async Task FilesAMessageWithItsReadCodeAndKeepsItPendingUntilConfirmed()
+        {
+            var systmOne = CreateSystmOne();
+            systmOne.GetSystemState();
+            systmOne.AssertCanAddClinicalRecord();
+            var letter = Path.Combine(_folder, "Results.pdf");
+            File.WriteAllBytes(letter, new byte[] { 37, 80, 68, 70, 9 });
+            var request = new ClinicalSystemUpdateRequest(OtherPatient, PatientContactChannel.SMS, "Your blood test results are normal", "m-1",
+                new[] { new AttachmentUploadRecord("Results.pdf", letter) }, true, false, false, null);
+
+            Assert.True(await systmOne.TryAddToClinicalRecordAsync(request));
+
+            var filed = _hosts.Hosts.SystmOne.Unit.Events(OtherPatient).Last();
+            Assert.Equal("emVoS7T1", (string)filed.Attribute("Software"));
+            Assert.Equal("XaIrO", (string)filed.Element("ClinicalCode").Attribute("Code"));
+            Assert.Equal("CTV3", (string)filed.Element("ClinicalCode").Attribute("Scheme"));
+            Assert.Equal("Your blood test results are normal", filed.Element("ClinicalCode").Value);
+            var pending = Assert.Single(await Sessions.GetPendingFilingOperationsAsync());
+            Assert.Equal(("m-1", OtherPatient, (string)filed.Attribute("EventUID"), true),
+                (pending.MessageId, pending.NhsNumber, pending.SystmOneEventId, pending.IncludeAttachments));
+
+            var attachments = systmOne.GetPatientAttachments(OtherPatient);
+            Assert.Equal("Results.pdf", Assert.Single(attachments.Attachments).FileName);
+            var document = systmOne.GetPatientAttachment(OtherPatient, attachments.Attachments[0].DocumentUID, _folder);
+            Assert.Equal(File.ReadAllBytes(letter), File.ReadAllBytes(document.Response.DocumentFile));
+        }
+
+        [Fact]
+        public async Task RefusesWhatCannotBeDoneAsItsCallersExpect()
+        {
+            // a key SystmOne does not know
+            var unknownKey = CreateSystmOne("NOTAKEY");
+            Assert.Equal(CALL_RESULT.UNABLE_TO_CONNECT_SYSTMONE, unknownKey.GetTargetSystem());
+            Assert.Throws<InvalidOperationException>(() => unknownKey.AssertCanAddClinicalRecord());
+
+            // nothing listening
+            var systmOne = CreateSystmOne();
+            systmOne.AddPort(FreePort());
+            Assert.False(systmOne.GetSystemState().IsAvailable);
+            Assert.Equal(CALL_RESULT.UNABLE_TO_CONNECT_SYSTMONE, systmOne.GetTargetSystemPatientID(out _));
+
+            // no patient open, or no such patient
+            systmOne = CreateSystmOne();
+            _hosts.Hosts.SystmOne.Unit.OpenPatient(null);
+            Assert.Equal(CALL_RESULT.NO_PATIENT_SELECTED, systmOne.GetTargetSystemPatientID(out _));
+            Assert.Equal(CALL_RESULT.PATIENT_NOT_FOUND, systmOne.GetTargetSystemPatientDetails("1111111111").callresult);
+            var request = new ClinicalSystemUpdateRequest("1111111111", PatientContactChannel.SMS, "text", "m-2", null, true, false, false, null);
+            Assert.False(await systmOne.TryAddToClinicalRecordAsync(request));
+            Assert.Empty(await Sessions.GetPendingFilingOperationsAsync());
+        }
+
+        private static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private sealed class FolderLocations : IDirectoryLocationProvider
+        {
+            private readonly string _folder;
+
+            public FolderLocations(string folder)
+            {
+                _folder = folder;
+            }
+
+            public string LocalDataFolder => _folder;
+            public string CompanyFolder => _folder;
+            public string BuddyFolder => _folder;
+            public string WorkFolder => _folder;
+            public string ImageCache => _folder;
+            public string StorageFolder => _folder;
+            public string WebBrowserProfilesFolder => _folder;
+            public string DataFolder => _folder;
+        }
+    }
+}
