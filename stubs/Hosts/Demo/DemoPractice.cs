@@ -53,7 +53,7 @@ namespace Hosts.Demo
                 var patient = Patient((string)_practice.Attribute("OpenPatient"));
                 if (patient == null)
                 {
-                    return NoPatientSelected;
+                    return parts[0] == "Attachments" ? NoneFound : NoPatientSelected;
                 }
 
                 switch (parts[0])
