@@ -27,7 +27,7 @@ namespace TordeNia.Widget.ClinicalSystems
 
         public void Start()
         {
-            _timer.Start(PollClinicalSystem, TimeSpan.Zero, _settingsProvider.ProcessWatcherRate);
+            _timer.Set(PollClinicalSystem, TimeSpan.Zero, _settingsProvider.ProcessWatcherRate);
             _timer.Start();
         }
 

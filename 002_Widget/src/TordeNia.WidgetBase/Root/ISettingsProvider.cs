@@ -25,6 +25,7 @@ namespace TordeNia.Widget
         string MessageUrlExample { get; }
         string SelfbookUrlExample { get; }
         TimeSpan ClincalSystemPollInterval { get; }
+        TimeSpan ProcessWatcherRate { get; }
         string InstallerHostName { get; }
         bool IsAutoUpdateDisabled { get; }
         string  Environment { get; }

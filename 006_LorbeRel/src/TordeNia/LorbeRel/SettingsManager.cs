@@ -59,6 +59,8 @@ namespace TordeNia.Widget
             get { return TimeSpan.FromMilliseconds(int.Parse(ConfigurationManagerWrapper.AppSetting("ClinicalSystemPollInterval"))); }
         }
 
+        public TimeSpan ProcessWatcherRate => TimeSpan.FromMilliseconds(int.Parse(ConfigurationManagerWrapper.AppSetting("ProcessWatcherRate")));
+
         public string InstallerHostName => ConfigurationManagerWrapper.AppSetting("InstallerHostName");
 
         public bool IsAutoUpdateDisabled

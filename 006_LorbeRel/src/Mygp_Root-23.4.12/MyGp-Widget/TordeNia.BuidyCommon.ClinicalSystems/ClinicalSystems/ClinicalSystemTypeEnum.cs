@@ -10,5 +10,9 @@ namespace TordeNia.Widget.ClinicalSystems
 		SystmOne = 2,
 		Demo = 4,
 		IllusionClient = 8,
+
+		// the names the process watch gives them
+		DemoPractice = Demo,
+		Illusion = IllusionClient,
 	}
 }
