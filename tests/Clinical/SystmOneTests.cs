@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using TordeNia.Common;
 using TordeNia.Common.Enums;
@@ -8,6 +9,7 @@ using TordeNia.Tests.Hosts;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Common;
+using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Patient;
 using TordeNia.Widget.TargetSystems;
 using TordeNia.Widget.TargetSystems.SystmOne;
@@ -69,6 +71,32 @@ namespace TordeNia.Tests.Clinical
             Assert.Equal("1975-04-12", details.patient.DateOfBirth);
             Assert.Equal("07700900123", details.patient.MobileNumber);
             Assert.Equal("12 Mill Lane, Riverside, RV1 2AB", details.patient.Address);
+        }
+
+        [Fact]
+        public void TheToolbarStateFollowsThePatientOpenInSystmOne()
+        {
+            var state = new BuddyState(_hosts.Settings, new EventAggregator(), new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
+            var systmOne = CreateSystmOne();
+            var changes = 0;
+            systmOne.PatientChanged += (sender, patient) => changes++;
+            state.SetClinicalSystem(systmOne);
+
+            state.RefreshClinicalSystemState(false, CancellationToken.None);
+            Assert.Equal(CALL_RESULT.SUCCESS, state.ClinicalSystemState);
+            Assert.Equal("Mrs Jane Example", state.CurrentPatient.FullName);
+            Assert.Equal(OpenPatient, state.CurrentPatient.ClinicalSystemPatientId);
+
+            _hosts.Hosts.SystmOne.Unit.OpenPatient(OtherPatient);
+            state.RefreshClinicalSystemState(false, CancellationToken.None);
+            Assert.Equal("Mr John Sample", state.CurrentPatient.FullName);
+
+            state.RefreshClinicalSystemState(false, CancellationToken.None);
+            _hosts.Hosts.SystmOne.Unit.OpenPatient(null);
+            state.RefreshClinicalSystemState(false, CancellationToken.None);
+            Assert.Null(state.CurrentPatient);
+            Assert.False(state.HasPatientRefreshError);
+            Assert.Equal(3, changes);
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace TordeNia.Widget.BuddyCommon
             if (++_instanceCount > 10)
 
             {
-                _logger.LogError("More than ten instances of BuddyState is detected. An exception will be thrown");
+                _logger.Error("More than ten instances of BuddyState is detected. An exception will be thrown");
                 throw new SingletonViolationException("More than one instance of BuddyState detected!");
             }
 
@@ -81,7 +81,7 @@ namespace TordeNia.Widget.BuddyCommon
                 }
 
                 // If they are different
-                if (old?.UserId != value?.UserId)
+                if (old?.Id != value?.Id)
                 {
                     _eventAggregator.Publish(
                         new CurrentUserChangedEvent(this, old, value));
@@ -100,7 +100,7 @@ namespace TordeNia.Widget.BuddyCommon
             get
             {
                 var user = CurrentUser;
-                return user?.TargetOdsCode ?? string.Empty;
+                return user?.OdsCode ?? string.Empty;
             }
         }
 
@@ -209,7 +209,7 @@ namespace TordeNia.Widget.BuddyCommon
                 {
                     if (_refreshCount > 0 && force == false)
                     {
-                        _logger.LogInformation("Can't refresh, refresh in progress");
+                        _logger.Info("Can't refresh, refresh in progress");
                         return;
                     }
                     
@@ -291,7 +291,7 @@ namespace TordeNia.Widget.BuddyCommon
             }
             catch (Exception x)
             {
-                _logger.LogException(x, x.Message);
+                _logger.Error(x, x.Message);
             }
         }
 
@@ -305,7 +305,7 @@ namespace TordeNia.Widget.BuddyCommon
             get
             {
                 var user = CurrentUser;
-                return user?.Token ?? string.Empty;
+                return user?.LoggedInToken ?? string.Empty;
             }
         }
 
@@ -317,7 +317,7 @@ namespace TordeNia.Widget.BuddyCommon
             get
             {
                 var user = CurrentUser;
-                return user?.UserId ?? string.Empty;
+                return user?.Id ?? string.Empty;
             }
         }
 
@@ -337,8 +337,8 @@ namespace TordeNia.Widget.BuddyCommon
         {
             get
             {
-                var minutesTillValid = TokenValidTo - _timeProvider.CurrentTime();
-                return minutesTillValid.TotalMinutes <= _settings.MinutesBeforeExpiryToSendTokenRefresh;
+                var minutesTillValid = TokenValidTo - _timeProvider.Now;
+                return minutesTillValid.TotalMinutes <= _settings.TokenExpiryWindowMinutes;
             }
         }
 
@@ -424,14 +424,14 @@ namespace TordeNia.Widget.BuddyCommon
 
                         if (details.callresult == CALL_RESULT.USER_NOT_LOGGED_IN)
                         {
-                            _logger.LogError(
+                            _logger.Error(
                                 "The patient details request resulted in user not logged in, and now the user context is lost");
                             this.CurrentPatient = null;
                             this.HasPatientRefreshError = true;
                         }
                         else
                         {
-                            _logger.LogError(
+                            _logger.Error(
                                 String.Format("The patient details request resulted in {0}:{1}", details.callresult,
                                     details.callresult
                                         .ToString())); 
@@ -453,7 +453,7 @@ namespace TordeNia.Widget.BuddyCommon
                         break;
 
                     case CALL_RESULT.GET_PATIENT_RUNNING_ON_MAIN_THREAD:
-                        _logger.LogError(
+                        _logger.Error(
                             "GetCurrentPatient failed because the clinical system was running on the main thread");
                         this.CurrentPatient = null;
                         this.HasPatientRefreshError = true;
@@ -465,7 +465,7 @@ namespace TordeNia.Widget.BuddyCommon
                         break;
 
                     default:
-                        _logger.LogError(
+                        _logger.Error(
                             String.Format("GetCurrentPatient for AdapterInstance: {2} resulted in error {0}:{1}",
                                 result, (int)result, ClinicalSystem.GetHashCode()));
                         this.CurrentPatient = null;
@@ -475,7 +475,7 @@ namespace TordeNia.Widget.BuddyCommon
             }
             catch (Exception x)
             {
-                _logger.LogException(x, x.Message);
+                _logger.Error(x, x.Message);
             }
         }
     }
