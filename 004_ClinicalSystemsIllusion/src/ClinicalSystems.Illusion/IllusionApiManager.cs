@@ -10,7 +10,8 @@ using Newtonsoft.Json;
 namespace TordeNia.ClinicalSystems.Illusion
 {
     /// <summary>
-    /// The local API of the Illusion desktop client: JSON over HTTP on this machine, on the port the settings name.
+    /// The local API of the Illusion desktop client: JSON over HTTP on this machine (its loopback address), on the port the
+    /// settings name.
     /// </summary>
     public class IllusionApiManager
     {
@@ -71,7 +72,7 @@ namespace TordeNia.ClinicalSystems.Illusion
 
         private HttpClient CreateClient()
         {
-            var client = new HttpClient { BaseAddress = new Uri($"http://localhost:{_settingsProvider.IllusionSystemCommunicationPort}/") };
+            var client = new HttpClient { BaseAddress = new Uri($"http://{IPAddress.Loopback}:{_settingsProvider.IllusionSystemCommunicationPort}/") };
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             return client;
         }
