@@ -22,6 +22,13 @@ namespace TordeNia.ClinicalSystems.Illusion
     {
         private IllusionApiManager _illusionApiManager;
         private readonly IPatientService _patientService;
+        private string _clinicLicense;
+        private string _app;
+        private string _consumerKey;
+        private string _siteCode;
+        private string _userInPatientApp;
+        private int _port;
+        private string _endpoint;
 
         public override string TargetSystem => "Illusion";
 
@@ -35,6 +42,38 @@ namespace TordeNia.ClinicalSystems.Illusion
         }
         
         public bool CanUploadFilesToClinicalRecord => throw new NotSupportedException();
+
+        #region Practice settings
+        public void SetClinicLicense(string clinicLicense) => _clinicLicense = clinicLicense;
+
+        public void AddApp(string app) => _app = app;
+
+        public void AddSupplierKey(string supplierKey)
+        {
+            var key = new System.Security.SecureString();
+            foreach (var c in supplierKey ?? string.Empty)
+            {
+                key.AppendChar(c);
+            }
+
+            TargetAPIKey = key;
+        }
+
+        public void AddConsumerKey(string consumerKey) => _consumerKey = consumerKey;
+
+        /// <summary>The practice's ODS code.</summary>
+        public void AddClinicCode(string clinicCode) => ODSCode = clinicCode;
+
+        public void AddSiteCode(string siteCode) => _siteCode = siteCode;
+
+        public void AddUserInPatientApp(string userInPatientApp) => _userInPatientApp = userInPatientApp;
+
+        public void AddIpAddress(string ipAddress) => Address = ipAddress;
+
+        public void AddPort(int port) => _port = port;
+
+        public void AddUrlEndpoints(string endpoint) => _endpoint = endpoint;
+        #endregion
 
         public void AssertCanAddClinicalRecord()
         {

@@ -46,10 +46,22 @@ namespace TordeNia.Widget.TargetSystems.SystmOne.Session
         public SecureString TargetAPIKey { get; set; }
 
         public String ClinicalCode { get; set; }
+
+        public string SiteNumber { get; private set; }
+
+        public void SetTargetSystem(SystmOne systmOne)
+        {
+            TargetAPIKey = systmOne.TargetAPIKey;
+            ClinicalCode = systmOne.CodingDetails?.SmsReadCodeOutgoing?.ReadCode;
+        }
+
+        public void SetClient(string siteNumber) => SiteNumber = siteNumber;
+
+        public Task UpdatePatient() => CompleteFilingOperaionsAsync();
         
         public async Task CompleteFilingOperaionsAsync()
          {
-            var grouped = (await _sessionRepository.GetCompletedAsync()).GroupBy(t => t.NhsNumber);
+            var grouped = (await _sessionRepository.GetPendingFilingOperationsAsync()).GroupBy(t => t.NhsNumber);
 
             foreach (var group in grouped)
                 await CompleteClinicalRecordUpdatesAsync(group.Key, group);
@@ -65,7 +77,7 @@ namespace TordeNia.Widget.TargetSystems.SystmOne.Session
         {
             try
             {
-                var savedRecord = clinicalEvents?.FirstOrDefault(e => e.Id == operation.LocalSystemId);
+                var savedRecord = clinicalEvents?.FirstOrDefault(e => e.EventUID == operation.SystmOneEventId);
                 if (savedRecord == default)
                     await RollbackAsync(operation);
                 else if (IsSaved(savedRecord))
@@ -84,34 +96,35 @@ namespace TordeNia.Widget.TargetSystems.SystmOne.Session
         {
             var request = CreateRequest(SystmOneFunctions.GetPatientRecord, new GetPatientRecordParameters
             {
-                PatientIdentity = new Identity { NHSNumber = nhsNumber },
-                Filters = new Filter { FilterType = "2402", FilterValue = ClinicalCode }
+                Identity = new Request.Identity { NhsNumber = nhsNumber },
+                Filter = new Filter { Attachments = "N", Demographics = "N", ClinicalCode = "Y" },
+                LeaveRecordOpen = "N"
             });
 
             var response = await _systmOneClient.SendRequestAsync<GetPatientRecordParameters, GetPatientRecordResponse>(request);
 
-            return response.Values.Value.PatientRecord.EventGroup.Event;
+            return response.Response?.Clinical?.Event;
         }
 
         private async Task RollbackAsync(SystmOneFilingOperation operation)
         {
-            var message = await _inTrayRepository.GetMessageLastFiledByUser(operation.MessageId);
+            var message = await _inTrayRepository.MarkMessageAsNotFiledToPatientRecordAsync(operation.MessageId);
 
             if (!string.IsNullOrEmpty(operation.MessageId))
-                await _sessionRepository.RemoveAsync(operation);
+                await _sessionRepository.DeletePendingFilingOperationAsync(operation);
 
-            _dispatchProvider.Current(() => _eventAggregator.Publish(new MessageFilingStatusChangedEvent(message)));
+            _dispatchProvider.Invoke(() => _eventAggregator.Publish(new MessageFilingStatusChangedEvent(this, message)));
         }
 
 
         private async Task CompleteAsync(SystmOneFilingOperation operation)
         {
-            var message = await _inTrayRepository.MarkMessageFiled(operation.MessageId);
+            var message = await _inTrayRepository.MarkMessageAsAddedToPatientRecordAsync(operation.MessageId);
 
             if (!string.IsNullOrEmpty(operation.MessageId))
-                await _sessionRepository.RemoveAsync(operation);
+                await _sessionRepository.DeletePendingFilingOperationAsync(operation);
 
-            _dispatchProvider.Current(() => _eventAggregator.Publish(new MessageFilingStatusChangedEvent(message)));
+            _dispatchProvider.Invoke(() => _eventAggregator.Publish(new MessageFilingStatusChangedEvent(this, message)));
         }
 
         private ClientIntegrationRequest<TFunctionParameters> CreateRequest<TFunctionParameters>(string functionName, TFunctionParameters functionParameters)
@@ -146,7 +159,7 @@ namespace TordeNia.Widget.TargetSystems.SystmOne.Session
 
         private bool IsSaved(Event record)
         {
-            return record.Provenance.AppId == Software;
+            return record.Software == Software;
         }
 
     }

@@ -17,6 +17,7 @@ using TordeNia.Widget.DataAccess;
 using TordeNia.Widget.talnoVikApi;
 using TordeNia.Widget.MyGPService.Repository;
 using TordeNia.Widget.Patient;
+using TordeNia.Widget.TargetSystems.Demo;
 using TordeNia.Widget.TargetSystems.Emis;
 using TordeNia.Widget.TargetSystems.SystmOne;
 using TordeNia.Widget.TargetSystems.SystmOne.Session;
@@ -50,6 +51,7 @@ namespace TordeNia.Widget.Manager
 
         private const string ERROR_CATCHALL_CREDENTIALS = "Sorry there has been a problem checking credentials.";
         private const string ERROR_PRACTICE_INFO = "Sorry there has been a problem retrieving the practice information.";
+        private const string DemoPracticeProcessName = "talnoVikPractice";
 
         private SMSSettings _smsSettings;
         private EmailSettings _emailSettings;
@@ -181,6 +183,7 @@ namespace TordeNia.Widget.Manager
                 emisWeb.AddSecurityToken(EmisWeb.CreateToken(getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.SecurityKey, getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.PracticeCode));
                 emisWeb.AddUrlEndpoints(getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.PracticeServer);
                 emisWeb.UseSsl();
+                emisWeb.CodingDetails = CreateCoding(getPracticeInfoResponse.Coding);
 
                 targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.Practice.IsSMSActivated && getPracticeInfoResponse.Practice.IsHTTPActivated;
 
@@ -204,6 +207,7 @@ namespace TordeNia.Widget.Manager
                 systmOne.AddIpAddress(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.IpAddress);
                 systmOne.AddPort(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.Port);
                 systmOne.AddUrlEndpoints(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.Endpoint);
+                systmOne.CodingDetails = CreateCoding(getPracticeInfoResponse.Coding);
 
                 SetupSystmOneAttendant(systmOne);
 
@@ -233,6 +237,21 @@ namespace TordeNia.Widget.Manager
                 targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.Practice.IsSMSActivated && getPracticeInfoResponse.Practice.IsHTTPActivated;
 
                 targetSystemResponse.TargetSystem = illusionClinicalSystem;
+
+                targetSystemResponse.Success = true;
+
+                targetSystemResponse.SetMessage("");
+            }
+            else if (getPracticeInfoResponse.Practice.GpTargetSystem.ToLower().Contains("demo"))
+            {
+                var demoClinicalSystem = new DemoClinicalSystem(_loggerFactory);
+
+                demoClinicalSystem.ProcessName = DemoPracticeProcessName;
+                demoClinicalSystem.CodingDetails = CreateCoding(getPracticeInfoResponse.Coding);
+
+                targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.Practice.IsSMSActivated && getPracticeInfoResponse.Practice.IsHTTPActivated;
+
+                targetSystemResponse.TargetSystem = demoClinicalSystem;
 
                 targetSystemResponse.Success = true;
 
@@ -395,6 +414,14 @@ namespace TordeNia.Widget.Manager
         public VersionCheckResponse VersionCheck2(string parm, string version)
         {
             return _myGpRepository.VersionCheck2(parm, version);
+        }
+
+        /// <summary>The read codes the practice files messages with.</summary>
+        private static TargetSystems.Coding CreateCoding(Coding coding)
+        {
+            return coding == null ? null : new TargetSystems.Coding(coding.sms?.ReadCodeIncoming, coding.sms?.ReadCodeOutgoing, coding.sms?.TermIncoming,
+                coding.sms?.TermOutgoing, coding.email?.ReadCodeOutgoing, coding.email?.TermOutgoing, coding.clinicianEmail?.ReadCodeOutgoing,
+                coding.clinicianEmail?.TermOutgoing, coding.ReadCodeVersion);
         }
 
         private static SecureString AddString(string inbound)

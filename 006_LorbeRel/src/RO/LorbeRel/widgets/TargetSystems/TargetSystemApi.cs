@@ -3,7 +3,6 @@ using System.Net.Http.Headers;
 using System.Security;
 using System.Windows;
 using System.Threading.Tasks;
-using TordeNia.Common.Utilities;
 using TordeNia.DataAccess.InTray;
 using TordeNia.DataAccess.ReferenceData;
 using TordeNia.Common;
@@ -12,7 +11,6 @@ using TordeNia.Common.Patient;
 using TordeNia.ClinicalSystems;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Patient;
-using TordeNia.DataAccess.SymptomFilter;
 using TordeNia.Widget.Common;
 
 namespace TordeNia.Widget.TargetSystems.SystmOne.Session
@@ -26,6 +24,15 @@ namespace TordeNia.Widget.TargetSystems.SystmOne.Session
         string ClinicalCode { get; set; }
 
         Task CompleteFilingOperaionsAsync();
+
+        /// <summary>Takes the API key and read code from the SystmOne adapter the practice uses.</summary>
+        void SetTargetSystem(SystmOne systmOne);
+
+        /// <summary>The SystmOne site the filings are made at.</summary>
+        void SetClient(string siteNumber);
+
+        /// <summary>Confirms the filings made for the patients since the last call.</summary>
+        Task UpdatePatient();
 
     }
   
