@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -37,7 +38,7 @@ namespace Hosts.Illusion
             builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, port));
             var app = builder.Build();
             using var seed = new StreamReader(typeof(IllusionHost).Assembly.GetManifestResourceStream("Hosts.Illusion.IllusionPractice.json"));
-            var practice = (JsonObject)JsonNode.Parse(seed.ReadToEnd());
+            var practice = (JsonObject)JsonNode.Parse(seed.ReadToEnd(), documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
 
             app.MapGet("api/patients/current", () =>
             {
