@@ -83,5 +83,11 @@ namespace TordeNia.Widget.DataAccess
         string ImproveMessageWithAI { get; }
         string CreatePatientCareSummary { get; }
         string RetrievePatientCareSummary { get; }
+
+        /// <summary>The practice's clinical system, from the practice information.</summary>
+        string GpTargetSystem { get; set; }
+
+        /// <summary>The channel the practice messages patients on, from the practice information.</summary>
+        string CommunicationTargetSystem { get; set; }
     }
 }

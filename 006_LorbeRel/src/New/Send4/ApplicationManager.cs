@@ -1,11 +1,10 @@
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Security;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using TordeNia.Common;
-using TordeNia.Common.Authention;
-using TordeNia.Common.Messages.Requests;
 using TordeNia.Common.Patient;
 using TordeNia.DataAccess;
 using TordeNia.DataAccess.Authentication;
@@ -21,9 +20,7 @@ using TordeNia.Widget.TargetSystems.Demo;
 using TordeNia.Widget.TargetSystems.Emis;
 using TordeNia.Widget.TargetSystems.SystmOne;
 using TordeNia.Widget.TargetSystems.SystmOne.Session;
-using Status = TordeNia.Common.Messages.Status;
 using System.Threading;
-using TordeNiaPatient;
 
 namespace TordeNia.Widget.Manager
 {
@@ -74,7 +71,7 @@ namespace TordeNia.Widget.Manager
             _authenticationService = authenticationService;
             _illusionClinicalSystemFactory = illusionClinicalSystemFactory;
 
-            _tokenCheckPeriodInMilliseconds = _settings.GetTokenRefreshLeadInMilliseconds() * MillisecondsPerMinute;
+            _tokenCheckPeriodInMilliseconds = _settings.TokenCheckPeriodInMinutes * MillisecondsPerMinute;
             _tokenTimer = new Timer(OnTokenCheckTimerExpired, null, Timeout.Infinite, Timeout.Infinite);
 
             StartTokenTimer();
@@ -103,18 +100,18 @@ namespace TordeNia.Widget.Manager
 
         public async Task<DeleteResponse> DeleteGuidAsync(string guid)
         {
-            return await _myGpRepository.DeleteGUIDAsync(_buddyState.GetUser(), guid);
+            return await _myGpRepository.DeleteGUIDAsync(_buddyState.LoggedInToken, guid);
         }
 
         private void OnTokenCheckTimerExpired(object state)
         {
-            var user = _buddyState.GetUser();
+            var user = _buddyState.CurrentUser;
             if (user == null)
             {
                 return;
             }
 
-            if (_buddyState.IsLoggedIn())
+            if (!string.IsNullOrEmpty(_buddyState.LoggedInToken))
             {
                 CallCheckToken();
             }
@@ -124,7 +121,7 @@ namespace TordeNia.Widget.Manager
         {
             StopTokenTimer();
 
-            var result = _tokenManager.CheckToken();
+            var result = _tokenManager.CheckLoggedInUserToken();
 
             StartTokenTimer();
         }
@@ -143,49 +140,49 @@ namespace TordeNia.Widget.Manager
         {
             var targetSystemResponse = new TargetSystemResponse();
 
-            var applicationManagerResponse = _tokenManager.CheckToken();
+            var applicationManagerResponse = _tokenManager.CheckLoggedInUserToken();
 
-            if (!applicationManagerResponse.Success)
+            if (!applicationManagerResponse.callSuccessful)
             {
-                targetSystemResponse.SetMessage(applicationManagerResponse.Message);
-                targetSystemResponse.Success = applicationManagerResponse.Code != ErrorCode.DataNotFound;
+                targetSystemResponse.SetMessage(applicationManagerResponse.errorMessage);
+                targetSystemResponse.Success = applicationManagerResponse.statusCode != HttpStatusCode.NotFound;
 
                 return targetSystemResponse;
             }
 
-            var getPracticeInfoResponse = _myGpRepository.GetPracticeInfo(_buddyState.GetUser());
+            var getPracticeInfoResponse = _myGpRepository.GetPracticeInfo(_buddyState.LoggedInToken);
 
-            if (getPracticeInfoResponse.Status != Status.Success)
+            if (getPracticeInfoResponse.StatusCode != HttpStatusCode.OK)
             {
-                targetSystemResponse.Success = getPracticeInfoResponse.Status == Status.DataNotFound;
+                targetSystemResponse.Success = getPracticeInfoResponse.StatusCode == HttpStatusCode.NotFound;
                 targetSystemResponse.SetMessage(ERROR_PRACTICE_INFO);
-                targetSystemResponse.SetLogMessage(getPracticeInfoResponse.Status);
+                targetSystemResponse.SetLogMessage(getPracticeInfoResponse.StatusCode);
 
                 return targetSystemResponse;
             }
 
-            if (getPracticeInfoResponse.Practice != null)
+            if (getPracticeInfoResponse.ClinicalSystemInfo != null)
             {
-                _endPoints.GpTargetSystem = getPracticeInfoResponse.Practice.GpTargetSystem;
-                _endPoints.CommunicationTargetSystem = getPracticeInfoResponse.Practice.CommunicationTargetSystem;
+                _endPoints.GpTargetSystem = getPracticeInfoResponse.ClinicalSystemInfo.ClinicalSystem;
+                _endPoints.CommunicationTargetSystem = getPracticeInfoResponse.PrimaryMessagingChannel;
             }
 
-            if (getPracticeInfoResponse.Practice.GpTargetSystem.ToLower().Contains("emis"))
+            if (getPracticeInfoResponse.ClinicalSystemInfo.ClinicalSystem.ToLower().Contains("emis"))
             {
                 var emisWeb = _emisWebFactory();
 
-                emisWeb.SetClinicLicense(_buddyState.GetClinicLicense());
-                emisWeb.SetIpAddress(getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.IpAddress);
-                emisWeb.AddPort(int.Parse(getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.ServicePort));
-                emisWeb.AddOdsCode(getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.PracticeCode);
-                emisWeb.SetUsername(getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.Username);
-                emisWeb.SetPassword(AddString(getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.Password));
-                emisWeb.AddSecurityToken(EmisWeb.CreateToken(getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.SecurityKey, getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.PracticeCode));
-                emisWeb.AddUrlEndpoints(getPracticeInfoResponse.Practice.PrimaryComms.EmisSettings.PracticeServer);
+                emisWeb.SetClinicLicense(getPracticeInfoResponse.ClinicalSystemInfo.Key);
+                emisWeb.SetIpAddress(getPracticeInfoResponse.PrimaryComms.EmisSettings.IpAddress);
+                emisWeb.AddPort(int.Parse(getPracticeInfoResponse.PrimaryComms.EmisSettings.ServicePort));
+                emisWeb.AddOdsCode(getPracticeInfoResponse.PrimaryComms.EmisSettings.PracticeCode);
+                emisWeb.SetUsername(getPracticeInfoResponse.PrimaryComms.EmisSettings.Username);
+                emisWeb.SetPassword(AddString(getPracticeInfoResponse.PrimaryComms.EmisSettings.Password));
+                emisWeb.AddSecurityToken(EmisWeb.CreateToken(getPracticeInfoResponse.PrimaryComms.EmisSettings.SecurityKey, getPracticeInfoResponse.PrimaryComms.EmisSettings.PracticeCode));
+                emisWeb.AddUrlEndpoints(getPracticeInfoResponse.PrimaryComms.EmisSettings.PracticeServer);
                 emisWeb.UseSsl();
                 emisWeb.CodingDetails = CreateCoding(getPracticeInfoResponse.Coding);
 
-                targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.Practice.IsSMSActivated && getPracticeInfoResponse.Practice.IsHTTPActivated;
+                targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.IsSMSActivated && getPracticeInfoResponse.IsHTTPActivated;
 
                 targetSystemResponse.TargetSystem = emisWeb;
 
@@ -193,25 +190,25 @@ namespace TordeNia.Widget.Manager
 
                 targetSystemResponse.SetMessage("");
             }
-            else if (getPracticeInfoResponse.Practice.GpTargetSystem.ToLower() == "systmone")
+            else if (getPracticeInfoResponse.ClinicalSystemInfo.ClinicalSystem.ToLower() == "systmone")
             {
                 var systmOne = _systmOneFactory();
 
-                systmOne.SetClinicLicense(_buddyState.GetClinicLicense());
+                systmOne.SetClinicLicense(getPracticeInfoResponse.ClinicalSystemInfo.Key);
                 systmOne.AddApp("TordeNia");
-                systmOne.AddSupplierKey(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.OrganisationKey);
-                systmOne.AddConsumerKey(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.ProductKey);
-                systmOne.AddPracticeCode(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.PracticeCode);
-                systmOne.AddSiteNumber(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.SiteId);
-                systmOne.AddUserInPatientApp(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.SmartCardId);
-                systmOne.AddIpAddress(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.IpAddress);
-                systmOne.AddPort(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.Port);
-                systmOne.AddUrlEndpoints(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.Endpoint);
+                systmOne.AddSupplierKey(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.OrganisationKey);
+                systmOne.AddConsumerKey(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.ProductKey);
+                systmOne.AddPracticeCode(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.PracticeCode);
+                systmOne.AddSiteNumber(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.SiteId);
+                systmOne.AddUserInPatientApp(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.SmartCardId);
+                systmOne.AddIpAddress(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.IpAddress);
+                systmOne.AddPort(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.Port);
+                systmOne.AddUrlEndpoints(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.Endpoint);
                 systmOne.CodingDetails = CreateCoding(getPracticeInfoResponse.Coding);
 
                 SetupSystmOneAttendant(systmOne);
 
-                targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.Practice.IsSMSActivated && getPracticeInfoResponse.Practice.IsHTTPActivated;
+                targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.IsSMSActivated && getPracticeInfoResponse.IsHTTPActivated;
 
                 targetSystemResponse.TargetSystem = systmOne;
 
@@ -219,22 +216,22 @@ namespace TordeNia.Widget.Manager
 
                 targetSystemResponse.SetMessage("");
             }
-            else if (getPracticeInfoResponse.Practice.GpTargetSystem.ToLower() == "illusion")
+            else if (getPracticeInfoResponse.ClinicalSystemInfo.ClinicalSystem.ToLower() == "illusion")
             {
                 var illusionClinicalSystem = _illusionClinicalSystemFactory();
 
-                illusionClinicalSystem.SetClinicLicense(_buddyState.GetClinicLicense());
+                illusionClinicalSystem.SetClinicLicense(getPracticeInfoResponse.ClinicalSystemInfo.Key);
                 illusionClinicalSystem.AddApp("TordeNia");
-                illusionClinicalSystem.AddSupplierKey(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.OrganisationKey);
-                illusionClinicalSystem.AddConsumerKey(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.ProductKey);
-                illusionClinicalSystem.AddClinicCode(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.PracticeCode);
-                illusionClinicalSystem.AddSiteCode(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.SiteId);
-                illusionClinicalSystem.AddUserInPatientApp(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.SmartCardId);
-                illusionClinicalSystem.AddIpAddress(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.IpAddress);
-                illusionClinicalSystem.AddPort(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.Port);
-                illusionClinicalSystem.AddUrlEndpoints(getPracticeInfoResponse.Practice.PrimaryComms.SystmOneSettings.Endpoint);
+                illusionClinicalSystem.AddSupplierKey(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.OrganisationKey);
+                illusionClinicalSystem.AddConsumerKey(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.ProductKey);
+                illusionClinicalSystem.AddClinicCode(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.PracticeCode);
+                illusionClinicalSystem.AddSiteCode(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.SiteId);
+                illusionClinicalSystem.AddUserInPatientApp(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.SmartCardId);
+                illusionClinicalSystem.AddIpAddress(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.IpAddress);
+                illusionClinicalSystem.AddPort(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.Port);
+                illusionClinicalSystem.AddUrlEndpoints(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.Endpoint);
 
-                targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.Practice.IsSMSActivated && getPracticeInfoResponse.Practice.IsHTTPActivated;
+                targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.IsSMSActivated && getPracticeInfoResponse.IsHTTPActivated;
 
                 targetSystemResponse.TargetSystem = illusionClinicalSystem;
 
@@ -242,14 +239,14 @@ namespace TordeNia.Widget.Manager
 
                 targetSystemResponse.SetMessage("");
             }
-            else if (getPracticeInfoResponse.Practice.GpTargetSystem.ToLower().Contains("demo"))
+            else if (getPracticeInfoResponse.ClinicalSystemInfo.ClinicalSystem.ToLower().Contains("demo"))
             {
                 var demoClinicalSystem = new DemoClinicalSystem(_loggerFactory);
 
                 demoClinicalSystem.ProcessName = DemoPracticeProcessName;
                 demoClinicalSystem.CodingDetails = CreateCoding(getPracticeInfoResponse.Coding);
 
-                targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.Practice.IsSMSActivated && getPracticeInfoResponse.Practice.IsHTTPActivated;
+                targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.IsSMSActivated && getPracticeInfoResponse.IsHTTPActivated;
 
                 targetSystemResponse.TargetSystem = demoClinicalSystem;
 
@@ -263,7 +260,7 @@ namespace TordeNia.Widget.Manager
 
                 targetSystemResponse.SetMessage(ERROR_CATCHALL_CREDENTIALS);
 
-                targetSystemResponse.SetLogMessage(getPracticeInfoResponse.Practice.GpTargetSystem);
+                targetSystemResponse.SetLogMessage(getPracticeInfoResponse.ClinicalSystemInfo.ClinicalSystem);
 
                 return targetSystemResponse;
             }
@@ -278,12 +275,12 @@ namespace TordeNia.Widget.Manager
                 return _smsSettings;
             }
 
-            if (!_tokenManager.CheckToken().Success)
+            if (!_tokenManager.CheckLoggedInUserToken().callSuccessful)
             {
                 throw new Exception(ERROR_CATCHALL_CREDENTIALS);
             }
 
-            _smsSettings = await _myGpRepository.GetSMSSettingsAsync(_buddyState.GetUser());
+            _smsSettings = await _myGpRepository.GetSMSSettingsAsync(_buddyState.LoggedInToken);
 
             return _smsSettings;
         }
@@ -295,46 +292,46 @@ namespace TordeNia.Widget.Manager
                 return _emailSettings;
             }
 
-            if (!_tokenManager.CheckToken().Success)
+            if (!_tokenManager.CheckLoggedInUserToken().callSuccessful)
             {
                 throw new Exception(ERROR_CATCHALL_CREDENTIALS);
             }
 
-            _emailSettings = await _myGpRepository.GetEmailSettingsAsync(_buddyState.GetUser());
+            _emailSettings = await _myGpRepository.GetEmailSettingsAsync(_buddyState.LoggedInToken);
 
             return _emailSettings;
         }
 
         public GetCombinedPatientDataResult syncGetPatientDetails(string patientId)
         {
-            if (!_tokenManager.CheckToken().Success)
+            if (!_tokenManager.CheckLoggedInUserToken().callSuccessful)
             {
                 throw new Exception(ERROR_CATCHALL_CREDENTIALS);
             }
 
-            var result = _myGpRepository.GetCombinedPatientInfo(_buddyState.GetUser(), patientId);
+            var result = _myGpRepository.GetCombinedPatientInfo(_buddyState.LoggedInToken, patientId);
 
-            if (result.Status != Status.Success)
+            if (result.StatusCode != HttpStatusCode.OK)
             {
-                if (result.Status == Status.DataNotFound)
+                if (result.StatusCode == HttpStatusCode.NotFound)
                 {
-                    result.SetMessage("Patient not found.");
+                    result.ErrorMessage = "Patient not found.";
                 }
-                else if (result.Status == Status.ErrorBadGateway)
+                else if (result.StatusCode == HttpStatusCode.BadGateway)
                 {
-                    result.SetMessage("Patient not found on 2GM.");
+                    result.ErrorMessage = "Patient not found on 2GM.";
                 }
-                else if (result.Status == Status.ErrorTargetSystemUnavailable)
+                else if (result.StatusCode == HttpStatusCode.ServiceUnavailable)
                 {
-                    result.SetMessage("Sorry, your clinical system appears to be offline at the moment.");
+                    result.ErrorMessage = "Sorry, your clinical system appears to be offline at the moment.";
                 }
-                else if (result.Status == Status.ErrorTargetTimeout)
+                else if (result.StatusCode == HttpStatusCode.GatewayTimeout)
                 {
-                    result.SetMessage("Sorry, your clinical system appears to be offline at the moment.");
+                    result.ErrorMessage = "Sorry, your clinical system appears to be offline at the moment.";
                 }
                 else
                 {
-                    result.SetMessage(ERROR_CATCHALL_CREDENTIALS);
+                    result.ErrorMessage = ERROR_CATCHALL_CREDENTIALS;
                 }
             }
 
@@ -353,19 +350,19 @@ namespace TordeNia.Widget.Manager
                 patientUpdate.SmsNumberForManualVerification = string.Empty;
             }
 
-            var response = _myGpRepository.AddPatient(_buddyState.GetUser().Email, patientUpdate);
+            var response = _myGpRepository.AddPatient(_buddyState.LoggedInToken, patientUpdate);
 
-            if (response.HttpStatus != null)
+            if (response.StatusCode != 0)
             {
-                if (response.HttpStatus.Value == System.Net.HttpStatusCode.BadRequest)
+                if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
                 {
-                    response.Status = Status.ErrorBadRequest;
+                    response.StatusCode = HttpStatusCode.BadRequest;
                 }
             }
 
-            if (response.Status != Status.Success)
+            if (response.StatusCode != HttpStatusCode.OK)
             {
-                _logger.Error($"Status:{response.Status} - Message:{response.Message} - Error:{response.Error}", "ApplicationManager.AddPatient");
+                _logger.Error($"Status:{response.StatusCode} - Message:{response.Output} - Error:{response.ErrorMessage}", "ApplicationManager.AddPatient");
             }
 
             return response;
@@ -375,37 +372,37 @@ namespace TordeNia.Widget.Manager
         {
             GetPatientV2Result response = new GetPatientV2Result();
 
-            if (!_tokenManager.CheckToken().Success)
+            if (!_tokenManager.CheckLoggedInUserToken().callSuccessful)
             {
                 throw new Exception(ERROR_CATCHALL_CREDENTIALS);
             }
 
-            response = _myGpRepository.GetPatientInfoV2Synch(_buddyState.GetUser().Email, patientId);
+            response = _myGpRepository.GetPatientInfoV2Synch(_buddyState.LoggedInToken, patientId);
 
-            if (response.Status == Status.Success)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
-                response.SetPatient(response.Patient);
+                response.Patient = response.Patient;
                 return response;
             }
-            else if (response.Status == Status.DataNotFound)
+            else if (response.StatusCode == HttpStatusCode.NotFound)
             {
-                response.SetMessage("Patient not found.");
+                response.ErrorMessage = "Patient not found.";
             }
-            else if (response.Status == Status.ErrorBadGateway)
+            else if (response.StatusCode == HttpStatusCode.BadGateway)
             {
-                response.SetMessage("Patient not found on 2GM.");
+                response.ErrorMessage = "Patient not found on 2GM.";
             }
-            else if (response.Status == Status.ErrorTargetSystemUnavailable)
+            else if (response.StatusCode == HttpStatusCode.ServiceUnavailable)
             {
-                response.SetMessage("Sorry, your clinical system appears to be offline at the moment.");
+                response.ErrorMessage = "Sorry, your clinical system appears to be offline at the moment.";
             }
-            else if (response.Status == Status.ErrorTargetTimeout)
+            else if (response.StatusCode == HttpStatusCode.GatewayTimeout)
             {
-                response.SetMessage("Sorry, your clinical system appears to be offline at the moment.");
+                response.ErrorMessage = "Sorry, your clinical system appears to be offline at the moment.";
             }
             else
             {
-                response.SetMessage(ERROR_CATCHALL_CREDENTIALS);
+                response.ErrorMessage = ERROR_CATCHALL_CREDENTIALS;
             }
 
             return response;
@@ -443,7 +440,7 @@ namespace TordeNia.Widget.Manager
             var systmOneAttendant = _systmOneAttendantFactory();
 
             systmOneAttendant.SetTargetSystem(systmOne);
-            systmOneAttendant.SetClient(_endPoints.GetSiteNumber());
+            systmOneAttendant.SetClient(systmOne.SiteNumber);
 
             PatientUpdate currentPatient = null;
 
@@ -473,13 +470,13 @@ namespace TordeNia.Widget.Manager
             {
                 var updateTask = systmOneAttendant.UpdatePatient();
 
-                importantTaskRegistry.RegisterAsync(updateTask);
+                importantTaskRegistry.AddTask(updateTask);
 
                 await updateTask;
             }
             catch (Exception e)
             {
-                _logger.Exception(e, "Completing Filing Operations Exception", "ApplicationManager.CompleteFilingOperaionsAsync");
+                _logger.Error(e, "Completing Filing Operations Exception", "ApplicationManager.CompleteFilingOperaionsAsync");
             }
         }
     }

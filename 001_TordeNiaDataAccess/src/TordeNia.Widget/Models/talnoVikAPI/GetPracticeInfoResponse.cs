@@ -101,6 +101,48 @@ namespace TordeNia.Widget.talnoVikApi
 
         [JsonProperty("primaryMessagingChannel")]
         public string PrimaryMessagingChannel { get; set; }
+
+        [JsonProperty("isSMSActivated")]
+        public bool IsSMSActivated { get; set; }
+
+        [JsonProperty("isHTTPActivated")]
+        public bool IsHTTPActivated { get; set; }
+
+        /// <summary>How the toolbar reaches the practice's clinical system.</summary>
+        [JsonProperty("primaryComms")]
+        public PrimaryComms PrimaryComms { get; set; }
+    }
+
+    public class PrimaryComms
+    {
+        [JsonProperty("emisSettings")]
+        public EmisSettings EmisSettings { get; set; }
+
+        [JsonProperty("systmOneSettings")]
+        public SystmOneSettings SystmOneSettings { get; set; }
+    }
+
+    public class EmisSettings
+    {
+        public string IpAddress { get; set; }
+        public string ServicePort { get; set; }
+        public string PracticeCode { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public string SecurityKey { get; set; }
+        public string PracticeServer { get; set; }
+    }
+
+    public class SystmOneSettings
+    {
+        public string OrganisationKey { get; set; }
+        public string ProductKey { get; set; }
+        public string PracticeCode { get; set; }
+        public string SiteId { get; set; }
+        public string SmartCardId { get; set; }
+        public string IpAddress { get; set; }
+        public int Port { get; set; }
+        public string Endpoint { get; set; }
     }
 
     public class GlobalSystemSettings

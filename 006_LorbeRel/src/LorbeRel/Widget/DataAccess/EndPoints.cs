@@ -275,6 +275,10 @@ namespace TordeNia.Widget.DataAccess
             NHSContentApiKey = apiKey;
         }
 
+        public string GpTargetSystem { get; set; }
+
+        public string CommunicationTargetSystem { get; set; }
+
         /// <summary>
         /// The host of the talnoVik services, which the legacy calls join their paths to.
         /// </summary>
