@@ -122,6 +122,7 @@ namespace TordeNia.Tests.Authentication
             public string StorageFolder => _folder;
             public string WebBrowserProfilesFolder => _folder;
             public string DataFolder => _folder;
+            public string AppParentFolder => _folder;
         }
     }
 }

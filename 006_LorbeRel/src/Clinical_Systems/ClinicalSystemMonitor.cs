@@ -27,7 +27,7 @@ namespace TordeNia.Widget.ClinicalSystems
 
         public void Start()
         {
-            _timer.Start(PollClinicalSystem, TimeSpan.Zero, _settingsProvider.ProcessWatcherRate);
+            _timer.Set(PollClinicalSystem, TimeSpan.Zero, _settingsProvider.ClincalSystemPollInterval);
             _timer.Start();
         }
 
@@ -65,12 +65,12 @@ namespace TordeNia.Widget.ClinicalSystems
 
             if (Process.GetProcessesByName(DemoPracticeProcessName).Any())
             {
-                types = types | ClinicalSystemType.DemoPractice;
+                types = types | ClinicalSystemType.Demo;
             }
 
             if (Process.GetProcessesByName(IllusionDesktopClientProcessName).Any())
             {
-                types = types | ClinicalSystemType.Illusion;
+                types = types | ClinicalSystemType.IllusionClient;
             }
 
             return types;

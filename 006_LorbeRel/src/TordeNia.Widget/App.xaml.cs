@@ -1,5 +1,4 @@
 using TordeNia.Common;
-using TordeNia.Widget.ApplicationUpdates;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.DataAccess;
@@ -36,8 +35,8 @@ namespace TordeNia.Widget
 
             SetupUiCulture();
 
-            _unityContainer = DependencyContainer.RegisterDependencies();
-            DependencyContainer.SetupDependenceProperties(_unityContainer);
+            _unityContainer = new UnityContainer();
+            DependencyHelper.ConfigureContainer(_unityContainer);
             _logger = _unityContainer.Resolve<IBuddyLoggerFactory>().GetLoggerFor<App>();
 
             SetupNetworkSecurity();
@@ -50,10 +49,7 @@ namespace TordeNia.Widget
             InitializeStatics();
             LogVersion();
 
-            _unityContainer.Resolve<IDispatchProvider>().Initialise(Dispatcher);
-
-            _unityContainer.Resolve<IApplicationUpdater>().UpdateStarting += App_UpdateStarting;
-            _unityContainer.Resolve<IApplicationUpdater>().UpdateStarted += App_UpdateStarted;
+            _unityContainer.Resolve<IDispatchProvider>().SetDispatcher(Dispatcher);
 
             _systemTrayManager = _unityContainer.Resolve<ISystemTrayManager>();
 
@@ -61,8 +57,8 @@ namespace TordeNia.Widget
 
             var showToolbar = e.Args.Contains(ShowToolbarArgument);
 
-            _logger.LogInfo("Application Is Launching");
-            await _systemTrayManager.Launch(showToolbar);
+            _logger.Info("Application Is Launching");
+            await _systemTrayManager.StartAsync(showToolbar);
         }
 
         private void InitialiseCef()
@@ -88,7 +84,7 @@ namespace TordeNia.Widget
             }
             catch (Exception ex)
             {
-                _logger?.LogException(ex);
+                _logger?.Error(ex, ex.Message);
                 MessageBox.Show($"Failed to initialise Cef Subsystem. {ex.Message} {ex.StackTrace}");
             }
         }
@@ -115,29 +111,13 @@ namespace TordeNia.Widget
             TaskScheduler.UnobservedTaskException +=
                 (s, e) =>
                 {
-                    _logger.LogException(e.Exception.Flatten(), e.Exception.Message, nameof(UnhandledExceptionEventArgs));
+                    _logger.Error(e.Exception.Flatten(), e.Exception.Message, nameof(UnhandledExceptionEventArgs));
                     e.SetObserved();
                 };
         }
 
         void InitializeStatics()
         {
-            myGP.InitialiseStatics(
-                             _unityContainer.Resolve<IBuddyLoggerFactory>(),
-                             _unityContainer.Resolve<IEndPoints>(),
-                             _unityContainer.Resolve<BuddyCommon.IBuddyState>(),
-                             _unityContainer.Resolve<MyGPService.Repository.ITordeNiaConnectRepository>(),
-                             _unityContainer.Resolve<TordeNia.DataAccess.MessageTemplates.ITemplateRepository>(),
-                             _unityContainer.Resolve<Common.ITimeProvider>(),
-                             _unityContainer.Resolve<ISettingsProvider>(),
-                             _unityContainer.Resolve<Manager.ITokenManager>(),
-                             _unityContainer.Resolve<Func<TargetSystems.SystmOne.Session.ISystmOneAttendant>>(),
-                             _unityContainer.Resolve<Func<Common.IImportantTaskRegistry>>(),
-                             _unityContainer.Resolve<Func<TargetSystems.Emis.EmisWeb>>(),
-                             _unityContainer.Resolve<Func<TargetSystems.SystmOne.SystmOne>>(),
-                             _unityContainer.Resolve<TordeNia.DataAccess.Authentication.IAuthenticationService>(),
-                             _unityContainer.Resolve<Func<TordeNia.ClinicalSystems.Illusion.IllusionClinicalSystem>>());
-
             PageBase.InitialiseStatics(
                 _unityContainer.Resolve<Common.Logging.IBuddyLoggerFactory>(),
                 _unityContainer.Resolve<IReportingService>(),
@@ -151,7 +131,7 @@ namespace TordeNia.Widget
 
         private void App_UpdateStarting(object sender, EventArgs e)
         {
-            _unityContainer.Resolve<IBuddyLoggerFactory>().Deinitialise();
+            _unityContainer.Resolve<IBuddyLoggerFactory>().ShutdownAllLogging();
         }
 
         private void App_UpdateStarted(object sender, EventArgs e)
@@ -161,7 +141,7 @@ namespace TordeNia.Widget
 
         private void Shutdown()
         {
-            _unityContainer.Resolve<IBuddyLoggerFactory>().Deinitialise();
+            _unityContainer.Resolve<IBuddyLoggerFactory>().ShutdownAllLogging();
             base.Shutdown();
         }
 
@@ -186,7 +166,7 @@ namespace TordeNia.Widget
             if (AppInstanceChecker.CheckForClash(isForMiniApp: true))
                 return true;
 
-            _logger.LogWarning("Initiating exit as another instance of app is running...");
+            _logger.Warn("Initiating exit as another instance of app is running...");
             MessageBox.Show(
                 $@"{@"It would appear that another instance of "}{AppConstants.ApplicationName}{@" is already running - this instance will now shut down after clicking OK"}",
                 "Another instance is active",
@@ -198,13 +178,11 @@ namespace TordeNia.Widget
 
         private void LogVersion()
         {
-            var appVersionProvider = _unityContainer.Resolve<IApplicationVersionProvider>();
-            _logger.LogInfo($"Launching - AppVersion: {appVersionProvider.AppVersion}, FileVersion: {appVersionProvider.FileVersion}.");
         }
 
         void Application_Exit(object sender, ExitEventArgs e)
         {
-            _unityContainer.Resolve<IBuddyLoggerFactory>().Deinitialise();
+            _unityContainer.Resolve<IBuddyLoggerFactory>().ShutdownAllLogging();
         }
 
 
@@ -235,11 +213,11 @@ namespace TordeNia.Widget
             var ex = e.ExceptionObject as Exception;
             if (ex != null)
             {
-                _logger.LogException(ex, ex.Message, nameof(UnhandledExceptionEventArgs));
+                _logger.Error(ex, ex.Message, nameof(UnhandledExceptionEventArgs));
             }
             else
             {
-                _logger.LogError(e.ToString(), nameof(UnhandledExceptionEventArgs));
+                _logger.Error(e.ToString(), nameof(UnhandledExceptionEventArgs));
             }
         }
     }

@@ -38,5 +38,7 @@ namespace TordeNia.Widget.Maintenance
         bool IsInboxButtonShown { get; set; }
         bool IsEmailButtonShown { get; set; }
         void MigrateSettings();
+        bool SettingsLoaded { get; }
+        void LoadSettings();
     }
 }

@@ -51,5 +51,6 @@ namespace TordeNia.Widget
         string MessageGreetingsText { get; }
         string CollapsedCategories { get; }
         bool ShowMessagePreview { get; set; }
+        string DarkModeEnabled { get; }
     }
 }

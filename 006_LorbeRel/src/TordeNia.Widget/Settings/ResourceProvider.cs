@@ -34,7 +34,7 @@ namespace TordeNia.Widget.Launcher
         {
             get
             {
-                return TordeNia.Common.AppConstants.ApplicationName;
+                return AppConstants.ApplicationName;
             }
         }
 
@@ -49,7 +49,7 @@ namespace TordeNia.Widget.Launcher
         {
             get
             {
-                return $"About {TordeNia.Common.AppConstants.ApplicationName}";
+                return $"About {AppConstants.ApplicationName}";
             }
         }
 
@@ -57,7 +57,7 @@ namespace TordeNia.Widget.Launcher
         {
             get
             {
-                return $"Show {TordeNia.Common.AppConstants.ApplicationName}";
+                return $"Show {AppConstants.ApplicationName}";
             }
         }
 
@@ -65,7 +65,7 @@ namespace TordeNia.Widget.Launcher
         {
             get
             {
-                return $"Reset {TordeNia.Common.AppConstants.ApplicationName} Position on Screen";
+                return $"Reset {AppConstants.ApplicationName} Position on Screen";
             }
         }
     }

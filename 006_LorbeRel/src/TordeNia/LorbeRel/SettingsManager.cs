@@ -1,6 +1,7 @@
 namespace TordeNia.Widget
 {
     using System;
+    using System.Configuration;
     using System.Diagnostics.CodeAnalysis;
     using Common.Extensions;
     using Maintenance;
@@ -335,7 +336,24 @@ namespace TordeNia.Widget
             }
         }
 
+        public bool SettingsLoaded { get; private set; }
+
+        public void LoadSettings()
+        {
+            try
+            {
+                MigrateSettings();
+                SettingsLoaded = true;
+            }
+            catch (ConfigurationErrorsException)
+            {
+                SettingsLoaded = false;
+            }
+        }
+
         public string PatientQuestionnaireHelpUrl => ConfigurationManagerWrapper.AppSetting("PatientQuestionnaireHelpUrl");
+
+        public string DarkModeEnabled => ConfigurationManagerWrapper.AppSetting("DarkModeEnabled");
 
         private object GetRegistrySetting(string name)
         {

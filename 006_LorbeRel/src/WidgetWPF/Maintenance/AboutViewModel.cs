@@ -95,9 +95,9 @@ public class AboutViewModel : ViewModelBase, IAboutViewModel
 
     public async Task RefreshAsync()
     {
-        await _applicationVersionProvider.LoadAsync().ConfigureAwait(ContinueOnDispatcher);
-        InstalledVersionNumber = _applicationVersionProvider.VersionNumber;
-        LastUpdated = $"{_applicationVersionProvider.Releasedate:g}";
+        await _applicationVersionProvider.RefreshAsync().ConfigureAwait(ContinueOnDispatcher);
+        InstalledVersionNumber = _applicationVersionProvider.InstalledVersionNumber;
+        LastUpdated = $"{_applicationVersionProvider.LastUpdated:g}";
         UpdateText = IsDisabled ? "Updating has been disabled in this version" : "Checking for updates.";
 
         var latestVersionInfo = await _applicationUpdater.GetAvailableUpdateAsync().ConfigureAwait(ContinueOnDispatcher);

@@ -32,11 +32,9 @@ namespace TordeNia.Widget
     using DataAccess.InTray;
     using TordeNia.DataAccess.InTray;
     using TordeNia.DataAccess.InTray.FailedMessages;
-    using DataAccess.InTray.Triage;
     using TordeNia.DataAccess.InTray.Triage;
     using TordeNia.DataAccess.MessageTemplates;
     using DataAccess.Messaging;
-    using TordeNia.DataAccess.NHS;
     using TordeNia.DataAccess.Patient;
     using TordeNia.DataAccess.ReferenceData;
     using TordeNia.DataAccess.Selfbook;
@@ -48,12 +46,10 @@ namespace TordeNia.Widget
     using Launcher;
     using Logon;
     using Maintenance;
-    using ApplicationUpdates;
     using ClinicalSystems;
     using Manager;
     using MessagingWindow;
     using MessageTemplates;
-    using BrilaNexService.Repository;
     using PatientSelection;
     using ClinicalSystemBackgroundSave;
     using TargetSystems.SystmOne;
@@ -91,143 +87,13 @@ namespace TordeNia.Widget
         {
             container.RegisterSingleton<IEventAggregator, EventAggregator>();
 
-            container.RegisterSingleton<IClinicalSystemBackgroundWriter, ClinicalSystemBackgroundWriter>();
-            
-            container.RegisterType<IInTrayRepository, InTrayRepository>();
-
-            container.RegisterType<IInTrayTriageRepository, InTrayTriageRepository>();
-
-            container.RegisterType<IInTrayOrchestrator, InTrayOrchestrator>();
-
-            container.RegisterType<IInboxViewModel, InboxViewModel>();
-
-            container.RegisterType<IPatientDetailsSource, PatientDetailsSource>();
-
-            container.RegisterInstance<Func<IPatientDetailsSource, IPatientDetailsViewModel>>((s) =>
-                new PatientDetailsViewModel(container.Resolve<IBuddyState>(),
-                s,
-                container.Resolve<IDispatchProvider>(),
-                container.Resolve<ITimeProvider>(),
-                container.Resolve<ITordeNiaConnectRepository>()));
-
-            container.RegisterInstance<Func<IPatientDetailsSource, IMessageInputViewModel>>((s) =>
-                new MessageInputViewModel(s,
-                container.Resolve<IBuddyState>(),
-                container.Resolve<ISettingsProvider>(),
-                container.Resolve<ISettingsService>(),
-                container.Resolve<ITimeProvider>(),
-                container.Resolve<IEndPoints>()));
-
-            container.RegisterType<ITemplateSelectionViewModel, TemplateSelectionViewModel>();
-
-            container.RegisterType<IRecipientAddressSelectionViewModel, RecipientAddressSelectionViewModel>();
-
-            container.RegisterType<INHSAdviceAttachmentWindowModel, NHSAdviceAttachmentWindowModel>();
-
-            container.RegisterType<IClinicalSystemAttachmentWindowModel, ClinicalSystemAttachmentWindowModel>();
-
-            container.RegisterType<IAttachPatientCareSummaryWindowModel, AttachPatientCareSummaryWindowModel>();
-
-            container.RegisterType<IImproveWithAIWindowModel, ImproveWithAIWindowModel>();
-
-            container.RegisterType<IAttachmentSelector, AttachmentSelector>();
-
-            container.RegisterType<ISendMessageViewModel, SendMessageViewModel>();
-
-            container.RegisterType<ISendInviteViewModel, SendInviteViewModel>();
-
-            container.RegisterType<INoPatientViewModel, NoPatientViewModel>();
-
-            container.RegisterType<IPatientChangedViewModel, PatientChangedViewModel>();
-
-            container.RegisterType<IPatientSelectionViewModel, PatientSelectionViewModel>();
-
-            container.RegisterType<IJoinCallViewModel, JoinCallViewModel>();
-
-            container.RegisterType<IImageViewerViewModel, ImageViewerViewModel>();
-
             container.RegisterType<ITimer, ThreadingTimer>();
-
-            container.RegisterType<IUserConfirmationProvider, UserConfirmationProvider>();
-
-            container.RegisterType<IConnectSmsConsentViewModel, ConnectSmsConsentViewModel>();
-
-            container.RegisterType<ISelfBookSlotTypeWindowModel, SelfBookSlotStypeWindowModel>();
-
-            container.RegisterType<IImageViewerFactory, ImageViewerFactory>();
-
-            container.RegisterType<IMessageViewModelToSourceMapperFactory, MessageViewModelToSourceMapperFactory>();
-
-            container.RegisterType<Buddy>();
-
-            container.RegisterInstance<Func<BuddyToolSetManager, IBuddyToolbarViewModel>>((m) =>
-                new BuddyToolbarViewModel(m,
-                container.Resolve<IInboxObserver>(),
-                container.Resolve<ITriageInboxObserver>(),
-                container.Resolve<IDispatchProvider>(),
-                container.Resolve<ISettingsManager>(),
-                container.Resolve<IEventAggregator>(),
-                container.Resolve<ITordeNiaConnectRepository>(),
-                container.Resolve<ILoggedInTokenProvider>(),
-                container.Resolve<IBuddyState>()));
-
-            container.RegisterType<SplashScreen>();
-
-            container.RegisterType<ClinicalSystemAttachmentWindow>();
-
-            container.RegisterType<NHSAdviceAttachmentWindow>();
-
-            container.RegisterType<ILogInViewModel, LogInViewModel>();
-
-            container.RegisterType<IAboutViewModel, AboutViewModel>();
-
-            container.RegisterType<ILogInWindowViewModel, LogInWindowViewModel>();
-
-            container.RegisterType<IDiagnosticsViewModel, DiagnosticsViewModel>();
-
-            container.RegisterType<ISettingsViewModel, SettingsViewModel>();
-
-            container.RegisterType<INeedHelpViewModel, NeedHelpViewModel>();
-
-            container.RegisterType<IScheduleDateTimeSelectorViewModel, ScheduledDateTimeSelectorViewModel>();
-
-            container.RegisterType<IMessageTemplatesViewModel, MessageTemplatesViewModel>();
-
-            container.RegisterType<ITemplateDetailsViewModel, TemplateDetailsViewModel>();
-
-            container.RegisterType<ITemplateImportViewModel, TemplateImportViewModel>();
-
-            container.RegisterType<IAdditionalCodeViewModel, AdditionalCodeViewModel>();
 
             container.RegisterSingleton<AdditionalCodeSelectionCache>();
 
-            container.RegisterType<IAdditionalCodeSelectionViewModel, AdditionalCodeSelectionViewModel>();
-
             container.RegisterType<IAdditionalCodeSelectedViewModel, AdditionalCodeSelectedViewModel>();
 
-            container.RegisterType<ITemplateListViewModel, TemplateListViewModel>();
-
             container.RegisterType<ISelectInviteViewModel, SelectInviteViewModel>();
-
-            container.RegisterType<IStartInstantVideoRoomViewModel, StartInstantVideoRoomViewModel>();
-
-            container.RegisterType<IInitiateVideoConversationViewModel, InitiateVideoConversationViewModel>();
-
-            container.RegisterType<ISendEmailViewModel, SendEmailViewModel>();
-
-            container.RegisterType<IGeneralSettingsViewModel, GeneralSettingsViewModel>();
-
-            container.RegisterType<IMessagingSettingsViewModel, MessagingSettingsViewModel>();
-
-            container.RegisterType<IToolbarPreferencesViewModel, ToolbarPreferencesViewModel>();
-
-            container.RegisterType<IPatientNotInConnectViewModel, PatientNotInConnectViewModel>();
-
-            container.RegisterType<IPatientReplyViewModel, PatientReplyViewModel>();
-
-            container.RegisterType<IAddNoteViewModel, AddNoteViewModel>();
-
-            container.RegisterType<IAssignViewModel, InTray.AssignViewModel>();
         }
 
         private static void RegisterSingletons(IUnityContainer container)
@@ -240,55 +106,15 @@ namespace TordeNia.Widget
 
             container.RegisterFactory<ISettingsManager>((_) => container.Resolve<SettingsManager>(), new ContainerControlledLifetimeManager());
 
-            container.RegisterFactory<IScaleProvider>((_) => container.Resolve<ScaleProvider>(), new ContainerControlledLifetimeManager());
-
             container.RegisterSingleton<IEndPoints, EndPoints>();
-
-            container.RegisterSingleton<ITordeNiaConnectRepository, TordeNiaConnectRepository>();
 
             container.RegisterSingleton<global::TordeNia.DataAccess.Authentication.IAuthenticationService, global::TordeNia.DataAccess.Authentication.AuthenticationService>();
 
             container.RegisterSingleton<IPatientRepository, PatientRepository>();
 
-            container.RegisterSingleton<IReferenceDataService, ReferenceDataService>();
-
-            container.RegisterSingleton<IContactRepository, ContactRepository>();
-
-            container.RegisterSingleton<INHSConditionsRepository, NHSConditionsRepository>();
-
-            container.RegisterSingleton<ITemplateRepository, TemplateRepository>();
-
-            container.RegisterSingleton<ISelfbookSlotTypeRepository, SelfbookSlotTypeRepository>();
-
-            container.RegisterSingleton<IMessagingRepository, MessagingRepository>();
-
-            container.RegisterSingleton<IVideoRepository, VideoRepository>();
-
-            container.RegisterSingleton<IVideoCallProvider, VideoCallProvider>();
-
-            container.RegisterSingleton<IFileSystemRepository, FileSystemRepository>();
-
             container.RegisterSingleton<IBuddyHttpClientFactory, BuddyHttpClientFactory>();
 
             container.RegisterSingleton<ITimeProvider, TimeProvider>();
-
-            container.RegisterSingleton<IAttachmentRepository, DataAccess.Messaging.AttachmentRepository>();
-
-            container.RegisterSingleton<IFileRepository, FileRepository>();
-
-            container.RegisterSingleton<IReportingService, ReportingService>();
-
-            container.RegisterSingleton<IConversationViewModelFactory<IConversationViewModel,
-                IConversationSummary, ConversationStatusFilter>,
-                ConversationViewModelFactory>();
-
-            container.RegisterSingleton<IConversationViewModelFactory<TriageViewModel,
-                IConversationSummary, TriageStatusFilter>,
-                TriageViewModelFactory>();
-
-            container.RegisterSingleton<IConversationViewModelFactory<FailedMessageViewModel,
-                IConversationSummary, FailedMessageStatusFilter>,
-                FailedMessagesViewModelFactory>();
 
             container.RegisterFactory<ISettingsService>((_) => new SettingsManager(), new ContainerControlledLifetimeManager());
 
@@ -298,28 +124,11 @@ namespace TordeNia.Widget
 
             container.RegisterSingleton<IDirectoryLocationProvider, DirectoryLocationProvider>();
 
-            container.RegisterSingleton<IInboxObserver, InboxObserver>();
-
-            container.RegisterSingleton<ITriageInboxObserver, TriageInboxObserver>();
-
-            container.RegisterSingleton<IImportantTaskRegistry, ImportantTaskRegistry>();
-
-            container.RegisterSingleton<ITokenManager, TokenManager>();
-
             container.RegisterSingleton<IUserAccountRepository, UserAccountRepository>();
-
-            container.RegisterSingleton<IUserAccountManager, UserAccountManager>();
-
-            container.RegisterSingleton<IGreetingsAndSignaturesRepository, GreetingsAndSignaturesRepository>();
         }
 
         private static void ConfigureState(IUnityContainer container)
         {
-            container.RegisterSingleton<IBuddyState, BuddyState>();
-
-            var state = container.Resolve<IBuddyState>();
-
-            container.RegisterInstance<ILoggedInTokenProvider>(state);
         }
 
         private static void ConfigureEmis(IUnityContainer container)
@@ -327,8 +136,6 @@ namespace TordeNia.Widget
             container.RegisterType<IClinicalSystemAdapter, EmisWeb>();
 
             container.RegisterSingleton<IClinicalSystemResultMapper, EmisResultMapper>();
-
-            container.RegisterType<IConversationViewModel, ConversationViewModel>();
 
             container.RegisterType<EmisWeb>();
 
@@ -343,41 +150,15 @@ namespace TordeNia.Widget
 
         private static void ConfigureTpp(IUnityContainer container)
         {
-            container.RegisterSingleton<ISystmOneClient, SystmOneClient>();
-
-            container.RegisterSingleton<ISystmOneAttendant, SystmOneAttendant>();
-
-            container.RegisterSingleton<ISystmOneSessionRepository, SystmOneSessionRepository>();
-
-            container.RegisterType<IConversationViewModel, SystmOneInTrayConversationViewModel>(ClinicalSystem.TPPSystmOne.ToString());
-
-            container.RegisterType<SystmOne>();
         }
 
         private static void ConfigureIllusionPractice(IUnityContainer container)
         {
-            container.RegisterType<IConversationViewModel, ConversationViewModel>();
-
-            container.RegisterType<global::TordeNia.ClinicalSystems.Illusion.IllusionClinicalSystem>();
         }
 
         private static void ConfigureWidgetManager(IUnityContainer container)
         {
-            container.RegisterSingleton<IWidgetManager, WidgetManager>();
-
-            container.RegisterType<AppBackgroundWorker>();
-
-            container.RegisterType<SplashScreen>();
-
             container.RegisterSingleton<IResourceProvider, ResourceProvider>();
-
-            container.RegisterSingleton<ISystemTrayManager, SystemTrayManager>();
-
-            container.RegisterSingleton<IApplicationRepository, ApplicationRepository>();
-
-            container.RegisterSingleton<IApplicationVersionProvider, ApplicationVersionProvider>();
-
-            container.RegisterSingleton<IApplicationUpdater, ApplicationUpdater>();
 
             container.RegisterSingleton<IClinicalSystemMonitor, ClinicalSystemMonitor>();
 

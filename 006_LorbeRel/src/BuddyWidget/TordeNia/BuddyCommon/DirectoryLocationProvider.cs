@@ -79,6 +79,11 @@ public class DirectoryLocationProvider : IDirectoryLocationProvider
         }
     }
 
+    /// <summary>
+    ///     Gets the folder whose sub-folders hold the application's temporary files; they are removed on quit.
+    /// </summary>
+    public string AppParentFolder => WorkFolder;
+
     public string WebBrowserProfilesFolder
     {
         get

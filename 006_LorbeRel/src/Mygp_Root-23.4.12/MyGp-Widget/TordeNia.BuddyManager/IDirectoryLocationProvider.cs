@@ -10,5 +10,6 @@ namespace TordeNia.Widget.BuddyCommon
 		string StorageFolder { get; }
 		string WebBrowserProfilesFolder { get; }
 		string DataFolder { get; }
+		string AppParentFolder { get; }
 	}
 }

@@ -88,7 +88,7 @@ namespace TordeNia.Widget.Launcher
                 return;
 
             InitializeMenu();
-            if (showToolbar || (_settingsManager.SettingsLoaded && _settingsManager.ShowToolbarOnStartup))
+            if (showToolbar || (_settingsManager.SettingsLoaded && _settingsManager.IsShowToolbarWithBuddyStartEnabled))
             {
                 await ShowToolbarIfNotShownAsync();
             }
@@ -99,37 +99,37 @@ namespace TordeNia.Widget.Launcher
         private void InitializeIcon()
         {
             _notifyIcon = new NotifyIcon();
-            _notifyIcon.Text = _resourceProvider.AppName;
-            _notifyIcon.Icon = _resourceProvider.AppIcon;
+            _notifyIcon.Text = _resourceProvider.NotifyIconText;
+            _notifyIcon.Icon = _resourceProvider.MyGpIcon;
             _notifyIcon.Visible = true;
         }
 
         private void InitializeMenu()
         {
             _notifyIcon.ContextMenuStrip = new ContextMenuStrip();
-            _notifyIcon.ContextMenuStrip.Text = _resourceProvider.AppName;
-            _notifyIcon.ContextMenuStrip.Items.Add(_resourceProvider.ShowIconWidget, null, ShowWidgetButton_Click);
-            _notifyIcon.ContextMenuStrip.Items.Add(_resourceProvider.About, null, AboutButton_Click);
-            _notifyIcon.ContextMenuStrip.Items.Add(_resourceProvider.ResetText, null, ResetButton_Click);
+            _notifyIcon.ContextMenuStrip.Text = _resourceProvider.NotifyIconText;
+            _notifyIcon.ContextMenuStrip.Items.Add(_resourceProvider.ShowWidgetButtonText, null, ShowWidgetButton_Click);
+            _notifyIcon.ContextMenuStrip.Items.Add(_resourceProvider.AboutButtonText, null, AboutButton_Click);
+            _notifyIcon.ContextMenuStrip.Items.Add(_resourceProvider.ResetPositionButtonText, null, ResetButton_Click);
             _notifyIcon.ContextMenuStrip.Items[0].Visible = false;
             _notifyIcon.ContextMenuStrip.Items.Add("-");
-            _notifyIcon.ContextMenuStrip.Items.Add(_resourceProvider.QuitText, null, QuitButton_Click);
+            _notifyIcon.ContextMenuStrip.Items.Add(_resourceProvider.QuitButtonText, null, QuitButton_Click);
         }
 
         private async void AboutButton_Click(object sender, EventArgs e)
         {
             var aboutView = new AboutView();
             var viewModel = _aboutViewModelFactory();
-            await viewModel.InitializeAsync();
+            await viewModel.RefreshAsync();
             aboutView.DataContext = viewModel;
-            var window = (TitleWindow)aboutView;
+            var window = new TitleWindow(aboutView);
             window.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
             window.ShowDialog();
         }
 
         private async void ResetButton_Click(object sender, EventArgs e)
         {
-            _ = _widgetManager.CloseAndResetAsync();
+            _ = _widgetManager.ResetWidgetPosition();
         }
 
         private async void ShowWidgetButton_Click(object sender, EventArgs e)
@@ -140,12 +140,12 @@ namespace TordeNia.Widget.Launcher
 
         private void QuitButton_Click(object sender, EventArgs e)
         {
-            if (!_clinicalSystemBackgroundWriter.IsIdle)
+            if (!_clinicalSystemBackgroundWriter.CanExit)
             {
-                var pendingSaveOperationsWindow = _clinicalSystemBackgroundWriter.PendingSaveOperationsWindow;
+                var pendingSaveOperationsWindow = new PendingSaveOperationsWindow(_clinicalSystemBackgroundWriter);
                 pendingSaveOperationsWindow.MakeVeryTopMostWindow = true;
                 pendingSaveOperationsWindow.Closed += (object s, EventArgs args) => ProcessQuit();
-                _ = _dispatchProvider.DispatchAsync(async () =>
+                _ = _dispatchProvider.InvokeAsync(async () =>
                 {
                     pendingSaveOperationsWindow.ShowDialog();
                 });
@@ -181,9 +181,9 @@ namespace TordeNia.Widget.Launcher
         {
             if (_settingsManager.SettingsLoaded)
             {
-                if (_settingsManager.MinimiseOnOpenNewPatient)
+                if (_settingsManager.IsShowBuddyToolbarWithClinicalSystemEnabled)
                 {
-                    _dispatchProvider.Dispatch(async () =>
+                    _dispatchProvider.BeginInvoke(async () =>
                     {
                         await ShowToolbarIfNotShownAsync();
                     });
@@ -195,7 +195,7 @@ namespace TordeNia.Widget.Launcher
         {
             if (command == ShowToolbarCommand)
             {
-                _dispatchProvider.Dispatch(async () =>
+                _dispatchProvider.BeginInvoke(async () =>
                 {
                     await ShowToolbarAsync();
                 });
@@ -204,7 +204,7 @@ namespace TordeNia.Widget.Launcher
 
         private async Task ShowToolbarAsync()
         {
-            if (_widgetManager.IsShowing)
+            if (_widgetManager.IsWidgetVisible)
             {
                 _logger.Warn("Ignoring external command to show toolbar", "Already showing");
                 var result = MessageBox.Show(string.Format("The {0} Toolbar is already visible - please use Alt-tab to find it", AppConstants.ApplicationName));
@@ -218,7 +218,7 @@ namespace TordeNia.Widget.Launcher
         {
             if (!await _updateTask)
                 return;
-            if (!_widgetManager.IsShowing)
+            if (!_widgetManager.IsWidgetVisible)
             {
                 _notifyIcon.ContextMenuStrip.Items[0].Visible = false;
                 await _widgetManager.ShowWidgetAsync(true);
@@ -262,7 +262,7 @@ namespace TordeNia.Widget.Launcher
 
         private void OnUserNotification(UserNotificationEvent args)
         {
-            ShowNotification(args.Message);
+            ShowNotification(args.Text);
         }
 
         private void OnWidgetClosed(WidgetClosedEvent args)
