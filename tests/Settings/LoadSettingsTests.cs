@@ -1,0 +1,24 @@
+using TordeNia.Widget;
+using TordeNia.Widget.Common.Extensions;
+using TordeNia.Widget.Maintenance;
+using Xunit;
+
+namespace TordeNia.Tests.Settings
+{
+    public class LoadSettingsTests
+    {
+        [Fact]
+        public void SettingsLoadedAtStartOnANewDeviceTakeItsIdAndForgetTheSignedInUser()
+        {
+            ConfigurationManagerWrapper.SetAppSetting("DeviceId", string.Empty);
+            ConfigurationManagerWrapper.SetAppSetting(SettingType.LoggedInUserDetails.ToString(), "a.carter");
+            var settings = new SettingsManager();
+
+            settings.LoadSettings();
+
+            Assert.True(settings.SettingsLoaded);
+            Assert.Equal(settings.InstallerHostName, settings.DeviceId);
+            Assert.Null(ConfigurationManagerWrapper.AppSetting(SettingType.LoggedInUserDetails.ToString()));
+        }
+    }
+}
