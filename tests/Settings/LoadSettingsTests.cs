@@ -1,3 +1,4 @@
+using TordeNia.Tests.Hosts;
 using TordeNia.Widget;
 using TordeNia.Widget.Common.Extensions;
 using TordeNia.Widget.Maintenance;
@@ -5,6 +6,8 @@ using Xunit;
 
 namespace TordeNia.Tests.Settings
 {
+    // the settings file is shared with the tests that point the settings at the stand-ins
+    [Collection(HostsCollection.Name)]
     public class LoadSettingsTests
     {
         [Fact]
