@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TordeNia.Widget.Common.Data;
+using Newtonsoft.Json;
 
 namespace TordeNia.Widget.DataAccess.InTray
 {
@@ -45,9 +46,8 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         private static string GetUpdateMessageStatusRequest(string statusCode)
         {
-            var request = new AddMessageToPatientRecordData();
-            request.Update(statusCode);
-            return request.ToJson();
+            var request = new AddMessageToPatientRecordData { FilingStatus = statusCode };
+            return JsonConvert.SerializeObject(request);
         }
 
     }

@@ -23,8 +23,8 @@ namespace TordeNia.DataAccess.ReferenceData
         {
             var queryParameters = new Dictionary<string, string> { ["searchText"] = searchText };
 
-            var httpContent = await PerformGetExpectingSuccessAsync(
-                EndPoints.ReferenceDataCodedTermSearch,
+            var httpContent = await GetAsync(
+                EndPoints.CodedTerms,
                 queryParameters);
 
             var usersAndTeams = await GetDataFromContentAsync<GetCodedTermsResponse>(httpContent);
@@ -36,7 +36,7 @@ namespace TordeNia.DataAccess.ReferenceData
 
         public async Task<UsersAndTeamsResponse> GetUsersAndTeamsAsync()
         {
-            var httpContent = await PerformGetExpectingSuccessAsync(EndPoints.ReferenceDataUsersAndTeams ?? "");
+            var httpContent = await GetAsync(EndPoints.GetUsersAndTeams);
             var usersAndTeams = await GetDataFromContentAsync<UsersAndTeamsResponse>(httpContent);
 
             return usersAndTeams;

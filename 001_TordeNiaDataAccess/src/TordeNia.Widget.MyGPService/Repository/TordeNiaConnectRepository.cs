@@ -3,6 +3,7 @@ using TordeNia.Widget.talnoVikApi;
 using TordeNia.Common.Patient;
 using TordeNia.Widget.Patient;
 using TordeNia.DataAccess.ReferenceData;
+using TordeNia.Widget.BuddyCommon;
 
 namespace TordeNia.Widget.MyGPService.Repository
 {
@@ -22,6 +23,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 
         Task<SMSSettings> GetSMSSettingsAsync(string token);
         Task<EmailSettings> GetEmailSettingsAsync(string token);
+        double GetTriageInboxRefreshIntervalMinutes(ILoggedInTokenProvider tokenProvider);
 
         VersionCheckResponse VersionCheck2(string buddyRequest, string version);
 

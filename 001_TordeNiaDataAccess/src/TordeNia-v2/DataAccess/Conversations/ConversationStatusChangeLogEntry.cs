@@ -10,13 +10,13 @@ namespace TordeNia.Widget.Common.Data
         public ConversationStatusChangeLogEntry(IConversationStatusChangeLogSource source)
         {
             Clinician = new BuddyPerson(
-                id: source.UpdatedById,
-                firstName: source.UpdatedByFirstName,
-                lastName: source.UpdatedByLastName,
-                title: source.UpdatedByTitle);
+                id: source.ClinicianId,
+                firstName: source.FirstName,
+                lastName: source.LastName,
+                title: source.Title);
 
-            ChangeTime = source.UpdatedTimestamp;
-            NewStatus = source.ConversationStatus;
+            ChangeTime = source.ChangedAt;
+            NewStatus = source.NewStatus;
         }
 
         public IBuddyPerson Clinician { get; }

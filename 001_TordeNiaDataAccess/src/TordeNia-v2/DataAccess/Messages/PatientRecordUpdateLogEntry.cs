@@ -9,12 +9,12 @@ namespace TordeNia.Widget.Common.Data
     {
         public PatientRecordUpdateLogEntry(AddedToPatientLogEntrySource entry)
         {
-            FilingTime = entry.FiledAt;
+            FilingTime = entry.AddedToRecordTime;
             
             Clinician = new BuddyPerson(
-                id: entry.FiledById,
-                firstName: entry.FiledByFirstName,
-                lastName: entry.FiledByLastName);
+                id: entry.ClinicianId,
+                firstName: entry.ClinicianFirstName,
+                lastName: entry.ClinicianLastName);
         }
 
         public IBuddyPerson Clinician { get; }

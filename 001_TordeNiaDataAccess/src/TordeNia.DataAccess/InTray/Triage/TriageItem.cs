@@ -28,15 +28,15 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
 
                 switch (type)
                 {
-                    case BusinessConstants.TriageTypeAppointment:
-                        return TriageTypeFilter.Appointment;
-                    case BusinessConstants.TriageTypeAdvice:
-                        return TriageTypeFilter.Advice;
-                    case BusinessConstants.TriageTypeDocument:
-                        return TriageTypeFilter.Document;
+                    case "admin":
+                        return TriageTypeFilter.Admin;
+                    case "medical":
+                        return TriageTypeFilter.Medical;
+                    case "prescription":
+                        return TriageTypeFilter.Prescription;
                 }
 
-                return TriageTypeFilter.Document;
+                return TriageTypeFilter.Unknown;
             }
         }
 
@@ -50,16 +50,16 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
             {
                 var flag = FlaggedValue;
 
-                if (flag == BusinessConstants.TriageFlaggedNoFlag)
-                    return TriageFlagFilter.NoFlag;
+                if (flag == nameof(TriageFlagFilter.Normal))
+                    return TriageFlagFilter.Normal;
 
-                if (flag == BusinessConstants.TriageFlaggedFlagged)
-                    return TriageFlagFilter.Flagged;
+                if (flag == nameof(TriageFlagFilter.HighPriority))
+                    return TriageFlagFilter.HighPriority;
 
-                if (flag == BusinessConstants.TriageFlaggedPriority)
-                    return TriageFlagFilter.Priority;
+                if (flag == nameof(TriageFlagFilter.Urgent))
+                    return TriageFlagFilter.Urgent;
 
-                return TriageFlagFilter.NoFlag;
+                return TriageFlagFilter.Normal;
             }
         }
 
@@ -85,13 +85,13 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
             {
                 var date = DoneAt;
                 if (date.HasValue)
-                    return TriageStatusFilter.Completed;
+                    return TriageStatusFilter.Done;
 
                 date = ArchivedAt;
                 if (date.HasValue)
                     return TriageStatusFilter.Archived;
 
-                return TriageStatusFilter.New;
+                return TriageStatusFilter.Open;
             }
         }
 

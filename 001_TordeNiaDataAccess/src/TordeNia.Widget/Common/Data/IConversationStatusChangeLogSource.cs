@@ -5,7 +5,9 @@ namespace TordeNia.Widget.Common.Data
     public enum ConversationStatus
     {
         Open,
-        Closed
+        Closed,
+        Reopened,
+        Unknown
     }
 
     public interface IConversationStatusChangeLogSource

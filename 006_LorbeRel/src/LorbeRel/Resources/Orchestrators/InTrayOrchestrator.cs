@@ -60,7 +60,7 @@ namespace TordeNia.Widget.DataAccess.InTray
         {
             try
             {
-                return await _inTrayRepository.GetConversationById(conversationId);
+                return await _inTrayRepository.GetConversationDetailAsync(conversationId);
             }
             catch (Exception ex)
             {
@@ -74,7 +74,7 @@ namespace TordeNia.Widget.DataAccess.InTray
         {
             try
             {
-                return await _inTrayRepository.GetConversationByOutgoingId(outgoingId);
+                return await _inTrayRepository.GetConversationDetailByOutgoingIdAsync(outgoingId);
             }
             catch (Exception ex)
             {
@@ -88,7 +88,7 @@ namespace TordeNia.Widget.DataAccess.InTray
         {
             try
             {
-                return await _inTrayTriageRepository.GetTriageRequestById(conversationId);
+                return await _inTrayTriageRepository.GetTriageDetailAsync(conversationId);
             }
             catch (Exception ex)
             {
@@ -102,7 +102,7 @@ namespace TordeNia.Widget.DataAccess.InTray
         {
             try
             {
-                await _inTrayTriageRepository.TogglePatientMessageDone(triageId);
+                await _inTrayTriageRepository.ToggleTriageDoneStatusAsync(triageId);
             }
             catch (Exception ex)
             {
@@ -116,7 +116,7 @@ namespace TordeNia.Widget.DataAccess.InTray
         {
             try
             {
-                var response = await _inTrayRepository.ToggleFailedMessageStatus(failedMessageId);
+                var response = await _inTrayRepository.ToggleFailedMessageStatusAsync(failedMessageId);
 
                 return response;
             }
@@ -130,7 +130,7 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         public async Task<RetryFailedMessageResult> RetryFailedMessageAsync(string failedMessageId)
         {
-            var response = await _inTrayRepository.RetryFailedMessage(failedMessageId);
+            var response = await _inTrayRepository.RetryFailedMessageAsync(failedMessageId);
 
             return response;
         }
@@ -139,7 +139,7 @@ namespace TordeNia.Widget.DataAccess.InTray
         {
             try
             {
-                await _inTrayTriageRepository.UpdateFlaggedStatus(triageId, flaggedStatus);
+                await _inTrayTriageRepository.UpdateTriageFlaggedStatus(triageId, flaggedStatus);
             }
             catch (Exception ex)
             {
@@ -151,7 +151,7 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         public async Task UpdateConversationStatusAsync(string conversationId, ConversationStatus status)
         {
-            await _inTrayRepository.UpdateConversationStatus(conversationId, status);
+            await _inTrayRepository.UpdateConversationStatusAsync(conversationId, status);
         }
 
         public async Task ShowNewMessageDialog()
@@ -179,7 +179,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             ConversationExtendedFilter conversationExtendedFilter,
             int page)
         {
-            return await _inTrayRepository.GetAllConversations(
+            return await _inTrayRepository.GetAllConversationsAsync(
                 statusFilter,
                 conversationTypeFilter,
                 conversationExtendedFilter,
@@ -191,7 +191,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             ConversationExtendedFilter conversationExtendedFilter,
             int page)
         {
-            return _inTrayRepository.GetCliniciansConversations(
+            return _inTrayRepository.GetCliniciansConversationsAsync(
                 statusFilter,
                 conversationExtendedFilter,
                 page);
@@ -205,62 +205,62 @@ namespace TordeNia.Widget.DataAccess.InTray
         {
             const bool onlyMyDelegatedRequests = false;
 
-            return _inTrayTriageRepository.GetAllTriageRequests(statusFilter, scopeFilter, triageTypeFilter, page, onlyMyDelegatedRequests);
+            return _inTrayTriageRepository.GetTriageRequestsAsync(statusFilter, scopeFilter, triageTypeFilter, page, onlyMyDelegatedRequests);
         }
 
         public async Task AddTriageNoteAsync(string triageId, string note)
         {
-            await _inTrayTriageRepository.AddTriageNote(triageId, note);
+            await _inTrayTriageRepository.AddNoteAsync(triageId, note);
         }
 
         public async Task<TriageUsersAndTeams> GetTriageUsersAndTeams(string triageId)
         {
-            return await _inTrayTriageRepository.GetTriageUsersAndTeams(triageId);
+            return await _inTrayTriageRepository.GetUsersAndTeamsAsync(triageId);
         }
 
         public async Task RemoveTriageTeamAssignmentAsync(string triageId, string teamId)
         {
-            await _inTrayTriageRepository.RemoveTriageTeamAssignment(triageId, teamId);
+            await _inTrayTriageRepository.RemoveTriageTeamAssignmentAsync(triageId, teamId);
         }
 
         public async Task RemoveTriageUserAssignmentAsync(string triageId, string userId)
         {
-            await _inTrayTriageRepository.RemoveTriageUserAssignment(triageId, userId);
+            await _inTrayTriageRepository.RemoveTriageUserAssignmentAsync(triageId, userId);
         }
 
         public async Task AssignTriageToTeamAsync(string triageId, string teamId, string noteText)
         {
-            await _inTrayTriageRepository.AssignTriageToTeam(triageId, teamId, noteText);
+            await _inTrayTriageRepository.AssignTriageToTeamAsync(triageId, teamId, noteText);
         }
 
         public async Task AssignTriageToUserAsync(string triageId, string userId, string noteText)
         {
-            await _inTrayTriageRepository.AssignTriageToUser(triageId, userId, noteText);
+            await _inTrayTriageRepository.AssignTriageToUserAsync(triageId, userId, noteText);
         }
 
         public async Task RemoveConversationTeamAssignmentAsync(string conversationId, string teamId)
         {
-            await _inTrayTriageRepository.RemoveConversationTeamAssignment(conversationId, teamId);
+            await _inTrayTriageRepository.RemoveConversationTeamAssignmentAsync(conversationId, teamId);
         }
 
         public async Task RemoveConversationUserAssignmentAsync(string conversationId, string userId)
         {
-            await _inTrayTriageRepository.RemoveConversationUserAssignment(conversationId, userId);
+            await _inTrayTriageRepository.RemoveConversationUserAssignmentAsync(conversationId, userId);
         }
 
         public async Task AssignConversationToTeamAsync(string conversationId, string teamId)
         {
-            await _inTrayTriageRepository.AssignConversationToTeam(conversationId, teamId);
+            await _inTrayTriageRepository.AssignConversationToTeamAsync(conversationId, teamId);
         }
 
         public async Task AssignConversationToUserAsync(string conversationId, string userId)
         {
-            await _inTrayTriageRepository.AssignConversationToUser(conversationId, userId);
+            await _inTrayTriageRepository.AssignConversationToUserAsync(conversationId, userId);
         }
 
         public async Task<IGetConversationsResponse> GetFailedMessagesAsync(FailedMessageStatusFilter statusFilter, int page)
         {
-            return await _inTrayRepository.GetFailedMessages(statusFilter, page);
+            return await _inTrayRepository.GetFailedMessagesAsync(statusFilter, page);
         }
 
         public async Task ReplyToTriagePatient(string triageId, string message, bool canReply, List<string> attachments)
@@ -302,14 +302,14 @@ namespace TordeNia.Widget.DataAccess.InTray
         public async Task AddPqToClinicalRecordAsync(
             string messageId)
         {
-            await _inTrayRepository.AddConversationToPatientRecord(
+            await _inTrayRepository.AddPqToClinicalRecordAsync(
                messageId
             );
         }
 
         public async Task CancelScheduledMessageAsync(string conversationId)
         {
-            await _inTrayRepository.CancelScheduledMessage(conversationId);
+            await _inTrayRepository.CancelScheduledMessageAsync(conversationId);
         }
 
         private async Task<ConversationMessage> MarkMessageAsAddingToClinicalSystemAsync(
@@ -319,7 +319,7 @@ namespace TordeNia.Widget.DataAccess.InTray
 
             try
             {
-                return await _inTrayRepository.MarkMessageAsAddingToClinicalSystem(messageId);
+                return await _inTrayRepository.MarkMessageAsAddingToPatientRecordAsync(messageId);
             }
             catch (Exception ex)
             {
@@ -336,7 +336,7 @@ namespace TordeNia.Widget.DataAccess.InTray
 
             try
             {
-                return await _inTrayRepository.MarkMessageAsAddedToPatientRecord(messageId);
+                return await _inTrayRepository.MarkMessageAsAddedToPatientRecordAsync(messageId);
             }
             catch (Exception ex)
             {
@@ -354,7 +354,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             {
                 _logger.LogWarning($"Rolling back adding message {messageId} to patient record");
 
-                await _inTrayRepository.RollbackAddingMessage(messageId);
+                await _inTrayRepository.MarkMessageAsNotFiledToPatientRecordAsync(messageId);
 
                 return null;
             }
@@ -486,7 +486,7 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         public async Task MarkCoversationAsReadAsync(string conversationId)
         {
-            await _inTrayRepository.MarkAsRead(conversationId);
+            await _inTrayRepository.MarkCoversationAsReadAsync(conversationId);
         }
 
         private static string FormatSenderLine(IConversationMessageSource message)

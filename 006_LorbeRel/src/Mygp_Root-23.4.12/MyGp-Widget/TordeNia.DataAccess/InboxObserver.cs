@@ -1,8 +1,6 @@
 using TordeNia.Common.Enums;
 using TordeNia.DataAccess.Messaging;
-using TordeNia.Widget.ApplicationUpdates;
 using TordeNia.Widget.BuddyCommon;
-using TordeNia.Widget.BuddyCommon.Security;
 using TordeNia.Widget.Common;
 using System;
 using System.Threading.Tasks;

@@ -60,8 +60,8 @@ public class TriageInboxObserver : ITriageInboxObserver
     {
         var refreshInterval = TimeSpan.FromMinutes(_connectRepository.GetTriageInboxRefreshIntervalMinutes(_tokenProvider));
         _notifiedConversations = new List<string>();
-        _timer.Start(TryRefreshAsync, TimeSpan.Zero, refreshInterval);
-        _timer.Pause();
+        _timer.Set(TryRefreshAsync, TimeSpan.Zero, refreshInterval);
+        _timer.Start();
     }
 
     public void Stop()
@@ -72,15 +72,15 @@ public class TriageInboxObserver : ITriageInboxObserver
 
     public async Task RefreshAsync(bool notifyNewReply)
     {
-        var response = await _inTrayTriageRepository.GetConversationsAsync(
-            TriageStatusFilter.unassigned,
-            TriageScopeFilter.all,
-            TriageTypeFilter.all,
+        var response = await _inTrayTriageRepository.GetTriageRequestsAsync(
+            TriageStatusFilter.Open,
+            TriageScopeFilter.Unassigned,
+            TriageTypeFilter.All,
             0,
             false
         );
         var hasNewConversation = false;
-        var newItems = ((GetConversationResponse)response).data.Select(s => $"{s.id}_{s.recentMessage.id}");
+        var newItems = response.Conversations.Select(s => $"{s.ConversationId}_{s.RecentMessageDateTime.Ticks}");
         foreach (var item in newItems)
         {
             if (!_notifiedConversations.Contains(item))
@@ -90,8 +90,8 @@ public class TriageInboxObserver : ITriageInboxObserver
             }
         }
 
-        _notifiedConversations = ((GetConversationResponse)response).data
-            .Select(s => $"{s.id}_{s.recentMessage.id}")
+        _notifiedConversations = response.Conversations
+            .Select(s => $"{s.ConversationId}_{s.RecentMessageDateTime.Ticks}")
             .ToList();
 
         if (hasNewConversation && _hasRun)
@@ -119,7 +119,7 @@ public class TriageInboxObserver : ITriageInboxObserver
     private async Task TryRefreshAsync()
     {
         if (_isRefreshing) return;
-        if (_tokenProvider.GetLoggedInToken() == string.Empty) return;
+        if (_tokenProvider.LoggedInToken == string.Empty) return;
         _isRefreshing = true;
         try
         {
@@ -127,7 +127,7 @@ public class TriageInboxObserver : ITriageInboxObserver
         }
         catch (Exception ex)
         {
-            _logger.Exception(ex, "", "");
+            _logger.Error(ex, "", "");
             ObservingException?.Invoke(this, ex);
         }
         finally

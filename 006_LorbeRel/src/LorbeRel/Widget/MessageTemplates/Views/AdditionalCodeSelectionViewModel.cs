@@ -83,7 +83,7 @@ namespace TordeNia.Widget.MessageTemplates
                 {
                     IsDropDownOpen = false;
                     IsSearchBeingRun = false;
-                    Items = response.CodedTerms;
+                    Items = response.Results;
                 }
 
                 return;
@@ -95,13 +95,13 @@ namespace TordeNia.Widget.MessageTemplates
 
             try
             {
-                response = await _referenceDataService.GetAdditionalCodesAsync(SearchText);
-                _additionalCodeSelectionCache.ResponseCache[response.SearchText] = response;
+                response = await _referenceDataService.GetCodedTermsAsync(SearchText);
+                _additionalCodeSelectionCache.ResponseCache[response.SearchQuery] = response;
 
-                if (SearchText == response.SearchText)
+                if (SearchText == response.SearchQuery)
                 {
                     IsDropDownOpen = false;
-                    Items = response.CodedTerms;
+                    Items = response.Results;
                     IsSearchBeingRun = false;
                 }
             }

@@ -57,7 +57,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
             _inboxObserver.NewMyReply += InTrayObserver_NewMyReply;
 
-            _userAndTeamsResponse = await _referenceDataService.GetUsersAndTeams();
+            _userAndTeamsResponse = await _referenceDataService.GetUsersAndTeamsAsync();
 
             var templates = await _templateRepository.PqTemplates(true);
 

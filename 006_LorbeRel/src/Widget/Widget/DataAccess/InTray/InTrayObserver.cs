@@ -6,13 +6,14 @@ using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.DataAccess;
 using TordeNia.Widget.DataAccess.InTray;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TordeNia.Widget.BuddyCommon;
 
 namespace TordeNia.Widget.DataAccess.InTray
 {
-    public class InTrayObserver : IInTrayObserver
+    public class InboxObserver : IInTrayObserver, IInboxObserver
     {
         private readonly ITimer _timer;
         private readonly IInTrayRepository _inTrayRepository;
@@ -20,18 +21,23 @@ namespace TordeNia.Widget.DataAccess.InTray
         private readonly ISettingsProvider _settingsProvider;
         private readonly ILoggedInTokenProvider _tokenProvider;
         private readonly IEventAggregator _eventAggregator;
+        private List<string> _unreadMessageIds;
 
         public event EventHandler MyLastOpenConversationChanged;
         public event EventHandler<Exception> ObservingException;
+        public event EventHandler UnreadCountChanged;
+        public event EventHandler NewMyReply;
 
         public string MyLastOpenConversationId { get; private set; }
 
-        public InTrayObserver(IInTrayRepository inTrayRepository, IBuddyLoggerFactory loggerFactory,
+        public int UnreadCount { get; private set; }
+
+        public InboxObserver(IInTrayRepository inTrayRepository, IBuddyLoggerFactory loggerFactory,
             ITimer timer, ISettingsProvider settingsProvider, ILoggedInTokenProvider tokenProvider,
             IEventAggregator eventAggregator)
         {
             _inTrayRepository = inTrayRepository;
-            _logger = loggerFactory.GetLoggerFor<InTrayObserver>();
+            _logger = loggerFactory.GetLoggerFor<InboxObserver>();
             _timer = timer;
             _settingsProvider = settingsProvider;
             _tokenProvider = tokenProvider;
@@ -44,9 +50,10 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         public void Start()
         {
-            TimeSpan intrayPollIntervalx = _settingsProvider.GetIntrayPollInterval();
+            TimeSpan intrayPollIntervalx = TimeSpan.FromSeconds(_settingsProvider.IntrayPollingIntervalSeconds);
 
-            _timer.Start(TryRefreshAsync, TimeSpan.Zero, intrayPollIntervalx);
+            _timer.Set(TryRefreshAsync, TimeSpan.Zero, intrayPollIntervalx);
+            _timer.Start();
         }
 
         public void Stop()
@@ -56,17 +63,41 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         public async Task RefreshAsync()
         {
-            var response = await _inTrayRepository.GetConversationsAsync(
-                ConversationStatusFilter.OpenOnly,
-                PageOperation.LoadNewest,
-                3
+            var response = await _inTrayRepository.GetAllConversationsAsync(
+                ConversationStatusFilter.Open,
+                ConversationTypeFilter.All,
+                null,
+                1
                 );
             var conversation = response.Conversations.FirstOrDefault();
 
-            if (MyLastOpenConversationId != conversation.Id)
+            if (MyLastOpenConversationId != conversation?.ConversationId)
             {
-                MyLastOpenConversationId = conversation.Id;
+                MyLastOpenConversationId = conversation?.ConversationId;
                 MyLastOpenConversationChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// Also counts the unread patient replies; a reply not seen at the last refresh raises NewMyReply.
+        /// </summary>
+        public async Task RefreshAsync(bool notifyNewReply)
+        {
+            await RefreshAsync();
+
+            var unread = await _inTrayRepository.GetUnreadMessagesAsync();
+            var hasNewReply = _unreadMessageIds != null && unread.MessageIds.Except(_unreadMessageIds).Any();
+            _unreadMessageIds = unread.MessageIds;
+
+            if (UnreadCount != unread.MessageIds.Count)
+            {
+                UnreadCount = unread.MessageIds.Count;
+                UnreadCountChanged?.Invoke(this, EventArgs.Empty);
+            }
+
+            if (hasNewReply && notifyNewReply)
+            {
+                NewMyReply?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -77,16 +108,16 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         private async Task TryRefreshAsync()
         {
-            if (_tokenProvider.CurrentToken == string.Empty) 
+            if (_tokenProvider.LoggedInToken == string.Empty) 
                 return;
 
             try
             {
-                await RefreshAsync();
+                await RefreshAsync(true);
             }
             catch (Exception ex)
             {
-                _logger.Error(ex);
+                _logger.Error(ex, string.Empty);
                 ObservingException?.Invoke(this, ex);
             }
         }

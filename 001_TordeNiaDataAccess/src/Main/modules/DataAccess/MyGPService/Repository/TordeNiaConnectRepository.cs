@@ -594,6 +594,12 @@ namespace TordeNia.Widget.MyGPService.Repository
 			return GetPracticeInfo(token).EmailSettings;
 		}
 
+		/// <summary>How often the triage in-tray is checked: the practice's in-tray polling setting.</summary>
+		public double GetTriageInboxRefreshIntervalMinutes(ILoggedInTokenProvider tokenProvider)
+		{
+			return GetPracticeInfo(tokenProvider.LoggedInToken).GlobalSystemSettings.InboxPollingSeconds / 60.0;
+		}
+
 		private HttpClient GetNewSystemHealthCheckClient()
 		{
 			var client = new HttpClient();

@@ -1,4 +1,3 @@
-using TordeNia.Common.Data;
 using TordeNia.DataAccess.InTray.Conversation;
 using TordeNia.DataAccess.InTray.Triage;
 using TordeNia.Widget.Common.Data;
@@ -13,8 +12,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using TordeNia.Widget.Consultation.Data.InTray;
-using InTrayConversation = TordeNia.DataAccess.InTray.Conversation.InTrayConversation;
 
 namespace TordeNia.Widget.DataAccess.InTray.Triage
 {
@@ -31,7 +28,7 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
         public async Task<IGetConversationsResponse>  GetTriageRequestsAsync(TriageStatusFilter statusFilter, TriageScopeFilter scopeFilter, TriageTypeFilter triageTypeFilter, int page, bool retryOnFail = false)
         {
             var queryParams = new Dictionary<string, string> { { "scopeFilter", scopeFilter.ToString().ToLower() } };
-            return await GetTriageRequestListAsync(_endPoints.GetTriageRequestForUser(), queryParams, statusFilter,triageTypeFilter, page, retryOnFail);
+            return await GetTriageRequestListAsync(EndPoints.TriageRequestList, queryParams, statusFilter,triageTypeFilter, page, retryOnFail);
         }
 
         private async Task<IGetConversationsResponse> GetTriageRequestListAsync(string endpoint, Dictionary<string, string> queryParams, TriageStatusFilter statusFilter, TriageTypeFilter triageTypeFilter, int page, bool retryOnFail)
@@ -41,7 +38,7 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
             queryParams.Add("statusFilter", statusFilter == TriageStatusFilter.Open ? "open" : "closed");
 
             //Because i dont want to change the endpoint request cos its used in multiple places
-            if (triageTypeFilter.ToString().ToLower() != "triage")
+            if (triageTypeFilter.ToString().ToLower() != "all")
             {
                 if (triageTypeFilter.ToString().ToLower() != "secondopinion")
                 {
@@ -51,29 +48,29 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
             
             
             var response = await GetDataFromContentAsync<GetTriageListResponse>(
-                await GetResponseFromHttpMessageAsync(endpoint, queryParams, retryOnFail));
+                await GetAsync(endpoint, queryParams, retryOnFail));
 
             IEnumerable<IConversationSummary> triageItem;
 
-            if (triageTypeFilter != TriageTypeFilter.Triage)
+            if (triageTypeFilter != TriageTypeFilter.All)
             {
-                triageItem = response.Items.Where(i => (int)i.TriageResultStatus == (int)statusFilter).Where(i => (int) i.TriageType == (int) triageTypeFilter).Select(i => i.MapToTriageItemUiModel()).ToArray();
+                triageItem = response.Items.Where(i => (int)i.Status == (int)statusFilter).Where(i => (int) i.Type == (int) triageTypeFilter).Select(i => i.Get()).ToArray();
 
             }
             else
             {
-               triageItem = response.Items.Where(i => (int)i.TriageResultStatus == (int)statusFilter).Select(i => i.MapToTriageItemUiModel()).ToArray();
+               triageItem = response.Items.Where(i => (int)i.Status == (int)statusFilter).Select(i => i.Get()).ToArray();
 
             }
-            var data = new InTrayConversation(triageItem, response.TotalCount, response.PageIndex);
+            var data = new GetConversationResponse(triageItem, response.PageSize, response.PageCount);
             return data;
         }
 
         public async Task<TriageDetailItem> GetTriageDetailAsync(string triageId)
         {
             var response = await GetDataFromContentAsync<TriageDetailItem>(
-                await GetResponseFromHttpMessageAsync(
-                    _endPoints.GetTriageDetails() + triageId, null, false));
+                await GetAsync(
+                    string.Format(EndPoints.GetTriageDetails, triageId), null, false));
             
             return response;
         }
@@ -82,13 +79,13 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
         {
             try
             {
-                var response = await PatchAsync(_endPoints.GetTriageToggleDoneStatus() + triageId, string.Empty);
+                var response = await PutAsync(string.Format(EndPoints.ToggleTriageDoneStatus, triageId), string.Empty);
             }
             catch (Exception ex)
             {
                 var message = string.Concat("ToggleTriageDoneStatusAsync failed for Triage: ", triageId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(ToggleTriageDoneStatusAsync));
+                Logger.Error(ex, message, nameof(ToggleTriageDoneStatusAsync));
 
                 throw ex;
             }
@@ -98,13 +95,13 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
         {
             try
             {
-                var response = await PatchAsync(_endPoints.GetTriageToggleFlaggedStatus(triageId, flaggedStatus) ?? "", string.Empty);
+                var response = await PutAsync(EndPoints.UpdateTriageFlaggedStatus(triageId, flaggedStatus) ?? "", string.Empty);
             }
             catch (Exception ex)
             {
                 var message = string.Concat("UpdateTriageFlaggedStatus failed for Status: ", flaggedStatus, " Triage: ", triageId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(UpdateTriageFlaggedStatus));
+                Logger.Error(ex, message, nameof(UpdateTriageFlaggedStatus));
 
                 throw ex;
             }
@@ -119,13 +116,13 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
 
             try
             {
-                var response = await PostAsync(_endPoints.GetTriageAddNote(), request);
+                var response = await PostAsync(string.Format(EndPoints.AddTriageNote, triageId), request);
             }
             catch (Exception ex)
             {
                 var message = string.Concat("AddNoteAsync failed for Triage: ", triageId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(AddNoteAsync));
+                Logger.Error(ex, message, nameof(AddNoteAsync));
 
                 throw ex;
             }
@@ -134,8 +131,8 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
         public async Task<TriageUsersAndTeams> GetUsersAndTeamsAsync(string triageId)
         {
             var response = await GetDataFromContentAsync<TriageUsersAndTeams>(
-                await GetResponseFromHttpMessageAsync(
-                    _endPoints.GetTriageAvailableUsersAndTeams() + triageId, null, false));
+                await GetAsync(
+                    string.Format(EndPoints.GetTriageUsersAndTeams, triageId), null, false));
 
             return response;
         }
@@ -149,14 +146,14 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
 
             try
             {
-                var response = await DeleteAsync(_endPoints.GetRemoveTriageUser(), request);
+                var response = await DeleteAsync(string.Format(EndPoints.RemoveTriageUserAssignment, triageId), request);
                 
             }
             catch (Exception ex)
             {
                 var message = string.Concat("Removal failed for User: ", userId, " Triage: ", triageId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(RemoveTriageUserAssignmentAsync));
+                Logger.Error(ex, message, nameof(RemoveTriageUserAssignmentAsync));
 
                 throw ex;
             }
@@ -171,14 +168,14 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
 
             try
             {
-                var response = await DeleteAsync(_endPoints.GetRemoveTriageTeam(), request);
+                var response = await DeleteAsync(string.Format(EndPoints.RemoveTriageTeamAssignment, triageId), request);
                 
             }
             catch (Exception ex)
             {
                 var message = string.Concat("Removal failed for Team: ", teamId, " Triage: ", triageId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(RemoveTriageTeamAssignmentAsync));
+                Logger.Error(ex, message, nameof(RemoveTriageTeamAssignmentAsync));
 
                 throw ex;
             }
@@ -193,7 +190,7 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
 
             try
             {
-                var response = await PostAsync(_endPoints.GetAssignTriageTeam(), request);
+                var response = await PostAsync(string.Format(EndPoints.AssignTriageToTeam, triageId), request);
 
  
             }
@@ -201,7 +198,7 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
             {
                 var message = string.Concat("Assignment failed for Triage: ", triageId, " Team: ", teamId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(AssignTriageToTeamAsync));
+                Logger.Error(ex, message, nameof(AssignTriageToTeamAsync));
 
                 throw ex;
             }
@@ -217,14 +214,14 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
 
             try
             {
-                var response = await PostAsync(_endPoints.GetAssignTriageUser(), request);
+                var response = await PostAsync(string.Format(EndPoints.AssignTriageToUser, triageId), request);
                 
             }
             catch (Exception ex)
             {
                 var message = string.Concat("Assignment failed for Triage: ", triageId, " User: ", userId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(AssignTriageToUserAsync));
+                Logger.Error(ex, message, nameof(AssignTriageToUserAsync));
 
                 throw ex;
             }
@@ -235,18 +232,18 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
             var request = new AssignConversationUserRequest();
 
             request.ConversationId = conversationId;
-            request.UserId = Uri.UnescapeDataString(userId);
+            request.UserId = int.Parse(Uri.UnescapeDataString(userId));
 
             try
             {
-                var response = await PostAsync(_endPoints.GetRemoveConversationUser(), request);
+                var response = await DeleteAsync(string.Format(EndPoints.RemoveConversationUserAssignment, conversationId), request);
                 
             }
             catch (Exception ex)
             {
                 var message = string.Concat("Removal failed for User: ", userId, " Conversation: ", conversationId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(RemoveConversationUserAssignmentAsync));
+                Logger.Error(ex, message, nameof(RemoveConversationUserAssignmentAsync));
             }
         }
 
@@ -255,18 +252,18 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
             var request = new AssignConversationTeamRequest();
 
             request.ConversationId = conversationId;
-            request.TeamId = Uri.UnescapeDataString(teamId);
+            request.TeamId = int.Parse(Uri.UnescapeDataString(teamId));
 
             try
             {
-                var response = await PostAsync(_endPoints.GetRemoveConversationTeam(), request);
+                var response = await DeleteAsync(string.Format(EndPoints.RemoveConversationTeamAssignment, conversationId), request);
                 
             }
             catch (Exception ex)
             {
                 var message = string.Concat("Removal failed for Team: ", teamId, " Conversation: ", conversationId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(RemoveConversationTeamAssignmentAsync));
+                Logger.Error(ex, message, nameof(RemoveConversationTeamAssignmentAsync));
             }
         }
 
@@ -275,18 +272,18 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
             var request = new AssignConversationTeamRequest();
 
             request.ConversationId = conversationId;
-            request.TeamId = Uri.UnescapeDataString(teamId);
+            request.TeamId = int.Parse(Uri.UnescapeDataString(teamId));
 
             try
             {
-                var response = await PostAsync(_endPoints.GetAssignConversationTeam(), request);
+                var response = await PostAsync(string.Format(EndPoints.AssignConversationToTeam, conversationId), request);
                 
             }
             catch (Exception ex)
             {
                 var message = string.Concat("Assignment failed for Conversation: ", conversationId, " Team: ", teamId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(AssignConversationToTeamAsync));
+                Logger.Error(ex, message, nameof(AssignConversationToTeamAsync));
             }
         }
 
@@ -295,18 +292,18 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
             var request = new AssignConversationUserRequest();
 
             request.ConversationId = conversationId;
-            request.UserId = Uri.UnescapeDataString(userId);
+            request.UserId = int.Parse(Uri.UnescapeDataString(userId));
 
             try
             {
-                var response = await PostAsync(_endPoints.GetAssignConversationUser(), request);
+                var response = await PostAsync(string.Format(EndPoints.AssignConversationToUser, conversationId), request);
                 
             }
             catch (Exception ex)
             {
                 var message = string.Concat("Assignment failed for Conversation: ", conversationId, " User: ", userId, " Reason: ");
 
-                Logger.LogException(ex, message, nameof(AssignConversationToUserAsync));
+                Logger.Error(ex, message, nameof(AssignConversationToUserAsync));
             }
         }
 
@@ -330,14 +327,14 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
                         fileStreams.Add(fileStream);
                     }
 
-                    var response = await PostAsync(_endPoints.ReplyTriageRequest(), content);
+                    var response = await PostAsync(string.Format(EndPoints.ReplyToTriagePatient, triageId), content);
                     fileStreams.ForEach(s => s.Dispose());
                 }
             }
             catch (Exception ex)
             {
                 var msg = "ReplyTriagePatientAttachments: ";
-                Logger.LogException(ex, msg, nameof(ReplyToTriagePatient));
+                Logger.Error(ex, msg, nameof(ReplyToTriagePatient));
                 throw ex;
             }
         }
