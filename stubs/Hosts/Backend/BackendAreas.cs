@@ -11,6 +11,10 @@ namespace Hosts.Backend
             AuthRoutes.Map,
             PracticeRoutes.Map,
             PatientRoutes.Map,
+            InTrayRoutes.Map,
+            TriageRoutes.Map,
+            FailedMessageRoutes.Map,
+            ReferenceDataRoutes.Map,
         };
     }
 }
