@@ -188,6 +188,9 @@ namespace TordeNia.Widget
             _inboxObserver.NewMyReply += InboxObserver_NewMyReply;
 
             _triageInboxObserver.TriageAssigned += TriageInboxObserver_TriageAssigned;
+
+            _inboxObserver.Start();
+            _triageInboxObserver.Start();
         }
 
         private void TriageInboxObserver_TriageAssigned(object sender, EventArgs e)
@@ -268,7 +271,7 @@ namespace TordeNia.Widget
 
         private void CloseBuddy()
         {
-            _inboxObserver.StopObserver();
+            _inboxObserver.Stop();
 
             _buddyState.Logoff();
 

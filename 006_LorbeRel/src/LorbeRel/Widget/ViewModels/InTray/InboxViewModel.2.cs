@@ -53,7 +53,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             
             await GetOpenConversations();
-            await _inboxObserver.RunUntilPolling(true);
+            await _inboxObserver.RefreshAsync(true);
 
             _inboxObserver.NewMyReply += InTrayObserver_NewMyReply;
 
