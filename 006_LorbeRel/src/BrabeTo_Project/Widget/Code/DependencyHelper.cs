@@ -32,6 +32,7 @@ namespace TordeNia.Widget
     using DataAccess.InTray;
     using TordeNia.DataAccess.InTray;
     using TordeNia.DataAccess.InTray.FailedMessages;
+    using DataAccess.InTray.Triage;
     using TordeNia.DataAccess.InTray.Triage;
     using TordeNia.DataAccess.MessageTemplates;
     using DataAccess.Messaging;
@@ -61,6 +62,7 @@ namespace TordeNia.Widget
     using Views.ImageViewer;
     using Video;
     using TordeNia.DataAccess.GreetingsAndSignatures;
+    using MyGPService.Repository;
 
     #endregion
 
@@ -88,6 +90,18 @@ namespace TordeNia.Widget
             container.RegisterSingleton<IEventAggregator, EventAggregator>();
 
             container.RegisterType<ITimer, ThreadingTimer>();
+
+            container.RegisterType<IInTrayRepository, InTrayRepository>();
+
+            container.RegisterType<IInTrayTriageRepository, InTrayTriageRepository>();
+
+            container.RegisterSingleton<IReferenceDataService, ReferenceDataService>();
+
+            container.RegisterSingleton<ITordeNiaConnectRepository, TordeNiaConnectRepository>();
+
+            container.RegisterSingleton<IInboxObserver, InboxObserver>();
+
+            container.RegisterSingleton<ITriageInboxObserver, TriageInboxObserver>();
 
             container.RegisterSingleton<AdditionalCodeSelectionCache>();
 
