@@ -573,10 +573,10 @@ namespace TordeNia.Widget
        
         private async void Toolbar_PQViewerRequested(object sender, EventArgs e)
         {
-            var pqResult = await _templateRepository.GetPqViewerParams();
-            if (!string.IsNullOrWhiteSpace(pqResult.Url))
+            var pqResult = await _templateRepository.GetPqViewerRootAsync();
+            if (!string.IsNullOrWhiteSpace(pqResult.PqViewerRootUrl))
             {
-                Process.Start(string.Concat(pqResult.Url, Buddy_Remote_Url_PqViewer));
+                Process.Start(string.Concat(pqResult.PqViewerRootUrl, Buddy_Remote_Url_PqViewer));
             }
             else
             {

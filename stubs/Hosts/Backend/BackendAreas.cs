@@ -15,6 +15,7 @@ namespace Hosts.Backend
             TriageRoutes.Map,
             FailedMessageRoutes.Map,
             ReferenceDataRoutes.Map,
+            TemplateRoutes.Map,
         };
     }
 }

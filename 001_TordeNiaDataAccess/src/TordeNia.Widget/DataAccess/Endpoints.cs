@@ -83,5 +83,7 @@ namespace TordeNia.Widget.DataAccess
         string ImproveMessageWithAI { get; }
         string CreatePatientCareSummary { get; }
         string RetrievePatientCareSummary { get; }
+        string TemplateCategories { get; }
+        string CampaignTemplates { get; }
     }
 }

@@ -44,6 +44,9 @@ namespace TordeNia.Widget.DataAccess
         public string CreatePatientCareSummary { get; } = "api/ai/create-patient-care-summary";
         public string RetrievePatientCareSummary { get; } = "api/ai/retrieve-patient-care-summary";
 
+        public string TemplateCategories { get; } = "api/template-categories";
+        public string CampaignTemplates { get; } = "api/templates/campaigns";
+
         public EndPoints(ISettingsProvider settingsProvider)
         {
             _settingsProvider = settingsProvider;

@@ -183,7 +183,7 @@ namespace TordeNia.Widget.MessageTemplates
                 }
                 else
                 {
-                    Task<GetTemplateCategoriesResponse> getTemplateCategoriesTask = Task.Run(() => _templateRepository.GetTemplateCategories(true));
+                    Task<GetTemplateCategoriesResponse> getTemplateCategoriesTask = Task.Run(() => _templateRepository.GetTemplatesCategories(true));
                     IOrderedEnumerable<TemplateCategory> orderedCategories = (await getTemplateCategoriesTask).Categories.OrderBy(t => t.Name);
                     IOrderedEnumerable<Template> orderedTemplates = templates.Where(x => x.TemplateTypeOption.Equals(TemplateFilter.ToString(), StringComparison.InvariantCultureIgnoreCase)).OrderBy(t => t.Title);
 

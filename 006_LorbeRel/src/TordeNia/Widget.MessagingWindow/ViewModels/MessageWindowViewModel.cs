@@ -193,7 +193,7 @@ namespace TordeNia.Widget.MessagingWindow
 
                 _recentlyUsedTemplates = new List<TemplateViewModel>();
 
-                GetTemplatesResponse templatesResponse    = await _templateRepository.GetTemplatesAsync(includeTemplateText: false);
+                GetTemplatesResponse templatesResponse    = await _templateRepository.GetTemplatesAsync(false);
                 GetTemplateCategoriesResponse categories  = await Task.Run(this.GetCategoriesFromTemplates);
                 
                 //Initialize categories
@@ -206,7 +206,7 @@ namespace TordeNia.Widget.MessagingWindow
                                                                                               .ToArray())
                                            ).ToArray();
 
-                PqTemplate[] pqTemplates = await _templateRepository.GetPqTemplatesAsync();
+                PqTemplate[] pqTemplates = await _templateRepository.GetPqTemplatesAsync(false);
 
                 _pqTemplates = pqTemplates.OrderBy(t => t.Name).Select(t => new TemplateViewModel(t)).ToArray();
                 
@@ -379,7 +379,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         private GetTemplateCategoriesResponse GetCategoriesFromTemplates()
         {
-            return _templateRepository.GetTemplateCategoriesAsync(false);
+            return _templateRepository.GetTemplatesCategories(false);
         }
 
         private void ExecuteReset(object obj)

@@ -59,7 +59,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
             _userAndTeamsResponse = await _referenceDataService.GetUsersAndTeamsAsync();
 
-            var templates = await _templateRepository.PqTemplates(true);
+            var templates = await _templateRepository.GetPqTemplatesAsync(true);
 
             ListTemplateCategory = new ObservableCollection<PqTemplate>();
             var templatesByCategory = ListTemplateCategory;

@@ -503,7 +503,7 @@ namespace TordeNia.Widget.Maintenance
 
     private async void LoadCategoriesAsync()
     {
-      var tmpResponse = await _templateRepository.GetTemplateCategoriesAsync(BaseServices.IsVisionSystem);
+      var tmpResponse = await Task.Run(() => _templateRepository.GetTemplatesCategories(BaseServices.IsVisionSystem));
       tmpResponse.ForEach(tc =>
       {
         _existingTemplateCategories.Add(tc);
@@ -514,7 +514,7 @@ namespace TordeNia.Widget.Maintenance
     {
       try
       {
-        var tmpResponse = await _templateRepository.GetAllTemplatesAsync(BaseServices.IsVisionSystem);
+        var tmpResponse = await _templateRepository.GetTemplatesAsync(BaseServices.IsVisionSystem);
         _existingTemplates = tmpResponse.ToList();
       }
       catch(Exception ex)
@@ -536,7 +536,7 @@ namespace TordeNia.Widget.Maintenance
       }
       try
       {
-        var tempResp = await _templateRepository.InsertTemplateCategory(categoryName, filter.ToString().ToLower());
+        var tempResp = await _templateRepository.PostTemplateCategoryAsync(categoryName, filter.ToString().ToLower());
         if (tempResp.ResponseStatus == RequestApiResponseStatus.RequestAccepted || tempResp.ResponseStatus == RequestApiResponseStatus.RequestDuplicated)
         {
           return tempResp.Category.CategoryId;

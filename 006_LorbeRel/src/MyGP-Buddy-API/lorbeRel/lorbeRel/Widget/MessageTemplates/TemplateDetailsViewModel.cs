@@ -139,7 +139,7 @@ namespace TordeNia.Widget.MessageTemplates
 
         public async void LoadPQs()
         {
-            var pqs = await _templateRepository.GetSearchablePatientQuestionnairesAsync(true);
+            var pqs = await _templateRepository.GetPqTemplatesAsync(true);
 
             PatientQuestionnaires = pqs.OrderBy(t => t.Name).ToList();
 
@@ -720,7 +720,7 @@ namespace TordeNia.Widget.MessageTemplates
         {
             try
             {
-                var response = await _templateRepository.CreateTemplateCategoryAsync(categoryName, TemplateFilter.UserTemplates.ToString().ToLower());
+                var response = await _templateRepository.PostTemplateCategoryAsync(categoryName, TemplateFilter.UserTemplates.ToString().ToLower());
 
                 if (response.Result == TemplateResult.Success || response.Result == TemplateResult.AlreadyExists)
                 {
@@ -738,7 +738,7 @@ namespace TordeNia.Widget.MessageTemplates
 
         private async Task<TemplateCategory> GetCategoryDetailsAsync(string categoryName)
         {
-            var result = await Task.Run(() => _templateRepository.GetTemplateCategories(true));
+            var result = await Task.Run(() => _templateRepository.GetTemplatesCategories(true));
 
             return result.TemplateCategories.FirstOrDefault(t => t.Name.Equals(categoryName, StringComparison.CurrentCultureIgnoreCase));
         }
@@ -1026,7 +1026,7 @@ namespace TordeNia.Widget.MessageTemplates
 
         private GetTemplateCategoriesResponse FetchTemplateCategories()
         {
-            return _templateRepository.GetTemplateCategories(true);
+            return _templateRepository.GetTemplatesCategories(true);
         }
     }
 }

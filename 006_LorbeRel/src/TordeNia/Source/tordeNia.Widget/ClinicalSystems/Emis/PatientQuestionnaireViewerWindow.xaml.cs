@@ -48,9 +48,9 @@ namespace TordeNia.Widget.MessagingWindow
             try
             {
                 var response = await _templateRepository.GetPqViewerRootAsync();
-                if (!string.IsNullOrWhiteSpace(response.PqViewerBaseUrl))
+                if (!string.IsNullOrWhiteSpace(response.PqViewerRootUrl))
                 {
-                    WebControl.Address = $"{response.PqViewerBaseUrl}#/questionnaire/{this.PatientQuestionnaireId}?back=true&buttonPanel=false";
+                    WebControl.Address = $"{response.PqViewerRootUrl}#/questionnaire/{this.PatientQuestionnaireId}?back=true&buttonPanel=false";
                 }
                 else
                 {
