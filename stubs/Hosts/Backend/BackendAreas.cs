@@ -16,6 +16,7 @@ namespace Hosts.Backend
             FailedMessageRoutes.Map,
             ReferenceDataRoutes.Map,
             TemplateRoutes.Map,
+            GreetingRoutes.Map,
         };
     }
 }

@@ -42,15 +42,15 @@ namespace TordeNia.DataAccess.GreetingsAndSignatures
         {
             if (!bypassCache)
             {
-                if (CachedGreetingsAndSignatures.ContainsKey(_loggedInTokenProvider.LoggedInId) &&
-                    CachedGreetingResponseTime.ContainsKey(_loggedInTokenProvider.LoggedInId))
+                if (CachedGreetingsAndSignatures.ContainsKey(_loggedInTokenProvider.LoggedInUserId) &&
+                    CachedGreetingResponseTime.ContainsKey(_loggedInTokenProvider.LoggedInUserId))
                 {
                     var currentTime = DateTime.UtcNow;
-                    var cachedTime = CachedGreetingResponseTime[_loggedInTokenProvider.LoggedInId];
+                    var cachedTime = CachedGreetingResponseTime[_loggedInTokenProvider.LoggedInUserId];
                     var timeDifference = currentTime - cachedTime;
                     if (timeDifference.TotalSeconds <= _cacheValidity)
                     {
-                        return CachedGreetingsAndSignatures[_loggedInTokenProvider.LoggedInId];
+                        return CachedGreetingsAndSignatures[_loggedInTokenProvider.LoggedInUserId];
                     }
                 }
             }
@@ -58,31 +58,31 @@ namespace TordeNia.DataAccess.GreetingsAndSignatures
             try
             {
                 //Call original
-                var httpResult = await PostAsync(EndPoints.GetGreetingsAndSignatures, null, true);
+                var httpResult = await GetAsync(EndPoints.GetGreetingsAndSignatures, null, true);
                 result = await GetDataFromContentAsync<GetGreetingsAndSignaturesResult>(httpResult);
                 if (result.Greetings.Count == 0 && result.Signatures.Count == 0)
                 {
                     //Migrate and try again
                     await MigrateGreetingsAndSignatures();
-                    httpResult = await PostAsync(EndPoints.GetGreetingsAndSignatures, null, true);
+                    httpResult = await GetAsync(EndPoints.GetGreetingsAndSignatures, null, true);
                     result = await GetDataFromContentAsync<GetGreetingsAndSignaturesResult>(httpResult);
                 }
 
-                if (CachedGreetingResponseTime.ContainsKey(_loggedInTokenProvider.LoggedInId))
+                if (CachedGreetingResponseTime.ContainsKey(_loggedInTokenProvider.LoggedInUserId))
                 {
-                    CachedGreetingResponseTime[_loggedInTokenProvider.LoggedInId] = DateTime.UtcNow;
+                    CachedGreetingResponseTime[_loggedInTokenProvider.LoggedInUserId] = DateTime.UtcNow;
                 }
                 else
                 {
-                    CachedGreetingResponseTime.Add(_loggedInTokenProvider.LoggedInId, DateTime.UtcNow);
+                    CachedGreetingResponseTime.Add(_loggedInTokenProvider.LoggedInUserId, DateTime.UtcNow);
                 }
-                if (CachedGreetingsAndSignatures.ContainsKey(_loggedInTokenProvider.LoggedInId))
+                if (CachedGreetingsAndSignatures.ContainsKey(_loggedInTokenProvider.LoggedInUserId))
                 {
-                    CachedGreetingsAndSignatures[_loggedInTokenProvider.LoggedInId] = result;
+                    CachedGreetingsAndSignatures[_loggedInTokenProvider.LoggedInUserId] = result;
                 }
                 else
                 {
-                    CachedGreetingsAndSignatures.Add(_loggedInTokenProvider.LoggedInId, result);
+                    CachedGreetingsAndSignatures.Add(_loggedInTokenProvider.LoggedInUserId, result);
                 }
             }
             catch (TaskCanceledException)
@@ -217,42 +217,42 @@ namespace TordeNia.DataAccess.GreetingsAndSignatures
         private async Task MigrateGreetingsAndSignatures()
         {
             //Standard Greeting using title
-            if (!string.IsNullOrEmpty(_settings.GetUserTitle()))
+            if (!string.IsNullOrEmpty(_settings.MessageGreetingsText))
             {
                 //Original - migrate title (if there)
                 UpdateSignatureOrGreetingRequest request = new UpdateSignatureOrGreetingRequest();
                 request.GreetingOrSignatureType = GreetingAndSignaturesEnums.StandardGreeting;
-                request.ItemContent = _settings.GetUserTitle();
+                request.ItemContent = _settings.MessageGreetingsText;
                 request.HasAutomaticPlaceholders = false; //As we just migrated the title only
                 await AddGreeting(request);
             }
 
-            if (!string.IsNullOrEmpty(_settings.GetMinorGreeting()))
+            if (!string.IsNullOrEmpty(_settings.MessageGreetingsTextForMinor))
             {
                 //greeting when user is a minor
                 UpdateSignatureOrGreetingRequest request = new UpdateSignatureOrGreetingRequest();
                 request.GreetingOrSignatureType = GreetingAndSignaturesEnums.GreetingForMinor;
-                request.ItemContent = _settings.GetMinorGreeting();
+                request.ItemContent = _settings.MessageGreetingsTextForMinor;
                 request.HasAutomaticPlaceholders = false;
                 await AddGreeting(request);
             }
 
-            if (!string.IsNullOrEmpty(_settings.GetGreetingWithoutTitle()))
+            if (!string.IsNullOrEmpty(_settings.MessageGreetingsTextWithoutTitle))
             {
                 //greeting without a title
                 UpdateSignatureOrGreetingRequest request = new UpdateSignatureOrGreetingRequest();
                 request.GreetingOrSignatureType = GreetingAndSignaturesEnums.GreetingWithoutTitle;
-                request.ItemContent = _settings.GetGreetingWithoutTitle();
+                request.ItemContent = _settings.MessageGreetingsTextWithoutTitle;
                 request.HasAutomaticPlaceholders = false;
                 await AddGreeting(request);
             }
 
-            if (!string.IsNullOrEmpty(_settings.GetUserSignature()))
+            if (!string.IsNullOrEmpty(_settings.UserSignatureText))
             {
                 //signature
                 UpdateSignatureOrGreetingRequest request = new UpdateSignatureOrGreetingRequest();
                 request.GreetingOrSignatureType = GreetingAndSignaturesEnums.UserSignature;
-                request.ItemContent = _settings.GetUserSignature();
+                request.ItemContent = _settings.UserSignatureText;
                 request.HasAutomaticPlaceholders = false;
                 await AddSignature(request);
             }

@@ -41,9 +41,9 @@ namespace TordeNia.Widget.MessagingWindow
 					{
 						if (_greetingsAndSignatures != null && _greetingsAndSignatures.Greetings != null)
 						{
-							if (_greetingsAndSignatures.Greetings.Where(g => g.TaskType == GreetingAndSignaturesEnums.GreetingWithoutTitle).Count() > 0)
+							if (_greetingsAndSignatures.Greetings.Where(g => g.ItemType == GreetingAndSignaturesEnums.GreetingWithoutTitle).Count() > 0)
 							{
-								return _greetingsAndSignatures.Greetings.Where(g => g.TaskType == GreetingAndSignaturesEnums.GreetingWithoutTitle).First().Statement;
+								return _greetingsAndSignatures.Greetings.Where(g => g.ItemType == GreetingAndSignaturesEnums.GreetingWithoutTitle).First().ItemContent;
 							}
 						}
 
@@ -53,9 +53,9 @@ namespace TordeNia.Widget.MessagingWindow
 					{
 						if (_greetingsAndSignatures != null && _greetingsAndSignatures.Greetings != null)
 						{
-							if (_greetingsAndSignatures.Greetings.Where(g => g.TaskType == GreetingAndSignaturesEnums.StandardGreeting).Count() > 0)
+							if (_greetingsAndSignatures.Greetings.Where(g => g.ItemType == GreetingAndSignaturesEnums.StandardGreeting).Count() > 0)
 							{
-								return _greetingsAndSignatures.Greetings.Where(g => g.TaskType == GreetingAndSignaturesEnums.StandardGreeting).First().Statement;
+								return _greetingsAndSignatures.Greetings.Where(g => g.ItemType == GreetingAndSignaturesEnums.StandardGreeting).First().ItemContent;
 							}
 						}
 
@@ -66,9 +66,9 @@ namespace TordeNia.Widget.MessagingWindow
 				{
 					if (_greetingsAndSignatures != null && _greetingsAndSignatures.Greetings != null)
 					{
-						if (_greetingsAndSignatures.Greetings.Where(g => g.TaskType == GreetingAndSignaturesEnums.GreetingForMinor).Count() > 0)
+						if (_greetingsAndSignatures.Greetings.Where(g => g.ItemType == GreetingAndSignaturesEnums.GreetingForMinor).Count() > 0)
 						{
-							return _greetingsAndSignatures.Greetings.Where(g => g.TaskType == GreetingAndSignaturesEnums.GreetingForMinor).First().Statement;
+							return _greetingsAndSignatures.Greetings.Where(g => g.ItemType == GreetingAndSignaturesEnums.GreetingForMinor).First().ItemContent;
 						}
 					}
 
@@ -86,9 +86,9 @@ namespace TordeNia.Widget.MessagingWindow
 			{
 				if (_greetingsAndSignatures != null && _greetingsAndSignatures.Signatures != null)
 				{
-					if (_greetingsAndSignatures.Signatures.Where(s => s.TaskType == GreetingAndSignaturesEnums.UserSignature).Count() == 1)
+					if (_greetingsAndSignatures.Signatures.Where(s => s.ItemType == GreetingAndSignaturesEnums.UserSignature).Count() == 1)
 					{
-						messageText = messageText + Environment.NewLine + _greetingsAndSignatures.Signatures.Where(s => s.TaskType == GreetingAndSignaturesEnums.UserSignature).First().Statement;
+						messageText = messageText + Environment.NewLine + _greetingsAndSignatures.Signatures.Where(s => s.ItemType == GreetingAndSignaturesEnums.UserSignature).First().ItemContent;
 					}
 					else
 					{

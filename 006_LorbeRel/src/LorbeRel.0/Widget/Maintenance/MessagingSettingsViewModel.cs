@@ -61,10 +61,9 @@ namespace TordeNia.Widget.Maintenance
                 SetProperty(ref _userSignatureText, value);
                 try
                 {
-                    var t = _greetingsAndSignaturesRepository.UpdateGreetingOrSignatureAsync(new UpdateSignatureOrGreetingRequest {
-                        GreetingAndSignaturesEnums = GreetingAndSignaturesEnums.UserSignature, 
-                        Value = value,
-                        Enabled = IsUserSignatureEnabled
+                    var t = _greetingsAndSignaturesRepository.UpdateSignatureByType(new UpdateSignatureOrGreetingRequest {
+                        ItemType = GreetingAndSignaturesEnums.UserSignature, 
+                        ItemContent = value,
                     });
                 }
                 catch (Exception e)
@@ -96,11 +95,10 @@ namespace TordeNia.Widget.Maintenance
 
                 try
                 {
-                    var t = _greetingsAndSignaturesRepository.UpdateGreetingOrSignatureAsync(new UpdateSignatureOrGreetingRequest
+                    var t = _greetingsAndSignaturesRepository.UpdateGreetingByType(new UpdateSignatureOrGreetingRequest
                     {
-                        GreetingAndSignaturesEnums = GreetingAndSignaturesEnums.StandardGreeting,
-                        Value = value,
-                        Enabled = IsMessageGreetingsEnabled
+                        ItemType = GreetingAndSignaturesEnums.StandardGreeting,
+                        ItemContent = value,
                     });
                 }
                 catch (Exception e)
@@ -121,11 +119,10 @@ namespace TordeNia.Widget.Maintenance
                 SetProperty(ref _messageGreetingsTextForMinor, value);
                 try
                 {
-                    var t = _greetingsAndSignaturesRepository.UpdateGreetingOrSignatureAsync(new UpdateSignatureOrGreetingRequest
+                    var t = _greetingsAndSignaturesRepository.UpdateGreetingByType(new UpdateSignatureOrGreetingRequest
                     {
-                        GreetingAndSignaturesEnums = GreetingAndSignaturesEnums.GreetingForMinor,
-                        Value = value,
-                        Enabled = IsMessageGreetingsEnabled
+                        ItemType = GreetingAndSignaturesEnums.GreetingForMinor,
+                        ItemContent = value,
                     });
                 }
                 catch (Exception e)
@@ -146,11 +143,10 @@ namespace TordeNia.Widget.Maintenance
                 SetProperty(ref _messageGreetingsTextWithoutTitle, value);
                 try
                 {
-                    var t = _greetingsAndSignaturesRepository.UpdateGreetingOrSignatureAsync(new UpdateSignatureOrGreetingRequest
+                    var t = _greetingsAndSignaturesRepository.UpdateGreetingByType(new UpdateSignatureOrGreetingRequest
                     {
-                        GreetingAndSignaturesEnums = GreetingAndSignaturesEnums.GreetingWithoutTitle,
-                        Value = value,
-                        Enabled = IsMessageGreetingsEnabled
+                        ItemType = GreetingAndSignaturesEnums.GreetingWithoutTitle,
+                        ItemContent = value,
                     });
                 }
                 catch (Exception e)
@@ -186,44 +182,44 @@ namespace TordeNia.Widget.Maintenance
             try
             {
                 _greetingsAndSignatures
-                    = await _greetingsAndSignaturesRepository.GetGreetingsAndSignaturesAsync();
+                    = await _greetingsAndSignaturesRepository.GetGreetingsAndSignatures();
 
 
                 IsUserSignatureEnabled = _settingsManager.IsUserSignatureEnabled;
                 IsMessageGreetingsEnabled = _settingsManager.IsMessageGreetingsEnabled;
 
                 if (_greetingsAndSignatures.Greetings.Count(g =>
-                    g.GreetingAndSignaturesEnums == GreetingAndSignaturesEnums.StandardGreeting) == 1)
+                    g.ItemType == GreetingAndSignaturesEnums.StandardGreeting) == 1)
                 {
                     _messageGreetingsText = _greetingsAndSignatures.Greetings.First(g =>
-                        g.GreetingAndSignaturesEnums == GreetingAndSignaturesEnums.StandardGreeting).Value;
+                        g.ItemType == GreetingAndSignaturesEnums.StandardGreeting).ItemContent;
                 }
                 else
                     _messageGreetingsText = _settingsManager.MessageGreetingsText;
              
                 if (_greetingsAndSignatures.Greetings.Count(g =>
-                    g.GreetingAndSignaturesEnums == GreetingAndSignaturesEnums.GreetingWithoutTitle) == 1)
+                    g.ItemType == GreetingAndSignaturesEnums.GreetingWithoutTitle) == 1)
                 {
                     _messageGreetingsTextWithoutTitle = _greetingsAndSignatures.Greetings.First(g =>
-                        g.GreetingAndSignaturesEnums == GreetingAndSignaturesEnums.GreetingWithoutTitle).Value;
+                        g.ItemType == GreetingAndSignaturesEnums.GreetingWithoutTitle).ItemContent;
                 }
                 else
                     _messageGreetingsTextWithoutTitle = _settingsManager.MessageGreetingsTextWithoutTitle;
 
                 if (_greetingsAndSignatures.Greetings.Count(g =>
-                        g.GreetingAndSignaturesEnums == GreetingAndSignaturesEnums.GreetingForMinor) == 1)
+                        g.ItemType == GreetingAndSignaturesEnums.GreetingForMinor) == 1)
                 {
                     _messageGreetingsTextForMinor = _greetingsAndSignatures.Greetings.First(g =>
-                        g.GreetingAndSignaturesEnums == GreetingAndSignaturesEnums.GreetingForMinor).Value;
+                        g.ItemType == GreetingAndSignaturesEnums.GreetingForMinor).ItemContent;
                 }
                 else
                     _messageGreetingsTextForMinor = _settingsManager.MessageGreetingsTextForMinor;
 
                 if (_greetingsAndSignatures.Signatures.Count(s =>
-                    s.GreetingAndSignaturesEnums == GreetingAndSignaturesEnums.UserSignature) == 1)
+                    s.ItemType == GreetingAndSignaturesEnums.UserSignature) == 1)
                 {
                     _userSignatureText = _greetingsAndSignatures.Signatures.First(s =>
-                        s.GreetingAndSignaturesEnums == GreetingAndSignaturesEnums.UserSignature).Value;
+                        s.ItemType == GreetingAndSignaturesEnums.UserSignature).ItemContent;
                 }
                 else
                     _userSignatureText = _settingsManager.UserSignatureText;

@@ -378,7 +378,7 @@ namespace TordeNia.Widget.MessagingWindow
             var practiceRecord = (await PopulatePracticeRecordAsync(_logger).ConfigureAwait(false)) ?? _settingsManager.PracticeRecord;
             var uid = _settingsManager.BuddyUserDetails.Uid;
 
-            _greetingsAndSignatures = await _greetingsAndSignaturesRepository.GetGreetingsAndSignaturesAsync(_messagingRepository, practiceRecord, practiceSettings.TextDirectUserId, uid).ConfigureAwait(false);
+            _greetingsAndSignatures = await _greetingsAndSignaturesRepository.GetGreetingsAndSignatures().ConfigureAwait(false);
 
             if(PatientDetailsSource?.ConnectContactData?.Email == null)
             {

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+
+namespace TordeNia.DataAccess.GreetingsAndSignatures
+{
+    public class UpdateSignatureOrGreetingResultData
+    {
+        [JsonProperty("id")]
+        public int Id { get; set; }
+        [JsonProperty("itemType")]
+        public string ItemType { get; set; }
+        [JsonProperty("itemContent")]
+        public string ItemContent { get; set; }
+    }
+}
