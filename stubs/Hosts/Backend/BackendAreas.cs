@@ -17,6 +17,7 @@ namespace Hosts.Backend
             ReferenceDataRoutes.Map,
             TemplateRoutes.Map,
             GreetingRoutes.Map,
+            InstallerRoutes.Map,
         };
     }
 }

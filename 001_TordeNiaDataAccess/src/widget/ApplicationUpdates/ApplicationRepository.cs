@@ -41,7 +41,7 @@ namespace TordeNia.Widget.ApplicationUpdates
         protected override IBuddyLogger Logger { get; }
 
         protected override string BaseUrl =>
-            ApplicationUpdateEndPoints.GetUrl(_settingsProvider);
+            _settingsProvider.InstallerHostName;
 
         protected override Dictionary<string, string> DefaultRequestHeaders =>
             new Dictionary<string, string> { { "Accept", "application/json" } };

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using TordeNia.Widget.ClinicalApp.Data.Caching;
 using TordeNia.Widget.Common.Logging;
 
 namespace TordeNia.Widget.ApplicationUpdates
@@ -49,40 +48,42 @@ namespace TordeNia.Widget.ApplicationUpdates
 
             if (_settingsProvider == null)
             {
-                _logger.LogWarning("SettingsProvider was not initialized", nameof(RefreshAsync));
+                _logger.Warn("SettingsProvider was not initialized", nameof(RefreshAsync));
                 return;
             }
 
-            _logger.LogInformation("Looking for applicable updates", nameof(RefreshAsync));
-            var updates = await _applicationRepository.GetApplicationUpdateInfoListAsync();
+            _logger.Info("Looking for applicable updates", nameof(RefreshAsync));
+            var updates = await _applicationRepository.GetUpdateInfosAsync();
 
-            InstallerInfo = updates.Where(IsApplicableUpdate).OrderBy(u => u.UpdateVersion.GetVersionNumber()).LastOrDefault();
-            _logger.LogInformation(
+            InstallerInfo = updates.Where(IsApplicableUpdate).OrderBy(u => Version.Parse(u.ProductVersion)).LastOrDefault();
+            _logger.Info(
                 InstallerInfo != null
-                    ? $"A new applicable update has been found, version: {InstallerInfo.UpdateVersion}"
+                    ? $"A new applicable update has been found, version: {InstallerInfo.ProductVersion}"
                     : "No applicable updates have been found", nameof(RefreshAsync));
         }
 
 
         public DateTime LastUpdated { get; private set; }
 
+        public bool CanUpdate => InstallerInfo != null;
+
         private void InitializeInstallerContext()
         {
             var exeMyGPFolderPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ExeLocalPath);
-            var exeRegistryPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ExeLocalPath);
+            var exeRegistryPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), ExeLocalPath);
 
             var doesMyGPExists = System.IO.File.Exists(exeMyGPFolderPath);
             var doesMyGPRegistryExists = System.IO.File.Exists(exeRegistryPath);
 
             if (doesMyGPExists && doesMyGPRegistryExists)
             {
-                _logger.LogDebug($"Both files exist {nameof(exeMyGPFolderPath)}: {exeMyGPFolderPath}, exeRegistryPath: {exeRegistryPath}", "InitializeInstallerContext");
+                _logger.Debug($"Both files exist {nameof(exeMyGPFolderPath)}: {exeMyGPFolderPath}, exeRegistryPath: {exeRegistryPath}", "InitializeInstallerContext");
                 return;
             }
 
             if (!doesMyGPExists && !doesMyGPRegistryExists)
             {
-                _logger.LogDebug($"Neither file exists:{nameof(exeMyGPFolderPath)}: {exeMyGPFolderPath}, exeRegistryPath: {exeRegistryPath}", "InitializeInstallerContext");
+                _logger.Debug($"Neither file exists:{nameof(exeMyGPFolderPath)}: {exeMyGPFolderPath}, exeRegistryPath: {exeRegistryPath}", "InitializeInstallerContext");
                 return;
             }
 
@@ -98,7 +99,7 @@ namespace TordeNia.Widget.ApplicationUpdates
             return installerInfo != null
                    && installerInfo.InstallerType == "msi"
                    && installerInfo.InstallerContext == InstallerContext
-                   && installerInfo.ApplicableVersions.Contains(InstalledVersionNumber);
+                   && installerInfo.TargetVersions.Contains(InstalledVersionNumber);
         }
     }
 }

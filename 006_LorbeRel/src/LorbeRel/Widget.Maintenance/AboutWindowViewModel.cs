@@ -90,7 +90,7 @@ namespace TordeNia.Widget.Maintenance
 
         private async Task ExecuteUpdateAsync()
         {
-            await _applicationUpdater.DownloadInstallUpdateAsync(_latestVersionInfo, false, false);
+            await _applicationUpdater.BeginUpdateAsync(_latestVersionInfo, false, false);
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.Logging;
-using TordeNia.Widget.GPUpdate;
 
 namespace TordeNia.Widget.ApplicationUpdates
 {
@@ -36,24 +35,24 @@ namespace TordeNia.Widget.ApplicationUpdates
 
         public async System.Threading.Tasks.Task BeginUpdateAsync(InstallerInfo appInfo, bool isQuiet, bool showToolbar)
         {
-            _logger.LogInformation($"Install executable: {appInfo.ExternalName}, version {appInfo.Version}",
-                methodName: "Started");
+            _logger.Info($"Install executable: {appInfo.FileName}, version {appInfo.ProductVersion}",
+                "Started");
 
             var appPath = GetFilePath(appInfo.FileName);
 
-            _logger.LogInformation($"Install executable run: {appPath}",
-                methodName: "Started");
+            _logger.Info($"Install executable run: {appPath}",
+                "Started");
 
-            await _applicationRepository.DownloadInstallerAsync(appInfo.DownloadUrl, appPath);
+            await _applicationRepository.DownloadPackageAsync(appInfo.InstallerId, appPath);
 
-            _logger.LogInformation($"Params: {appPath}",
-                methodName: "Started");
+            _logger.Info($"Params: {appPath}",
+                "Started");
 
             var installParams = GetInstallParams(appInfo, appPath, isQuiet, showToolbar);
 
             if (installParams == null)
             {
-                _logger.LogError("No install parameters could be built for the installer", "Started");
+                _logger.Error("No install parameters could be built for the installer", "Started");
                 return;
             }
 
@@ -77,6 +76,7 @@ namespace TordeNia.Widget.ApplicationUpdates
         private string GetFilePath(string fileName)
         {
             var directory = new DirectoryInfo(_installersFolder);
+            directory.Create();
             
             return Path.Combine(_installersFolder, fileName);
         }
@@ -87,7 +87,7 @@ namespace TordeNia.Widget.ApplicationUpdates
 
             var strBuilder = new StringBuilder();
 
-            switch (appInfo.InternalName)
+            switch (appInfo.FileName)
             {
                 case "MSWinTestSetup.exe":
                     strBuilder.Append("/quiet");
@@ -96,7 +96,7 @@ namespace TordeNia.Widget.ApplicationUpdates
                     strBuilder.Append(@"/install /quiet");
                     break;
                 default:
-                    _logger.LogError($"The {appInfo.InternalName} app still has configuration", $"shouldn't have attempted install");
+                    _logger.Error($"The {appInfo.FileName} app still has configuration", $"shouldn't have attempted install");
                     return null;
             }
 
@@ -125,6 +125,7 @@ namespace TordeNia.Widget.ApplicationUpdates
         private string GetLogPath(InstallerInfo appInfo)
         {
             var directory = new DirectoryInfo(_logsFolder);
+            directory.Create();
 
             return Path.Combine(_logsFolder, $"{Path.GetFileNameWithoutExtension(appInfo.FileName)}_{_timeProvider.Now:yyyyMMdd_HHmmss}.log");
         }

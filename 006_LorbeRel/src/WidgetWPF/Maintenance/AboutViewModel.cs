@@ -100,29 +100,29 @@ public class AboutViewModel : ViewModelBase, IAboutViewModel
         LastUpdated = $"{_applicationVersionProvider.LastUpdated:g}";
         UpdateText = IsDisabled ? "Updating has been disabled in this version" : "Checking for updates.";
 
-        var latestVersionInfo = await _applicationUpdater.GetAvailableUpdateAsync().ConfigureAwait(ContinueOnDispatcher);
+        var latestVersionInfo = _applicationVersionProvider.InstallerInfo;
 
-        IsUpdateAvailable = latestVersionInfo.IsUpdateAvailable;
-        CanUpdate = ((latestVersionInfo.IsUpdateAvailable || IsDebug)
+        IsUpdateAvailable = _applicationVersionProvider.CanUpdate;
+        CanUpdate = ((IsUpdateAvailable || IsDebug)
                 && !IsDisabled
                 && latestVersionInfo.IsSuitableMedicalSystem(_settingsProvider.Settings.SelectedMedicalSystemName));
 
         _latestVersionInfo = latestVersionInfo;
 
-        IsAvailableVesionVisible = latestVersionInfo.IsLatestVersionPreviouslyDownloaded || (!latestVersionInfo.IsUpdateAvailable && latestVersionInfo.IsUpdateAvailable);
+        IsAvailableVesionVisible = latestVersionInfo.IsLatestVersionPreviouslyDownloaded || (!IsUpdateAvailable && IsUpdateAvailable);
 
-        if (latestVersionInfo.IsUpdateAvailable)
+        if (IsUpdateAvailable)
         {
-            await _connectRepository.SaveUpdateVersionAvailableAsync(latestVersionInfo.UpdateVersion).ConfigureAwait(ContinueOnDispatcher);
+            await _connectRepository.SaveUpdateVersionAvailableAsync(latestVersionInfo.ProductVersion).ConfigureAwait(ContinueOnDispatcher);
         }
 
-        if (!CanUpdate && latestVersionInfo.IsUpdateAvailable)
+        if (!CanUpdate && IsUpdateAvailable)
         {
-            UpdateText = $"Updating cannot currently be completed on this version. New features are available in version {latestVersionInfo.UpdateVersion} which will be incorporated in our next upgrade";
+            UpdateText = $"Updating cannot currently be completed on this version. New features are available in version {latestVersionInfo.ProductVersion} which will be incorporated in our next upgrade";
         }
         else if ((latestVersionInfo.IsInstallerRequired || !IsUpdateAvailable) && !latestVersionInfo.IsLatestVersionPreviouslyDownloaded && latestVersionInfo.IsForceNotify)
         {
-            UpdateText = $"Updating cannot currently be completed. New features are available in version {latestVersionInfo.UpdateVersion} which will be incorporated in our next upgrade";
+            UpdateText = $"Updating cannot currently be completed. New features are available in version {latestVersionInfo.ProductVersion} which will be incorporated in our next upgrade";
         }
         else if (latestVersionInfo.IsLatestVersionPreviouslyDownloaded && IsDebug)
         {
@@ -137,9 +137,6 @@ public class AboutViewModel : ViewModelBase, IAboutViewModel
 
     private async Task ExecuteUpdateAsync()
     {
-        await _applicationUpdater.ProcessUpdateAsync(
-            _latestVersionInfo,
-            includeBeta: _settingsProvider.Settings.IncludeBetaUpdates == true,
-            includePreview: _settingsProvider.Settings.IncludePreviewUpdates == true).ConfigureAwait(ContinueOnDispatcher);
+        await _applicationUpdater.BeginUpdateAsync(_latestVersionInfo, false, true).ConfigureAwait(ContinueOnDispatcher);
     }
 }

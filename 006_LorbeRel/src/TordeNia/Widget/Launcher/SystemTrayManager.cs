@@ -230,12 +230,12 @@ namespace TordeNia.Widget.Launcher
             try
             {
                 _notifyIcon.Click += NotifyIcon_Click;
-                await _applicationVersionProvider.InitializeAsync();
-                if (!_applicationVersionProvider.IsNewerVersionAvailable)
+                await _applicationVersionProvider.RefreshAsync();
+                if (!_applicationVersionProvider.CanUpdate)
                     return true;
 
                 ShowNotification(UpdateText);
-                await _applicationUpdater.UpdateIfNeededAsync(_applicationVersionProvider.LatestVersion, false, showToolbar);
+                await _applicationUpdater.BeginUpdateAsync(_applicationVersionProvider.InstallerInfo, false, showToolbar);
                 return false;
             }
             catch (Exception e)
