@@ -18,6 +18,7 @@ namespace Hosts.Backend
             TemplateRoutes.Map,
             GreetingRoutes.Map,
             InstallerRoutes.Map,
+            ReportRoutes.Map,
         };
     }
 }

@@ -16,7 +16,7 @@ namespace TordeNia.Widget.Common.Logging
         {
             get
             {
-                return LogManager.Configuration.Variables["logDirectory"].Text;
+                return LogManager.Configuration.Variables["logDirectory"].Render(LogEventInfo.CreateNullEvent());
             }
         }
 

@@ -11,6 +11,8 @@ namespace TordeNia.Widget.Common.Logging
 
     public partial class ReportingService : HttpRepositoryBase, IReportingService
     {
+        private const int RecentLogCount = 5;
+
         private readonly IBuddyState _buddyState;
         private readonly IBuddyLoggerFactory _loggerFactory;
 
@@ -28,9 +30,29 @@ namespace TordeNia.Widget.Common.Logging
             _ = SendLogsAsync(null, severity);
         }
 
+        public async Task SendLogsAsync(string errorNumber, ReportSeverity severity)
+        {
+            using (var content = new MultipartFormDataContent())
+            {
+                content.Add(new StringContent(severity.ToString()), "severity");
+                if (!string.IsNullOrEmpty(errorNumber))
+                {
+                    content.Add(new StringContent(errorNumber), "errorNumber");
+                }
+
+                // the newest log is still open for writing
+                foreach (var logFile in GetRecentLogs(RecentLogCount))
+                {
+                    AddStreamContent(content, "logs", Path.GetFileName(logFile), new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+                }
+
+                await PostAsync(EndPoints.EmailSupport, content);
+            }
+        }
+
         private IEnumerable<string> GetRecentLogs(int count)
         {
-            var logFiles = Directory.GetFiles(_loggerFactory.GetLogDirectory());
+            var logFiles = Directory.GetFiles(_loggerFactory.LogDirectory);
             var logDetails = logFiles.Select(fullName => new FileInfo(fullName))
                 .OrderByDescending(fileInfo => fileInfo.LastWriteTime)
                 .Take(count);

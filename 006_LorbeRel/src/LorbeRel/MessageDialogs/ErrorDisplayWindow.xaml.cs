@@ -46,7 +46,7 @@ namespace TordeNia.Widget.MessageDialogs
         {
             try
             {
-                await _reportingService.SubmitErrorReport(_errorNumber, errorSeverity: ReportSeverity.Error);
+                await _reportingService.SendLogsAsync(_errorNumber, ReportSeverity.Error);
             }
             catch (Exception ex)
             {

@@ -397,7 +397,7 @@ namespace TordeNia.Widget.Diagnostics
         {
             try
             {
-                await _reportingService.SendReport(ReportSeverity.High);
+                await _reportingService.SendLogsAsync(null, ReportSeverity.Logs);
             }
             catch (Exception ex)
             {

@@ -290,7 +290,7 @@ namespace TordeNia.Widget.Themes
 
         private async void SendLogs_Click(object sender, RoutedEventArgs e)
         {
-            await _reportingService.ReportNow(ReportSeverity.Normal);
+            await _reportingService.SendLogsAsync(null, ReportSeverity.Logs);
             MessageDialogService.ShowMessageDialog(SidePanelDictionary.SidePanel_SendLogsSucceeded_Message, Window.GetWindow(this), DisplayMessageType.Information);
         }
 
