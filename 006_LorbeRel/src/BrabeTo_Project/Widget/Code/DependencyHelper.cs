@@ -47,6 +47,7 @@ namespace TordeNia.Widget
     using Launcher;
     using Logon;
     using Maintenance;
+    using ApplicationUpdates;
     using ClinicalSystems;
     using Manager;
     using MessagingWindow;
@@ -126,9 +127,13 @@ namespace TordeNia.Widget
 
             container.RegisterSingleton<IPatientRepository, PatientRepository>();
 
+            container.RegisterSingleton<ITemplateRepository, TemplateRepository>();
+
             container.RegisterSingleton<IBuddyHttpClientFactory, BuddyHttpClientFactory>();
 
             container.RegisterSingleton<ITimeProvider, TimeProvider>();
+
+            container.RegisterSingleton<IReportingService, ReportingService>();
 
             container.RegisterFactory<ISettingsService>((_) => new SettingsManager(), new ContainerControlledLifetimeManager());
 
@@ -139,6 +144,8 @@ namespace TordeNia.Widget
             container.RegisterSingleton<IDirectoryLocationProvider, DirectoryLocationProvider>();
 
             container.RegisterSingleton<IUserAccountRepository, UserAccountRepository>();
+
+            container.RegisterSingleton<IGreetingsAndSignaturesRepository, GreetingsAndSignaturesRepository>();
         }
 
         private static void ConfigureState(IUnityContainer container)
@@ -173,6 +180,12 @@ namespace TordeNia.Widget
         private static void ConfigureWidgetManager(IUnityContainer container)
         {
             container.RegisterSingleton<IResourceProvider, ResourceProvider>();
+
+            container.RegisterSingleton<IApplicationRepository, ApplicationRepository>();
+
+            container.RegisterSingleton<IApplicationVersionProvider, ApplicationVersionProvider>();
+
+            container.RegisterSingleton<IApplicationUpdater, ApplicationUpdater>();
 
             container.RegisterSingleton<IClinicalSystemMonitor, ClinicalSystemMonitor>();
 
