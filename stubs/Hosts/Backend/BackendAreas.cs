@@ -15,6 +15,10 @@ namespace Hosts.Backend
             TriageRoutes.Map,
             FailedMessageRoutes.Map,
             ReferenceDataRoutes.Map,
+            TemplateRoutes.Map,
+            GreetingRoutes.Map,
+            InstallerRoutes.Map,
+            ReportRoutes.Map,
         };
     }
 }
