@@ -185,6 +185,12 @@ namespace TordeNia.Tests.Clinical
             public Task DeleteFilesAsync(IEnumerable<string> filePaths) => throw new NotSupportedException();
             public Task CleanCacheAsync() => throw new NotSupportedException();
             public void SaveFile(byte[] fileData, string fileName) => File.WriteAllBytes(fileName, fileData);
+            public string AttachmentCacheFolder => throw new NotSupportedException();
+            public void EnsureAttachmentCacheFolderExists() => throw new NotSupportedException();
+            public void ClearAttachmentCacheFolder() => throw new NotSupportedException();
+            public void SaveCachedAttachmentAt(string cachedFilePath, TordeNia.Widget.ViewModels.InTray.GetMessageAttachmentRequest request, bool opensImmediately) => throw new NotSupportedException();
+            public Task RunFileActionAsync(string filePath, string fileName, bool opensImmediately) => throw new NotSupportedException();
+            public List<FileInfo> GetFile() => throw new NotSupportedException();
         }
     }
 }

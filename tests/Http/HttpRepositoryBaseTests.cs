@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using TordeNia.DataAccess.Http;
 using TordeNia.DataAccess.Patient;
 using TordeNia.Tests.Hosts;
+using TordeNia.Widget.DataAccess;
 using Xunit;
 
 namespace TordeNia.Tests.Http
@@ -25,7 +26,7 @@ namespace TordeNia.Tests.Http
             var patients = new PatientRepository(user, _hosts.EndPoints, _hosts.ClientFactory, _hosts.LoggerFactory);
             _hosts.Backend.FailNext("/" + _hosts.EndPoints.ExcludeSending, 503);
 
-            var error = await Assert.ThrowsAsync<Exception>(() => patients.SetExcludeSendingAsync(2001, true));
+            var error = await Assert.ThrowsAsync<UpdateDataException>(() => patients.SetExcludeSendingAsync(2001, true));
 
             var connectError = Assert.IsType<ConnectException>(error.InnerException);
             Assert.Equal(HttpStatusCode.ServiceUnavailable, connectError.StatusCode);

@@ -15,6 +15,8 @@ namespace TordeNia.Widget.DataAccess
     {
         public HttpStatusCode StatusCode { get; set; }
 
+        public int ErrorCode { get; set; }
+
         public UpdateDataException(string message, Exception ex) : base(message, ex)
         {
         }
@@ -22,6 +24,11 @@ namespace TordeNia.Widget.DataAccess
         public UpdateDataException(string message, Exception ex, HttpStatusCode statusCode) : base(message, ex)
         {
             StatusCode = statusCode;
+        }
+
+        public UpdateDataException(string message, int errorCode, Exception ex) : base(message, ex)
+        {
+            ErrorCode = errorCode;
         }
     }
 }

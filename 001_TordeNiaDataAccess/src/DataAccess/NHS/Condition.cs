@@ -16,7 +16,7 @@ namespace TordeNia.DataAccess.NHS
 
         public string FormattedUrl(IEndPoints endPoints)
         {
-            return Url.Replace(endPoints.NHSLegacyConditionsUrl, endPoints.NHSConditionsUrl);
+            return Url.Replace(endPoints.NHSApiHost, endPoints.NHSPublicHost);
         }
     }
 

@@ -1,4 +1,3 @@
-using TordeNia.Common.ConditionsSearch;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -24,8 +23,8 @@ namespace TordeNia.DataAccess.NHS
         {
             var response = new SearchResponse();
 
-            var orgCode = _endPoints.OrgCodeNHSApikey;
-            var accessToken = _endPoints.AccessTokenNHSApikey;
+            var orgCode = _endPoints.NHSApiHost;
+            var accessToken = _endPoints.NHSContentApiKey;
 
             if (string.IsNullOrWhiteSpace(orgCode))
             {
@@ -63,14 +62,14 @@ namespace TordeNia.DataAccess.NHS
 
                 if (conditions != null)
                 {
-                    var filteredConditions = conditions.Where(s => s.TitleCategory.ToUpper().Contains(searchText.ToUpper()));
+                    var filteredConditions = conditions.ConditionsList.Where(s => s.Name.ToUpper().Contains(searchText.ToUpper()));
                     response.Conditions = filteredConditions.ToList();
-                    response.Code = HttpStatusCode.OK;
+                    response.StatusCode = HttpStatusCode.OK;
                 }
                 else
                 {
                     response.Conditions = new List<Condition>();
-                    response.Code = HttpStatusCode.InternalServerError;
+                    response.StatusCode = HttpStatusCode.InternalServerError;
                 }
             }
             catch (WebException ex)
@@ -78,25 +77,25 @@ namespace TordeNia.DataAccess.NHS
                 var exResponse = ex.Response;
 
                 if (ex.Status == WebExceptionStatus.Timeout)
-                    response.Code = HttpStatusCode.RequestTimeout;
+                    response.StatusCode = HttpStatusCode.RequestTimeout;
                 else if (exResponse != null)
                 {
                     if (((HttpWebResponse)exResponse).StatusCode == HttpStatusCode.Forbidden)
-                        response.Code = HttpStatusCode.Forbidden;
+                        response.StatusCode = HttpStatusCode.Forbidden;
                     else if (((HttpWebResponse)exResponse).StatusCode == HttpStatusCode.BadRequest)
-                        response.Code = HttpStatusCode.BadRequest;
+                        response.StatusCode = HttpStatusCode.BadRequest;
                     else if (((HttpWebResponse)exResponse).StatusCode == HttpStatusCode.NotFound)
-                        response.Code = HttpStatusCode.NotFound;
+                        response.StatusCode = HttpStatusCode.NotFound;
                     else if ((int)((HttpWebResponse)exResponse).StatusCode == 429)
-                        response.Code = (HttpStatusCode)429;
+                        response.StatusCode = (HttpStatusCode)429;
                     else if (((HttpWebResponse)exResponse).StatusCode == HttpStatusCode.ServiceUnavailable)
-                        response.Code = HttpStatusCode.ServiceUnavailable;
+                        response.StatusCode = HttpStatusCode.ServiceUnavailable;
                     else
-                        response.Code = ((HttpWebResponse)exResponse).StatusCode;
+                        response.StatusCode = ((HttpWebResponse)exResponse).StatusCode;
                 }
                 else
                 {
-                    response.Code = HttpStatusCode.InternalServerError;
+                    response.StatusCode = HttpStatusCode.InternalServerError;
                 }
             }
 
@@ -105,7 +104,7 @@ namespace TordeNia.DataAccess.NHS
 
         private string GetCategory(string searchText)
         {
-            return searchText.Substring(1, 8);
+            return searchText.Substring(0, 1);
         }
     }
 }

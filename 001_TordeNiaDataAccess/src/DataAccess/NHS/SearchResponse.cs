@@ -1,4 +1,3 @@
-using TordeNia.Common.ConditionsSearch;
 using System.Collections.Generic;
 using TordeNia.Widget.talnoVikApi;
 

@@ -12,6 +12,8 @@ namespace TordeNia.Widget.DataAccess.Video
 {
     public class VideoRepository : HttpRepositoryBase, IVideoRepository
     {
+        private const int ERROR_API_ERROR = 500;
+
         public VideoRepository(
             ILoggedInTokenProvider tokenProvider,
             IEndPoints endPoints,
@@ -26,9 +28,9 @@ namespace TordeNia.Widget.DataAccess.Video
         {
             try
             {
-                var endPoint = this.endpoints.VideoCreateVideoSession;
+                var endPoint = this.EndPoints.CreateVideoSession;
 
-                HttpContent httpContent = CreateHttpContent(request);
+                HttpContent httpContent = CreateHttpContent(JsonConvert.SerializeObject(request));
 
                 var responseEntity = await this.PostAsync(endPoint, httpContent);
 
@@ -53,7 +55,7 @@ namespace TordeNia.Widget.DataAccess.Video
 
         public async Task<TordeNia.DataAccess.Video.CreateInstantVideoSessionReponse> CreateInstantVideoSessionAsync()
         {
-            var endPoint = this.endpoints.VideoCreateInstantVideoSession;
+            var endPoint = this.EndPoints.CreateInstantVideoSession;
 
             StringContent httpContent = new StringContent(string.Empty);
 
@@ -66,11 +68,11 @@ namespace TordeNia.Widget.DataAccess.Video
 
         public async Task<GetVideoInviteTemplateResponse> GetVideoInviteTemplateAsync()
         {
-            var endPoint = this.endpoints.VideoGetVideoInviteTemplate;
+            var endPoint = this.EndPoints.GetVideoInviteTemplate;
 
             HttpContent httpContent = null;
 
-            var responseEntity = await this.PostAsync(endPoint, httpContent , true);
+            var responseEntity = await this.GetAsync(endPoint, null, true);
 
             var result = await GetDataFromContentAsync<GetVideoInviteTemplateResponse>(responseEntity);
 
@@ -88,7 +90,7 @@ namespace TordeNia.Widget.DataAccess.Video
             {
                 var headers = new Dictionary<string, string>();
 
-                headers.Add("Authorization", $"Bearer {this.TokenProvider.GetAccessToken()}");
+                headers.Add("Authorization", $"Bearer {this.TokenProvider.LoggedInToken}");
 
                 return headers;
             }

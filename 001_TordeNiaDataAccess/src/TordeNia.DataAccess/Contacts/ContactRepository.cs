@@ -25,10 +25,10 @@ namespace TordeNia.DataAccess.Contacts
         {
             try
             {
-                var resultContent = await PostRequest(UriHelper.Combine(EndPoints.Contacts, EndPoints.FindContacts), new
+                var resultContent = await PostAsync(EndPoints.FindContact(contact), new
                 {
                     search = contact
-                }, anonymous: true);
+                });
 
                 var data = await GetDataFromContentAsync<FindContactResponse>(resultContent);
                 data.SearchQuery = contact;
@@ -37,7 +37,7 @@ namespace TordeNia.DataAccess.Contacts
             }
             catch (Exception e)
             {
-                Logger.LogError("Error finding contacts", e);
+                Logger.Error(e, "Error finding contacts");
                 throw;
             }
         }
@@ -46,14 +46,14 @@ namespace TordeNia.DataAccess.Contacts
         {
             try
             {
-                var resultContent = await GetContent(UriHelper.Combine(EndPoints.Contacts, EndPoints.ListContacts));
+                var resultContent = await GetAsync(EndPoints.ListContacts);
 
                 var data = await GetDataFromContentAsync<ListContactResponse>(resultContent);
                
                 return data;
             }
             catch (Exception e) {
-                Logger.LogError("Error listing contacts", e);
+                Logger.Error(e, "Error listing contacts");
                 throw;
             }
         }

@@ -196,7 +196,7 @@ namespace TordeNia.Widget.DataAccess.Http
             {
                 var requestUri = $"{httpClient?.BaseAddress}{endPoint}";
                 Logger.Error(connectException, requestUri);
-                throw new Exception(requestUri, connectException);
+                throw new UpdateDataException(requestUri, connectException, connectException.StatusCode);
             }
             catch (Exception exception)
             {

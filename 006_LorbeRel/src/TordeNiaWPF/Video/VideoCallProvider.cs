@@ -73,6 +73,6 @@ namespace TordeNia.Widget.Video
             }
         }
 
-        private string ProfilesFolder => _directoryLocationProvider.GetFocusedDirectory().FullName;
+        private string ProfilesFolder => _directoryLocationProvider.WebBrowserProfilesFolder;
     }
 }

@@ -5,17 +5,14 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Net.Http.Headers;
-using TordeNia.DataAccess.Events;
 using TordeNia.DataAccess.ReferenceData;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.DataAccess.Http;
-using TordeNia.Widget.Json;
 using TordeNia.DataAccess.Http;
 using TordeNia.DataAccess.Messaging;
 using Newtonsoft.Json;
-using TordeNia.Widget.Extensions;
 using TordeNia.DataAccess.Selfbook;
 
 namespace TordeNia.Widget.DataAccess.Messaging;
@@ -55,18 +52,18 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
         {
             PatientId = patientId
         };
-        request.BodyText = messageText;
+        request.MessageText = messageText;
         request.IsReplyRequested = isReplyRequested;
-        request.HasAttachments = attachmentInfo == null;
+        request.IsReadyToSend = attachmentInfo == null;
         request.SaveToPatientRecord = saveToPatientRecord;
-        request.PQTemplateId = pqTemplateId;
+        request.PqTemplateId = pqTemplateId;
         request.TemplateId = templateId;
-        request.CustomPhoneNumber = customPhoneNumber;
+        request.CustomPatientPhoneNumber = customPhoneNumber;
         request.CustomEmailAddress = customEmailAddress;
         request.ScheduledTime = scheduledTime == null ? null : ConvertToLondonTime((DateTime)scheduledTime);
-        request.SnomedCode = additionalCode?.Code;
-        request.SnomedDescription = additionalCode?.Description;
-        request.OptionalNote = optionalNote ?? string.Empty;
+        request.AdditionalCode = additionalCode?.Code;
+        request.AdditionalTerm = additionalCode?.Term;
+        request.AdditionalNote = optionalNote ?? string.Empty;
         request.PreferredChannel = preferredChannel;
 
         var response = await SendMessageAsync(request);
@@ -94,17 +91,17 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
     {
         var request = new SendSelfbookMessageRequest
         {
-            PatientId = patientId
+            PatientId = int.Parse(patientId)
         };
-        request.BodyText = messageText;
-        request.CustomPhoneNumber = customMobileNumber;
-        request.ScheduledTime = scheduledTime == null ? ConvertToLondonTime(DateTime.Now) : ConvertToLondonTime((DateTime)scheduledTime);
-        request.SlotType = slotType.ToString();
-        request.AppointmentType = appointmentType?.ToString();
-        request.SlotType = slotType.ToString();
+        request.MessageText = messageText;
+        request.CustomMobileNumber = customMobileNumber;
+        request.ScheduledTime = scheduledTime == null ? ConvertToLondonTimeAsString(DateTime.Now) : ConvertToLondonTimeAsString((DateTime)scheduledTime);
+        request.SlotTypeId = slotType.Id;
+        request.AppointmentType = appointmentType?.Value;
+        request.CustomSlotTypeName = slotType.FriendlyName;
         request.PreferredChannel = preferredChannel;
         request.SaveToPatientRecord = saveToPatientRecord;
-        request.RequestedClinicians = requestedClinicians;
+        request.StaffFilter = requestedClinicians;
 
         var response = await SendSelfbookMessageAsync(request);
 
@@ -125,15 +122,15 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
         {
             PatientId = patientId,
             Subject = subject,
-            BodyText = messageText,
+            MessageText = messageText,
             SaveToPatientRecord = saveToPatientRecord,
-            HasAttachments = attachmentInfo == null,
-            PhonebookId = phonebookId,
+            IsReadyToSend = attachmentInfo == null,
+            PhoneBookId = phonebookId,
             Recipient = recipient,
-            IncludePatientCareSummary = includePatientCareSummary
+            AppendMedicalRecord = includePatientCareSummary
         };
 
-        var postMessageResponse = await PostMessageAsync<SendClinicianMessageRequest>(_endPoints.ClinicianMessageStart, request);
+        var postMessageResponse = await PostMessageAsync<SendClinicianMessageRequest>(EndPoints.SendClinicianToClinicianMessage, request);
 
         var response = Newtonsoft.Json.JsonConvert.DeserializeObject<SendMessageResponse>(await postMessageResponse.ReadAsStringAsync());
 
@@ -150,14 +147,14 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
 
     public async Task<ImproveMessageWithAIResponse> ImproveMessageWithAI(ImproveMessageWithAIRequest request)
     {
-        var response = await PostMessageAsync<ImproveMessageWithAIRequest>(_endPoints.ImproveMessageWithAI, request);
+        var response = await PostMessageAsync<ImproveMessageWithAIRequest>(EndPoints.ImproveMessageWithAI, request);
         var improveMessage = JsonConvert.DeserializeObject<ImproveMessageWithAIResponse>(await response.ReadAsStringAsync());
         return improveMessage;
     }
 
     private async Task<SendMessageResponse> SendMessageAsync(SendMessageRequest request)
     {
-        var response = await PostMessageAsync<SendMessageRequest>(_endPoints.MessageStart, request);
+        var response = await PostMessageAsync<SendMessageRequest>(EndPoints.SendMessage, request);
             
         var resp = await response.ReadAsStringAsync();
 
@@ -169,7 +166,7 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
     {
         try
         {
-            var response = await PostAsync(_endPoints.SendSelfbookMessage, request);
+            var response = await PostAsync(EndPoints.SendSelfbookMessage, request);
 
             var resp = await response.ReadAsStringAsync();
 
@@ -340,7 +337,7 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
     {
         try
         { 
-            await _attachmentRepository.UploadFileAsync(messageId, info);
+            await _attachmentRepository.UploadAsync(messageId, info);
         }
         catch (UpdateDataException e)
         {
@@ -374,7 +371,7 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
     /// <param name="messageId">The messages to mark ready to transmit</param>
     public async Task MarkAsReadyToSendAsync(string messageId)
     {
-        var response = await PostMessageAsync(_endPoints.MarkMessageAsReadyToSend, new MarkMessageReadyRequest { MessageId = messageId });
+        var response = await PostMessageAsync(string.Format(EndPoints.MarkMessageReady, messageId), new MarkMessageReadyRequest { MessageId = messageId });
     }
 
     /// <summary>
@@ -383,68 +380,73 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
     /// <param name="messageId">The messages to mark ready to transmit</param>
     public async Task MarkClinicianMessageAsReadyToSendAsync(string messageId)
     {
-        var response = await PostMessageAsync(_endPoints.MarkClinicianMessageAsReadyToSend, new MarkMessageReadyRequest { MessageId = messageId });
+        var response = await PostMessageAsync(string.Format(EndPoints.MarkClinicianMessageReady, messageId), new MarkMessageReadyRequest { MessageId = messageId });
     }
 
     public async Task<HttpResult<SaveToPatientRecordResponse>> SaveToClinicalSystemAsync(string messageId)
     {
         try
         {
-            var httpContent = await PostMessageAsync(_endPoints.SaveToPatientRecord, new SaveToPatientRecordRequest { MessageId = messageId });
+            var httpContent = await PostMessageAsync(string.Format(EndPoints.SaveToClinicalSystem, messageId), new SaveToPatientRecordRequest { ClinicianMessageId = messageId });
 
             var response = new HttpResult<SaveToPatientRecordResponse>();
             response.Result = Newtonsoft.Json.JsonConvert.DeserializeObject<SaveToPatientRecordResponse>(await httpContent.ReadAsStringAsync());
-            response.HttpStatusCode = HttpStatusCode.OK;
+            response.StatusCode = HttpStatusCode.OK;
 
             return response;
         }
         catch (SendMessageException e)
         {
             var response = new HttpResult<SaveToPatientRecordResponse>();
-            response.Exception = e;
+            response.Error = e;
 
-            response.HttpStatusCode = ConvertFromSwiftToHttpCode(e);
+            response.StatusCode = ConvertFromSwiftToHttpCode(e);
             return response;
         }
         catch (Exception e)
         {
             var response = new HttpResult<SaveToPatientRecordResponse>();
-            response.Exception = e;
+            response.Error = e;
             return response;
         }
     }
 
     public async Task MarkMessageAsReadCodedAsync(string messageId)
     {
-        var response = await PostMessageAsync(_endPoints.MarkMessageAsReadCoded, new SaveToPatientRecordRequest { MessageId = messageId });
+        var response = await PostMessageAsync(string.Format(EndPoints.MarkMessageAsReadCoded, messageId), new SaveToPatientRecordRequest { ClinicianMessageId = messageId });
     }
 
     public async Task<HttpResult<SaveToPatientRecordResponse>> SaveSelfbookToClinicalSystemAsync(string messageId)
     {
         try
         {
-            var httpContent = await PostMessageAsync(_endPoints.SaveSelfbookToClinicalSystem, new SaveToPatientRecordRequest { MessageId = messageId });
+            var httpContent = await PostMessageAsync(string.Format(EndPoints.SaveSelfbookToClinicalSystem, messageId), new SaveToPatientRecordRequest { ClinicianMessageId = messageId });
 
             var response = new HttpResult<SaveToPatientRecordResponse>();
             response.Result = Newtonsoft.Json.JsonConvert.DeserializeObject<SaveToPatientRecordResponse>(await httpContent.ReadAsStringAsync());
-            response.HttpStatusCode = HttpStatusCode.OK;
+            response.StatusCode = HttpStatusCode.OK;
 
             return response;
         }
         catch (SendMessageException e)
         {
             var response = new HttpResult<SaveToPatientRecordResponse>();
-            response.Exception = e;
+            response.Error = e;
 
-            response.HttpStatusCode = ConvertFromSwiftToHttpCode(e);
+            response.StatusCode = ConvertFromSwiftToHttpCode(e);
             return response;
         }
         catch (Exception e)
         {
             var response = new HttpResult<SaveToPatientRecordResponse>();
-            response.Exception = e;
+            response.Error = e;
             return response;
         }
+    }
+
+    private static HttpStatusCode ConvertFromSwiftToHttpCode(SendMessageException exception)
+    {
+        return exception.StatusCode != 0 ? exception.StatusCode : HttpStatusCode.InternalServerError;
     }
 
     private DateTime? ConvertToLondonTime(DateTime dateTime)

@@ -30,19 +30,19 @@ namespace TordeNia.DataAccess.Selfbook
 
         private async Task<GetSelfbookSlotTypesResponse> GetSelfbookSlotTypesAsync(string parameters)
         {
-            var baseUrl = _endPoints.BaseUrl;
+            var baseUrl = _endPoints.ConnectHost;
             var response = new GetSelfbookSlotTypesResponse();
             try
             {
                 using (var client = new HttpClient())
                 {
-                    client.BaseAddress = new Uri(baseUrl + _endPoints.SelfbookGetSlotTypes);
+                    client.BaseAddress = new Uri(baseUrl + _endPoints.SelfbookSlotTypes);
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    client.DefaultRequestHeaders.Add("token", _loggedInTokenProvider.Token);
+                    client.DefaultRequestHeaders.Add("token", _loggedInTokenProvider.LoggedInToken);
 
-                    var httpResponse = await client.GetAsync(baseUrl + _endPoints.SelfbookGetSlotTypes);
-                    response.SetStatusCode(httpResponse.StatusCode);
+                    var httpResponse = await client.GetAsync(baseUrl + _endPoints.SelfbookSlotTypes);
+                    response.StatusCode = httpResponse.StatusCode;
 
                     if (httpResponse.IsSuccessStatusCode)
                     {
@@ -53,7 +53,7 @@ namespace TordeNia.DataAccess.Selfbook
             }
             catch (TaskCanceledException)
             {
-                response.SetStatusCode(HttpStatusCode.RequestTimeout);
+                response.StatusCode = HttpStatusCode.RequestTimeout;
             }
 
             return response;
@@ -62,27 +62,27 @@ namespace TordeNia.DataAccess.Selfbook
         {
 
             return new List < SelfbookAppointmentType >
-            {  new SelfbookAppointmentType { Code = "SDAY", DisplayText = "Routine Appointment" },
-                new SelfbookAppointmentType { Code = "SFLU", DisplayText = "Flu Vaccination appointment" },
-                new SelfbookAppointmentType { Code = "XXXX", DisplayText = "Other appointment" }
+            {  new SelfbookAppointmentType { Value = "SDAY", DisplayText = "Routine Appointment" },
+                new SelfbookAppointmentType { Value = "SFLU", DisplayText = "Flu Vaccination appointment" },
+                new SelfbookAppointmentType { Value = "XXXX", DisplayText = "Other appointment" }
             };
 
         }
         public async Task<GetSelfbookSlotStaffResponse> GetSlotStaffAsync(string slotTypeId)
         {
-            var baseUrl = _endPoints.BaseUrl;
+            var baseUrl = _endPoints.ConnectHost;
             var response = new GetSelfbookSlotStaffResponse();
             try
             {
                 using (var client = new HttpClient())
                 {
-                    client.BaseAddress = new Uri(baseUrl + _endPoints.SelfbookGetSlotStaff(slotTypeId));
+                    client.BaseAddress = new Uri(baseUrl + _endPoints.SelfbookSlotStaff(slotTypeId));
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    client.DefaultRequestHeaders.Add("token", _loggedInTokenProvider.Token);
+                    client.DefaultRequestHeaders.Add("token", _loggedInTokenProvider.LoggedInToken);
 
-                    var httpResponse = await client.GetAsync(baseUrl + _endPoints.SelfbookGetSlotStaff(slotTypeId));
-                    response.SetStatusCode(httpResponse.StatusCode);
+                    var httpResponse = await client.GetAsync(baseUrl + _endPoints.SelfbookSlotStaff(slotTypeId));
+                    response.StatusCode = httpResponse.StatusCode;
 
                     if (httpResponse.IsSuccessStatusCode)
                     {
@@ -93,7 +93,7 @@ namespace TordeNia.DataAccess.Selfbook
             }
             catch (TaskCanceledException)
             {
-                response.SetStatusCode(HttpStatusCode.RequestTimeout);
+                response.StatusCode = HttpStatusCode.RequestTimeout;
             }
 
             return response;

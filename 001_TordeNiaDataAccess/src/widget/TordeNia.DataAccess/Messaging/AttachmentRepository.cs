@@ -35,9 +35,9 @@ namespace TordeNia.Widget.DataAccess.Messaging
 
         public async Task UploadAsync(string messageId, FileInfo info)
         {
-            var token = UserTokenProvider.GetToken();
+            var token = TokenProvider.LoggedInToken;
 
-            var client = CreateClientFor(token);
+            var client = GetNewHttpClient(BaseUrl);
 
             Stream stream = null;
 
@@ -58,7 +58,7 @@ namespace TordeNia.Widget.DataAccess.Messaging
 
                     content.Add(new StringContent(messageId), "MessageId");
 
-                    await PostAsync(EndPoints.UploadAttachment(), content);
+                    await PostAsync(EndPoints.UploadAttachment, content);
                 }
             }
             finally
@@ -70,9 +70,9 @@ namespace TordeNia.Widget.DataAccess.Messaging
 
         public async Task UploadFileForClinicianEmailAsync(string messageId, FileInfo info)
         {
-            var token = UserTokenProvider.GetToken();
+            var token = TokenProvider.LoggedInToken;
 
-            var client = CreateClientFor(token);
+            var client = GetNewHttpClient(BaseUrl);
 
             Stream stream = null;
 
@@ -93,7 +93,7 @@ namespace TordeNia.Widget.DataAccess.Messaging
 
                     content.Add(new StringContent(messageId), "MessageId");
 
-                    await PostAsync(EndPoints.UploadClinicianFile(), content);
+                    await PostAsync(string.Format(EndPoints.UploadAttachmentForClinicianEmail, messageId), content);
                 }
             }
             finally
@@ -111,16 +111,16 @@ namespace TordeNia.Widget.DataAccess.Messaging
             {
                 _fileRepository.ClearAttachmentCacheFolder();
 
-                var cachedPath = Path.Combine(_fileRepository.AttachmentCacheFolder, request.FileName);
+                var cachedPath = Path.Combine(_fileRepository.AttachmentCacheFolder, request.AttachmentName);
 
                 if (!IsInsideFolder(_fileRepository.AttachmentCacheFolder, cachedPath))
                 {
-                    throw new InvalidOperationException($"Invalid attachment file name {request.FileName}");
+                    throw new InvalidOperationException($"Invalid attachment file name {request.AttachmentName}");
                 }
 
                 if (!File.Exists(cachedPath)) 
                 {
-                    await CacheAsync(request.AttachmentId, cachedPath);
+                    await CacheAsync(request.Id, cachedPath);
                 }
 
                 return cachedPath;
@@ -141,11 +141,9 @@ namespace TordeNia.Widget.DataAccess.Messaging
 
         private async Task CacheAsync(string id, string cachedFilePath)
         {
-            using var client  = CreateClientFor(UserTokenProvider.GetToken());
+            using var content = await GetAsync(EndPoints.DownloadFile(id));
 
-            using var response = await client.GetAsync($"{EndPoints.AttachmentWithId(id, UserTokenProvider.GetToken())}");
-
-            using var stream = await response.Content.ReadAsStreamAsync();
+            using var stream = await content.ReadAsStreamAsync();
 
             using var file = new FileStream(cachedFilePath, FileMode.Create, FileAccess.Write, FileShare.None, bufferSize: 1024*4, useAsync: true);
 

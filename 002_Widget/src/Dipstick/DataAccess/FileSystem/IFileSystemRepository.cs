@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using TordeNia.Widget.ViewModels.InTray;
 
 namespace TordeNia.Widget.DataAccess.FileSystem
 {
@@ -56,5 +57,36 @@ namespace TordeNia.Widget.DataAccess.FileSystem
         /// Saves a file to the desktop
         /// </summary>
         void SaveFile(byte[] fileData, string fileName);
+
+        /// <summary>
+        /// The folder where downloaded attachments are cached.
+        /// </summary>
+        string AttachmentCacheFolder { get; }
+
+        /// <summary>
+        /// Creates the attachment cache folder if it does not exist.
+        /// </summary>
+        void EnsureAttachmentCacheFolderExists();
+
+        /// <summary>
+        /// Creates the attachment cache folder if it does not exist, and removes the attachments cached long ago.
+        /// </summary>
+        void ClearAttachmentCacheFolder();
+
+        /// <summary>
+        /// Saves a cached attachment in the Downloads folder under its own name, and shows it if <paramref name="opensImmediately"/>.
+        /// </summary>
+        void SaveCachedAttachmentAt(string cachedFilePath, GetMessageAttachmentRequest request, bool opensImmediately);
+
+        /// <summary>
+        /// Saves a downloaded file in the Downloads folder as <paramref name="fileName"/>, and shows it if <paramref name="opensImmediately"/>.
+        /// </summary>
+        Task RunFileActionAsync(string filePath, string fileName, bool opensImmediately);
+
+        /// <summary>
+        /// Asks the user for the files to attach.
+        /// </summary>
+        /// <returns>The files chosen, or null if the user cancelled.</returns>
+        List<FileInfo> GetFile();
     }
 }

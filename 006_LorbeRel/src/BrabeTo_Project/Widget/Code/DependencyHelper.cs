@@ -37,6 +37,7 @@ namespace TordeNia.Widget
     using TordeNia.DataAccess.MessageTemplates;
     using DataAccess.Messaging;
     using TordeNia.DataAccess.Patient;
+    using TordeNia.DataAccess.NHS;
     using TordeNia.DataAccess.ReferenceData;
     using TordeNia.DataAccess.Selfbook;
     using DataAccess.Video;
@@ -126,9 +127,27 @@ namespace TordeNia.Widget
 
             container.RegisterSingleton<IPatientRepository, PatientRepository>();
 
+            container.RegisterSingleton<IContactRepository, ContactRepository>();
+
+            container.RegisterSingleton<INHSConditionsRepository, NHSConditionsRepository>();
+
+            container.RegisterSingleton<ISelfbookSlotTypeRepository, SelfbookSlotTypeRepository>();
+
+            container.RegisterSingleton<IMessagingRepository, MessagingRepository>();
+
+            container.RegisterSingleton<IVideoRepository, VideoRepository>();
+
+            container.RegisterSingleton<IVideoCallProvider, VideoCallProvider>();
+
+            container.RegisterSingleton<IFileSystemRepository, FileSystemRepository>();
+
             container.RegisterSingleton<IBuddyHttpClientFactory, BuddyHttpClientFactory>();
 
             container.RegisterSingleton<ITimeProvider, TimeProvider>();
+
+            container.RegisterSingleton<IAttachmentRepository, DataAccess.Messaging.AttachmentRepository>();
+
+            container.RegisterSingleton<IFileRepository, FileRepository>();
 
             container.RegisterFactory<ISettingsService>((_) => new SettingsManager(), new ContainerControlledLifetimeManager());
 

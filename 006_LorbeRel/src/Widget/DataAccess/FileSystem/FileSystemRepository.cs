@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.Common.Extensions;
 using TordeNia.Widget.Common.Logging;
+using TordeNia.Widget.ViewModels.InTray;
 
 namespace TordeNia.Widget.DataAccess.FileSystem
 {
@@ -23,6 +25,7 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 		private readonly ISettingsProvider _settingsProvider;
 		private readonly IDirectoryLocationProvider _directoryLocationProvider;
 		private readonly IBuddyLogger _logger;
+		private static readonly TimeSpan AttachmentCacheLifetime = TimeSpan.FromHours(1);
 
 		public string DownloadsFolder { get; } = Registry.GetValue(ShellFoldersRegistryPath, DownloadsFolderRegistryKey, string.Empty)?.ToString();
 
@@ -35,6 +38,48 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 		}
 
 		public string ImageCache => _directoryLocationProvider.ImageCache;
+
+		/// <summary>
+		/// The folder where downloaded attachments are cached: a sub-folder of the work folder, which is removed on quit.
+		/// </summary>
+		public string AttachmentCacheFolder => Path.Combine(_directoryLocationProvider.WorkFolder, "attachments");
+
+		public List<FileInfo> GetFileInfo() => new DirectoryInfo(ImageCache).GetFiles().ToList();
+
+		/// <summary>
+		/// Asks the user for the files to attach; null if the user cancelled.
+		/// </summary>
+		public List<FileInfo> GetFile()
+		{
+			var dialog = new OpenFileDialog { Multiselect = true };
+			return dialog.ShowDialog() == true ? dialog.FileNames.Select(f => new FileInfo(f)).ToList() : null;
+		}
+
+		public void EnsureAttachmentCacheFolderExists()
+		{
+			CheckDirectory(AttachmentCacheFolder);
+		}
+
+		/// <summary>
+		/// Creates the attachment cache folder if needed and deletes the attachments cached more than an hour ago.
+		/// </summary>
+		public void ClearAttachmentCacheFolder()
+		{
+			EnsureAttachmentCacheFolderExists();
+			DeleteFiles(new DirectoryInfo(AttachmentCacheFolder).GetFiles()
+				.Where(file => file.LastWriteTimeUtc < DateTime.UtcNow - AttachmentCacheLifetime)
+				.Select(file => file.FullName));
+		}
+
+		public void SaveCachedAttachmentAt(string cachedFilePath, GetMessageAttachmentRequest request, bool opensImmediately)
+		{
+			CopyToDownloads(cachedFilePath, request.AttachmentName, opensImmediately);
+		}
+
+		public Task RunFileActionAsync(string filePath, string fileName, bool opensImmediately)
+		{
+			return Task.Run(() => CopyToDownloads(filePath, fileName, opensImmediately));
+		}
 		
 		/// <summary>
 		/// Writes the contents of a byte array into a file.
@@ -49,8 +94,8 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 			catch (Exception exception)
 			{
 				var message = "Failed to save file - " + filePath;
-				_logger.LogError(exception, message, "SaveFile");
-				throw new Exceptions.FileSystemException(message, exception);
+				_logger.Error(exception, message, "SaveFile");
+				throw new BuddyFileSystemException(message, exception);
 			}
 		}
 
@@ -66,8 +111,8 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 			catch (Exception exception)
 			{
 				var message = "Failed to save file - " + filepath;
-				_logger.LogError(exception, message, "SaveFileAsync");
-				throw new Exceptions.FileSystemException(message, exception);
+				_logger.Error(exception, message, "SaveFileAsync");
+				throw new BuddyFileSystemException(message, exception);
 			}
 		}
 		
@@ -100,8 +145,8 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 			catch (Exception exception)
 			{
 				var message = string.Join(null, "Failed to save file. [Source: ", source, "] [Destination: ", destination, "]");
-				_logger.LogError(exception, message, "CopyFile");
-				throw new Exceptions.FileSystemException(message, exception);
+				_logger.Error(exception, message, "CopyFile");
+				throw new BuddyFileSystemException(message, exception);
 			}
 		}
 
@@ -110,7 +155,7 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 			var destinationFile = new FileInfo(Path.Combine(folderName, fileName));
 			for (int i = 1; destinationFile.Exists; i++)
 			{
-				destinationFile = new FileInfo(Path.Combine(folderName, $"{fileName.RemoveExtension()} ({i}){destinationFile.Extension}"));
+				destinationFile = new FileInfo(Path.Combine(folderName, $"{Path.GetFileNameWithoutExtension(fileName)} ({i}){destinationFile.Extension}"));
 			}
 			return destinationFile.FullName;
 		}
@@ -147,15 +192,15 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 			}
 			catch (Exception exception)
 			{
-				_logger.LogError(exception, "Failed to delete file - " + filePath, "DeleteFile");
+				_logger.Error(exception, "Failed to delete file - " + filePath, "DeleteFile");
 			}
 		}
 
 		public void CheckCacheDirectory()
 		{
-			var directoryPath = Path.Combine(_directoryLocationProvider.ApplicationDataDirectory, _directoryLocationProvider.ApplicationFolderName);
+			var directoryPath = Path.Combine(_directoryLocationProvider.LocalDataFolder, _directoryLocationProvider.CompanyFolder);
 			CheckDirectory(directoryPath);
-			CheckDirectory(Path.Combine(_directoryLocationProvider.ApplicationDataDirectory, _directoryLocationProvider.ApplicationFolderName, _directoryLocationProvider.ImageCacheFolderName));
+			CheckDirectory(Path.Combine(_directoryLocationProvider.LocalDataFolder, _directoryLocationProvider.CompanyFolder, _directoryLocationProvider.BuddyFolder));
 			CheckDirectory(ImageCache);
 		}
 
@@ -169,8 +214,8 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 			catch (Exception exception)
 			{
 				var message = "Failed to check cache directory - " + directoryPath;
-				_logger.LogError(exception, message, "CheckDirectory");
-				throw new Exceptions.FileSystemException(message, exception);
+				_logger.Error(exception, message, "CheckDirectory");
+				throw new BuddyFileSystemException(message, exception);
 			}
 		}
 	}

@@ -30,7 +30,7 @@ namespace TordeNia.DataAccess.File
     public async Task DownloadFileAsync(GetMessageAttachmentRequestAsDownload request)
     {
       var filePath = await GetFilePathAsync(request);
-      _fileSystemRepository.RunFileActionAsync(filePath, request.FileName, true);
+      _fileSystemRepository.RunFileActionAsync(filePath, request.AttachmentName, true);
     }
 
     /// <summary>
@@ -46,7 +46,7 @@ namespace TordeNia.DataAccess.File
           _fileSystemRepository.AttachmentCacheFolder,
           "\\",
           request.Id,
-          Path.GetExtension(request.FileName).ToLowerInvariant());
+          Path.GetExtension(request.AttachmentName).ToLowerInvariant());
 
         if (!System.IO.File.Exists(cachedFilePath))
         {
@@ -63,7 +63,7 @@ namespace TordeNia.DataAccess.File
 
     private async Task CacheAsync(string id, string cachedFilePath)
     {
-      using (HttpContent content = await SendGetResponseAsync(PathProvider.MessageAttachmentsEndpoint(id), null, true))
+      using (HttpContent content = await GetAsync(EndPoints.DownloadFile(id), null, true))
       using (Stream ms = await content.ReadAsStreamAsync())
       using (var fs = new FileStream(cachedFilePath, FileMode.Create, FileAccess.Write, FileShare.Read, 4096, true))
       {
