@@ -42,6 +42,9 @@ namespace TordeNia.Tests.Hosts
                 ConfigurationManagerWrapper.SetAppSetting(key, Hosts.Backend.Url);
             }
 
+            ConfigurationManagerWrapper.SetAppSetting("NHSApiHost", Hosts.Backend.Url + "nhs-api/");
+            ConfigurationManagerWrapper.SetAppSetting("NHSPublicHost", Hosts.Backend.Url + "nhs/");
+
             Settings = new SettingsManager();
             EndPoints = new EndPoints(Settings);
             ClientFactory = new BuddyHttpClientFactory(LoggerFactory);

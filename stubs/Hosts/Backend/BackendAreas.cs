@@ -15,6 +15,12 @@ namespace Hosts.Backend
             TriageRoutes.Map,
             FailedMessageRoutes.Map,
             ReferenceDataRoutes.Map,
+            MessagingRoutes.Map,
+            AttachmentRoutes.Map,
+            ContactRoutes.Map,
+            VideoRoutes.Map,
+            NhsRoutes.Map,
+            SelfbookRoutes.Map,
         };
     }
 }

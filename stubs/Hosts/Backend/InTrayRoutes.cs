@@ -356,6 +356,7 @@ namespace Hosts.Backend
                 ["messages"] = new JsonArray(messages.ToArray()),
                 ["statusChangeLog"] = c["statusChangeLog"].DeepClone(),
                 ["video_data"] = c["video"]?.DeepClone(),
+                ["selfbook"] = c["selfbook"]?.DeepClone(),
                 ["pq"] = c["pq"]?.DeepClone(),
                 ["isRead"] = (bool)c["isRead"],
                 ["resend_allowed"] = false,

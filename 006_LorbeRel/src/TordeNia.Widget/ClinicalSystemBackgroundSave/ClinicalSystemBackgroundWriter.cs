@@ -409,24 +409,24 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
         private async Task SaveToClinicalSystemViaCloudAsync(QueueItem item, bool ignoreSelfbookSaveError)
         {
             var result = item.ContainsSelfbookLink
-                ? await _messagingRepository.SaveSelfbookConversationToPatientRecordAsync(item.MessageId)
-                : await _messagingRepository.SaveConversationToPatientRecordAsync(item.MessageId);
+                ? await _messagingRepository.SaveSelfbookToClinicalSystemAsync(item.MessageId)
+                : await _messagingRepository.SaveToClinicalSystemAsync(item.MessageId);
 
-            if (result.HttpStatusCode == HttpStatusCode.OK)
+            if (result.StatusCode == HttpStatusCode.OK)
             {
                 Logger.Information($"Succeeded in uploading conversation to cloud for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
                 item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemViaCloud, true));
                 return;
             }
 
-            if (ignoreSelfbookSaveError && item.ContainsSelfbookLink && !string.IsNullOrEmpty(result.ex?.Message) && string.Equals(result.ex.Message, IgnoredSelfbookSaveErrorMessage))
+            if (ignoreSelfbookSaveError && item.ContainsSelfbookLink && !string.IsNullOrEmpty(result.Error?.Message) && string.Equals(result.Error.Message, IgnoredSelfbookSaveErrorMessage))
             {
                 return;
             }
 
             Logger.Information($"Bad status code saving conversation {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink} to EMIS server", nameof(SaveToClinicalSystem));
-            Logger.Information(result.ex?.FullMessage(), nameof(SaveToClinicalSystem));
-            item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemViaCloud, false, result.ex?.FullMessage() ?? string.Empty));
+            Logger.Information(result.Error?.FullMessage(), nameof(SaveToClinicalSystem));
+            item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemViaCloud, false, result.Error?.FullMessage() ?? string.Empty));
         }
 
         private async Task MarkMessageAsReadCoded(QueueItem item)
@@ -436,7 +436,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
 
             try
             {
-                await _messagingRepository.MarkConversationAsReadCodedAsync(item.MessageId);
+                await _messagingRepository.MarkMessageAsReadCodedAsync(item.MessageId);
                 Logger.Information($"Succeeded in marking conversation as read code: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsReadCoded));
                 item.Actions.Add(new Action(ActionTypeEnum.MarkMessageAsReadCoded, true));
             }

@@ -113,7 +113,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 if (_selectedItemText.Length > 3)
                 {
-                    SearchResponse? response = await Task.Run(() => _nhsConditionsRepository.SearchForConditions(_selectedItemText));
+                    SearchResponse? response = await Task.Run(() => _nhsConditionsRepository.SearchConditions(_selectedItemText));
 
                     if (response.StatusCode == HttpStatusCode.OK)
                     {

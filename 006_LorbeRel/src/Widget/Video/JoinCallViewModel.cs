@@ -61,7 +61,7 @@ public class JoinCallViewModel : ViewModelBase, IJoinCallViewModel
 
     private void ExecuteJoinCall(object? obj)
     {
-        _videoCallProvider.OpenVideoUrl(VideoSessionData.Url);
+        _videoCallProvider.JoinVideoCall(VideoSessionData.Url);
     }
 
     private void ExecuteCopyLink(object? obj)

@@ -106,7 +106,7 @@ namespace TordeNia.Widget.Video
 
             try
             {
-                CreateVideoSessionReponse videoSessionData = await _videoRepository.CreateVideoSession(CreateCreateVideoSessionRequest());
+                CreateVideoSessionReponse videoSessionData = await _videoRepository.CreateVideoSessionAsync(CreateCreateVideoSessionRequest());
                 _dispatchProvider.InvokeAsync(() =>
                 {
                     _messageSentViewModel.Patient = this.CurrentPatient();
@@ -199,7 +199,7 @@ namespace TordeNia.Widget.Video
 
         protected override async Task InitializeMessageInputAsync(talnoVikApi.SMSSettings smsSettings, talnoVikApi.EmailSettings emailSettings)
         {
-            var response = await _videoRepository.GetVideoInvite();
+            var response = await _videoRepository.GetVideoInviteTemplateAsync();
             _defaultMessageText = response.EmailMessage;
             _defaultMessageAppendix = response.EmailMessageNhsAppendix;
             this.MessageInputViewModel.CanAddDefaultTemplate = false;

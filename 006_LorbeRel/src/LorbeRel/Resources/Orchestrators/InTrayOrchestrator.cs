@@ -270,12 +270,12 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         public async Task DownloadAttachmentAsync(GetMessageAttachmentRequest request)
         {
-            await _attachmentRepository.DownloadAttachment(request);
+            await _attachmentRepository.DownloadAttachmentAsync(request);
         }
 
         public async Task DownloadFileAsync(GetMessageAttachmentRequestAsDownload request)
         {
-            await _fileRepository.DownloadFile(request);
+            await _attachmentRepository.DownloadAttachmentAsync(new GetMessageAttachmentRequest(request.AttachmentName, request.Id, null, null));
         }
 
         public async Task<ConversationMessage> AddToPatientRecordAsync(PatientRecordMessageUpdateRequest request)
@@ -477,9 +477,9 @@ namespace TordeNia.Widget.DataAccess.InTray
             string messageId,
             string patientId)
         {
-            var requestDTO = new GetMessageAttachmentRequest(source.AttachmentId!, source.FileName!, messageId, patientId);
+            var requestDTO = new GetMessageAttachmentRequest(source.FileName!, source.AttachmentId!, messageId, patientId);
 
-            var file = await _attachmentRepository.DownloadAttachment(requestDTO);
+            var file = await _attachmentRepository.GetAttachmentPathAsync(requestDTO);
 
             return (file, source.AttachmentId!);
         }

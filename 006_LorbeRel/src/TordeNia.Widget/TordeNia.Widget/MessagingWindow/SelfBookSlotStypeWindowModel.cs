@@ -195,7 +195,7 @@ namespace TordeNia.Widget.MessagingWindow
             IsClinicianEditingEnabled = false;
             try
             {
-                var response = await _selfbookSlotTypeRepository.GetSelfbookSlotStaffAsync(id);
+                var response = await _selfbookSlotTypeRepository.GetSlotStaffAsync(id);
                 ((List<IClinicianSearch>)_sourceClinicians).Clear();
 
                 if (response != null && response.Records != null && response.Records.Count > 0)

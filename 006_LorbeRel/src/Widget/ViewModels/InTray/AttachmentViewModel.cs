@@ -109,9 +109,9 @@ namespace TordeNia.Widget.ViewModels.InTray
             {
                 var request = new GetMessageAttachmentRequest(
                     FileName,
-                    PatientId, 
+                    Id, 
                     MessageId, 
-                    Id);
+                    PatientId);
 
                 await OpenAttachmentAsync(request);
             }
@@ -127,9 +127,9 @@ namespace TordeNia.Widget.ViewModels.InTray
             {
                 var request = new GetMessageAttachmentRequest(
                     FileName,
-                    PatientId,
+                    Id,
                     MessageId,
-                    Id);
+                    PatientId);
 
                 await DownloadAttachmentAsync(request);
             }
@@ -169,7 +169,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
             try
             {
-                await _orchestrator.SaveMessageAttachmentAsync(request);
+                await _orchestrator.DownloadAttachmentAsync(request);
             }
             finally
             {

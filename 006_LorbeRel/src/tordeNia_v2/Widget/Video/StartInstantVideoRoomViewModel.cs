@@ -48,8 +48,8 @@ namespace TordeNia.Widget.Video
         {
             try
             {
-                _videoSessionData = await _videoRepository.CreateRoomAsync();
-                _videoCallProvider.EstablishCall(_videoSessionData.HostLink);
+                _videoSessionData = await _videoRepository.CreateInstantVideoSessionAsync();
+                _videoCallProvider.JoinVideoCall(_videoSessionData.PractitionerUrl);
             }
             catch (Exception ex)
             {

@@ -56,11 +56,11 @@ namespace TordeNia.Widget.Email
 
                         if (!containsSelfbookLink)
                         {
-                            await _messagingRepository.SaveToPatientRecord(messageId);
+                            await _messagingRepository.SaveToClinicalSystemAsync(messageId);
                         }
                         else
                         {
-                            await _messagingRepository.SaveSelfbookMessageToPatientRecord(messageId);
+                            await _messagingRepository.SaveSelfbookToClinicalSystemAsync(messageId);
                         }
                     }
                 }
@@ -72,11 +72,11 @@ namespace TordeNia.Widget.Email
 
                     if (!containsSelfbookLink)
                     {
-                        await _messagingRepository.SaveToPatientRecord(messageId);
+                        await _messagingRepository.SaveToClinicalSystemAsync(messageId);
                     }
                     else
                     {
-                        await _messagingRepository.SaveSelfbookMessageToPatientRecord(messageId);
+                        await _messagingRepository.SaveSelfbookToClinicalSystemAsync(messageId);
                     }
                 }
 

@@ -113,7 +113,7 @@ namespace TordeNia.Widget.Email
 
         private async Task LoadContactsAsync()
         {
-            var response = await _contactRepository.ListAllAsync();
+            var response = await _contactRepository.ListContactsAsync();
             var items = new List<IRecipient>();
             response.Individuals.ForEach(
                 i => items.Add(new Individual
