@@ -56,7 +56,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         private void ExecutePreview(object obj)
         {
-            Process.Start(this.SelectedItem.GetLink(_endPoints));
+            Process.Start(this.SelectedItem.FormattedUrl(_endPoints));
         }
 
         public bool IsDropDownOpen
@@ -81,7 +81,7 @@ namespace TordeNia.Widget.MessagingWindow
                         isEditMode = true;
 
                         SetProperty(ref _selectedItem, value);
-                        this.SelectedItemText = _selectedItem.ColloquialName;
+                        this.SelectedItemText = _selectedItem.Name;
                         this.IsDropDownOpen = false;
                         OnPropertyChanged(nameof(PreviewCommand));
                         OnPropertyChanged(nameof(IsDropDownOpen));
@@ -124,7 +124,7 @@ namespace TordeNia.Widget.MessagingWindow
                     {
                         _hasError = true;
                         OnPropertyChanged(nameof(HasError));
-                        _logger.Log($"Unexpected response received from repository when searching for conditions: {response.StatusCode}");
+                        _logger.Warn($"Unexpected response received from repository when searching for conditions: {response.StatusCode}");
                     }
                 }
                 else
@@ -136,7 +136,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 _hasError = true;
                 OnPropertyChanged(nameof(HasError));
-                _logger.LogException(ex, "Error while processing results from NHS repository");
+                _logger.Error(ex, "Error while processing results from NHS repository");
             }
             _searchSemaphore.Release();
         }
