@@ -19,6 +19,12 @@ namespace Hosts.Backend
             GreetingRoutes.Map,
             InstallerRoutes.Map,
             ReportRoutes.Map,
+            MessagingRoutes.Map,
+            AttachmentRoutes.Map,
+            ContactRoutes.Map,
+            VideoRoutes.Map,
+            NhsRoutes.Map,
+            SelfbookRoutes.Map,
         };
     }
 }

@@ -1,5 +1,5 @@
 // Stands in for the talnoVik template service: message templates and their categories, template import,
-// questionnaire (PQ) templates and viewer, campaign and video-invite templates.
+// questionnaire (PQ) templates and viewer, campaign templates.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -177,9 +177,6 @@ namespace Hosts.Backend
 
             app.MapGet("viewer/questionnaire", (HttpRequest request) => Signed(store, request, () =>
                 Json(new JsonObject { ["pq-url"] = $"{request.Scheme}://{request.Host}/viewer/" })));
-
-            app.MapMethods("api/settings/video-invites/template", new[] { "GET", "POST" }, (HttpRequest request) => Signed(store, request, () =>
-                Json(store.Object("videoinvitetemplate").DeepClone())));
         }
 
         /// <summary>Answers for a signed-in user only, holding the store's lock.</summary>
