@@ -177,6 +177,7 @@ namespace TordeNia.Tests.Clinical
             public string StorageFolder => _folder;
             public string WebBrowserProfilesFolder => _folder;
             public string DataFolder => _folder;
+            public string AppParentFolder => _folder;
         }
     }
 }

@@ -188,6 +188,9 @@ namespace TordeNia.Widget
             _inboxObserver.NewMyReply += InboxObserver_NewMyReply;
 
             _triageInboxObserver.TriageAssigned += TriageInboxObserver_TriageAssigned;
+
+            _inboxObserver.Start();
+            _triageInboxObserver.Start();
         }
 
         private void TriageInboxObserver_TriageAssigned(object sender, EventArgs e)
@@ -268,7 +271,7 @@ namespace TordeNia.Widget
 
         private void CloseBuddy()
         {
-            _inboxObserver.StopObserver();
+            _inboxObserver.Stop();
 
             _buddyState.Logoff();
 
@@ -570,10 +573,10 @@ namespace TordeNia.Widget
        
         private async void Toolbar_PQViewerRequested(object sender, EventArgs e)
         {
-            var pqResult = await _templateRepository.GetPqViewerParams();
-            if (!string.IsNullOrWhiteSpace(pqResult.Url))
+            var pqResult = await _templateRepository.GetPqViewerRootAsync();
+            if (!string.IsNullOrWhiteSpace(pqResult.PqViewerRootUrl))
             {
-                Process.Start(string.Concat(pqResult.Url, Buddy_Remote_Url_PqViewer));
+                Process.Start(string.Concat(pqResult.PqViewerRootUrl, Buddy_Remote_Url_PqViewer));
             }
             else
             {

@@ -11,6 +11,20 @@ namespace Hosts.Backend
             AuthRoutes.Map,
             PracticeRoutes.Map,
             PatientRoutes.Map,
+            InTrayRoutes.Map,
+            TriageRoutes.Map,
+            FailedMessageRoutes.Map,
+            ReferenceDataRoutes.Map,
+            TemplateRoutes.Map,
+            GreetingRoutes.Map,
+            InstallerRoutes.Map,
+            ReportRoutes.Map,
+            MessagingRoutes.Map,
+            AttachmentRoutes.Map,
+            ContactRoutes.Map,
+            VideoRoutes.Map,
+            NhsRoutes.Map,
+            SelfbookRoutes.Map,
         };
     }
 }

@@ -83,6 +83,8 @@ namespace TordeNia.Widget.DataAccess
         string ImproveMessageWithAI { get; }
         string CreatePatientCareSummary { get; }
         string RetrievePatientCareSummary { get; }
+        string TemplateCategories { get; }
+        string CampaignTemplates { get; }
 
         /// <summary>The practice's clinical system, from the practice information.</summary>
         string GpTargetSystem { get; set; }

@@ -25,7 +25,6 @@ namespace TordeNia.Widget
         string MessageUrlExample { get; }
         string SelfbookUrlExample { get; }
         TimeSpan ClincalSystemPollInterval { get; }
-        TimeSpan ProcessWatcherRate { get; }
         string InstallerHostName { get; }
         bool IsAutoUpdateDisabled { get; }
         string  Environment { get; }
@@ -52,5 +51,6 @@ namespace TordeNia.Widget
         string MessageGreetingsText { get; }
         string CollapsedCategories { get; }
         bool ShowMessagePreview { get; set; }
+        string DarkModeEnabled { get; }
     }
 }

@@ -53,13 +53,13 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             
             await GetOpenConversations();
-            await _inboxObserver.RunUntilPolling(true);
+            await _inboxObserver.RefreshAsync(true);
 
             _inboxObserver.NewMyReply += InTrayObserver_NewMyReply;
 
-            _userAndTeamsResponse = await _referenceDataService.GetUsersAndTeams();
+            _userAndTeamsResponse = await _referenceDataService.GetUsersAndTeamsAsync();
 
-            var templates = await _templateRepository.PqTemplates(true);
+            var templates = await _templateRepository.GetPqTemplatesAsync(true);
 
             ListTemplateCategory = new ObservableCollection<PqTemplate>();
             var templatesByCategory = ListTemplateCategory;
