@@ -167,6 +167,11 @@ namespace TordeNia.Widget
 
         private static void ConfigureState(IUnityContainer container)
         {
+            container.RegisterSingleton<IBuddyState, BuddyState>();
+
+            var state = container.Resolve<IBuddyState>();
+
+            container.RegisterInstance<ILoggedInTokenProvider>(state);
         }
 
         private static void ConfigureEmis(IUnityContainer container)
@@ -188,10 +193,18 @@ namespace TordeNia.Widget
 
         private static void ConfigureTpp(IUnityContainer container)
         {
+            container.RegisterSingleton<ISystmOneClient, SystmOneClient>();
+
+            container.RegisterSingleton<ISystmOneAttendant, SystmOneAttendant>();
+
+            container.RegisterSingleton<ISystmOneSessionRepository, SystmOneSessionRepository>();
+
+            container.RegisterType<SystmOne>();
         }
 
         private static void ConfigureIllusionPractice(IUnityContainer container)
         {
+            container.RegisterType<global::TordeNia.ClinicalSystems.Illusion.IllusionClinicalSystem>();
         }
 
         private static void ConfigureWidgetManager(IUnityContainer container)
