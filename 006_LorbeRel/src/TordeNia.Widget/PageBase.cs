@@ -19,6 +19,7 @@ namespace TordeNia.Widget
             LoggerFactory = loggerFactory;
             ReportingService = reportingService;
             DispatchProvider = dispatchProvider;
+            MessageDialogs.DialogHandler.Initialize(loggerFactory, reportingService, dispatchProvider);
         }
     }
 }

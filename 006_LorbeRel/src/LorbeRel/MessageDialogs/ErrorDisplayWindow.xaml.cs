@@ -50,13 +50,13 @@ namespace TordeNia.Widget.MessageDialogs
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, "Error sending report", "ErrorDisplayWindow.SendButton_Click");
-                DisplayMessageWindow.ShowMessageWindow(IniMessages.ERROR_REDMINE_SENDING_MESSAGE,
+                _logger.Error(ex, "Error sending report", "ErrorDisplayWindow.SendButton_Click");
+                DialogHandler.DisplayErrorMessage(IniMessages.ERROR_REDMINE_SENDING_MESSAGE,
                     DialogMessages.TheReportCouldNotBeSent, string.Empty, string.Empty, Owner);
                 return;
             }
             btnOK_Click(sender, e);
-            DisplayMessageWindow.ShowMessageWindow(DialogMessages.TheReportHasBeenSent, Owner,
+            DialogHandler.DisplayInformationMessage(DialogMessages.TheReportHasBeenSent, Owner,
                 DisplayMessageType.Information);
         }
 
@@ -68,6 +68,11 @@ namespace TordeNia.Widget.MessageDialogs
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             MakeInsetWindowMoveable(this);
+        }
+
+        private static void MakeInsetWindowMoveable(Window window)
+        {
+            window.MouseLeftButtonDown += (s, args) => window.DragMove();
         }
     }
 }

@@ -19,6 +19,24 @@ namespace TordeNia.Widget.MessageDialogs
 
         public string Message { get; set; }
 
+        public void SetMessage(string message)
+        {
+            Message = message;
+        }
+
+        public void AddCancelButton(bool showCancel)
+        {
+            btnNo.Visibility = showCancel ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// The user's answer: true for Yes, false for Cancel, null if the window was closed otherwise.
+        /// </summary>
+        public bool? GetUserInput()
+        {
+            return DialogResult;
+        }
+
         private void btnYes_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;

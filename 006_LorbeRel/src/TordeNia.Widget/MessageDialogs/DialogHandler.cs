@@ -27,7 +27,7 @@ namespace TordeNia.Widget.MessageDialogs
 
         public static void DisplayErrorMessage(string title, string errorMessage, string exceptionString, string helpText, string errorNumber ,Window owner)
         {
-            _dispatchProvider.Dispatch(() =>
+            _dispatchProvider.Invoke(() =>
             {
                 LogError(errorNumber + " : " + errorMessage + Environment.NewLine + exceptionString);
 
@@ -43,7 +43,7 @@ namespace TordeNia.Widget.MessageDialogs
 
         public static void DisplayErrorMessage(string title, string errorMessage, string helpText, string errorNumber ,Window owner)
         {
-            _dispatchProvider.Dispatch(() =>
+            _dispatchProvider.Invoke(() =>
             {
                 var result = new ErrorDisplayWindow(title, errorMessage, helpText, errorNumber, false, owner, _reportingService, _loggerFactory).ShowDialog();
             });
@@ -51,7 +51,7 @@ namespace TordeNia.Widget.MessageDialogs
 
         public static void DisplayInformationMessage(string errorString, Window owner, DisplayMessageType displayMessageType)
         {
-            _dispatchProvider.Dispatch(() =>
+            _dispatchProvider.Invoke(() =>
             {
                 var dialog = new InformationWindow(errorString, true, owner);
                 dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -64,7 +64,7 @@ namespace TordeNia.Widget.MessageDialogs
 
         public static void DisplayInformationMessageNew(string title, string errorString, string url, string mailLink, Window owner, DisplayMessageType displayMessageType)
         {
-            _dispatchProvider.Dispatch(() =>
+            _dispatchProvider.Invoke(() =>
             {
                 var dialog = new InformationWindowNew(title, errorString, url, mailLink, true, owner);
                 dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -77,7 +77,7 @@ namespace TordeNia.Widget.MessageDialogs
 
         public static void DisplayCriticalWarningMessage(string title, string errorString, string url, string mailLink, Window owner)
         {
-            _dispatchProvider.Dispatch(() =>
+            _dispatchProvider.Invoke(() =>
             {
                 var dialog = new InformationWindowNew(title, errorString, url, mailLink, true, owner);
                 dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -90,7 +90,7 @@ namespace TordeNia.Widget.MessageDialogs
         {
             TaskCompletionSource<object> tcs = new TaskCompletionSource<object>();
 
-            _dispatchProvider.Dispatch(() =>
+            _dispatchProvider.Invoke(() =>
             {
                 var dialog = new InformationWindow(errorString, true, owner);
                 dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;

@@ -12,7 +12,7 @@ namespace TordeNia.Widget.MessageDialogs
         public InformationWindow(string informationMessage, bool showTitleBar, Window owner)
         {
             InitializeComponent();
-            if (!Owner.IsNotNull())
+            if (Owner == null)
             {
                 Owner = owner;
             }

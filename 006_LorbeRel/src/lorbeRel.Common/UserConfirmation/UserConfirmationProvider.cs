@@ -12,7 +12,7 @@ namespace TordeNia.Widget.Common.UserConfirmation
 
         public Task<bool> ConfirmAsync(IViewModel targetViewModel, string message, string yes, string no)
         {
-            var adornedElement = targetViewModel.OwningWindow.GetChildOfType<Border>();
+            var adornedElement = targetViewModel.OwningWindow.GetVisualChild<Border>();
 
             var viewModel = new UserConfirmationViewModel(message, yes, no);
 
@@ -21,14 +21,14 @@ namespace TordeNia.Widget.Common.UserConfirmation
 
             var resultSource = new TaskCompletionSource<bool>();
 
-            viewModel.Yes += (s, args) =>
+            viewModel.Confirmed += (s, args) =>
             {
                 adornerLayer.Remove(adorner);
 
                 resultSource.SetResult(true);
             };
 
-            viewModel.No += (s, args) =>
+            viewModel.Canceled += (s, args) =>
             {
                 adornerLayer.Remove(adorner);
 
@@ -42,7 +42,7 @@ namespace TordeNia.Widget.Common.UserConfirmation
 
         public Task<bool> ConfirmAsync(IViewModel targetViewModel, string message, string yes)
         {
-            var adornedElement = targetViewModel.OwningWindow.GetChildOfType<Border>();
+            var adornedElement = targetViewModel.OwningWindow.GetVisualChild<Border>();
 
             var viewModel = new UserConfirmationViewModel(message, yes);
 
@@ -51,7 +51,7 @@ namespace TordeNia.Widget.Common.UserConfirmation
 
             var resultSource = new TaskCompletionSource<bool>();
 
-            viewModel.Yes += (s, args) =>
+            viewModel.Confirmed += (s, args) =>
             {
                 adornerLayer.Remove(adorner);
 
@@ -65,7 +65,7 @@ namespace TordeNia.Widget.Common.UserConfirmation
 
         public Task<bool> ConfirmAsync(Window owningWindow, string message, string yes)
         {
-            var adornedElement = owningWindow.GetChildOfType<Border>();
+            var adornedElement = owningWindow.GetVisualChild<Border>();
 
             var viewModel = new UserConfirmationViewModel(message, yes);
 
@@ -74,7 +74,7 @@ namespace TordeNia.Widget.Common.UserConfirmation
 
             var resultSource = new TaskCompletionSource<bool>();
 
-            viewModel.Yes += (s, args) =>
+            viewModel.Confirmed += (s, args) =>
             {
                 adornerLayer.Remove(adorner);
 

@@ -1,4 +1,5 @@
 using TordeNia.Widget.MessagingWindow;
+using TordeNia.Widget.Common.ViewModels;
 
 namespace TordeNia.Widget.Common.UserConfirmation
 {

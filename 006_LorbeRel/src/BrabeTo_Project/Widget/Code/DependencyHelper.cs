@@ -92,6 +92,8 @@ namespace TordeNia.Widget
 
             container.RegisterType<ITimer, ThreadingTimer>();
 
+            container.RegisterType<IUserConfirmationProvider, UserConfirmationProvider>();
+
             container.RegisterType<IInTrayRepository, InTrayRepository>();
 
             container.RegisterType<IInTrayTriageRepository, InTrayTriageRepository>();

@@ -53,6 +53,13 @@ namespace TordeNia.Widget.MessageDialogs
             OpenMailLinkCommand = new RelayCommand(ExecuteOpenMailLink, CanExecuteOpenLink);
             TitleBar.Visibility = showTitleBar ? Visibility.Collapsed : Visibility.Visible;
         }
+
+        private static void OnDisplayMessageTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var window = (InformationWindowNew)d;
+            window.PropertyChanged?.Invoke(window, new PropertyChangedEventArgs(nameof(DisplayMessageType)));
+        }
+
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
             Close();

@@ -36,7 +36,7 @@ namespace TordeNia.Widget.Common.ViewModels
         }
         private void ExecuteConfirm(object obj)
         {
-            Logger.GetLogger().Invoke(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 IsExecutingConfirm = true;
                 OnPropertyChanged(nameof(IsExecutingConfirm));
@@ -47,7 +47,7 @@ namespace TordeNia.Widget.Common.ViewModels
 
         private void ExecuteCancel(object obj)
         {
-            Logger.GetLogger().Invoke(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 IsExecutingCancel = true;
                 OnPropertyChanged(nameof(IsExecutingCancel));
