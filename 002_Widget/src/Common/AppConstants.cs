@@ -5,5 +5,7 @@ namespace TordeNia.Widget
         public const int UnobfuscatedCharterLength = 3;
 
         public const string ApplicationName = "talnoVik";
+
+        public const bool DiagnosticsPageEnabled = true;
     }
 }

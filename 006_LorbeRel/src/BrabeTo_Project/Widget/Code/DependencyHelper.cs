@@ -94,6 +94,10 @@ namespace TordeNia.Widget
 
             container.RegisterType<IUserConfirmationProvider, UserConfirmationProvider>();
 
+            container.RegisterType<IDiagnosticsViewModel, DiagnosticsViewModel>();
+
+            container.RegisterType<INeedHelpViewModel, NeedHelpViewModel>();
+
             container.RegisterType<IInTrayRepository, InTrayRepository>();
 
             container.RegisterType<IInTrayTriageRepository, InTrayTriageRepository>();

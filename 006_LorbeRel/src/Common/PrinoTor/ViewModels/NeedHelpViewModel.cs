@@ -27,14 +27,14 @@ namespace TordeNia.Widget.Common
         {
             try
             {
-                var emailLogsInformation = $"mailto:{_settingsProvider.EmailLogsToAddress}";
+                var emailLogsInformation = $"mailto:{_settingsProvider.DiagnosticsScreenHelpEmailId}";
                 ProcessStartInfo info = new ProcessStartInfo(emailLogsInformation);
                 info.UseShellExecute = true;
                 Process process = Process.Start(info);
             }
             catch (Exception ex) 
             { 
-                _logger.LogError(ex, nameof(NeedHelpView), nameof(ExecuteMailTo));
+                _logger.Error(ex, nameof(NeedHelpView), nameof(ExecuteMailTo));
             }
         }
 
@@ -45,7 +45,7 @@ namespace TordeNia.Widget.Common
 
         private void ExecuteLearnMoreHere(object obj)
         {
-            Process.Start(_settingsProvider.LearnMoreLink);
+            Process.Start(_settingsProvider.BuddyHelpUrl);
         }
 
         private bool CanExecuteLearnMoreHere(object arg)

@@ -11,5 +11,10 @@ namespace TordeNia.Widget.Diagnostics
         {
             InitializeComponent();
         }
+
+        public void SetViewModel(IDiagnosticsViewModel viewModel)
+        {
+            DataContext = viewModel;
+        }
     }
 }

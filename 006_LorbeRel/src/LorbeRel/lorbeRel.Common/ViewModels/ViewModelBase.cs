@@ -39,6 +39,11 @@ namespace TordeNia.Widget.Common.ViewModels
 
         public virtual Window OwningWindow { get; set; }
 
+        public void SetWindow(Window window)
+        {
+            OwningWindow = window;
+        }
+
         #endregion Public Properties
 
         #region Public Events

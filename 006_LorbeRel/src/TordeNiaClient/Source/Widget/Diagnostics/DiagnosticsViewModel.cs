@@ -17,6 +17,7 @@ using TordeNia.Widget.MyGPService.Repository;
 using System.Windows;
 using TordeNia.Widget.talnoVikApi;
 using TordeNia.Widget.Patient;
+using TordeNia.Widget.TargetSystems;
 using Unity;
 using TordeNia.Common;
 
@@ -64,8 +65,8 @@ namespace TordeNia.Widget.Diagnostics
             _buddyState = buddyState;
             _tokenManager = tokenManager;
             _myGpRepository = tordeNiaConnectRepository;
-            HelpUrl = settingsProvider.GetDiagnosticsHelpUrl();
-            _helpEmailId = settingsProvider.GetClinitialSystemSupportEmailId();
+            HelpUrl = settingsProvider.BuddyHelpUrl;
+            _helpEmailId = settingsProvider.DiagnosticsScreenHelpEmailId;
             _logger = buddyLoggerFactory.GetLoggerFor<DiagnosticsViewModel>();
             NeedHelpViewModel = needHelpViewModel;
             _reportingService = reportingService;
@@ -192,20 +193,20 @@ namespace TordeNia.Widget.Diagnostics
         private async Task RefreshViewAsync()
         {
             ResetAsyncFields();
-            ClinicalSystem = _buddyState.GetClinicalSystemName();
+            ClinicalSystem = _buddyState.ClinicalSystemName;
             ClinicalSystemIdLabelText = ClinicalSystem + "";
             ClinicalSystemCheckLabelText = ClinicalSystem + "";
-            ClinicalSystemId = _buddyState.GetClinicalSystem().GetClinicalSystemId();
-            UserName = _buddyState.GetCurrentUser().GetLoggedinUser();
-            ODSCode = _buddyState.GetCurrentUser().GetOdsCode();
-            PracticeName = _buddyState.GetClinicalSystem().GetPracticeName();
+            ClinicalSystemId = _buddyState.ClinicalSystem.TargetSystemID.ToString();
+            UserName = _buddyState.CurrentUser.FullName;
+            ODSCode = _buddyState.CurrentUser.OdsCode;
+            PracticeName = (_buddyState.ClinicalSystem as TargetApplicationBase)?.PracticeName;
 
             string patientId = null;
-            Task<TordeNia.Common.CALL_RESULT> patientIdResultTask = Task.Run(() => _buddyState.GetClinicalSystem().GetPatientId(out patientId));
+            Task<TordeNia.Common.CALL_RESULT> patientIdResultTask = Task.Run(() => _buddyState.ClinicalSystem.GetTargetSystemPatientID(out patientId));
             var patientIdResult = await patientIdResultTask;
 
             PatientId = string.IsNullOrWhiteSpace(patientId) ? DASHSTRING : patientId;
-            Task<TordeNia.Common.CALL_RESULT> patientAccessResultTask = Task.Run(() => _buddyState.GetClinicalSystem().IsAccessDeniedForPatient(_buddyState.GetPatientId()));
+            Task<TordeNia.Common.CALL_RESULT> patientAccessResultTask = Task.Run(() => _buddyState.ClinicalSystem.GetTargetSystemPatientDetails(patientId).callresult);
             TordeNia.Common.CALL_RESULT patientAccessDenied = await patientAccessResultTask;
 
             IsConnected = patientAccessDenied == TordeNia.Common.CALL_RESULT.SUCCESS;
@@ -239,8 +240,8 @@ namespace TordeNia.Widget.Diagnostics
                 IsPatientAssociatedWithClinicalSystem = false;
             }
 
-            PatientNHSNumber = !string.IsNullOrWhiteSpace(_buddyState.GetPatientDetails()?.GetNhsNumber())
-                ? _buddyState.GetPatientDetails()?.GetNhsNumber()
+            PatientNHSNumber = !string.IsNullOrWhiteSpace(_buddyState.CurrentPatient?.NhsNumber)
+                ? _buddyState.CurrentPatient?.NhsNumber
                 : DASHSTRING;
         }
         private void ResetAsyncFields()
@@ -265,7 +266,7 @@ namespace TordeNia.Widget.Diagnostics
 
                     Task<GetPatientV2Result> getPatientTask =  GetPatientDetailsV2Async(patientID);
                     var patientDetails = await getPatientTask;
-                    IsPatientAssociatedWithClinicalSystem = patientDetails._httpStatusCode == System.Net.HttpStatusCode.OK;
+                    IsPatientAssociatedWithClinicalSystem = patientDetails.StatusCode == System.Net.HttpStatusCode.OK;
                 }
                 else
                 {
@@ -282,40 +283,40 @@ namespace TordeNia.Widget.Diagnostics
             }
             catch (Exception ex1)
             {
-                _logger.Error("Couldnt check if a patient is associated with clinical system", ex1);
+                _logger.Error(ex1, "Couldnt check if a patient is associated with clinical system");
                 TordeNia.Widget.Common.Logging.TelemetryReporter.SendReport("DiagnosticsView", "Couldnt check if a patient is associated with clinical system", string.Empty, string.Empty, _logger.ClassName());
             }
         }
 
         public async Task<GetPatientV2Result> GetPatientDetailsV2Async(string patientId)
         {
-            if (!_tokenManager.GetCurrentSession().IsAuthenticated())
+            if (!_tokenManager.CheckLoggedInUserToken().callSuccessful)
             {
                 throw new Exception(AppStrings.CheckClinicalSystem);
             }
             var response = await _myGpRepository
-                .GetPatientDetails(_buddyState.GetCurrentUser().GetToken(),
+                .GetPatientInfoV2Async(_buddyState.CurrentUser.LoggedInToken,
                     patientId);
 
-            switch (response._httpStatusCode)
+            switch (response.StatusCode)
             {
                 case HttpStatusCode.OK:
-                    response.displayMessage = response.statusReason;
+                    response.ErrorMessage = string.Empty;
                     break;
                 case HttpStatusCode.Forbidden:
-                    response.statusReason = "";
+                    response.ErrorMessage = "";
                     break;
                 case HttpStatusCode.Conflict:
-                    response.statusReason = UserfriendlyNonSuccessMessages.MultipleLinksFromClinicalSystem;
+                    response.ErrorMessage = UserfriendlyNonSuccessMessages.MultipleLinksFromClinicalSystem;
                     break;
                 case HttpStatusCode.Gone:
-                    response.statusReason = UserfriendlyNonSuccessMessages.LinkHasBeenDeleted;
+                    response.ErrorMessage = UserfriendlyNonSuccessMessages.LinkHasBeenDeleted;
                     break;
                 case HttpStatusCode.RequestTimeout:
-                    response.statusReason = ErrorMessages.TimeoutError;
+                    response.ErrorMessage = ErrorMessages.ERROR_TIMEOUT;
                     break;
                 default:
-                    response.statusReason = ERROR_CATCHALL_CREDENTIALS;
+                    response.ErrorMessage = ERROR_CATCHALL_CREDENTIALS;
                     break;
             }
             return response;
@@ -372,13 +373,13 @@ namespace TordeNia.Widget.Diagnostics
         {
             try
             {
-                _eventAggregator.Publish(new UserNotificationEvent("FISTP-18216 test Notification"));
+                _eventAggregator.Publish(new UserNotificationEvent(this, "FISTP-18216 test Notification"));
                 NotificationHasBeenChecked = true;
-                EnableCommand(it => it.ViewNotificationSettingsCommand, true);
+                (ViewNotificationSettingsCommand as RelayCommand).RaiseCanExecuteChanged();
             }
             catch (Exception ex)
             {
-                _logger.Error("FISTP-18216 - TestNotificationCommand", ex);
+                _logger.Error(ex, "FISTP-18216 - TestNotificationCommand");
                 TordeNia.Widget.Common.Logging.TelemetryReporter.SendReport("DiagnosticsView", "FISTP-18216 TestNotificationCommand error", string.Empty, string.Empty, _logger.ClassName());
             }
         } 
@@ -406,8 +407,8 @@ namespace TordeNia.Widget.Diagnostics
                 return;
             }
 
-            WindowHelper.DisplayMessageOnScreen($"{AppStrings.LogsSent}.                     {AppStrings.YouWillSoonBeHandsFreeWait}",
-                this.ClassName(),
+            DialogHandler.DisplayInformationMessage($"{AppStrings.LogsSent}.                     {AppStrings.YouWillSoonBeHandsFreeWait}",
+                OwningWindow,
                 DisplayMessageType.Success);
         }
     }

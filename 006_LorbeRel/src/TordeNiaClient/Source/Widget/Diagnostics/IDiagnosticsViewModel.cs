@@ -1,0 +1,10 @@
+using System.Windows;
+using TordeNia.Widget.Common.ViewModels;
+
+namespace TordeNia.Widget.Diagnostics
+{
+    public interface IDiagnosticsViewModel : IViewModel
+    {
+        void SetWindow(Window window);
+    }
+}
