@@ -30,7 +30,6 @@ namespace TordeNia.Widget.Maintenance
             _buddyState = buddyState;
             AboutViewModel = aboutViewModel;
             Task.Factory.StartNew(PopulateCurrentSettings);
-            ExecuteManageAccount();
             ManageAccountCommand = new CommandHandler(ExecuteManageAccount, () => true);
             LearnMoreHereCommand = new RelayCommand(ExecuteLearnMoreHere, CanExecuteLearnMoreHere);
             MailToCommand = new RelayCommand(ExecuteMailTo, CanExecuteMailTo);
@@ -62,7 +61,7 @@ namespace TordeNia.Widget.Maintenance
             set
             {
                 SetProperty(ref _isAutoShowToolbarEnabled, value);
-                _settingsManager.AutoShowBuddyToolbar(value);
+                _settingsManager.IsAutoShowBuddyToolbarEnabled = value;
             }
         }
 
@@ -72,7 +71,7 @@ namespace TordeNia.Widget.Maintenance
             set
             {
                 SetProperty(ref _isDesktopNotificationEnabled, value);
-                _settingsManager.SetDesktopNotificationsAreEnabled(value);
+                _settingsManager.IsDesktopNotificationEnabled = value;
             }
         }
 
@@ -96,36 +95,36 @@ namespace TordeNia.Widget.Maintenance
 
         public void PopulateCurrentSettings()
         {
-            IsShowBuddyToolbarWithWindows = _settingsManager.IsHostedApplicationBuddyToolbarToStartWithWidgets();
-            IsShowBuddyToolbarWithClinicalSystem = _settingsManager.IsHostedApplicationBuddyToolbarToStartWithApplication();
-            IsAutoShowToolbarEnabled = _settingsManager.IsAutoShowBuddyToolbar();
-            IsDesktopNotificationEnabled = _settingsManager.DesktopNotificationsAreEnabled();
-            UserName = _buddyState.Status.UserName;
-            OdsCode = _buddyState.Status.OdsCode;
+            IsShowBuddyToolbarWithWindows = _settingsManager.IsShowToolbarWithBuddyStartEnabled;
+            IsShowBuddyToolbarWithClinicalSystem = _settingsManager.IsShowBuddyToolbarWithClinicalSystemEnabled;
+            IsAutoShowToolbarEnabled = _settingsManager.IsAutoShowBuddyToolbarEnabled;
+            IsDesktopNotificationEnabled = _settingsManager.IsDesktopNotificationEnabled;
+            UserName = _buddyState.CurrentUser.FullName;
+            OdsCode = _buddyState.CurrentUser.OdsCode;
         }
 
         private void SetStartBuddyWithWindows(bool value)
         {
-            _settingsManager.SetHostedApplicationBuddyToolbarToStartWithWidgets(value);
-            _settingsManager.SetHostedApplicationBuddyToolbarToStartWithApplication(!value);
+            _settingsManager.IsShowToolbarWithBuddyStartEnabled = value;
+            _settingsManager.IsShowBuddyToolbarWithClinicalSystemEnabled = !value;
         }
 
         private void SetStartBuddyWithClinicalSystem(bool value)
         {
-            _settingsManager.SetHostedApplicationBuddyToolbarToStartWithApplication(value);
-            _settingsManager.SetHostedApplicationBuddyToolbarToStartWithWidgets(!value);
+            _settingsManager.IsShowBuddyToolbarWithClinicalSystemEnabled = value;
+            _settingsManager.IsShowToolbarWithBuddyStartEnabled = !value;
         }
 
         private void ExecuteManageAccount()
         {
-            var proc = Process.Start(_settingsManager.GetUserAccountManagementLink());
+            var proc = Process.Start(_settingsManager.UserProfileUrl);
         }
 
         private void ExecuteMailTo(object obj)
         {
             try
             {
-                var sInfo = new ProcessStartInfo($"mailto:{_settingsManager.GetGPBuddySuppoortEmail()}")
+                var sInfo = new ProcessStartInfo($"mailto:{_settingsManager.DiagnosticsScreenHelpEmailId}")
                 {
                     UseShellExecute = true
                 };
@@ -144,7 +143,7 @@ namespace TordeNia.Widget.Maintenance
 
         private void ExecuteLearnMoreHere(object obj)
         {
-            var proc = Process.Start(_settingsManager.GetLearnMoreLink());
+            var proc = Process.Start(_settingsManager.BuddyHelpUrl);
         }
 
         private bool CanExecuteLearnMoreHere(object arg)

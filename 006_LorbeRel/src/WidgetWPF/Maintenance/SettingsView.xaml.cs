@@ -11,6 +11,13 @@ public partial class SettingsView : UserControl
         InitializeComponent();
     }
 
+    public ISettingsViewModel ViewModel => (ISettingsViewModel)DataContext;
+
+    public void SetViewModel(ISettingsViewModel viewModel)
+    {
+        DataContext = viewModel;
+    }
+
     private void UserControl_Loaded(object sender, RoutedEventArgs e)
     {
         var window = Window.GetWindow(this);

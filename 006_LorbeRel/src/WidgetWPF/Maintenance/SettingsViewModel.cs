@@ -52,13 +52,13 @@ public class SettingsViewModel : ViewModelBase, ISettingsViewModel
         switch (SettingsFilter)
         {
             case SettingsFilter.General:
-                GeneralSettingsViewModel.Refresh();
+                GeneralSettingsViewModel.PopulateCurrentSettings();
                 break;
             case SettingsFilter.Messaging:
-                MessageSettingsViewModel.Refresh();
+                MessageSettingsViewModel.PopulateCurrentSettings();
                 break;
             case SettingsFilter.ShowHide:
-                ToolbarPreferencesViewModel.Refresh();
+                ToolbarPreferencesViewModel.PopulateCurrentSettings();
                 break;
             default:
                 break;

@@ -96,6 +96,8 @@ namespace TordeNia.Widget
 
             container.RegisterType<IDiagnosticsViewModel, DiagnosticsViewModel>();
 
+            container.RegisterType<ISettingsViewModel, SettingsViewModel>();
+
             container.RegisterType<INeedHelpViewModel, NeedHelpViewModel>();
 
             container.RegisterType<IInTrayRepository, InTrayRepository>();
@@ -115,6 +117,12 @@ namespace TordeNia.Widget
             container.RegisterType<IAdditionalCodeSelectedViewModel, AdditionalCodeSelectedViewModel>();
 
             container.RegisterType<ISelectInviteViewModel, SelectInviteViewModel>();
+
+            container.RegisterType<IGeneralSettingsViewModel, GeneralSettingsViewModel>();
+
+            container.RegisterType<IMessagingSettingsViewModel, MessagingSettingsViewModel>();
+
+            container.RegisterType<IToolbarPreferencesViewModel, ToolbarPreferencesViewModel>();
         }
 
         private static void RegisterSingletons(IUnityContainer container)

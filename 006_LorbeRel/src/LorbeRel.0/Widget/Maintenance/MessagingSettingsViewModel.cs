@@ -68,10 +68,7 @@ namespace TordeNia.Widget.Maintenance
                 }
                 catch (Exception e)
                 {
-                    AppConstants.LogAndContinue(
-                        "MessagingSettingsViewModel",
-                        () => _logger.Error(this, e, "MessagingSettingsViewModel", ""),
-                        true);
+                    _logger.Error(e, "MessagingSettingsViewModel");
                 }
             }
         }
@@ -103,10 +100,7 @@ namespace TordeNia.Widget.Maintenance
                 }
                 catch (Exception e)
                 {
-                    AppConstants.LogAndContinue(
-                        "MessagingSettingsViewModel",
-                        () => _logger.Error(this, e, "MessagingSettingsViewModel", ""),
-                        true);
+                    _logger.Error(e, "MessagingSettingsViewModel");
                 }
             }
         }
@@ -127,10 +121,7 @@ namespace TordeNia.Widget.Maintenance
                 }
                 catch (Exception e)
                 {
-                    AppConstants.LogAndContinue(
-                        "MessagingSettingsViewModel",
-                        () => _logger.Error(this, e, "MessagingSettingsViewModel", ""),
-                        true);
+                    _logger.Error(e, "MessagingSettingsViewModel");
                 }
             }
         }
@@ -151,10 +142,7 @@ namespace TordeNia.Widget.Maintenance
                 }
                 catch (Exception e)
                 {
-                    AppConstants.LogAndContinue(
-                        "MessagingSettingsViewModel",
-                        () => _logger.Error(this, e, "MessagingSettingsViewModel", ""),
-                        true);
+                    _logger.Error(e, "MessagingSettingsViewModel");
                 }
             }
         }
@@ -231,10 +219,7 @@ namespace TordeNia.Widget.Maintenance
             }
             catch (Exception e)
             {
-                AppConstants.LogAndContinue(
-                    AppConstants.ApplicationName,
-                    () => _logger.Error(this, e, "MessagingSettingsViewModel", ""),
-                    true);
+                _logger.Error(e, "MessagingSettingsViewModel");
             }
         }
 
@@ -245,7 +230,7 @@ namespace TordeNia.Widget.Maintenance
         {
             try
             {
-                var psi = new ProcessStartInfo(string.Format("mailto:{0}", _settingsManager.SupportEmailAddress));
+                var psi = new ProcessStartInfo(string.Format("mailto:{0}", _settingsManager.DiagnosticsScreenHelpEmailId));
                 psi.UseShellExecute = true;
                 var t = Process.Start(psi);
             }
@@ -260,7 +245,7 @@ namespace TordeNia.Widget.Maintenance
 
         private void ExecuteLearnMoreHere(object obj)
         {
-            var p = Process.Start(_settingsManager.MessageGreetingsHelpUrl);
+            var p = Process.Start(_settingsManager.VariableFieldsHelpUrl);
         }
 
         private bool CanExecuteLearnMoreHere(object arg) => true;

@@ -2,19 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using lorbeRel.Common;
-using TordeNia.Common.ViewModels;
 using TordeNia.Widget.Commands.Application;
 using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Common.Logging;
-using TordeNia.Widget.Common.SettingsWizard;
 using TordeNia.Widget.Common.ViewModels;
-using TordeNia.Widget.Common.Win32;
-using TordeNia.Widget.Genie.Ipc;
-using TordeNia.Widget.Genie.Ipc.Events;
-using TordeNia.Widget.Genie.Ipc.Messages;
 using TordeNia.Widget.Maintenance.Events;
-using TordeNia.Widget.Window;
 
 namespace TordeNia.Widget.Maintenance
 {
@@ -198,10 +190,10 @@ namespace TordeNia.Widget.Maintenance
 
         public void PopulateCurrentSettings()
         {
-            IsInboxButtonShown = _settingsManager.GetIsInboxButtonShown();
-            IsVideoConsultationButtonShown = _settingsManager.GetIsVideoConsultationButtonShown();
-            IsNewMessagingButtonShown = _settingsManager.GetIsNewMessagingButtonShown();
-            IsEmailButtonShown = _settingsManager.GetIsEmailButtonShown();
+            IsInboxButtonShown = _settingsManager.IsInboxButtonShown;
+            IsVideoConsultationButtonShown = _settingsManager.IsVideoConsultationButtonShown;
+            IsNewMessagingButtonShown = _settingsManager.IsNewMessagingButtonShown;
+            IsEmailButtonShown = _settingsManager.IsEmailButtonShown;
         }
 
         public bool IsNewMessagingButtonShown
@@ -210,8 +202,8 @@ namespace TordeNia.Widget.Maintenance
             set
             {
                 SetProperty(ref _isNewMessagingButtonShown, value);
-                _settingsManager.SetIsNewMessagingButtonShown(value);
-                _eventAggregator.Publish(new SettingsChangedEvent());
+                _settingsManager.IsNewMessagingButtonShown = value;
+                _eventAggregator.Publish(new SettingsChangedEvent(this));
             }
         }
 
@@ -221,8 +213,8 @@ namespace TordeNia.Widget.Maintenance
             set
             {
                 SetProperty(ref _isVideoConsultationButtonShown, value);
-                _settingsManager.SetIsVideoConsultationButtonShown(value);
-                _eventAggregator.Publish(new SettingsChangedEvent());
+                _settingsManager.IsVideoConsultationButtonShown = value;
+                _eventAggregator.Publish(new SettingsChangedEvent(this));
             }
         }
 
@@ -232,8 +224,8 @@ namespace TordeNia.Widget.Maintenance
             set
             {
                 SetProperty(ref _isInboxButtonShown, value);
-                _settingsManager.SetIsInboxButtonShown(value);
-                _eventAggregator.Publish(new SettingsChangedEvent());
+                _settingsManager.IsInboxButtonShown = value;
+                _eventAggregator.Publish(new SettingsChangedEvent(this));
             }
         }
 
@@ -243,8 +235,8 @@ namespace TordeNia.Widget.Maintenance
             set
             {
                 SetProperty(ref _isEmailButtonShown, value);
-                _settingsManager.SetIsEmailButtonShown(value);
-                _eventAggregator.Publish(new SettingsChangedEvent());
+                _settingsManager.IsEmailButtonShown = value;
+                _eventAggregator.Publish(new SettingsChangedEvent(this));
             }
         }
         
@@ -256,7 +248,7 @@ namespace TordeNia.Widget.Maintenance
         {
             try
             {
-                var psi = new System.Diagnostics.ProcessStartInfo("mailto:" + _settingsManager.GetTppSupportEmailAddress()) {UseShellExecute= true,};
+                var psi = new System.Diagnostics.ProcessStartInfo("mailto:" + _settingsManager.DiagnosticsScreenHelpEmailId) {UseShellExecute= true,};
                 var x = System.Diagnostics.Process.Start(psi);
             }
             catch (Exception ex)
@@ -272,7 +264,7 @@ namespace TordeNia.Widget.Maintenance
 
         private void ExecuteLearnMoreHere(object obj)
         {
-            var x = System.Diagnostics.Process.Start(_settingsManager.GetAppSupportUriPath());
+            var x = System.Diagnostics.Process.Start(_settingsManager.BuddyHelpUrl);
         }
 
         private bool CanExecuteLearnMoreHere(object arg)
