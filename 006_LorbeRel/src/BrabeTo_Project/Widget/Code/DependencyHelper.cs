@@ -112,9 +112,19 @@ namespace TordeNia.Widget
 
             container.RegisterSingleton<ITriageInboxObserver, TriageInboxObserver>();
 
+            container.RegisterType<IMessageTemplatesViewModel, MessageTemplatesViewModel>();
+
+            container.RegisterType<ITemplateDetailsViewModel, TemplateDetailsViewModel>();
+
+            container.RegisterType<IAdditionalCodeViewModel, AdditionalCodeViewModel>();
+
             container.RegisterSingleton<AdditionalCodeSelectionCache>();
 
+            container.RegisterType<IAdditionalCodeSelectionViewModel, AdditionalCodeSelectionViewModel>();
+
             container.RegisterType<IAdditionalCodeSelectedViewModel, AdditionalCodeSelectedViewModel>();
+
+            container.RegisterType<ITemplateListViewModel, TemplateListViewModel>();
 
             container.RegisterType<ISelectInviteViewModel, SelectInviteViewModel>();
 

@@ -10,11 +10,11 @@ namespace TordeNia.Widget.MessageTemplates
         {
             this.TemplateCategory = templateCategory;
             TemplateViewModels = templateViewModels;
-            IsTemplateListVisible = TemplateCategory.IsDefault;
+            IsTemplateListVisible = true;
         }
 
         public TemplateCategory TemplateCategory { get; }
-        public string Name => $"{TemplateCategory.Name} ({TemplateViewModels.Count()})";
+        public string Name => $"{TemplateCategory.name} ({TemplateViewModels.Count()})";
         public bool IsEnabled => true;
 
         public IEnumerable<MessageTemplateViewModel> TemplateViewModels { get; }

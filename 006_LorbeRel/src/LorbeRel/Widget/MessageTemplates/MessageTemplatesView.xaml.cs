@@ -12,5 +12,10 @@ namespace TordeNia.Widget.MessageTemplates
 		{
 			InitializeComponent();
 		}
+
+		public void SetViewModel(IMessageTemplatesViewModel viewModel)
+		{
+			DataContext = viewModel;
+		}
 	}
 }

@@ -5,9 +5,9 @@ using TordeNia.Widget.Commands.Application;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Common.UserConfirmation;
 using TordeNia.Widget.Common.ViewModels;
-using TordeNia.Widget.Document;
 using TordeNia.Widget.talnoVikApi;
 using TordeNia.Widget.Maintenance;
+using TordeNia.Widget.MessageDialogs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -32,7 +32,7 @@ namespace TordeNia.Widget.MessageTemplates
         static MessageTemplatesViewModel()
         {
             TemplateCategory pqTemplateCategory = new TemplateCategory();
-            pqTemplateCategory.Name = Strings.RiskTemplates;
+            pqTemplateCategory.name = Strings.RiskTemplates;
             PqTemplateCategory = pqTemplateCategory;
         }
 
@@ -43,6 +43,47 @@ namespace TordeNia.Widget.MessageTemplates
         private List<int> _collapsedCategories;
         private bool _hasTeamTemplateAccess;
         private bool _isLoading;
+        private bool _isPqTemplatePreview;
+
+        public MessageTemplatesViewModel(ITemplateRepository templateRepository,
+            IUserConfirmationProvider userConfirmationProvider,
+            IDispatchProvider dispatchProvider,
+            ISettingsManager settingsManager,
+            IBuddyLoggerFactory buddyLoggerFactory,
+            ITemplateListViewModel templateListViewModel,
+            ITemplateDetailsViewModel templateDetailsViewModel)
+        {
+            _templateRepository = templateRepository;
+            _userConfirmationProvider = userConfirmationProvider;
+            _dispatchProvider = dispatchProvider;
+            _settingsManager = settingsManager;
+            _logger = buddyLoggerFactory.GetLoggerFor<MessageTemplatesViewModel>();
+
+            TemplateListViewModel = templateListViewModel;
+            TemplateListViewModel.MessageTemplateSelectionChanged += TemplateListViewModel_MessageTemplateSelectionChangedAsync;
+            TemplateListViewModel.TemplateCategoryExpandedChanged += TemplateListViewModel_TemplateCategoryExpandedChanged;
+            TemplateListViewModel.ShowPQPreview += TemplateListViewModel_ShowPQPreview;
+            TemplateListViewModel.HidePQPreview += TemplateListViewModel_HidePQPreview;
+
+            TemplateDetailsViewModel = templateDetailsViewModel;
+            TemplateDetailsViewModel.DeselectTemplate += TemplateDetailsViewModel_DeselectTemplate;
+            TemplateDetailsViewModel.IsEditedChanged += TemplateDetailsViewModel_IsEditedChanged;
+            TemplateDetailsViewModel.LoadStateChange += TemplateDetailsViewModel_LoadStateChange;
+
+            NewTemplateCommand = new RelayCommand(ExecuteNewTemplate, CanCreateNewTemplate);
+            ShowHideTemplateCommand = new RelayCommand(category => (category as MessageCategoryViewModel)?.ShowHideTemplate());
+
+            // every user of the toolbar manages the practice's templates
+            HasTeamTemplateAccess = TemplateListViewModel.HasTeamTemplateAccess = TemplateDetailsViewModel.HasTeamTemplateAccess = true;
+
+            LoadTemplatesAsync();
+        }
+
+        public bool IsPqTemplatePreview
+        {
+            get => _isPqTemplatePreview;
+            set => SetProperty(ref _isPqTemplatePreview, value);
+        }
 
         private void TemplateDetailsViewModel_LoadStateChange(object sender, bool e)
         {
@@ -61,16 +102,16 @@ namespace TordeNia.Widget.MessageTemplates
 
         private void TemplateListViewModel_TemplateCategoryExpandedChanged(object sender, MessageCategoryViewModel category)
         {
-            if (!category.IsExpanded)
+            if (!category.IsTemplateListVisible)
             {
-                _collapsedCategories.Remove(category.Category.ID);
+                _collapsedCategories.Remove(category.TemplateCategory.id);
             }
             else
             {
-                _collapsedCategories.Add(category.Category.ID);
+                _collapsedCategories.Add(category.TemplateCategory.id);
             }
 
-            _settingsManager.CollapsedTemplateCategories = _collapsedCategories.Count > 0 ? string.Join(",", _collapsedCategories) : string.Empty;
+            _settingsManager.CollapsedCategories = _collapsedCategories.Count > 0 ? string.Join(",", _collapsedCategories) : string.Empty;
         }
 
         public TemplateFilter TemplateFilter
@@ -103,7 +144,7 @@ namespace TordeNia.Widget.MessageTemplates
         public ICommand ShowHideTemplateCommand { get; }
         public RelayCommand NewTemplateCommand { get; }
 
-        public async Task<bool> ConfirmDisposeAsync()
+        public async Task<bool> ClearDownPendingDataAsync()
         {
             return await ConfirmSelectionChangeAsync();
         }
@@ -142,9 +183,9 @@ namespace TordeNia.Widget.MessageTemplates
         private void TemplateDetailsViewModel_DeselectTemplate(object sender, EventArgs e)
         {
             LoadTemplatesAsync();
-            if (!TemplateDetailsViewModel.IsInEditMode)
+            if (!TemplateDetailsViewModel.IsCreateNewTemplate)
             {
-                TemplateDetailsViewModel.IsPqTemplatePreview = false;
+                TemplateDetailsViewModel.IsPQTemplate = false;
             }
             NewTemplateCommand.RaiseCanExecuteChanged();
         }
@@ -166,33 +207,33 @@ namespace TordeNia.Widget.MessageTemplates
             {
                 IsLoading = true;
 
-                _collapsedCategories = _settingsManager.CollapsedTemplateCategories != string.Empty ? _settingsManager.CollapsedTemplateCategories.Split(',').Select(s => int.Parse(s)).ToList() : new List<int>();
-                if (!TemplateDetailsViewModel.IsInEditMode)
+                _collapsedCategories = _settingsManager.CollapsedCategories != string.Empty ? _settingsManager.CollapsedCategories.Split(',').Select(s => int.Parse(s)).ToList() : new List<int>();
+                if (!TemplateDetailsViewModel.IsCreateNewTemplate)
                 {
-                    TemplateDetailsViewModel.IsPqTemplatePreview = false;
+                    TemplateDetailsViewModel.IsPQTemplate = false;
                 }
 
                 List<Template> templates = (await _templateRepository.GetTemplatesAsync(true)).Templates;
-                TemplateDetailsViewModel.Templates = templates;
+                TemplateDetailsViewModel.InitialiseTemplates(templates);
                 _categories = new List<MessageCategoryViewModel>();
                 _categoriesWithTemplate = new List<MessageCategoryViewModel>();
-                if (TemplateFilter == TemplateFilter.Pq)
+                if (TemplateFilter == TemplateFilter.PQ)
                 {
-                    var pqTemplates = (await _templateRepository.GetPqTemplatesAsync(true)).OrderBy(t => t.Name);
+                    var pqTemplates = (await _templateRepository.GetPqTemplatesAsync(true)).OrderBy(t => t.name);
                     _categories.Add(new MessageCategoryViewModel(PqTemplateCategory, pqTemplates.Select(t => new MessageTemplateViewModel(t)).ToList()));
                 }
                 else
                 {
                     Task<GetTemplateCategoriesResponse> getTemplateCategoriesTask = Task.Run(() => _templateRepository.GetTemplatesCategories(true));
-                    IOrderedEnumerable<TemplateCategory> orderedCategories = (await getTemplateCategoriesTask).Categories.OrderBy(t => t.Name);
-                    IOrderedEnumerable<Template> orderedTemplates = templates.Where(x => x.TemplateTypeOption.Equals(TemplateFilter.ToString(), StringComparison.InvariantCultureIgnoreCase)).OrderBy(t => t.Title);
+                    IOrderedEnumerable<TemplateCategory> orderedCategories = (await getTemplateCategoriesTask).TemplateCategories.OrderBy(t => t.name);
+                    IOrderedEnumerable<Template> orderedTemplates = templates.Where(x => x.type.Equals(TemplateFilter.ToString(), StringComparison.InvariantCultureIgnoreCase)).OrderBy(t => t.name);
 
                     foreach (var category in orderedCategories)
                     {
-                        var categoryId = category.ID;
-                        _categories.Add(new MessageCategoryViewModel(category, orderedTemplates.Where(t => t.CategoryID == categoryId).Select(t => new MessageTemplateViewModel(t)).ToList()));
+                        var categoryId = category.id;
+                        _categories.Add(new MessageCategoryViewModel(category, orderedTemplates.Where(t => t.categoryId == categoryId).Select(t => new MessageTemplateViewModel(t)).ToList()));
 
-                        List<MessageTemplateViewModel> templateList = templates.Where(t => t.CategoryID == categoryId).Select(t => new MessageTemplateViewModel(t)).ToList();
+                        List<MessageTemplateViewModel> templateList = templates.Where(t => t.categoryId == categoryId).Select(t => new MessageTemplateViewModel(t)).ToList();
                         if (templateList.Count > 0)
                         {
                             _categoriesWithTemplate.Add(new MessageCategoryViewModel(category, templateList));
@@ -200,7 +241,7 @@ namespace TordeNia.Widget.MessageTemplates
                     }
 
                     //Maintain ordering here
-                    _categoriesWithTemplate = _categoriesWithTemplate.OrderBy(t => t.GetDisplayName()).ToList();
+                    _categoriesWithTemplate = _categoriesWithTemplate.OrderBy(t => t.Name).ToList();
                 }
 
                 RefreshItems();
@@ -224,9 +265,9 @@ namespace TordeNia.Widget.MessageTemplates
             List<IMessageTemplateListItemViewModel> itemsToDisplay = new List<IMessageTemplateListItemViewModel>();
             foreach (MessageCategoryViewModel category in _categories)
             {
-                List<MessageTemplateViewModel> templates = category.Templates.ToList();
-                category.IsExpanded = _collapsedCategories.Contains(category.Category.ID) ? false : true;
-                templates.ForEach(s => s.DisplayAsList = category.IsExpanded == true);
+                List<MessageTemplateViewModel> templates = category.TemplateViewModels.ToList();
+                category.IsTemplateListVisible = _collapsedCategories.Contains(category.TemplateCategory.id) ? false : true;
+                templates.ForEach(s => s.IsTemplateVisible = category.IsTemplateListVisible == true);
                 if (templates.Count > 0)
                 {
                     itemsToDisplay.Add(category);
@@ -252,45 +293,45 @@ namespace TordeNia.Widget.MessageTemplates
                 if (templateViewModel.Template is PqTemplate)
                 {
                     messageTemplate = (await _templateRepository.GetPqTemplatesAsync(true))
-                        .First(t => t.Id == templateViewModel.Template.Id);
+                        .First(t => t.id == templateViewModel.Template.id);
                 }
                 else
                 {
-                    messageTemplate = (await _templateRepository.GetTemplateAsync(templateViewModel.Template.Id)).Template;
+                    messageTemplate = (await _templateRepository.GetTemplateAsync(templateViewModel.Template.id)).Template;
                 }
-                int templateId = templateViewModel.Template is Template ? ((Template)templateViewModel.Template).CategoryID : 0;
+                int templateId = templateViewModel.Template is Template ? ((Template)templateViewModel.Template).categoryId : 0;
 
 
                 if (messageTemplate != null)
                 {
-                    await TemplateDetailsViewModel.SetAsync(messageTemplate, _categoriesWithTemplate, templateId, TemplateFilter);
+                    await TemplateDetailsViewModel.RefreshTemplateDetails(messageTemplate, _categoriesWithTemplate, templateId, TemplateFilter);
 
                     NewTemplateCommand.RaiseCanExecuteChanged();
                 }
                 else
                 {
                     _logger.Info(Strings.TemplateManagement, Strings.CouldNotFindSelectedTemplate);
-                    talnoVikMessageBox.Show(AppConstants.ApplicationName, Strings.ProblemOccurredRetrieving, Strings.UnableToRetrieveTheSelectedTemplate, MyAlertButtons.OK, WindowsHelper.GetTopWindow(this));
+                    DialogHandler.DisplayInformationMessage(Strings.UnableToRetrieveTheSelectedTemplate, OwningWindow, DisplayMessageType.Warning);
                 }
             }
             catch (Exception)
             {
                 _logger.Info(Strings.TemplateManagement, Strings.CouldNotFindSelectedTemplate);
-                talnoVikMessageBox.Show(AppConstants.ApplicationName, Strings.ProblemOccurredRetrieving, Strings.UnableToRetrieveTheSelectedTemplate, MyAlertButtons.OK, WindowsHelper.GetTopWindow(this));
+                DialogHandler.DisplayInformationMessage(Strings.UnableToRetrieveTheSelectedTemplate, OwningWindow, DisplayMessageType.Warning);
             }
             IsLoading = false;
         }
 
         private async Task<bool> ConfirmSelectionChangeAsync()
         {
-            if (TemplateDetailsViewModel.IsInEditMode)
+            if (TemplateDetailsViewModel.IsCreateNewTemplate)
             {
-                return await TemplateDetailsViewModel.HandleTemplateNavigationAsync();
+                return await TemplateDetailsViewModel.ConfirmCancelTemplateCreationAsync();
             }
 
             if (TemplateDetailsViewModel.IsEdited)
             {
-                return await _userConfirmationProvider.ShowOverwriteConfirmationAsync(this, Strings.TemplateIsNotSavedProceed, Strings.Yes, Strings.No);
+                return await _userConfirmationProvider.ConfirmAsync(this, Strings.TemplateIsNotSavedProceed, Strings.Yes, Strings.No);
             }
 
             return true;
@@ -308,13 +349,13 @@ namespace TordeNia.Widget.MessageTemplates
         {
             if (await ConfirmSelectionChangeAsync())
             {
-                TemplateDetailsViewModel.ExecuteNewTemplate(_categoriesWithTemplate, TemplateFilter);
+                TemplateDetailsViewModel.CreateTemplate(_categoriesWithTemplate, TemplateFilter);
             }
         }
 
         private bool CanCreateNewTemplate(object arg)
         {
-            if (TemplateDetailsViewModel.IsInEditMode || IsLoading || TemplateFilter == TemplateFilter.Pq || TemplateFilter == TemplateFilter.All || !_hasTeamTemplateAccess)
+            if (TemplateDetailsViewModel.IsCreateNewTemplate || IsLoading || TemplateFilter == TemplateFilter.PQ || TemplateFilter == TemplateFilter.All || !_hasTeamTemplateAccess)
             {
                 return false;
             }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using TordeNia.Widget.BuddyCommon.Threading;
-using TordeNia.Widget.Common.Enums;
 using TordeNia.Widget.Common.UserConfirmation;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.Commands.Application;
@@ -109,8 +108,8 @@ namespace TordeNia.Widget.MessageTemplates
             ShowPQPreviewHandler?.Invoke(this, EventArgs.Empty);
 
             var previewWindow = _patientQuestionnaireViewerWindowFactory();
-            previewWindow.MessageTemplateId = messageTemplateId;
-            previewWindow.Owner = this;
+            previewWindow.PatientQuestionnaireId = messageTemplateId;
+            previewWindow.Owner = OwningWindow;
             previewWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             var _ = previewWindow.ShowDialog();
             previewWindow.Close();
@@ -130,7 +129,7 @@ namespace TordeNia.Widget.MessageTemplates
                     }
                     else
                     {
-                        return _items.OfType<MessageTemplateViewModel>().Where(s => s.Title.ToLower().Contains(_filterText.ToLower()));
+                        return _items.OfType<MessageTemplateViewModel>().Where(s => s.Name.ToLower().Contains(_filterText.ToLower()));
                     }
                 }
 
@@ -174,8 +173,8 @@ namespace TordeNia.Widget.MessageTemplates
             set
             {
                 SetProperty(ref _filterText, value);
-                RaisePropertyChanged(nameof(Items));
-                RaisePropertyChanged(nameof(IsResetButtonVisible));
+                OnPropertyChanged(nameof(Items));
+                OnPropertyChanged(nameof(IsResetButtonVisible));
             }
         }
 
@@ -264,7 +263,7 @@ namespace TordeNia.Widget.MessageTemplates
 
             void RestoreSelection()
             {
-                _dispatchProvider.DispatchAsync(() =>
+                _dispatchProvider.BeginInvoke(() =>
                 {
                     SetProperty(ref _selectedItem, oldValue, nameof(SelectedItem));
                 });
@@ -277,12 +276,12 @@ namespace TordeNia.Widget.MessageTemplates
             if (value is MessageCategoryViewModel category)
             {
                 TemplateCategoryExpandedChangedHandler.Invoke(this, category);
-                category.Expanded = !category.Expanded;
+                category.ShowHideTemplate();
                 RestoreSelection();
             }
-            else if (oldValue is MessageTemplateViewModel lastSelectedItem && lastSelectedItem.IsObsolete)
+            else if (oldValue is MessageTemplateViewModel lastSelectedItem && lastSelectedItem.IsEdited)
             {
-                if (await _userConfirmationProvider.ShowConfirmAsync(this, "Template Confirmation", Environment.Obsolt_TemplateExitUnsavedChangesQuestion, Environment.Obsolt_TemplateSelectUnsavedChangesWarning))
+                if (await _userConfirmationProvider.ConfirmAsync(this, Environment.Obsolt_TemplateExitUnsavedChangesQuestion, Environment.Obsolt_TemplateSelectUnsavedChangesWarning, "Cancel"))
                 {
                     RaiseTemplateChanged(value as MessageTemplateViewModel);
                 }

@@ -19,7 +19,7 @@ namespace TordeNia.Widget.MessageTemplates
         {
             if (e is not null)
             {
-                if (e.ReadCode is not null)
+                if (e.Code is not null)
                 {
                     this.additionalCodeControl.Focus();
                 }

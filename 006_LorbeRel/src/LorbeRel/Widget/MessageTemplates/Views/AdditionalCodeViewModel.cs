@@ -48,7 +48,7 @@ namespace TordeNia.Widget.MessageTemplates
             else
             {
                 var viewModel = _additionalCodeSelectedViewModelFactory();
-                viewModel.AdditionalCode = codedTermWithNote;
+                viewModel.Code = codedTermWithNote;
                 viewModel.Note = note;
                 viewModel.CodeDeleted += ContentViewModel_CodeDeleted;
                 viewModel.NoteChanged += ContentViewModel_NoteChanged;

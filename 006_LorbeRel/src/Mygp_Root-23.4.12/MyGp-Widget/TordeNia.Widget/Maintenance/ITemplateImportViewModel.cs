@@ -1,6 +1,7 @@
 using TordeNia.Widget.Common.ViewModels;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using System.Windows;
 
 namespace TordeNia.Widget.Maintenance
 {
@@ -11,6 +12,7 @@ namespace TordeNia.Widget.Maintenance
 		string WaitMessage { get; set; }
 		bool IsDisabled { get;  }
 
-		Task<bool> ConfirmDisposeAsync();
+		Task<bool> ClearDownPendingDataAsync();
+		void SetWindow(Window window);
 	}
 }

@@ -406,7 +406,7 @@ namespace TordeNia.Widget.Maintenance
       return Templates.Where(s => s.IsSelected).Count() > 0;
     }
 
-    public async Task<bool> ConfirmDisposeAsync()
+    public async Task<bool> ClearDownPendingDataAsync()
     {
       return true;
     }

@@ -1,6 +1,5 @@
 using TordeNia.Widget.DataAccess.Messaging;
 using TordeNia.Widget.Manager;
-using TordeNia.Widget.Utils;
 using System;
 using System.Windows;
 using TordeNia.Widget.talnoVikApi;
@@ -85,7 +84,7 @@ namespace TordeNia.Widget.MessagingWindow
             }
             catch (Exception ex)
             {
-                Helper.ReportNonFatalErrorToSupport("Widget", "MesasgingWindow", Helper.GenerateExceptionReport(ex), "", "ImproveWithAIWindow Close", Application.Current.MainWindow);
+                TordeNia.Widget.Common.Logging.TelemetryReporter.SendReport("Widget", "MesasgingWindow", ex.ToString(), "", "ImproveWithAIWindow Close");
             }
         }
 

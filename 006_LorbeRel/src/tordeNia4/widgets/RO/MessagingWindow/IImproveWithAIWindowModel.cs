@@ -1,5 +1,4 @@
 using TordeNia.Common.Enums;
-using TordeNia.Widget.Common.DataModel;
 using TordeNia.Widget.Common.ViewModels;
 
 namespace TordeNia.Widget.MessagingWindow

@@ -19,6 +19,8 @@ using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.talnoVikApi;
 using TordeNia.Widget.Manager;
 using TordeNia.Widget.MessagingWindow;
+using TordeNia.Widget.MessageDialogs;
+using System.Net;
 using TordeNia.Widget.MyGPService.Repository;
 
 namespace TordeNia.Widget.MessageTemplates
@@ -71,6 +73,7 @@ namespace TordeNia.Widget.MessageTemplates
         private string _additionalTermNote;
         private PqTemplate _selectedQuestionnaire;
         private bool _isDisabled;
+        private bool _isBusy;
 
         public TemplateDetailsViewModel(
             ITemplateRepository templateRepository,
@@ -87,7 +90,7 @@ namespace TordeNia.Widget.MessageTemplates
             IBuddyState buddyState)
         {
             var pqCategory = new TemplateCategory();
-            pqCategory.Name = "Patient Questionnaire";
+            pqCategory.name = "Patient Questionnaire";
 
             PqCategoryViewModel = new MessageCategoryViewModel(pqCategory, Enumerable.Empty<MessageTemplateViewModel>());
 
@@ -132,18 +135,18 @@ namespace TordeNia.Widget.MessageTemplates
 
         public async void LoadSettings()
         {
-            var practiceInfo = _connectRepository.GetPracticeInfo(_buddyState.LogInToken);
+            var practiceInfo = _connectRepository.GetPracticeInfo(_buddyState.LoggedInToken);
 
-            ShowAITextRewrite = practiceInfo.ShowAITextRewrite;
+            ShowAITextRewrite = practiceInfo.EnableAITextRewrite;
         }
 
         public async void LoadPQs()
         {
             var pqs = await _templateRepository.GetPqTemplatesAsync(true);
 
-            PatientQuestionnaires = pqs.OrderBy(t => t.Name).ToList();
+            PatientQuestionnaires = pqs.OrderBy(t => t.name).ToList();
 
-            RaisePropertyChanged(nameof(PatientQuestionnaires));
+            OnPropertyChanged(nameof(PatientQuestionnaires));
         }
 
         public bool IsNoTemplateSelected
@@ -188,7 +191,7 @@ namespace TordeNia.Widget.MessageTemplates
 
                     ValidateTemplateName(value);
 
-                    RaisePropertyChanged();
+                    OnPropertyChanged();
                 }
             }
         }
@@ -208,7 +211,7 @@ namespace TordeNia.Widget.MessageTemplates
                     IsMessageEmpty = false;
                 }
 
-                RaisePropertyChanged();
+                OnPropertyChanged();
             }
         }
 
@@ -229,7 +232,7 @@ namespace TordeNia.Widget.MessageTemplates
 
                 _isTemplateDetailsChanged = true;
 
-                RaisePropertyChanged();
+                OnPropertyChanged();
             }
         }
 
@@ -363,7 +366,7 @@ namespace TordeNia.Widget.MessageTemplates
                 SetProperty(ref _selectedTag, value);
                 if (value != null)
                 {
-                    RaiseInsertTag(value.Tag);
+                    RaiseInsertTag(value.Name);
                 }
             }
         }
@@ -377,10 +380,10 @@ namespace TordeNia.Widget.MessageTemplates
 
                 _isTemplateDetailsChanged = true;
 
-                RaisePropertyChanged(nameof(IncludeSelfbookEnabled));
-                RaisePropertyChanged(nameof(IsSelectQuestionnaireEnabled));
+                OnPropertyChanged(nameof(IncludeSelfbookEnabled));
+                OnPropertyChanged(nameof(IsSelectQuestionnaireEnabled));
 
-                RaisePropertyChanged();
+                OnPropertyChanged();
             }
         }
 
@@ -408,10 +411,10 @@ namespace TordeNia.Widget.MessageTemplates
 
                 _isTemplateDetailsChanged = true;
 
-                RaisePropertyChanged(nameof(IsAllowedToReplyEnabled));
-                RaisePropertyChanged(nameof(IsSelectQuestionnaireEnabled));
+                OnPropertyChanged(nameof(IsAllowedToReplyEnabled));
+                OnPropertyChanged(nameof(IsSelectQuestionnaireEnabled));
 
-                RaisePropertyChanged();
+                OnPropertyChanged();
             }
         }
 
@@ -429,9 +432,9 @@ namespace TordeNia.Widget.MessageTemplates
             }
         }
         
-        public string GreetingsText => _settingsProvider.Greetings;
+        public string GreetingsText => _settingsProvider.MessageGreetingsText;
 
-        public string SignatureText => _settingsProvider.Signature;
+        public string SignatureText => _settingsProvider.UserSignatureText;
 
         public PqTemplate SelectedQuestionnaire
         {
@@ -449,12 +452,12 @@ namespace TordeNia.Widget.MessageTemplates
                     IncludeSelfbook = false;
                 }
 
-                RaisePropertyChanged(nameof(IsAllowedToReplyEnabled));
-                RaisePropertyChanged(nameof(IncludeSelfbookEnabled));
+                OnPropertyChanged(nameof(IsAllowedToReplyEnabled));
+                OnPropertyChanged(nameof(IncludeSelfbookEnabled));
 
                 _isTemplateDetailsChanged = true;
 
-                RaisePropertyChanged();
+                OnPropertyChanged();
             }
         }
 
@@ -462,10 +465,11 @@ namespace TordeNia.Widget.MessageTemplates
 
         public async Task RefreshTemplateDetails(IMessageTemplate template, IEnumerable<MessageCategoryViewModel> categories, int categoryId, TemplateFilter templateFilter)
         {
-            _templateId = template.TemplateId;
-            TemplateName = template.Name;
-            TemplateBody = template.Comment;
-            SelectedMessageCategory = categories.FirstOrDefault(t => t.Category.Id == categoryId);
+            var customTemplate = template as Template;
+            _templateId = template.id;
+            TemplateName = template.name;
+            TemplateBody = template.body;
+            SelectedMessageCategory = categories.FirstOrDefault(t => t.TemplateCategory.id == categoryId);
 
             _timer.Stop();
 
@@ -480,26 +484,27 @@ namespace TordeNia.Widget.MessageTemplates
             TemplateNameValidationError = string.Empty;
 
             _templateFilter = templateFilter;
-            _isTeamTemplate = templateFilter == TemplateFilter.TeamTemplates;
+            _isTeamTemplate = templateFilter == TemplateFilter.Practice;
 
-            IsAllowedToReply = template.AllowReply;
-            IncludeSelfbook = !template.DisableAddToSelfbook;
+            IsAllowedToReply = template.canReply == true;
+            IncludeSelfbook = customTemplate?.includeSelfbook == true;
 
-            _additionalTermNote = template.AdditionalCodeNote;
-            AdditionalCodeViewModel.ChangeCode(template.AdditionalCode, template.AdditionalCodeNote);
+            _additionalTermNote = customTemplate?.note;
+            _additionalTerm = customTemplate?.code == null ? null : new CodedTerm { Code = customTemplate.code, Term = customTemplate.term };
+            AdditionalCodeViewModel.Refresh(_additionalTerm, _additionalTermNote);
 
-            if (template.QuestionnaireTemplateId.HasValue)
+            if (customTemplate?.pqTemplateId.HasValue == true)
             {
-                SelectedQuestionnaire = PatientQuestionnaires.FirstOrDefault(pq => pq.TemplateId == template.QuestionnaireTemplateId.Value);
+                SelectedQuestionnaire = PatientQuestionnaires.FirstOrDefault(pq => pq.id == customTemplate.pqTemplateId.Value);
             }
             else
             {
                 SelectedQuestionnaire = null;
             }
 
-            IsAllowedToReply = template.AllowReply;
+            IsAllowedToReply = template.canReply == true;
 
-            IncludeSelfbook = !template.DisableAddToSelfbook;
+            IncludeSelfbook = customTemplate?.includeSelfbook == true;
 
             _isTemplateDetailsChanged = false;
         }
@@ -519,13 +524,13 @@ namespace TordeNia.Widget.MessageTemplates
             _originalTemplateName = TemplateName = string.Empty;
             TemplateBody = string.Empty;
             _selectedCategoryName = string.Empty;
-            _isTeamTemplate = templateFilter == TemplateFilter.TeamTemplates;
+            _isTeamTemplate = templateFilter == TemplateFilter.Practice;
             IsMoveTemplateVisible = true;
             IsTemplateNameEmpty = false;
             IsMessageEmpty = false;
             IsCategoryNotSelected = false;
 
-            AdditionalCodeViewModel.ChangeCode(null, null);
+            AdditionalCodeViewModel.Refresh(null, null);
 
             IncludeSelfbook = true;
             IsAllowedToReply = false;
@@ -552,7 +557,7 @@ namespace TordeNia.Widget.MessageTemplates
 
             if (IsTemplateDetailsChanged)
             {
-                response = await _userConfirmationProvider.ConfirmationAsync(this, "Any unsaved changes to the previous template will be lost. Do you want to continue?", "Yes", "No");
+                response = await _userConfirmationProvider.ConfirmAsync(this, "Any unsaved changes to the previous template will be lost. Do you want to continue?", "Yes", "No");
             }
             else
             {
@@ -621,6 +626,20 @@ namespace TordeNia.Widget.MessageTemplates
             return true;
         }
 
+        /// <summary>
+        ///     Flags an empty name, and a name that another of the templates already has.
+        /// </summary>
+        private void ValidateTemplateName(string templateName)
+        {
+            IsTemplateNameEmpty = string.IsNullOrWhiteSpace(templateName);
+
+            var isTaken = !IsTemplateNameEmpty && _templates != null
+                && _templates.Any(t => t.id != _templateId && string.Equals(t.name?.Trim(), templateName.Trim(), StringComparison.CurrentCultureIgnoreCase));
+
+            TemplateNameValidationError = isTaken ? "A template with this name already exists" : string.Empty;
+            IsTemplateNameValidationError = isTaken;
+        }
+
         private async Task UpdateTemplateAsync()
         {
             var templateFilter = _templateFilter.ToString().ToLower();
@@ -632,11 +651,11 @@ namespace TordeNia.Widget.MessageTemplates
                 var selectedCategoryId = await GetSelectedCategoryIdAsync();
 
                 var response = await _templateRepository.UpdateTemplateAsync(TemplateName, TemplateBody, templateFilter,
-                                                                  _templateId, selectedCategoryId, SelectedQuestionnaire?.TemplateId,
-                                                                  _additionalTerm?.Term, _additionalTerm?.Code,
+                                                                  _templateId, selectedCategoryId, SelectedQuestionnaire?.id,
+                                                                  _additionalTerm?.Code, _additionalTerm?.Term,
                                                                   IsAllowedToReply, IncludeSelfbook, _additionalTermNote);
 
-                if (response.Result == TemplateResult.Success)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await DeleteCategoryWithoutTemplatesAsync();
 
@@ -646,8 +665,8 @@ namespace TordeNia.Widget.MessageTemplates
                 }
                 else
                 {
-                    _logger.Error(string.Format("Failed to update template. Result: {0}, Message: {1}", response.Result, response.ErrorMessage), nameof(UpdateTemplateAsync));
-                    BuddyMessageBox.Show(AppConstants.ApplicationName, "The template could not be saved. Please try again later.", "The template could not be saved. Please try again later.", "OK", ParentViewModel);
+                    _logger.Error(string.Format("Failed to update template. Result: {0}, Message: {1}", response.StatusCode, response.ErrorMessage), nameof(UpdateTemplateAsync));
+                    DialogHandler.DisplayInformationMessage("The template could not be saved. Please try again later.", OwningWindow, DisplayMessageType.Warning);
                 }
 
                 SavingStatus = false;
@@ -663,21 +682,21 @@ namespace TordeNia.Widget.MessageTemplates
         {
             if (SelectedMessageCategory != null)
             {
-                return SelectedMessageCategory.Category.Id;
+                return SelectedMessageCategory.TemplateCategory.id;
             }
 
             var selectedCategory = await GetCategoryDetailsAsync(SelectedCategoryName);
 
             return selectedCategory == null
                 ? await CreateNewCategoryAsync(SelectedCategoryName)
-                : selectedCategory.Id;
+                : selectedCategory.id;
         }
 
         private async Task CreateTemplateAsync()
         {
             var templateFilter = IsTeamTemplate
-                ? TemplateFilter.TeamTemplates.ToString().ToLower()
-                : TemplateFilter.UserTemplates.ToString().ToLower();
+                ? TemplateFilter.Practice.ToString().ToLower()
+                : TemplateFilter.User.ToString().ToLower();
 
             try
             {
@@ -686,11 +705,11 @@ namespace TordeNia.Widget.MessageTemplates
                 SavingStatus = true;
 
                 var response = await _templateRepository.CreateTemplateAsync(TemplateName, TemplateBody, templateFilter,
-                                                                  selectedCategoryId, SelectedQuestionnaire?.TemplateId,
-                                                                  _additionalTerm?.Term, _additionalTerm?.Code,
+                                                                  selectedCategoryId, SelectedQuestionnaire?.id,
+                                                                  _additionalTerm?.Code, _additionalTerm?.Term,
                                                                   IsAllowedToReply, IncludeSelfbook, _additionalTermNote);
 
-                if (response.Result == TemplateResult.Success)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     ShowAlert("Template has been created");
 
@@ -698,8 +717,8 @@ namespace TordeNia.Widget.MessageTemplates
                 }
                 else
                 {
-                    _logger.Error(string.Format("Failed to create template. Result: {0}, Message: {1}", response.Result, response.ErrorMessage), nameof(CreateTemplateAsync));
-                    BuddyMessageBox.Show(AppConstants.ApplicationName, "The template could not be saved. Please try again later.", "The template could not be saved. Please try again later.", "OK", ParentViewModel);
+                    _logger.Error(string.Format("Failed to create template. Result: {0}, Message: {1}", response.StatusCode, response.ErrorMessage), nameof(CreateTemplateAsync));
+                    DialogHandler.DisplayInformationMessage("The template could not be saved. Please try again later.", OwningWindow, DisplayMessageType.Warning);
                 }
 
                 SavingStatus = false;
@@ -720,11 +739,11 @@ namespace TordeNia.Widget.MessageTemplates
         {
             try
             {
-                var response = await _templateRepository.PostTemplateCategoryAsync(categoryName, TemplateFilter.UserTemplates.ToString().ToLower());
+                var response = await _templateRepository.PostTemplateCategoryAsync(categoryName, TemplateFilter.User.ToString().ToLower());
 
-                if (response.Result == TemplateResult.Success || response.Result == TemplateResult.AlreadyExists)
+                if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Conflict)
                 {
-                    return response.TemplateCategory.Id;
+                    return response.TemplateCategory.id;
                 }
 
                 throw new Exception("Error creating new category.");
@@ -740,7 +759,7 @@ namespace TordeNia.Widget.MessageTemplates
         {
             var result = await Task.Run(() => _templateRepository.GetTemplatesCategories(true));
 
-            return result.TemplateCategories.FirstOrDefault(t => t.Name.Equals(categoryName, StringComparison.CurrentCultureIgnoreCase));
+            return result.TemplateCategories.FirstOrDefault(t => t.name.Equals(categoryName, StringComparison.CurrentCultureIgnoreCase));
         }
 
         private async Task ExecuteImproveWithAIAsync()
@@ -748,13 +767,13 @@ namespace TordeNia.Widget.MessageTemplates
             IsBusy = true;
 
             var shurr = _improveWithAIWindowFactory();
-            shurr.OriginalText = TemplateBody;
-            shurr.ParentViewModel = ParentViewModel;
+            shurr.SourceText = TemplateBody;
+            shurr.Owner = OwningWindow;
             shurr.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
             var result = shurr.ShowDialog();
             if (result == true)
             {
-                TemplateBody = shurr.ImprovedText;
+                TemplateBody = shurr.RewrittenText;
             }
 
             IsBusy = false;
@@ -762,12 +781,18 @@ namespace TordeNia.Widget.MessageTemplates
 
         public bool IsDisabled => _isDisabled;
 
+        public bool IsBusy
+        {
+            get => _isBusy;
+            set => SetProperty(ref _isBusy, value);
+        }
+
         public void SetDisabled(bool value)
         {
-            _dispatchProvider.InvokeInBackground(() =>
+            _dispatchProvider.BeginInvoke(() =>
             {
                 _isDisabled = value;
-                RaisePropertyChanged(nameof(IsDisabled));
+                OnPropertyChanged(nameof(IsDisabled));
             });
         }
 
@@ -794,7 +819,7 @@ namespace TordeNia.Widget.MessageTemplates
             }
             else if (IsTemplateDetailsChanged)
             {
-                var response = await _userConfirmationProvider.ConfirmationAsync(this, "Any unsaved changes to the template will be lost. Do you want to continue?", "Yes", "No");
+                var response = await _userConfirmationProvider.ConfirmAsync(this, "Any unsaved changes to the template will be lost. Do you want to continue?", "Yes", "No");
 
                 if (response)
                 {
@@ -811,7 +836,7 @@ namespace TordeNia.Widget.MessageTemplates
         {
             if (_isTemplateDetailsChanged)
             {
-                var response = await _userConfirmationProvider.ConfirmationAsync(this, "Any unsaved changes to the previous template will be lost. Do you want to continue?", "Yes", "No");
+                var response = await _userConfirmationProvider.ConfirmAsync(this, "Any unsaved changes to the previous template will be lost. Do you want to continue?", "Yes", "No");
                 if (!response)
                 {
                     return;
@@ -827,7 +852,7 @@ namespace TordeNia.Widget.MessageTemplates
 
         private void ExecuteLearnMoreHere(object obj)
         {
-            var proc = Process.Start(_settingsProvider.LearnMoreLinkAddress);
+            var proc = Process.Start(_settingsProvider.VariableFieldsHelpUrl);
         }
 
         private bool CanExecuteLearnMoreHere(object arg)
@@ -837,10 +862,7 @@ namespace TordeNia.Widget.MessageTemplates
 
         private void RaiseDeselectTemplate()
         {
-            if (!IsAlreadyCharted)
-            {
-                _isTemplateDetailsChanged = false;
-            }
+            _isTemplateDetailsChanged = false;
 
             var handler = DeselectTemplate;
             if (handler == null)
@@ -865,7 +887,7 @@ namespace TordeNia.Widget.MessageTemplates
                     message = "Are you sure you want to delete this?";
                 }
 
-                var response = await _userConfirmationProvider.ConfirmationAsync(this, message, "Yes", "No");
+                var response = await _userConfirmationProvider.ConfirmAsync(this, message, "Yes", "No");
 
                 if (!response)
                 {
@@ -876,7 +898,7 @@ namespace TordeNia.Widget.MessageTemplates
 
                 var result = await _templateRepository.DeleteTemplateAsync(_templateId);
 
-                if (result.Result == TemplateResult.Success)
+                if (result.StatusCode == HttpStatusCode.OK)
                 {
                     await DeleteCategoryWithoutTemplatesAsync();
 
@@ -886,8 +908,8 @@ namespace TordeNia.Widget.MessageTemplates
                 }
                 else
                 {
-                    _logger.Error(string.Format("Failed to delete template. Result: {0}, Message: {1}", result.Result, result.ErrorMessage), nameof(ExecuteDeleteTemplateAsync));
-                    BuddyMessageBox.Show(AppConstants.ApplicationName, "The template could not be deleted. Please try again later.", "The template could not be deleted. Please try again later.", "OK", ParentViewModel);
+                    _logger.Error(string.Format("Failed to delete template. Result: {0}, Message: {1}", result.StatusCode, result.ErrorMessage), nameof(ExecuteDeleteTemplateAsync));
+                    DialogHandler.DisplayInformationMessage("The template could not be deleted. Please try again later.", OwningWindow, DisplayMessageType.Warning);
                 }
             }
             catch (BuddyNonCriticalException) { throw; }
@@ -917,11 +939,11 @@ namespace TordeNia.Widget.MessageTemplates
             {
                 var categories = await Task.Run(() => FetchTemplateCategories());
 
-                var originalCategory = categories.TemplateCategories.FirstOrDefault(t => t.Id == _originalCategoryId);
+                var originalCategory = categories.TemplateCategories.FirstOrDefault(t => t.id == _originalCategoryId);
 
-                if (originalCategory != null && originalCategory.TemplateCount == 0)
+                if (originalCategory != null && originalCategory.templateCount == 0)
                 {
-                    var response = await _templateRepository.DeleteTemplateCategoryAsync(originalCategory.Id.ToString());
+                    var response = await _templateRepository.DeleteTemplateCategoryAsync(originalCategory.id.ToString());
                 }
             }
             catch (BuddyNonCriticalException) { throw; }
@@ -951,8 +973,8 @@ namespace TordeNia.Widget.MessageTemplates
                 return;
             }
 
-            if (!await _userConfirmationProvider.ConfirmationAsync(this,
-                $"Are you sure you want to add this to {Environment.NewLine}'Team Templates'?",
+            if (!await _userConfirmationProvider.ConfirmAsync(this,
+                $"Are you sure you want to add this to {System.Environment.NewLine}'Team Templates'?",
                 "Yes",
                 "No"))
             {
@@ -962,16 +984,16 @@ namespace TordeNia.Widget.MessageTemplates
 
             try
             {
-                var templateFilter = TemplateFilter.TeamTemplates.ToString().ToLower();
+                var templateFilter = TemplateFilter.Practice.ToString().ToLower();
 
                 SavingStatus = true;
 
                 var response = await _templateRepository.UpdateTemplateAsync(TemplateName, TemplateBody, templateFilter,
-                                                                  _templateId, SelectedMessageCategory.Category.Id, SelectedQuestionnaire?.TemplateId,
-                                                                  _additionalTerm?.Term, _additionalTerm?.Code,
+                                                                  _templateId, SelectedMessageCategory.TemplateCategory.id, SelectedQuestionnaire?.id,
+                                                                  _additionalTerm?.Code, _additionalTerm?.Term,
                                                                   IsAllowedToReply, IncludeSelfbook, _additionalTermNote);
 
-                if (response.Result == TemplateResult.Success)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     ShowAlert("Template moved to Team Templates");
 
@@ -993,7 +1015,7 @@ namespace TordeNia.Widget.MessageTemplates
 
             _isTemplateDetailsChanged = true;
 
-            RaisePropertyChanged();
+            OnPropertyChanged();
         }
 
         private void AdditionalCodeViewModel_NoteChanged(object sender, string note)
@@ -1002,15 +1024,16 @@ namespace TordeNia.Widget.MessageTemplates
 
             _isTemplateDetailsChanged = true;
 
-            RaisePropertyChanged();
+            OnPropertyChanged();
         }
 
         private void ShowAlert(string alertMessage)
         {
             AlertMessage = alertMessage;
             IsBannerVisible = true;
-            _timer.Start(Stop, _waitTime, TimeSpan.Zero);
-            _timer.Reset();
+            _timer.Set(Stop, _waitTime, TimeSpan.Zero);
+            _timer.Stop();
+            _timer.Start();
         }
 
         private void RaiseInsertTag(string tagName)

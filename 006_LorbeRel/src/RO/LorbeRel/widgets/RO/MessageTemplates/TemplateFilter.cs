@@ -4,6 +4,7 @@ namespace TordeNia.Widget.MessageTemplates
     {
         User,
         Practice,
-        PQ
+        PQ,
+        All
     }
 }

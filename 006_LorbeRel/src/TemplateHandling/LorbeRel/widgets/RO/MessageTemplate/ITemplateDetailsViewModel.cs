@@ -1,4 +1,3 @@
-using TordeNia.Widget.Common.DataModel;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.DataAccess.MessageTemplates;
 using System;
@@ -13,6 +12,7 @@ namespace TordeNia.Widget.MessageTemplates
     {
         bool IsNoTemplateSelected { get; set; }
         bool IsCreateNewTemplate { get; set; }
+        bool IsPQTemplate { get; set; }
 
         Task RefreshTemplateDetails(IMessageTemplate template, IEnumerable<MessageCategoryViewModel> categories, int categoryId,TemplateFilter templateFilter);
         event EventHandler<EventArgs> DeselectTemplate;

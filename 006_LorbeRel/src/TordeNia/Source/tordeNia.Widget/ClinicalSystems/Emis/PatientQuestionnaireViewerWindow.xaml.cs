@@ -1,6 +1,4 @@
 using CefSharp;
-using CefSharp.SchemeHandler;
-using CefSharp.Web;
 using TordeNia.Common;
 using TordeNia.DataAccess.MessageTemplates;
 using TordeNia.Widget.Common.Logging;
@@ -54,12 +52,12 @@ namespace TordeNia.Widget.MessagingWindow
                 }
                 else
                 {
-                    MessageWindows.Instance().ShowErrorMessage(AppConstants.ApplicationName, AppResources.ManagePatientQuestionnaireTemplates_NoResponse, AppResources.ManagePatientQuestionnaireTemplates_NoResponse, AppResources.System.OK, this);
+                    MessageDialogs.DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName, AppResources.ManagePatientQuestionnaireTemplates_NoResponse, string.Empty, string.Empty, this);
                 }
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, nameof(PatientQuestionnaireViewerWindow_Loaded), nameof(PatientQuestionnaireViewerWindow));
+                _logger.Error(ex, nameof(PatientQuestionnaireViewerWindow_Loaded), nameof(PatientQuestionnaireViewerWindow));
                 throw ex;
             }
         }
