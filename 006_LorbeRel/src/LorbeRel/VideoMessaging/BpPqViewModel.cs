@@ -13,8 +13,8 @@ namespace TordeNia.Widget.InTray
             PqName = pqName;
 
             //If date time is null set it to min
-            AverageHomeSystolicBpLastUpdated = pqDetails.LastUpdated?? DateTime.MinValue;
-            AverageHomeDiastolicBpLastUpdated = pqDetails.LastUpdated?? DateTime.MinValue;
+            AverageHomeSystolicBpLastUpdated = pqDetails.RespodedAt?? DateTime.MinValue;
+            AverageHomeDiastolicBpLastUpdated = pqDetails.RespodedAt?? DateTime.MinValue;
         }
 
         public override MessageAuthorType AuthorType => MessageAuthorType.BpPq;
@@ -24,6 +24,10 @@ namespace TordeNia.Widget.InTray
         public bool IsDay1ExclusionExplanationVisible { get; set; }
 
         public string PqName { get; }
+
+        public DateTime AverageHomeSystolicBpLastUpdated { get; }
+
+        public DateTime AverageHomeDiastolicBpLastUpdated { get; }
 
         private bool _isReadMessage;
 

@@ -7,7 +7,8 @@ namespace TordeNia.Widget.Common.Data
     public enum MessageAuthorType
     {
         Clinician,
-        Patient
+        Patient,
+        BpPq
     }
     public enum MessageFilingStatus
     {

@@ -1,3 +1,4 @@
+using System;
 using TordeNia.DataAccess.InTray;
 using TordeNia.Widget.Common.Data;
 
@@ -11,8 +12,8 @@ public class PqViewModel : MessageViewModel, IPqViewModel
     {
         PqDetails = pqDetails;
         PqName = pqName;
-        CreatedDate = pqDetails.CreatedDate.GetValueOrDefault();
-        LastUpdatedDate = pqDetails.UpdatedDate.GetValueOrDefault();
+        CreationTime = pqDetails.RespodedAt.GetValueOrDefault();
+        LastUpdatedDate = pqDetails.RespodedAt.GetValueOrDefault();
     }
 
     public override MessageAuthorType AuthorType => MessageAuthorType.Patient;
@@ -20,6 +21,8 @@ public class PqViewModel : MessageViewModel, IPqViewModel
     public PqDetails PqDetails { get; }
 
     public string PqName { get; }
+
+    public DateTime LastUpdatedDate { get; }
 
     public bool IsReadMessage
     {
