@@ -116,6 +116,8 @@ namespace TordeNia.Widget
 
             container.RegisterType<ITemplateDetailsViewModel, TemplateDetailsViewModel>();
 
+            container.RegisterType<ITemplateImportViewModel, TemplateImportViewModel>();
+
             container.RegisterType<IAdditionalCodeViewModel, AdditionalCodeViewModel>();
 
             container.RegisterSingleton<AdditionalCodeSelectionCache>();

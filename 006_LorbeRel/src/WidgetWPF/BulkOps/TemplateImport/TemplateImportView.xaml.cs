@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using TordeNia.Widget.Maintenance;
 
 namespace TordeNia.Widget.BulkOps.TemplateImport;
 
@@ -7,5 +8,10 @@ public partial class TemplateImportView : UserControl
     public TemplateImportView()
     {
         InitializeComponent();
+    }
+
+    public void SetViewModel(ITemplateImportViewModel viewModel)
+    {
+        DataContext = viewModel;
     }
 }

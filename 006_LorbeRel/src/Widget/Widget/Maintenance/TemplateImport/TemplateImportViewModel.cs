@@ -1,11 +1,7 @@
 using HtmlAgilityPack;
 using Microsoft.Win32;
-using TordeNia.ClinicalSystems.Emis;
-using TordeNia.ClinicalSystems.Illusion;
-using TordeNia.Common.Encryption;
 using TordeNia.DataAccess.MessageTemplates;
 using TordeNia.DataAccess.ReferenceData;
-using TordeNia.Illusion.Core;
 using TordeNia.Widget.BuddyCommon.Exceptions;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.Commands.Application;
@@ -13,7 +9,8 @@ using TordeNia.Widget.Common.Decorators;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.MessageTemplates;
-using TordeNia.Widget.View.Common.Triage.Questionnaire;
+using TordeNia.Widget.MessageDialogs;
+using System.Net;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -24,7 +21,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Unity;
-using Unity.Attributes;
 using Unity.Injection;
 
 namespace TordeNia.Widget.Maintenance
@@ -98,7 +94,7 @@ namespace TordeNia.Widget.Maintenance
       { 
         _templatesShown = value;
         UpdateDisplayTemplates();
-        NotifyPropertyChanged(nameof(TemplatesShown));
+        OnPropertyChanged(nameof(TemplatesShown));
       }      
     }
 
@@ -108,7 +104,7 @@ namespace TordeNia.Widget.Maintenance
       set
       {
         _duplicatesFound = value;
-        NotifyPropertyChanged();
+        OnPropertyChanged();
       }
     }
     public bool WaitVisible
@@ -117,7 +113,7 @@ namespace TordeNia.Widget.Maintenance
       set
       {
         _waitVisible = value;
-        NotifyPropertyChanged();
+        OnPropertyChanged();
       }
     }
     public string WaitMessage
@@ -126,7 +122,7 @@ namespace TordeNia.Widget.Maintenance
       set
       {
         _waitMessage = value;
-        NotifyPropertyChanged();
+        OnPropertyChanged();
       }
     }
     public bool TemplateSelectionVisible
@@ -135,7 +131,7 @@ namespace TordeNia.Widget.Maintenance
       set
       {
         _templateSelectionVisible = value;
-        NotifyPropertyChanged();
+        OnPropertyChanged();
       }
     }
 
@@ -146,7 +142,7 @@ namespace TordeNia.Widget.Maintenance
       {
         if (value == false) { WaitVisible = BaseServices.IsTppVaccination; };
         _importResultsVisible = value;
-        NotifyPropertyChanged();
+        OnPropertyChanged();
       }
     }
 
@@ -156,7 +152,7 @@ namespace TordeNia.Widget.Maintenance
       set
       {
         _source = value;
-        NotifyPropertyChanged();
+        OnPropertyChanged();
         CommandManager.InvalidateRequerySuggested();
       }
     }
@@ -169,9 +165,9 @@ namespace TordeNia.Widget.Maintenance
         _allTemplatesSelected = value;
         if (changed)
         {
-          Templates.ToList().ForEach(s => s.IsSelected = value);
+          Templates.ToList().ForEach(s => s.Import = value);
         }
-        NotifyPropertyChanged();
+        OnPropertyChanged();
       }
     }
 
@@ -229,14 +225,14 @@ namespace TordeNia.Widget.Maintenance
       {
         TemplateFilter filter;
         List<ImportTemplateRequest> requests = new List<ImportTemplateRequest>();
-        var itemsToImport = DisplayTemplates.Where(s => s.IsSelected);
+        var itemsToImport = DisplayTemplates.Where(s => s.Import);
         if (BaseServices.IsTppVaccination)
         {
-          filter = TemplateFilter.ImportVaccinationAddToGroup;
+          filter = TemplateFilter.Practice;
         }
         else
         {
-          filter = TemplateFilter.ImportSystmModelAddToGroup;
+          filter = TemplateFilter.User;
         }
         WaitVisible = true;
         WaitMessage = "Please wait, importing templates...";
@@ -244,105 +240,85 @@ namespace TordeNia.Widget.Maintenance
         {
           foreach (var item in itemsToImport)
           {
-            if (_existingTemplateCategories.Where(s => s.CategoryName.Trim().ToLower() == item.TemplateCategory.ToLower()).Count() == 0)
+            if (_existingTemplateCategories.Where(s => s.name.Trim().ToLower() == item.Group.ToLower()).Count() == 0)
             {
-              var categoryId = await CreateNewCategoryAsync(item.TemplateCategory);
-              _existingTemplateCategories.Add(new TemplateCategory { CategoryName = item.TemplateCategory, CategoryId = categoryId });
+              var categoryId = await CreateNewCategoryAsync(item.Group);
+              _existingTemplateCategories.Add(new TemplateCategory { name = item.Group, id = categoryId });
             }
-            TemplateCategory tc = _existingTemplateCategories.Where(s => s.CategoryName.Trim().ToLower() == item.TemplateCategory.ToLower()).FirstOrDefault();            
-            if (item.GroupReplacedCode != null)
+            TemplateCategory tc = _existingTemplateCategories.Where(s => s.name.Trim().ToLower() == item.Group.ToLower()).FirstOrDefault();            
+            if (item.Snomed != null)
             {
               var snomedExists = await IsValidSnomed(item);
               if (!snomedExists)
               {
-                item.GroupReplacedCode = null;
-                item.GroupDisplay = null;
-                item.GroupDescription = null;
+                item.Snomed = null;
+                item.SnomedTerm = null;
+                item.SnomedCode = null;
               }              
             }            
             if (tc != null)
             {
-              if (item.IsGroupRequestTemplate && item.IsNonSupportedTemplate) 
+              if (item.Individual && item.Batch) 
               {
                 requests.Add(new ImportTemplateRequest
                 {
-                  DisplayText = item.MyDisplay,
-                  Content = item.MyContent,
-                  CategoryId = tc.CategoryId,
-                  IsHidden = false,
-                  Filter = filter.ToString().ToLower(),
-                  GroupName = item.CodingGroup,
-                  Code = item.GroupReplacedCode,
-                  IsAutoSend = false,
-                  TriggerCode = String.Empty,
-                  IsRequestGroupType = item.IsGroupRequestTemplate
+                  name = item.Title,
+                  body = item.Body,
+                  categoryId = tc.id,
+                  type = filter.ToString().ToLower(),
+                  term = item.SnomedTerm,
+                  code = item.SnomedCode,
+                  isBatch = item.Individual
                 });
                 requests.Add(new ImportTemplateRequest
                 {
-                  DisplayText = item.MyDisplay,
-                  Content = item.MyContent,
-                  CategoryId = tc.CategoryId,
-                  IsHidden = false,
-                  Filter = filter.ToString().ToLower(),
-                  GroupName = item.CodingGroup,
-                  Code = item.GroupReplacedCode,
-                  IsAutoSend = false,
-                  TriggerCode = String.Empty,
-                  IsRequestGroupType = !item.IsGroupRequestTemplate
+                  name = item.Title,
+                  body = item.Body,
+                  categoryId = tc.id,
+                  type = filter.ToString().ToLower(),
+                  term = item.SnomedTerm,
+                  code = item.SnomedCode,
+                  isBatch = !item.Individual
                 });
               }
               else
               {
                 requests.Add(new ImportTemplateRequest
                 {
-                  DisplayText = item.MyDisplay,
-                  Content = item.MyContent,
-                  CategoryId = tc.CategoryId,
-                  IsHidden = false,
-                  Filter = filter.ToString().ToLower(),
-                  GroupName = item.CodingGroup,
-                  Code = item.GroupReplacedCode,
-                  IsAutoSend = false,
-                  TriggerCode = String.Empty,
-                  IsRequestGroupType = item.IsNonSupportedTemplate
+                  name = item.Title,
+                  body = item.Body,
+                  categoryId = tc.id,
+                  type = filter.ToString().ToLower(),
+                  term = item.SnomedTerm,
+                  code = item.SnomedCode,
+                  isBatch = item.Batch
                 });
               }              
             }
           }          
           var tmpResponse = await _templateRepository.ImportTemplatesAsync(requests);
-          if (tmpResponse.ResponseStatus == RequestApiResponseStatus.RequestAccepted)
+          if (tmpResponse.StatusCode == HttpStatusCode.OK)
           {
             ImportResults = new ObservableCollection<IResultItem>();
-            var successfulImports = tmpResponse.Where(s => s.ErrorText == null || s.ErrorText.Trim() == String.Empty).GroupBy(s => s.DisplayText);
-            var failedImports = tmpResponse.Where(s => s.ErrorText != null && s.ErrorText.Trim() != String.Empty).GroupBy(s => s.DisplayText); 
+            var successfulImports = tmpResponse.Succeeded.GroupBy(s => s.Name);
+            var failedImports = tmpResponse.Failed.GroupBy(s => s.Name); 
             foreach (var item in successfulImports)
             {              
               TemplateImportResultGroup header = new ()
               {
-                GroupDescription = item.First().DisplayText,
-                HeaderRow = true
+                ResultTitle = item.First().Name,
+                Succeeded = true
               };              
-              var itemList = item.Where(s => s.ErrorText == null || s.ErrorText.Trim() == String.Empty).ToList();             
+              var itemList = item.ToList();             
               itemList.ForEach(s =>
               {
                 TemplateImportResult parent = new ()
                 {
-                  GroupDescription = s.DisplayText,
-                  HeaderRow = false,
-                  ErrorText = s.ErrorText
+                  TemplateName = s.Name,
+                  IsBatch = s.IsBatch,
+                  HasImportedCompletedSuccesfully = true
                 };
                 header.TemplateImportResults.Add(parent);
-                s.IpResults.ForEach(t =>
-                {
-                  TemplateImportResult child = new()
-                  {
-                    GroupDescription = t.DisplayText,
-                    HeaderRow = false,
-                    ErrorText = t.ErrorText,
-                    ChildRow = true
-                  };
-                  parent.ChildTemplateImportResult.Add(child);
-                });
               });
               ImportResults.Add(header);
               header.TemplateImportResults.ForEach(s => ImportResults.Add(s));
@@ -352,35 +328,24 @@ namespace TordeNia.Widget.Maintenance
             {
               TemplateImportResultGroup header = new ()
               {
-                GroupDescription = item.First().DisplayText,
-                HeaderRow = true
+                ResultTitle = item.First().Name,
+                Succeeded = false
               };
-              var itemList = item.Where(s => s.ErrorText != null).ToList();
+              var itemList = item.Where(s => s.Result != null).ToList();
               itemList.ForEach(s =>
               {
                 TemplateImportResult parent = new ()
                 {
-                  GroupDescription = s.DisplayText, 
-                  HeaderRow = false,
-                  ErrorText = s.ErrorText
+                  TemplateName = s.Name, 
+                  IsBatch = s.IsBatch,
+                  FailureReason = s.Result
                 };
                 header.TemplateImportResults.Add(parent);
-                s.IpResults.ForEach(t =>
-                {
-                  TemplateImportResult child = new()
-                  {
-                    GroupDescription = t.DisplayText,
-                    HeaderRow = false,
-                    ErrorText = t.ErrorText,
-                    ChildRow = true
-                  };
-                  parent.ChildTemplateImportResult.Add(child);
-                });
               }); ;
               ImportResults.Add(header);
               header.TemplateImportResults.ForEach(s => ImportResults.Add(s));
             }         
-            NotifyPropertyChanged(nameof(ImportResults));
+            OnPropertyChanged(nameof(ImportResults));
             WaitVisible = false;
             ImportResultsVisible = true;
             TemplateSelectionVisible = BaseServices.IsVisionSystem;
@@ -390,20 +355,20 @@ namespace TordeNia.Widget.Maintenance
             ImportResultsVisible = BaseServices.IsVisionSystem;
             TemplateSelectionVisible = BaseServices.IsVisionSystem;
             WaitVisible = false;
-            IEMRWrapper.ShowMessage(TordeNia.Common.AppConstants.ApplicationName, "Failed", "Failed", "Unable to import templates, please check network connection and try again.", IEMRWrapper.MessageIcon.Warning);
+            DialogHandler.DisplayInformationMessage("Unable to import templates, please check network connection and try again.", OwningWindow, DisplayMessageType.Warning);
           }          
         }
       }
       catch (Exception ex)
       {
-        _logger.Error(ex);
-        IEMRWrapper.ShowMessage(TordeNia.Common.AppConstants.ApplicationName, "Failed", "Failed", "Unable to import templates, please check network connection and try again.", IEMRWrapper.MessageIcon.Warning);
+        _logger.Error(ex, "Unable to import templates.");
+        DialogHandler.DisplayInformationMessage("Unable to import templates, please check network connection and try again.", OwningWindow, DisplayMessageType.Warning);
       }            
     }
 
     private bool CanExecuteImportTemplates(object arg)
     {
-      return Templates.Where(s => s.IsSelected).Count() > 0;
+      return Templates.Where(s => s.Import).Count() > 0;
     }
 
     public async Task<bool> ClearDownPendingDataAsync()
@@ -433,15 +398,15 @@ namespace TordeNia.Widget.Maintenance
               var template = new ImportedTemplate();
               if (string.IsNullOrEmpty(row.ChildNodes[2].InnerText))
               {
-                template.TemplateCategory = _defaultImportGroup;
+                template.Group = _defaultImportGroup;
               }
               else
               {
-                template.TemplateCategory = row.ChildNodes[2].InnerText;
+                template.Group = row.ChildNodes[2].InnerText;
               }
               var isGroupRequest = false;
               var isNonSupported = false;
-              template.MyDisplay = display;
+              template.Title = display;
               if (content.ToLower().Contains("[[group:"))
               {
                 var groupStart = content.IndexOf("[[group:");
@@ -450,24 +415,24 @@ namespace TordeNia.Widget.Maintenance
                 var separator = group.IndexOf("|");
                 var groupCode = group.Substring(0, separator);
                 var groupDisplay = group.Substring(separator + 1, group.Length - separator - 1);
-                template.MyContent = _formatKnownTags ? FormatKnownTags(body) : body;
-                template.GroupReplacedCode = group;
-                template.GroupDescription = groupCode;
-                template.GroupDisplay = groupDisplay;
+                template.Body = _formatKnownTags ? FormatKnownTags(body) : body;
+                template.Snomed = group;
+                template.SnomedCode = groupCode;
+                template.SnomedTerm = groupDisplay;
               }
               else
               {
-                template.MyContent = _formatKnownTags ? FormatKnownTags(content) : content;
+                template.Body = _formatKnownTags ? FormatKnownTags(content) : content;
               }
-              template.IsGroupRequestTemplate = isGroupRequest;
-              template.IsNonSupportedTemplate = isNonSupported;
+              template.Individual = isGroupRequest;
+              template.Batch = isNonSupported;
               Templates.Add(template);
             }
           }
         }
         else
         {
-          _logger.Warning("No templates found in the selected file.", nameof(ParseTemplatesV2));
+          _logger.Warn("No templates found in the selected file.", nameof(ParseTemplatesV2));
         }
       }
       catch (Exception ex)
@@ -476,9 +441,9 @@ namespace TordeNia.Widget.Maintenance
       }
       foreach (var item in Templates)
       {
-        if (Templates.Where(s => s.TemplateCategory == item.TemplateCategory && s.MyDisplay == item.MyDisplay).Count() > 1)
+        if (Templates.Where(s => s.Group == item.Group && s.Title == item.Title).Count() > 1)
         {
-          item.IsDuplicateTemplate = true;
+          item.HasDuplicate = true;
         }
       }
       TemplatesShown = 0;
@@ -493,18 +458,18 @@ namespace TordeNia.Widget.Maintenance
       }
       else
       {
-        DisplayTemplates = new ObservableCollection<ImportedTemplate>(Templates.Where(s => s.IsDuplicateTemplate).ToList());
+        DisplayTemplates = new ObservableCollection<ImportedTemplate>(Templates.Where(s => s.HasDuplicate).ToList());
       }
-      DuplicatesFound = Templates.Any(s => s.IsDuplicateTemplate);
-      NotifyPropertyChanged(nameof(DisplayTemplates));
-      NotifyPropertyChanged(nameof(DuplicatesFound));
-      NotifyPropertyChanged(nameof(TemplatesShown));
+      DuplicatesFound = Templates.Any(s => s.HasDuplicate);
+      OnPropertyChanged(nameof(DisplayTemplates));
+      OnPropertyChanged(nameof(DuplicatesFound));
+      OnPropertyChanged(nameof(TemplatesShown));
     }
 
     private async void LoadCategoriesAsync()
     {
       var tmpResponse = await Task.Run(() => _templateRepository.GetTemplatesCategories(BaseServices.IsVisionSystem));
-      tmpResponse.ForEach(tc =>
+      tmpResponse.TemplateCategories.ForEach(tc =>
       {
         _existingTemplateCategories.Add(tc);
       });
@@ -515,7 +480,7 @@ namespace TordeNia.Widget.Maintenance
       try
       {
         var tmpResponse = await _templateRepository.GetTemplatesAsync(BaseServices.IsVisionSystem);
-        _existingTemplates = tmpResponse.ToList();
+        _existingTemplates = tmpResponse.Templates.ToList();
       }
       catch(Exception ex)
       {
@@ -528,18 +493,18 @@ namespace TordeNia.Widget.Maintenance
       TemplateFilter filter;
       if (BaseServices.IsVisionSystem)
       {
-        filter = TemplateFilter.Vision;
+        filter = TemplateFilter.Practice;
       }
       else
       {
-        filter = TemplateFilter.Clinician;
+        filter = TemplateFilter.User;
       }
       try
       {
         var tempResp = await _templateRepository.PostTemplateCategoryAsync(categoryName, filter.ToString().ToLower());
-        if (tempResp.ResponseStatus == RequestApiResponseStatus.RequestAccepted || tempResp.ResponseStatus == RequestApiResponseStatus.RequestDuplicated)
+        if (tempResp.StatusCode == HttpStatusCode.OK || tempResp.StatusCode == HttpStatusCode.Conflict)
         {
-          return tempResp.Category.CategoryId;
+          return tempResp.TemplateCategory.id;
         }
         else
         {
@@ -559,23 +524,23 @@ namespace TordeNia.Widget.Maintenance
     private async Task<bool> IsValidSnomed(ImportedTemplate item)
     {
       var retVal = true;
-      if (CodedTermCache.Where(ct => ct.ReplacedCode == item.CodingGroup).Count() == 1)
+      if (CodedTermCache.Where(ct => ct.Code == item.SnomedCode).Count() == 1)
       {
         return retVal;
       }
-      if (CodedTermSearchList.Contains(item.CodingGroup))
+      if (CodedTermSearchList.Contains(item.SnomedCode))
       {
         retVal = false;
       }
       else
       {
-        CodedTermSearchList.Add(item.CodingGroup);
-        var result = await _referenceDataService.GetCodedTermsAsync(item.CodingGroup);
-        result.CodedTerms.ToList().ForEach(s => CodedTermCache.Add(s));
-        var found = result.CodedTerms.FirstOrDefault(s => s.SnomedId.ToString().ToLower() == item.GroupReplacedCode.Trim().ToLower());
+        CodedTermSearchList.Add(item.SnomedCode);
+        var result = await _referenceDataService.GetCodedTermsAsync(item.SnomedCode);
+        result.Results.ToList().ForEach(s => CodedTermCache.Add(s));
+        var found = result.Results.FirstOrDefault(s => s.Code.ToLower() == item.SnomedCode.Trim().ToLower());
         if (found != null)
         { 
-          if (found.ReplacedCode != item.CodingGroup)
+          if (found.Code != item.SnomedCode)
           {
             retVal = false;
           }
@@ -594,11 +559,12 @@ namespace TordeNia.Widget.Maintenance
       SetProperty(ref _selectedItem, value, nameof(SelectedItem));
       if (value is TemplateImportResultGroup group)
       {
-        group.ToggleExpanded();
+        group.IsExpanded = !group.IsExpanded;
+        group.ShowHideTemplate();
         _dispatchProvider.BeginInvoke(() => SetProperty(ref _selectedItem, oldValue, nameof(SelectedItem)));
         return;
       }
-      NotifyPropertyChanged(nameof(ImportResults));
+      OnPropertyChanged(nameof(ImportResults));
     }
 
     #endregion

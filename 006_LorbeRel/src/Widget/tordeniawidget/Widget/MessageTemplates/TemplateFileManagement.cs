@@ -1,8 +1,4 @@
 using Microsoft.Win32;
-using TordeNia.Widget.DependencyInjection;
-using TordeNia.Widget.GpBuddyAttachments;
-using TordeNia.Widget.Logging;
-using TordeNia.Widget.ViewModels.OutOfHours;
 using System.IO;
 using System.Windows;
 
@@ -19,12 +15,12 @@ namespace TordeNia.Widget.MessageTemplates
         public static void DownLoadTemplateFile(Window thisWindow)
         {
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-            saveFileDialog1.Filter = Tools_Strings2.String12436;
+            saveFileDialog1.Filter = "Template files (*.html)|*.html";
 
             bool? retval = saveFileDialog1.ShowDialog(thisWindow);
             if (retval == true)
             {
-                string[] templateLines = new string[] { Tools_Strings2.String14082, Tools_Strings2.String14135 };
+                string[] templateLines = new string[] { "<table>", "<tr><td>Appointment reminder</td><td>Dear [name], this is a reminder of your appointment.</td><td>Imported</td></tr></table>" };
                 File.WriteAllLines(saveFileDialog1.FileName, templateLines);
             }
             return;
