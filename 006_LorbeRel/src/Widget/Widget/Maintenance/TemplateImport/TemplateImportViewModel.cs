@@ -448,6 +448,7 @@ namespace TordeNia.Widget.Maintenance
       }
       TemplatesShown = 0;
       UpdateDisplayTemplates();
+      WaitVisible = false;
     }
 
     private void UpdateDisplayTemplates()
