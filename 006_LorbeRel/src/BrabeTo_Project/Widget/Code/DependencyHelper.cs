@@ -93,6 +93,14 @@ namespace TordeNia.Widget
 
             container.RegisterType<ITimer, ThreadingTimer>();
 
+            container.RegisterType<IUserConfirmationProvider, UserConfirmationProvider>();
+
+            container.RegisterType<IDiagnosticsViewModel, DiagnosticsViewModel>();
+
+            container.RegisterType<ISettingsViewModel, SettingsViewModel>();
+
+            container.RegisterType<INeedHelpViewModel, NeedHelpViewModel>();
+
             container.RegisterType<IInTrayRepository, InTrayRepository>();
 
             container.RegisterType<IInTrayTriageRepository, InTrayTriageRepository>();
@@ -105,11 +113,29 @@ namespace TordeNia.Widget
 
             container.RegisterSingleton<ITriageInboxObserver, TriageInboxObserver>();
 
+            container.RegisterType<IMessageTemplatesViewModel, MessageTemplatesViewModel>();
+
+            container.RegisterType<ITemplateDetailsViewModel, TemplateDetailsViewModel>();
+
+            container.RegisterType<ITemplateImportViewModel, TemplateImportViewModel>();
+
+            container.RegisterType<IAdditionalCodeViewModel, AdditionalCodeViewModel>();
+
             container.RegisterSingleton<AdditionalCodeSelectionCache>();
+
+            container.RegisterType<IAdditionalCodeSelectionViewModel, AdditionalCodeSelectionViewModel>();
 
             container.RegisterType<IAdditionalCodeSelectedViewModel, AdditionalCodeSelectedViewModel>();
 
+            container.RegisterType<ITemplateListViewModel, TemplateListViewModel>();
+
             container.RegisterType<ISelectInviteViewModel, SelectInviteViewModel>();
+
+            container.RegisterType<IGeneralSettingsViewModel, GeneralSettingsViewModel>();
+
+            container.RegisterType<IMessagingSettingsViewModel, MessagingSettingsViewModel>();
+
+            container.RegisterType<IToolbarPreferencesViewModel, ToolbarPreferencesViewModel>();
         }
 
         private static void RegisterSingletons(IUnityContainer container)
