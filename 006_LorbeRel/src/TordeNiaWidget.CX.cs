@@ -5,6 +5,7 @@ using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Logon;
 using TordeNia.Widget.Manager;
+using TordeNia.Widget.MessageDialogs;
 using System;
 using System.Linq;
 using System.Threading;
@@ -40,7 +41,7 @@ public class WidgetManager : IWidgetManager
         _eventAggregator = eventAggregator;
         _userSemaphore = new SemaphoreSlim(5, 5);
         _widgetSemaphore = new SemaphoreSlim(1, 1);
-        _appManager = new ApplicationManager();
+        _appManager = ApplicationManager.Instance;
         _eventAggregator.Subscribe<CurrentUserChangedEvent>(this,
             async args => { await CurrentUserChangedAsync(args); });
     }
@@ -80,7 +81,6 @@ public class WidgetManager : IWidgetManager
             _logger.Info("Showing Widget", "Widget");
 
             IsWidgetVisible = true;
-            _buddyState.SetLoading(true);
 
             if (!CheckConnection())
             {
@@ -92,29 +92,29 @@ public class WidgetManager : IWidgetManager
             if (!await LoginAsync() && postLogin)
             {
                 var prompt = "Unable to log into User account. Please login again. If the issue persists, please contact support";
-                _ = TaskDialog.ShowAsync("TordeNia Connection Error", prompt, string.Empty, "Close", "Error", Application.Current?.MainWindow);
+                DialogHandler.DisplayErrorMessage("TordeNia Connection Error", prompt, string.Empty, "Close", "Error", Application.Current?.MainWindow);
                 IsWidgetVisible = false;
 
                 return;
             }
 
-            if (_buddyState.UserAccount is null)
+            if (_buddyState.CurrentUser is null)
             {
                 IsWidgetVisible = false;
                 return;
             }
 
             _buddy = _buddyFactory();
-            _buddy.Closed += OnBuddyUserLogoff;
+            _buddy.BuddyUserLogoff += OnBuddyUserLogoff;
 
             var backgroundWorker = _appBackgroundWorkerFactory();
             backgroundWorker.Start();
-            _buddy.IsVisible = true;
+            _buddy.Visibility = Visibility.Visible;
             _buddy.ShowDialog();
 
             _logger.Info("Initialisation Complete", "Widget");
 
-            await backgroundWorker.RunAsync();
+            await backgroundWorker.StopAsync();
 
             IsWidgetVisible = false;
             _logger.Info("Widget Closed", "Widget");
@@ -132,7 +132,7 @@ public class WidgetManager : IWidgetManager
 
         var accounts = await _userAccountRepository.GetAccountsAsync();
 
-        this.AccountLogInMode = accounts.Any() ? LogInMode.Auto : LogInMode.Manual;
+        this.AccountLogInMode = accounts.Any() ? LogInMode.PickAccount : LogInMode.UsernameAndPassword;
         var account = accounts.FirstOrDefault(t => t.IsCurrent);
 
         if (account is null)
@@ -141,10 +141,10 @@ public class WidgetManager : IWidgetManager
             return roleAttached;
         }
 
-        if (!await _accountManager.TryAutoLogInAsync(account))
+        roleAttached = await _accountManager.TryAutoLogInAsync(account);
+        if (!roleAttached)
         {
-            roleAttached = true;
-            this.AccountLogInMode = LogInMode.OfflineMode;
+            this.AccountLogInMode = LogInMode.PickAccount;
             this.ShowLoginView();
         }
 
@@ -183,14 +183,14 @@ public class WidgetManager : IWidgetManager
 
         try
         {
-            if (e.PatientObjectId is not null)
-            {
-                InitializeUserResources();
-            }
-
-            if (e.UserObjectId is not null)
+            if (e.OldBuddyUser is not null)
             {
                 DisposeUserResources();
+            }
+
+            if (e.NewBuddyUser is not null)
+            {
+                InitializeUserResources();
             }
         }
         finally
@@ -201,13 +201,13 @@ public class WidgetManager : IWidgetManager
 
     private void DisposeUserResources()
     {
-        _buddyState.UserAccount.Dispose();
+        _buddyState.ClearCurrentPatient();
         _buddyState.Dispose();
     }
 
     private void InitializeUserResources()
     {
-        var response = _appManager.TargetSystemResponse;
+        var response = _appManager.CreateTargetSystem();
 
         if (!response.Success)
         {
@@ -215,7 +215,7 @@ public class WidgetManager : IWidgetManager
 
         }
 
-        _buddyState.TargetSystem = response.TargetSystem!;
+        _buddyState.SetClinicalSystem(response.TargetSystem!);
     }
 
     private void ShowLoginView()
@@ -223,9 +223,8 @@ public class WidgetManager : IWidgetManager
         TitleWindow window = null;
         var loginView = new LogInWindowView();
         var viewModel = _logInWindowViewModelFactory();
-        viewModel.LogInMode = this.AccountLogInMode;
-        viewModel.IsDialog = true;
-        loginView.DataContext = viewModel;
+        viewModel.LoginMode = this.AccountLogInMode;
+        loginView.SetViewModel(viewModel);
 
         _buddy?.Hide();
         window = new TitleWindow(loginView);
@@ -238,8 +237,8 @@ public class WidgetManager : IWidgetManager
             await ShowWidgetAsync(false);
         }
 
-        viewModel.LogInSuccessful = window;
-        viewModel.Closed += OnWindowClose;
+        viewModel.SetWindow(window);
+        viewModel.Finished += OnWindowClose;
 
         window.Show();
     }

@@ -71,6 +71,12 @@ namespace TordeNia.DataAccess.Http
             clientSocket.Close();
         }
 
+        /// <summary>Answers the waiting request with this HTML page.</summary>
+        public string FileResponse
+        {
+            set => SendData("HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=utf-8\r\nConnection: close\r\n\r\n" + value);
+        }
+
         public async void Close()
         {
             try

@@ -2,6 +2,7 @@ namespace TordeNia.Widget.Common
 {
     using System.Collections.Concurrent;
     using System.Threading.Tasks;
+    using BuddyCommon;
 
     public class ImportantTaskRegistry : IImportantTaskRegistry
     {

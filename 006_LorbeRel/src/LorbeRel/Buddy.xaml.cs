@@ -1,6 +1,4 @@
-using DataAccessExtensions;
 using TordeNia.Common;
-using TordeNia.Common.Logging;
 using TordeNia.DataAccess.InTray;
 using TordeNia.DataAccess.MessageTemplates;
 using TordeNia.Widget.ClinicalSystemBackgroundSave;
@@ -8,6 +6,8 @@ using TordeNia.Widget.ClinicalSystems.Events;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Common.Logging;
+using TordeNia.Widget.Common.ViewModels;
+using TordeNia.Widget.BulkOps.TemplateImport;
 using TordeNia.Widget.DataAccess;
 using TordeNia.Widget.Diagnostics;
 using TordeNia.Widget.Email;
@@ -16,6 +16,7 @@ using TordeNia.Widget.InTray.Triage;
 using TordeNia.Widget.Logon;
 using TordeNia.Widget.Logon.Events;
 using TordeNia.Widget.Maintenance;
+using TordeNia.Widget.MessageDialogs;
 using TordeNia.Widget.MessageTemplates;
 using TordeNia.Widget.MessagingWindow;
 using TordeNia.Widget.Toolbar;
@@ -34,11 +35,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Threading;
-using MsgBox = TordeNia.Common.MessageBoxWrapper;
 using TordeNia.ClinicalSystems;
 using TordeNia.DataAccess;
-using static TordeNia.Common.AppConstants;
+using static TordeNia.Widget.AppConstants;
 
 namespace TordeNia.Widget
 {
@@ -109,7 +110,7 @@ namespace TordeNia.Widget
         {
             _buddyState = buddyState;
             _dispatchProvider = dispatchProvider;
-            _dispatchProvider.Dispatcher(Dispatcher);
+            _dispatchProvider.SetDispatcher(Dispatcher);
 
             _buddyLoggerFactory = buddyLoggerFactory;
             _logger = buddyLoggerFactory.GetLoggerFor<Buddy>();
@@ -159,27 +160,27 @@ namespace TordeNia.Widget
 
             toolbarVM.PQViewerRequested += Toolbar_PQViewerRequested;
             toolbarVM.CampaignsRequested += Toolbar_CampaignsRequested;
-            toolbarVM.LinkButtonClicked += Toolbar_LinkButtonClicked;
-            toolbarVM.MinimiseButtonClicked += Toolbar_MinimiseButtonClicked;
-            toolbarVM.LogoffClicked += Toolbar_LogoffClicked;
-            toolbarVM.CloseButtonClicked += Toolbar_CloseButtonClicked;
+            toolbarVM.HelpRequested += Toolbar_LinkButtonClicked;
+            toolbarVM.MinimizeRequested += Toolbar_MinimiseButtonClicked;
+            toolbarVM.LogOffRequested += Toolbar_LogoffClicked;
+            toolbarVM.CloseRequested += Toolbar_CloseButtonClicked;
             toolbarVM.NHSServiceDirectoryRequested += Toolbar_NHSServiceDirectoryRequested;
             toolbarVM.PatientListRequested += Toolbar_PatientListRequested;
 
             toolbar.SetViewModel(toolbarVM);
             toolbar.DragRequested += Toolbar_DragRequested;
 
-            toolbar.SetTitleText(_buddyState.User?.UserName ?? string.Empty);
-            toolbar.SetTitleColour(CurrentUserChangedEvent.ToBrush(_buddyState.UserColour));          
+            toolbar.SetTitleText(_buddyState.CurrentUser?.FullName ?? string.Empty);
+            toolbar.SetTitleColour(SystemColors.ControlTextBrush);          
                          
             _eventAggregator.Subscribe<CurrentUserChangedEvent>(this, OnCurrentUserChanged);
             _eventAggregator.Subscribe<CloseWidgetEvent>(this, OnCloseBuddy);
-            _eventAggregator.Subscribe<ShowDiagnosticsEvent>(this, async _ => await _buddyToolSetManager.DiagnosticsTool.ShowAsync(null));           
-            _eventAggregator.Subscribe<ManageTemplatesEvent>(this, async _ => await _buddyToolSetManager.MessageTemplatesTool.ShowAsync(null));      
+            _eventAggregator.Subscribe<ShowDiagnosticsEvent>(this, async _ => await _buddyToolSetManager.DiagnosticsTool.OpenAsync(null));           
+            _eventAggregator.Subscribe<ManageTemplatesEvent>(this, async _ => await _buddyToolSetManager.MessageTemplatesTool.OpenAsync(null));      
             _eventAggregator.Subscribe<EditGreetingsAndSignatureEvent>(this, async _ =>
             {
                 _isEditGreetingsAndSignature = true;
-                await _buddyToolSetManager.SettingsTool.ShowAsync(null);
+                await _buddyToolSetManager.SettingsTool.OpenAsync(null);
             });
             _eventAggregator.Subscribe<ShowMessagingWindowEvent>(this, OnShowMessagingWindowEvent);
             _eventAggregator.Subscribe<ShowClinicianEmailWindowEvent>(this, OnShowClinicianEmailWindowEvent);
@@ -195,43 +196,43 @@ namespace TordeNia.Widget
 
         private void TriageInboxObserver_TriageAssigned(object sender, EventArgs e)
         {
-            if (!_settingsManager.IsTppSettings())
+            if (!_settingsManager.SettingsLoaded)
                 return;
             
-            if(_settingsManager.ShouldSystemNotificationsBeDisplayed())
+            if(_settingsManager.IsDesktopNotificationEnabled)
             {
-                _dispatchProvider.Dispatcher(() =>
+                _dispatchProvider.BeginInvoke(() =>
                 {
-                    _eventAggregator.Publish(new UserNotificationEvent(this, _resourceProvider.TriageAssignedImage));
+                    _eventAggregator.Publish(new UserNotificationEvent(this, _resourceProvider.AssignedTriageText));
                 });
             }
         }
 
         private void OnShowVideoMessagingWindowEvent(ShowVideoMessagingWindowEvent e)
         {
-            _ = _buddyToolSetManager.VideoMessagingTool.ShowAsync(e);
+            _ = _buddyToolSetManager.VideoMessagingTool.OpenAsync(e);
         }
 
         private void OnShowMessagingWindowEvent(ShowMessagingWindowEvent e)
         {
-            _ = _buddyToolSetManager.MessagingTool.ShowAsync(e);
+            _ = _buddyToolSetManager.MessagingTool.OpenAsync(e);
         }
 
         private void OnShowClinicianEmailWindowEvent(ShowClinicianEmailWindowEvent e)
         {
-            _ = _buddyToolSetManager.ClinicianEmailTool.ShowAsync(e);
+            _ = _buddyToolSetManager.ClinicianEmailTool.OpenAsync(e);
         }
 
         private void InboxObserver_NewMyReply(object sender, EventArgs e)
         {
-            if (!_settingsManager.IsTppSettings())
+            if (!_settingsManager.SettingsLoaded)
                 return;
 
-            if(_settingsManager.ShouldSystemNotificationsBeDisplayed())
+            if(_settingsManager.IsDesktopNotificationEnabled)
             {
-                _dispatchProvider.Dispatcher(() =>
+                _dispatchProvider.BeginInvoke(() =>
                 {
-                    _eventAggregator.Publish(new UserNotificationEvent(this, _resourceProvider.NewReplyImage));
+                    _eventAggregator.Publish(new UserNotificationEvent(this, _resourceProvider.NewMessageText));
                 });
             }
         }
@@ -245,8 +246,8 @@ namespace TordeNia.Widget
 
         private void UpdateBuddyUser()
         {
-            toolbar.SetTitleText(_buddyState.User?.UserName ?? string.Empty);
-            toolbar.SetTitleColour(CurrentUserChangedEvent.ToBrush(_buddyState.UserColour));
+            toolbar.SetTitleText(_buddyState.CurrentUser?.FullName ?? string.Empty);
+            toolbar.SetTitleColour(SystemColors.ControlTextBrush);
         }
 
         private async Task<Window> CreateSwitchAccoutWindowAsync(object parameters = null)
@@ -254,12 +255,13 @@ namespace TordeNia.Widget
             var logonWindow = new LogInWindowView();
             var logOnViewModel = _logInWindowViewModelFactory();
             logonWindow.SetViewModel(logOnViewModel);
+            logOnViewModel.LoginMode = LogInMode.PickAccount;
 
-            var window = (TitleWindow)logonWindow;
+            var window = new TitleWindow(logonWindow);
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             logOnViewModel.SetWindow(window);
 
-            logOnViewModel.CloseRequested += (s, args) => window.Close();
+            logOnViewModel.Finished += (s, args) => window.Close();
 
             return window;
         }
@@ -273,14 +275,14 @@ namespace TordeNia.Widget
         {
             _inboxObserver.Stop();
 
-            _buddyState.Logoff();
+            _buddyState.ClearCurrentUser();
 
             var handler = BuddyUserLogoff;
             handler?.Invoke(this, EventArgs.Empty);
 
             try
             {
-                var path = _directoryLocationProvider.RootSecondaryLocation();
+                var path = _directoryLocationProvider.WebBrowserProfilesFolder;
 
                 if (Directory.Exists(path))
                     new DirectoryInfo(path).GetDirectories().ToList().ForEach(d => d.Delete(true));
@@ -294,9 +296,9 @@ namespace TordeNia.Widget
 
         private async void Toolbar_LogoffClicked(object sender, EventArgs e)
         {
-            if (_clinicalSystemBackgroundWriter.HasPendingOperations())
+            if (!_clinicalSystemBackgroundWriter.CanExit)
             {
-                var window = _clinicalSystemBackgroundWriter.PendingWindow();
+                var window = new PendingSaveOperationsWindow(_clinicalSystemBackgroundWriter);
 
                 window.Closed += (object s, System.EventArgs args) => { ProcessLogOff(); };
                 window.ShowDialog();
@@ -323,10 +325,10 @@ namespace TordeNia.Widget
 
             if (_isEditGreetingsAndSignature)
             {
-                (settingsView.ViewModel as ISettingsViewModel).Filter = SettingsFilter.All;
+                (settingsView.ViewModel as ISettingsViewModel).SettingsFilter = SettingsFilter.Messaging;
             }
 
-            var window = (TitleWindow) settingsView;
+            var window = new TitleWindow(settingsView);
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             (settingsView.ViewModel as ViewModelBase).SetWindow(window);
 
@@ -340,7 +342,7 @@ namespace TordeNia.Widget
             var diagnosticsViewModel = _diagnosticsViewModelFactory();
             diagnosticsView.SetViewModel(diagnosticsViewModel);
 
-            var window = (TitleWindow) diagnosticsView;
+            var window = new TitleWindow(diagnosticsView);
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             diagnosticsViewModel.SetWindow(window);
@@ -350,15 +352,20 @@ namespace TordeNia.Widget
 
         private async Task<Window> CreateInboxWindowAsync(object parameters = null)
         {
+#if INBOX_WINDOW
             var window = (TitleWindow)_inboxViewModelFactory().CreateNativeView();
 
             window.SetWindowTitle(AppConstants.ApplicationName);
 
             return window;
+#else
+            return null;
+#endif
         }
 
         private async Task<Window> CreateSendMessageWindowAsync(object parameters = null)
         {
+#if MESSAGING_WINDOW
             var showMessagingWindowEvent = parameters as ShowMessagingWindowEvent;
             var sendMessageViewModel = _sendMessageViewModelFactory();
 
@@ -388,10 +395,14 @@ namespace TordeNia.Widget
             window.Closed += (s, args) => sendMessageViewModel.CleanUp();
 
             return window;
+#else
+            return null;
+#endif
         }
 
         private async Task<Window> CreateInitiateVideoConversationWindowAsync(object parameters = null)
         {
+#if VIDEO_WINDOW
             var conversationViewmModel = _initiateVideoConversationViewModelFactory();
             var window = (SlimWindow)new InitiateVideoConversationView(conversationViewmModel);
             window.SetWindowTitle(AppConstants.ApplicationName);
@@ -412,10 +423,14 @@ namespace TordeNia.Widget
             window.Closed += (s, args) => conversationViewmModel.CleanUp();
 
             return window;
+#else
+            return null;
+#endif
         }
 
         private async Task<Window> CreateSendEmailWindowAsync(object parameters = null)
         {
+#if CLINICIAN_EMAIL_WINDOW
             var emailViewModel = _initiateEmailMessageViewModelFactory();
             var showClinicianEmailWindowEvent = parameters as ShowClinicianEmailWindowEvent;
 
@@ -444,6 +459,9 @@ namespace TordeNia.Widget
             window.Closed += (s, args) => emailViewModel.CleanUp();
 
             return window;
+#else
+            return null;
+#endif
         }
 
         private async Task<Window> CreateTemplateImportWindowAsync(object parameters = null)
@@ -453,7 +471,7 @@ namespace TordeNia.Widget
             var templateImportView = new TemplateImportView();
             templateImportView.SetViewModel(viewModel);
 
-            var window = (TitleWindow)templateImportView;
+            var window = new TitleWindow(templateImportView);
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             viewModel.SetWindow(window);
@@ -490,7 +508,7 @@ namespace TordeNia.Widget
             var messageTemplatesView = new MessageTemplatesView();
             messageTemplatesView.SetViewModel(messageTemplateViewModel);
 
-            var window = (TitleWindow)messageTemplatesView;
+            var window = new TitleWindow(messageTemplatesView);
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             messageTemplateViewModel.SetWindow(window);
@@ -526,7 +544,7 @@ namespace TordeNia.Widget
 
             // Sort out the Window scaling factors before Render time because they are
             // needed for vertical positioning calculations
-            var scaleFactor = _scaleProvider.ResolveVariableScaleFactoryForWindow(screen).GetValueOrDefault(Buddy_Default_Scale_Factor);
+            var scaleFactor = _scaleProvider.GetScale(screen).GetValueOrDefault(Buddy_Default_Scale_Factor);
             var window = (BuddyWindowBase)newWindow;
             window.Scale = scaleFactor;
 
@@ -557,7 +575,7 @@ namespace TordeNia.Widget
                 {
                     Dispatcher.Invoke(() =>
                     {
-                        double? scale = _scaleProvider.ResolveVariableScaleFactoryForWindow(window.ScreenFor()).GetValueOrDefault(Buddy_Default_Scale_Factor);
+                        double? scale = _scaleProvider.GetScale(window.ScreenFor()).GetValueOrDefault(Buddy_Default_Scale_Factor);
                         window.Scale = scale;
                         return scale;
                     });
@@ -580,24 +598,24 @@ namespace TordeNia.Widget
             }
             else
             {
-                CustomMessageBox.Show(AppConstants.ApplicationName, Buddy_PqViewer_Could_Not_Be_Opened, Buddy_PqViewer_Could_Not_Be_Opened, Buddy_PqViewer_Caption, this);
+                DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName, Buddy_PqViewer_Could_Not_Be_Opened, Buddy_PqViewer_Could_Not_Be_Opened, Buddy_PqViewer_Caption, this);
             }
         }
 
         private void Toolbar_CampaignsRequested(object sender, EventArgs e)
         {
-            var ps = Process.Start(_settingsProvider.CampaignsServiceDirectoryUrl());
+            var ps = Process.Start(_settingsProvider.CampaignsUrl);
         }
 
         private void Toolbar_LinkButtonClicked(object sender, EventArgs e)
         {
             try
             {
-                var ps = Process.Start(_settingsProvider.ReferralServiceDirectoryUrl());
+                var ps = Process.Start(_settingsProvider.BuddyHelpUrl);
             }
             catch(Exception ex)
             {
-                MessageBoxWrapper.CleanupAndShow(AppConstants.ApplicationName, 
+                DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName, 
                     Buddy_Button_NHS_Service_Directory_Could_Not_Processed, 
                     ex.Message, 
                     string.Empty, 
@@ -617,12 +635,12 @@ namespace TordeNia.Widget
         {            
             try
             {
-                var ps = Process.Start(string.Concat(_settingsManager.GpResultsUrl(), Buddy_Remote_Url_Patient_List));
+                var ps = Process.Start(string.Concat(_settingsManager.PatientListUrl, Buddy_Remote_Url_Patient_List));
                 
             }
             catch (Exception ex)
             {
-                MessageBoxWrapper.CleanupAndShow(AppConstants.ApplicationName,
+                DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName,
                     Buddy_Button_NHS_Service_Directory_Could_Not_Processed,
                     ex.Message,
                     string.Empty,
@@ -635,11 +653,11 @@ namespace TordeNia.Widget
         {
             try
             {
-                var ps = Process.Start(_settingsProvider.ElectiveServiceDirectoryUrl());
+                var ps = Process.Start(_settingsProvider.NHSServiceFinderUrl);
             }
             catch (Exception ex)
             {
-                MessageBoxWrapper.CleanupAndShow(AppConstants.ApplicationName,
+                DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName,
                     Buddy_Button_NHS_Service_Directory_Could_Not_Processed,
                     ex.Message,
                     string.Empty,
@@ -724,10 +742,10 @@ namespace TordeNia.Widget
             var nonCriticalException = e.Exception.PromoteOrInPromoteChain<BuddyNonCriticalException>();
             if (nonCriticalException != null)
             {
-                _logger.ExceptionTelemetry(nonCriticalException.ExceptionDetailingMessage,
-                    nonCriticalException.ExceptionGuid, Error);
+                _logger.Error(nonCriticalException, nonCriticalException.ExceptionDetailingMessage +
+                    $" ({Error} {nonCriticalException.ExceptionGuid})");
 
-                MessageBoxWrapper.CleanupAndShow(AppConstants.ApplicationName,
+                DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName,
                     Error_Buddy_Widget_Encountered_Exception,
                     nonCriticalException.ExceptionDetailingMessage,
                     Error_Buddy_Trace_Information + nonCriticalException.ExceptionGuid,

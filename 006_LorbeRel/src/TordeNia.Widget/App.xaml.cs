@@ -1,4 +1,5 @@
 using TordeNia.Common;
+using TordeNia.Widget.ApplicationUpdates;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.DataAccess;
@@ -50,6 +51,9 @@ namespace TordeNia.Widget
             LogVersion();
 
             _unityContainer.Resolve<IDispatchProvider>().SetDispatcher(Dispatcher);
+
+            _unityContainer.Resolve<IApplicationUpdater>().UpdateStarting += App_UpdateStarting;
+            _unityContainer.Resolve<IApplicationUpdater>().UpdateStarted += App_UpdateStarted;
 
             _systemTrayManager = _unityContainer.Resolve<ISystemTrayManager>();
 
@@ -118,6 +122,22 @@ namespace TordeNia.Widget
 
         void InitializeStatics()
         {
+            Manager.ApplicationManager.Initialize(
+                             _unityContainer.Resolve<IBuddyLoggerFactory>(),
+                             _unityContainer.Resolve<IEndPoints>(),
+                             _unityContainer.Resolve<BuddyCommon.IBuddyState>(),
+                             _unityContainer.Resolve<MyGPService.Repository.ITordeNiaConnectRepository>(),
+                             _unityContainer.Resolve<TordeNia.DataAccess.MessageTemplates.ITemplateRepository>(),
+                             _unityContainer.Resolve<Common.ITimeProvider>(),
+                             _unityContainer.Resolve<ISettingsProvider>(),
+                             _unityContainer.Resolve<Manager.ITokenManager>(),
+                             _unityContainer.Resolve<Func<TargetSystems.SystmOne.Session.ISystmOneAttendant>>(),
+                             _unityContainer.Resolve<Func<BuddyCommon.IImportantTaskRegistry>>(),
+                             _unityContainer.Resolve<Func<TargetSystems.Emis.EmisWeb>>(),
+                             _unityContainer.Resolve<Func<TargetSystems.SystmOne.SystmOne>>(),
+                             _unityContainer.Resolve<TordeNia.DataAccess.Authentication.IAuthenticationService>(),
+                             _unityContainer.Resolve<Func<TordeNia.ClinicalSystems.Illusion.IllusionClinicalSystem>>());
+
             PageBase.InitialiseStatics(
                 _unityContainer.Resolve<Common.Logging.IBuddyLoggerFactory>(),
                 _unityContainer.Resolve<IReportingService>(),
@@ -178,6 +198,8 @@ namespace TordeNia.Widget
 
         private void LogVersion()
         {
+            var appVersionProvider = _unityContainer.Resolve<IApplicationVersionProvider>();
+            _logger.Info($"Launching - AppVersion: {appVersionProvider.InstalledVersionNumber}, FileVersion: {FileVersionInfo.GetVersionInfo(GetType().Assembly.Location).FileVersion}.");
         }
 
         void Application_Exit(object sender, ExitEventArgs e)

@@ -1,5 +1,6 @@
-// Stands in for the talnoVik practice service: practice information and settings, and the toolbar version check.
+// Stands in for the talnoVik practice service: practice information and settings, the toolbar version check, and the update versions a toolbar reports available.
 using System;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
@@ -16,6 +17,21 @@ namespace Hosts.Backend
                     return store.SignedInUser(request) == null
                         ? BackendStore.NotSignedIn()
                         : Results.Text(store.Object("practice").ToJsonString(), "application/json");
+                }
+            });
+
+            app.MapPost("Practice/UpdateVersionAvailable", async (HttpRequest request) =>
+            {
+                var body = await BackendStore.ReadJsonAsync(request);
+                lock (store.Sync)
+                {
+                    if (store.SignedInUser(request) == null)
+                    {
+                        return BackendStore.NotSignedIn();
+                    }
+
+                    store.Items("updatesavailable").Add(new JsonObject { ["version"] = (string)body?["version"] });
+                    return Results.Ok();
                 }
             });
 

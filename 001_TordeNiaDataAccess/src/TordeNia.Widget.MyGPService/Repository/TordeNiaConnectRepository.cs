@@ -26,6 +26,7 @@ namespace TordeNia.Widget.MyGPService.Repository
         double GetTriageInboxRefreshIntervalMinutes(ILoggedInTokenProvider tokenProvider);
 
         VersionCheckResponse VersionCheck2(string buddyRequest, string version);
+        Task SaveUpdateVersionAvailableAsync(string version);
 
         Task<UsersAndTeamsResponse> GetUsersAndTeamsAsync(string token);
 

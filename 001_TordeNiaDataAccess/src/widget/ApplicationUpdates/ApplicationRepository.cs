@@ -90,5 +90,14 @@ namespace TordeNia.Widget.ApplicationUpdates
 
         [JsonProperty("targetVersions")]
         public string[] TargetVersions { get; set; }
+
+        [JsonProperty("isInstallerRequired")]
+        public bool IsInstallerRequired { get; set; }
+
+        [JsonProperty("isForceNotify")]
+        public bool IsForceNotify { get; set; }
+
+        [JsonProperty("isLatestVersionPreviouslyDownloaded")]
+        public bool IsLatestVersionPreviouslyDownloaded { get; set; }
     }
 }

@@ -10,5 +10,19 @@ namespace TordeNia.Widget.Common
                 ? ex.Message
                 : ex.Message + $", Inner Exception: " + GetFullMessage(ex.InnerException);
         }
+
+        /// <summary>
+        /// Gets the exception, or the first of its inner exceptions, that is of the given type
+        /// </summary>
+        public static T PromoteOrInPromoteChain<T>(this Exception ex) where T : Exception
+        {
+            for (var current = ex; current != null; current = current.InnerException)
+            {
+                if (current is T found)
+                    return found;
+            }
+
+            return null;
+        }
     }
 }

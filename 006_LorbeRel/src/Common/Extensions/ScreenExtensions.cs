@@ -1,5 +1,7 @@
 using TordeNia.Widget.Common;
+using System.Windows;
 using System.Windows.Forms;
+using System.Windows.Interop;
 
 namespace TordeNia.Widget.Common
 {
@@ -20,13 +22,24 @@ namespace TordeNia.Widget.Common
 
         public double? GetScale(Screen screen)
         {
-            if (screen.Bounds.Width <= _settingsProvider.Resolution.Width ||
-                screen.Bounds.Height <= _settingsProvider.Resolution.Height)
+            if (screen.Bounds.Width <= _settingsProvider.LowScreenWidth ||
+                screen.Bounds.Height <= _settingsProvider.LowScreenHeight)
             {
-                return _settingsProvider.Scale;
+                return _settingsProvider.LowScreenScale;
             }
 
             return null;
+        }
+    }
+
+    public static class ScreenExtensions
+    {
+        /// <summary>
+        /// Gets the screen that holds most of the window
+        /// </summary>
+        public static Screen ScreenFor(this Window window)
+        {
+            return Screen.FromHandle(new WindowInteropHelper(window).Handle);
         }
     }
 }

@@ -18,17 +18,19 @@ namespace TordeNia.Widget
         private readonly IEventAggregator _eventAggregator;
         private readonly IBuddyLoggerFactory _loggerFactory;
         private readonly IBuddyLogger _logger;
+        private readonly ISettingsProvider _settingsProvider;
         private int _emisCycle;
         private int _systmOneCycle;
         private Task _backgroundTask;
         private CancellationTokenSource _cancellationTokenSource;
 
-        public AppBackgroundWorker(IBuddyState buddyState, IEventAggregator eventAggregator, IBuddyLoggerFactory loggerFactory)
+        public AppBackgroundWorker(IBuddyState buddyState, IEventAggregator eventAggregator, IBuddyLoggerFactory loggerFactory, ISettingsProvider settingsProvider)
         {
             _buddyState = buddyState;
             _eventAggregator = eventAggregator;
             _loggerFactory = loggerFactory;
             _logger = _loggerFactory.GetLoggerFor<AppBackgroundWorker>();
+            _settingsProvider = settingsProvider;
             InitializeEmisCycle();
             InitializeSystmOneCycle();
         }
@@ -63,11 +65,11 @@ namespace TordeNia.Widget
 
                     try
                     {
-                        _buddyState.PollClinicalSystemsEvent(true, cancellationToken);
+                        _buddyState.RefreshClinicalSystemState(true, cancellationToken);
                     }
                     catch (Exception ex)
                     {
-                        _logger.LogError(ex, "exception in  polling system", "Do_Work");
+                        _logger.Error(ex, "exception in  polling system", "Do_Work");
                         _buddyState.IsBuddyRunning = false;
                     }
 
@@ -78,7 +80,7 @@ namespace TordeNia.Widget
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, "exception in do work", "Do_Work");
+                _logger.Error(ex, "exception in do work", "Do_Work");
                 System.Windows.Application.Current.Dispatcher.Invoke(() => MessageBox.Show(string.Format("{0}:{1}", TordeNia.ClinicalSystems.Tpp.TordeNiaLanguage.AppBackForeSystem, AppConstants.ApplicationName), TordeNia.ClinicalSystems.Tpp.TordeNiaLanguage.ClosingProblems));
             }
         }
@@ -90,19 +92,19 @@ namespace TordeNia.Widget
         {
             get
             {
-                var clinicalSystemType = _buddyState.ClinicalRecordsSystemType;
+                var clinicalSystemType = _buddyState.TargetSystemType;
                 if (clinicalSystemType != null)
                     switch (clinicalSystemType.Value)
                     {
                         case ClinicalRecordsSystemType.Emis:
                             return _emisCycle;
 
-                        case ClinicalRecordsSystemType.EmisWeb:
+                        case ClinicalRecordsSystemType.Demo:
                            return _systmOneCycle;
                         case ClinicalRecordsSystemType.SystmOne:
                             return _systmOneCycle;
 
-                        case ClinicalRecordsSystemType.Ramp:
+                        case ClinicalRecordsSystemType.Illusion:
                             return _systmOneCycle;
 
                     }
@@ -113,12 +115,12 @@ namespace TordeNia.Widget
 
         private void InitializeSystmOneCycle()
         {
-            _systmOneCycle = Convert.ToInt32(SystemSettings.MSecondsCycleSystmOne);
+            _systmOneCycle = Convert.ToInt32(_settingsProvider.ClincalSystemPollInterval.TotalMilliseconds);
         }
 
         private void InitializeEmisCycle()
         {
-            _emisCycle = Convert.ToInt32(SystemSettings.MSecondsCycleSystmOne);
+            _emisCycle = Convert.ToInt32(_settingsProvider.ClincalSystemPollInterval.TotalMilliseconds);
         }
 
 

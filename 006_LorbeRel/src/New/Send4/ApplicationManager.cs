@@ -161,6 +161,9 @@ namespace TordeNia.Widget.Manager
                 return targetSystemResponse;
             }
 
+            _endPoints.SetAwsApiKey(getPracticeInfoResponse.GlobalSystemSettings?.BuddyAPIKey);
+            _endPoints.SetNHSContentApiKey(getPracticeInfoResponse.GlobalSystemSettings?.NHSContentApiKey);
+
             if (getPracticeInfoResponse.ClinicalSystemInfo != null)
             {
                 _endPoints.GpTargetSystem = getPracticeInfoResponse.ClinicalSystemInfo.ClinicalSystem;

@@ -11,6 +11,18 @@ namespace TordeNia.Widget.Properties
 
         internal static Icon Phone_icon_dark => LoadIcon("Phone_icon_dark.ico");
 
+        internal static string TordeNia_Warning => "OK";
+
+        internal static string Login_Failed_NHSMail_Login_Text => "Signing in with NHSmail did not succeed. Please try again, or sign in with your talnoVik user name and password.";
+
+        internal static string Login_Failed_NHSMail_Login_Text_Detail => "Signing in with NHSmail did not succeed: ";
+
+        internal static string Login_Failed_NHSMail_Login_Text_Detail_Explanation => ". Please try again, or sign in with your talnoVik user name and password.";
+
+        internal static string Login_Failed_NHSMail_Login_HTML_Message_Header => "<html><head><title>talnoVik</title></head><body><p>";
+
+        internal static string Login_Failed_NHSMail_Login_HTML_Message_Footer => "</p><p>You can close this page.</p></body></html>";
+
         private static Icon LoadIcon(string name)
         {
             using (var stream = typeof(Resources).Assembly.GetManifestResourceStream(name))

@@ -47,10 +47,10 @@ namespace TordeNia.Widget.Logon
             IsLoadMoreVisible = Visibility.Collapsed;
             IsScrollbarVisible = ScrollBarVisibility.Hidden;
             _selectedAccountIndex = 0;
-            LoginMode = LogInMode.Unregistered;
+            LoginMode = LogInMode.UsernameAndPassword;
             _dispatchProvider = dispatchProvider;
             _isActiveUserVisible = Visibility.Collapsed;
-            _helpUrl = settingsProvider.HelpHyperlink;
+            _helpUrl = settingsProvider.LoginHelpUrl;
             _accountManager = accountManager;
             _clinicalSystemBackgroundWriter = clinicalSystemBackgroundWriter;
 
@@ -91,7 +91,7 @@ namespace TordeNia.Widget.Logon
             get => _selectedAccountIndex;
             set
             {
-                if (!_clinicalSystemBackgroundWriter.IsSaveInProgress())
+                if (!_clinicalSystemBackgroundWriter.CanExit)
                 {
                     void handler(object s, EventArgs args)
                     {
@@ -99,7 +99,7 @@ namespace TordeNia.Widget.Logon
                         LogInToSelectedAccountAsync();
                     };
 
-                    var pendingSaveOperationsWindow = _clinicalSystemBackgroundWriter.ShowNotification();
+                    var pendingSaveOperationsWindow = new PendingSaveOperationsWindow(_clinicalSystemBackgroundWriter);
                     pendingSaveOperationsWindow.Loaded += handler;
                     var result = pendingSaveOperationsWindow.ShowDialog();
                 }
@@ -147,7 +147,7 @@ namespace TordeNia.Widget.Logon
         private void ExecuteClickBack(object obj)
         {
             IsScrollbarVisible = ScrollBarVisibility.Visible;
-            LoginMode = LogInMode.Unregistered;
+            LoginMode = LogInMode.UsernameAndPassword;
             IsActiveUserVisible = UserAccountViewModels.Any() == true ? Visibility.Visible : Visibility.Collapsed; ;
             LogInViewModel.UserName = UserAccountViewModels.FirstOrDefault(t => t.UserAccount.IsCurrent)?.UserAccount?.UserName;
         }
@@ -168,7 +168,7 @@ namespace TordeNia.Widget.Logon
 
         private async Task OnLogOutAsync(LogOutEvent logOutEvent)
         {
-            if (String.Equals(UserAccountViewModels.FirstOrDefault(t => t.UserAccount.IsCurrent)?.UserAccount?.UserName, logOutEvent.UserAccount.UserName))
+            if (String.Equals(UserAccountViewModels.FirstOrDefault(t => t.UserAccount.IsCurrent)?.UserAccount?.UserName, logOutEvent.UserName))
             {
                 if (await _accountManager.TryCurrentUserLogOutAsync())
                 {
@@ -179,13 +179,13 @@ namespace TordeNia.Widget.Logon
             }
             else
             {
-                await _accountManager.TryLogOutAsync(logOutEvent.UserAccount.UserName, true);
+                await _accountManager.TryLogOutAsync(logOutEvent.UserName, true);
             }
         }
 
         private void OnRemoveAccount(RemoveAccountEvent removeAccountEvent)
         {
-            RemoveAccountAsync(removeAccountEvent?.UserAccount?.UserName);
+            RemoveAccountAsync(removeAccountEvent?.UserName);
         }
 
         private async void RemoveAccountAsync(string userName)
@@ -211,13 +211,13 @@ namespace TordeNia.Widget.Logon
                 HandleVisibilityOfControls();
                 if (UserAccountViewModels.Count < 1)
                 {
-                    LoginMode = LogInMode.Unregistered;
+                    LoginMode = LogInMode.UsernameAndPassword;
                 }
             }
 
             if (UserAccountViewModels.Count() == 1)
             {
-                UserAccountViewModels[0].SetIsMoreThanOneUser(false);
+                UserAccountViewModels[0].IsActiveAccountSeparatorVisible = false;
             }
         }
 
@@ -232,9 +232,9 @@ namespace TordeNia.Widget.Logon
                 if (activeUser != null)
                 {
                     var isMoreThanOneUser = userAccounts.Count() > 1;
-                    var userAccountViewModel = _eventAggregator.CreateUserAccountViewModel();
-                    userAccountViewModel.SetUserAccount(activeUser);
-                    userAccountViewModel.SetIsMoreThanOneUser(isMoreThanOneUser);
+                    var userAccountViewModel = new UserAccountViewModel(_eventAggregator);
+                    userAccountViewModel.UserAccount = activeUser;
+                    userAccountViewModel.IsActiveAccountSeparatorVisible = isMoreThanOneUser;
                     UserAccountViewModels.Add(userAccountViewModel);
                 }
 
@@ -242,8 +242,8 @@ namespace TordeNia.Widget.Logon
                 {
                     if (!userAccount.IsCurrent)
                     {
-                        var userAccountViewModel = _eventAggregator.CreateUserAccountViewModel();
-                        userAccountViewModel.SetUserAccount(userAccount);
+                        var userAccountViewModel = new UserAccountViewModel(_eventAggregator);
+                        userAccountViewModel.UserAccount = userAccount;
                         UserAccountViewModels.Add(userAccountViewModel);
                     }
                 }
@@ -282,7 +282,7 @@ namespace TordeNia.Widget.Logon
         {
             UserName = string.Empty;
             LogInViewModel.Password = string.Empty;
-            LoginMode = LogInMode.Unregistered;
+            LoginMode = LogInMode.UsernameAndPassword;
             IsActiveUserVisible = Visibility.Collapsed;
             HandleVisibilityOfControls();
         }
@@ -316,7 +316,7 @@ namespace TordeNia.Widget.Logon
             if (selectedAccount.UserAccount == null || (await _accountManager.TryLogInAsync(selectedAccount.UserAccount)) == false)
             {
                 UserName = selectedAccount.UserAccount.UserName;
-                LoginMode = LogInMode.Unregistered;
+                LoginMode = LogInMode.UsernameAndPassword;
                 IsBackButtonVisible = true;
                 return;
             }

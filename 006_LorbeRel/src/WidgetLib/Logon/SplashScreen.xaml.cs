@@ -9,6 +9,7 @@ using TordeNia.Common;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Maintenance;
+using TordeNia.Widget.Manager;
 using TordeNia.Widget.MessageDialogs;
 using TordeNia.Widget.talnoVikApi;
 
@@ -41,17 +42,17 @@ namespace TordeNia.Widget.Logon
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             StartTime = DateTime.Now;
-            _startTimer.StartTimer(OnStartTimerTick, TimeSpan.FromMilliseconds(Constants.SplashScreenDisplayIntervalInMilliseconds), Timeout.InfiniteTimeSpan);
+            _startTimer.Set(OnStartTimerTick, TimeSpan.FromMilliseconds(Constants.SplashScreenDisplayIntervalInMilliseconds), Timeout.InfiniteTimeSpan);
             _startTimer.Start();
         }
 
         private void Toolbar_CloseButtonClicked(object sender, EventArgs e)
         {
             // Check to see if the user wants to quit out
-            _startTimer.StopTimer();
+            _startTimer.Stop();
 
             yesCancelWindow yesCancelWindow = new yesCancelWindow(this);
-            yesCancelWindow.SetMessage(string.Format("Quit?", TordeNia.Common.AppConstants.ApplicationName, "GP Buddy will quit ... is this your desired action?"));
+            yesCancelWindow.SetMessage(string.Format("Quit?", AppConstants.ApplicationName, "GP Buddy will quit ... is this your desired action?"));
             yesCancelWindow.AddCancelButton(true);
             yesCancelWindow.Owner = this;
             bool? result = yesCancelWindow.ShowDialog();
@@ -71,7 +72,7 @@ namespace TordeNia.Widget.Logon
 
         private async void OnStartTimerTick()
         {
-            _startTimer.StopTimer();
+            _startTimer.Stop();
 
             counter = counter % 4 + 1;
             RevealProgressLabelIfItemExpired(Constants.SplashScreenProgressHiddenTimeInSeconds);
@@ -87,7 +88,7 @@ namespace TordeNia.Widget.Logon
                 break;
 
             case VersionCheckOutcome.Error:
-                if (_settingsManager.HasSettings && _settingsManager.OfflineMode)
+                if (_settingsManager.SettingsLoaded)
                 {
                     StartTimer();
                 }
@@ -114,7 +115,7 @@ namespace TordeNia.Widget.Logon
             string sha256Hash = GetStringSha256Hash(input);
             try
             {
-                VersionCheckResponse response = new VersionCheckClient().GetVersionMessage(sha256Hash, version);
+                VersionCheckResponse response = ApplicationManager.Instance.VersionCheck2(sha256Hash, version);
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
                     return VersionCheckOutcome.Error;
@@ -123,7 +124,7 @@ namespace TordeNia.Widget.Logon
             }
             catch (Exception ex)
             {
-                Logger.LogError(Constants.LogComponentName, Constants.LogComponentLocationName, ex.ToString(), string.Empty, Constants.LogErrorStatus, this);
+                _logger.Error(ex, ex.Message);
                 return VersionCheckOutcome.Exception;
             }
         }
@@ -137,7 +138,7 @@ namespace TordeNia.Widget.Logon
             string logMessage = response.Link == null
                 ? response.OnlineDescription
                 : string.Join("", response.OnlineDescription, Environment.NewLine, Environment.NewLine, "For more information, visit: ", response.Link);
-            Logger.LogError(Constants.LogComponentName, logMessage, string.Empty, string.Empty, Constants.LogWarningStatus, this);
+            _logger.Warn(logMessage);
             return VersionCheckOutcome.Ok;
         }
 

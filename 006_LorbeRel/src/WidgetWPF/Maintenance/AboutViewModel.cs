@@ -15,6 +15,7 @@ public class AboutViewModel : ViewModelBase, IAboutViewModel
     private readonly ITordeNiaConnectRepository _connectRepository;
     private readonly IBuddyLogger _logger;
     private InstallerInfo? _latestVersionInfo;
+    private const bool ContinueOnDispatcher = true;
 
     public AboutViewModel(
         IApplicationVersionProvider applicationVersionProvider,
@@ -91,6 +92,13 @@ public class AboutViewModel : ViewModelBase, IAboutViewModel
         false;
 #endif
 
+    private static bool IsDebug =>
+#if DEBUG
+            true;
+#else
+        false;
+#endif
+
     public ICommand UpdateCommand { get; }
 
     public async Task RefreshAsync()
@@ -100,12 +108,12 @@ public class AboutViewModel : ViewModelBase, IAboutViewModel
         LastUpdated = $"{_applicationVersionProvider.LastUpdated:g}";
         UpdateText = IsDisabled ? "Updating has been disabled in this version" : "Checking for updates.";
 
-        var latestVersionInfo = _applicationVersionProvider.InstallerInfo;
+        var latestVersionInfo = _applicationVersionProvider.InstallerInfo ?? new InstallerInfo();
 
         IsUpdateAvailable = _applicationVersionProvider.CanUpdate;
         CanUpdate = ((IsUpdateAvailable || IsDebug)
                 && !IsDisabled
-                && latestVersionInfo.IsSuitableMedicalSystem(_settingsProvider.Settings.SelectedMedicalSystemName));
+                && latestVersionInfo.InstallerContext == _applicationVersionProvider.InstallerContext);
 
         _latestVersionInfo = latestVersionInfo;
 

@@ -17,6 +17,7 @@ namespace TordeNia.Widget.talnoVikApi
         public string guid { get; set; }
         public bool valid { get; set; }
         public string userLevel { get; set; }
+        public string TokenLifetime { get; set; }
     }
     public class ClinicalSystemInfo
     {
@@ -224,5 +225,8 @@ namespace TordeNia.Widget.talnoVikApi
         public bool disabled { get; set; }
         public string message { get; set; }
         public string minVersion { get; set; }
+        public string Link { get; set; }
+        public bool CanUseApplication => !disabled;
+        public string OnlineDescription => message;
     }
 }

@@ -95,6 +95,27 @@ namespace TordeNia.Widget
 
             container.RegisterType<IUserConfirmationProvider, UserConfirmationProvider>();
 
+            container.RegisterType<Buddy>();
+
+            container.RegisterInstance<Func<BuddyToolSetManager, IBuddyToolbarViewModel>>((m) =>
+                new BuddyToolbarViewModel(m,
+                container.Resolve<IInboxObserver>(),
+                container.Resolve<ITriageInboxObserver>(),
+                container.Resolve<IDispatchProvider>(),
+                container.Resolve<ISettingsManager>(),
+                container.Resolve<IEventAggregator>(),
+                container.Resolve<ITordeNiaConnectRepository>(),
+                container.Resolve<ILoggedInTokenProvider>(),
+                container.Resolve<IBuddyState>()));
+
+            container.RegisterType<SplashScreen>();
+
+            container.RegisterType<ILogInViewModel, LogInViewModel>();
+
+            container.RegisterType<IAboutViewModel, AboutViewModel>();
+
+            container.RegisterType<ILogInWindowViewModel, LogInWindowViewModel>();
+
             container.RegisterType<IDiagnosticsViewModel, DiagnosticsViewModel>();
 
             container.RegisterType<ISettingsViewModel, SettingsViewModel>();
@@ -148,6 +169,8 @@ namespace TordeNia.Widget
 
             container.RegisterFactory<ISettingsManager>((_) => container.Resolve<SettingsManager>(), new ContainerControlledLifetimeManager());
 
+            container.RegisterFactory<IScaleProvider>((_) => container.Resolve<ScaleProvider>(), new ContainerControlledLifetimeManager());
+
             container.RegisterSingleton<IEndPoints, EndPoints>();
 
             container.RegisterSingleton<global::TordeNia.DataAccess.Authentication.IAuthenticationService, global::TordeNia.DataAccess.Authentication.AuthenticationService>();
@@ -178,15 +201,21 @@ namespace TordeNia.Widget
 
             container.RegisterSingleton<IFileRepository, FileRepository>();
 
-            container.RegisterFactory<ISettingsService>((_) => new SettingsManager(), new ContainerControlledLifetimeManager());
+            container.RegisterFactory<ISettingsService>((_) => ApplicationManager.Instance, new ContainerControlledLifetimeManager());
 
-            container.RegisterFactory<IPatientService>((_) => new SettingsManager(), new ContainerControlledLifetimeManager());
+            container.RegisterFactory<IPatientService>((_) => ApplicationManager.Instance, new ContainerControlledLifetimeManager());
 
             container.RegisterSingleton<IBuddyLoggerFactory, BuddyNLoggerFactory>();
 
             container.RegisterSingleton<IDirectoryLocationProvider, DirectoryLocationProvider>();
 
+            container.RegisterSingleton<IImportantTaskRegistry, ImportantTaskRegistry>();
+
+            container.RegisterSingleton<ITokenManager, TokenManager>();
+
             container.RegisterSingleton<IUserAccountRepository, UserAccountRepository>();
+
+            container.RegisterSingleton<IUserAccountManager, UserAccountManager>();
 
             container.RegisterSingleton<IGreetingsAndSignaturesRepository, GreetingsAndSignaturesRepository>();
         }
@@ -235,7 +264,15 @@ namespace TordeNia.Widget
 
         private static void ConfigureWidgetManager(IUnityContainer container)
         {
+            container.RegisterSingleton<IWidgetManager, WidgetManager>();
+
+            container.RegisterType<AppBackgroundWorker>();
+
+            container.RegisterType<SplashScreen>();
+
             container.RegisterSingleton<IResourceProvider, ResourceProvider>();
+
+            container.RegisterSingleton<ISystemTrayManager, SystemTrayManager>();
 
             container.RegisterSingleton<IApplicationRepository, ApplicationRepository>();
 

@@ -2,14 +2,12 @@ using Microsoft.Win32;
 using TordeNia.ClinicalSystems;
 using TordeNia.DataAccess.Authentication;
 using TordeNia.DataAccess.Http;
-using TordeNia.DataAccess.ToolbarUpdates;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Common.UserConfirmation;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.Commands.Application;
-using TordeNia.Widget.Extensions;
 using TordeNia.Widget.Logon.Events;
 using System;
 using System.Diagnostics;
@@ -161,8 +159,8 @@ namespace TordeNia.Widget.Logon
             _eventAggregator = eventAggregator;
             _dispatchProvider = dispatchProvider;
 
-            _helpUrl = settingsProvider.GetHelpUrl();
-            _forgotPasswordUrl = settingsProvider.GetForgotPasswordUrl();
+            _helpUrl = settingsProvider.LoginHelpUrl;
+            _forgotPasswordUrl = settingsProvider.ForgotPasswordUrl;
             IsLoginEnabled = false;
             _accountManager = accountManager;
             _userConfirmationProvider = userConfirmationProvider;
@@ -233,16 +231,16 @@ namespace TordeNia.Widget.Logon
         {
             var userAccounts = await _userAccountRepository.GetAccountsAsync();
 
-            var activeUserAccount = userAccounts.FirstOrDefault(t => t.ViewPermissions);
+            var activeUserAccount = userAccounts.FirstOrDefault(t => t.IsCurrent);
 
             if (activeUserAccount != null)
             {
-                activeUserAccount.ViewPermissions = false;
+                activeUserAccount.IsCurrent = false;
 
                 await _userAccountRepository.UpdateAccountAsync(activeUserAccount);
             }
 
-            var matchingUserAccount = userAccounts.FirstOrDefault(t => string.Equals(t.BuddyUsername, UserName, StringComparison.OrdinalIgnoreCase));
+            var matchingUserAccount = userAccounts.FirstOrDefault(t => string.Equals(t.UserName, UserName, StringComparison.OrdinalIgnoreCase));
 
             // If there is no local user account
             if (matchingUserAccount == null)
@@ -250,25 +248,25 @@ namespace TordeNia.Widget.Logon
                 //Create a new user account
                 var newUserAccount = new UserAccount();
 
-                newUserAccount.BuddyUsername = UserName;
-                newUserAccount.IdpUserId = userSession.AuthResult.UniqueId;
-                newUserAccount.IdpAccessToken = userSession.AuthResult.AccessToken;
+                newUserAccount.UserName = UserName;
+                newUserAccount.FullName = userSession.User.FullName;
+                newUserAccount.LastLoggedIn = DateTime.Now;
 
-                newUserAccount.HostedPracticeId = _buddyState.BuddyConfiguration.HostingId;
-                newUserAccount.AccessToken = userSession.Token;
-                newUserAccount.UserSessionToken = userSession.Token;
+                newUserAccount.PracticeId = userSession.User.PracticeId;
+                newUserAccount.AccessToken = userSession.User.LoggedInToken;
+                newUserAccount.UserReference = userSession.UserReference;
                 newUserAccount.IsNHSMailAccount = isNHSMailAccount;
-                newUserAccount.ViewPermissions = true;
+                newUserAccount.IsCurrent = true;
 
                 await _userAccountRepository.AddAccountAsync(newUserAccount);
             }
             else
             {
                 //else update the existing account
-                matchingUserAccount.ViewPermissions = true;
+                matchingUserAccount.IsCurrent = true;
 
-                matchingUserAccount.UserSessionToken = userSession.Token;
-                matchingUserAccount.AccessToken = userSession.Token;
+                matchingUserAccount.UserReference = userSession.UserReference;
+                matchingUserAccount.AccessToken = userSession.User.LoggedInToken;
 
                 await _userAccountRepository.UpdateAccountAsync(matchingUserAccount);
             }
@@ -287,7 +285,7 @@ namespace TordeNia.Widget.Logon
             if (_localHttpServer != null)
             {
                 _localHttpServer.DataRecieved -= LocalHttpServer_DataRecieved;
-                _localHttpServer.Stop();
+                _localHttpServer.Close();
             }
 
             WaitingForExternalAuth = false;
@@ -299,7 +297,7 @@ namespace TordeNia.Widget.Logon
 
             WaitForLoginCallback();
 
-            Process.Start(_settingsProvider.GetNHSMailLoginUrl());
+            Process.Start(_settingsProvider.NHSMailLoginUrl);
         }
 
         private bool CanExecuteLogin(object arg)
@@ -326,21 +324,31 @@ namespace TordeNia.Widget.Logon
         {
             _localHttpServer = new LocalHttpServer();
             _localHttpServer.DataRecieved += LocalHttpServer_DataRecieved;
-            _localHttpServer.Start("http://+:46082/login/", 2);
+            _localHttpServer.OpenSocket("127.0.0.1", 46082);
+        }
+
+        private void LocalHttpServer_DataRecieved(object sender, HttpRequestData data)
+        {
+            _localHttpServer.DataRecieved -= LocalHttpServer_DataRecieved;
+
+            var query = (data.Query ?? string.Empty).TrimStart('?').Split('&');
+            var token = query.Select(p => p.Split('=')).Where(p => p.Length == 2 && p[0] == "token").Select(p => Uri.UnescapeDataString(p[1])).FirstOrDefault();
+
+            processLoginCallback(token);
         }
 
         private async void processLoginCallback(string token)
         {
             string successHtmlResponse = "";
 
-            var userSession = _accountManager.SignInAsync(new UserAccount() { AccessToken = token, IsNHSMailAccount = true });
+            var userSession = _accountManager.AuthenticateAsync(new UserAccount() { UserReference = token, IsNHSMailAccount = true });
 
             await Task.Run(() =>
             {
                 if (userSession.Result != null)
                 {
-                    UserName = userSession.Result.AuthResult.UniqueId;
-                    _buddyState.AuthResult = userSession.Result.AuthResult;
+                    UserName = userSession.Result.User.Id;
+                    _buddyState.SetCurrentUser(userSession.Result.User);
                     ProcessLogin(userSession.Result, true);
                     _localHttpServer.FileResponse = "<!DOCTYPE html>" + successHtmlResponse;
                 }
@@ -348,7 +356,7 @@ namespace TordeNia.Widget.Logon
                 {
                     _dispatchProvider.BeginInvoke(() =>
                     {
-                        _userConfirmationProvider.ShowConfirmationDialog(this, Properties.Resources.Login_Failed_NHSMail_Login_Text, Properties.Resources.TordeNia_Warning);
+                        _ = _userConfirmationProvider.ConfirmAsync(this, Properties.Resources.Login_Failed_NHSMail_Login_Text, Properties.Resources.TordeNia_Warning);
                     });
 
                     _localHttpServer.FileResponse = "<!DOCTYPE html>" + GetFailureMessage("");
@@ -356,7 +364,7 @@ namespace TordeNia.Widget.Logon
             });
 
             WaitingForExternalAuth = false;
-            _localHttpServer.Stop();
+            _localHttpServer.Close();
         }
 
         public string GetFailureMessage(string message = "")

@@ -2,11 +2,6 @@ using TordeNia.Widget.BuddyCommon;
 using System;
 using System.Windows;
 using System.Threading.Tasks;
-using TordeNia.Widget.BuddyCommon.Forms;
-using System.Windows.Interop;
-using TordeNia.Widget.ViewModels.PatientFinder;
-using TordeNia.Widget.ViewModels.InTray;
-using TordeNia.DataAccess.Video;
 
 namespace TordeNia.Widget.Toolbar
 {
@@ -37,5 +32,57 @@ namespace TordeNia.Widget.Toolbar
         /// Gets whether the tool window is open or not.
         /// </summary>
         bool IsOpen { get; }
+    }
+
+    /// <summary>
+    /// Opens one tool's window through its factory, and brings it forward while it is open
+    /// </summary>
+    public class BuddyToolManager : IBuddyToolManager
+    {
+        private readonly Func<object, Task<Window>> _windowFactory;
+        private readonly Action<Window> _openWindow;
+        private Window _window;
+
+        public BuddyToolManager(Func<object, Task<Window>> windowFactory, Action<Window> openWindow)
+        {
+            _windowFactory = windowFactory;
+            _openWindow = openWindow;
+        }
+
+        public event EventHandler Closed;
+
+        public bool IsOpen => _window != null;
+
+        public async Task OpenAsync(object parameters)
+        {
+            if (_window != null)
+            {
+                if (_window.WindowState == WindowState.Minimized)
+                    _window.WindowState = WindowState.Normal;
+                _window.Activate();
+                return;
+            }
+
+            var window = await _windowFactory(parameters);
+            if (window == null)
+                return;
+
+            _window = window;
+            _window.Closed += Window_Closed;
+            _openWindow(_window);
+        }
+
+        public Task<bool> TryCloseAsync()
+        {
+            _window?.Close();
+            return Task.FromResult(_window == null);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            _window.Closed -= Window_Closed;
+            _window = null;
+            Closed?.Invoke(this, EventArgs.Empty);
+        }
     }
 }

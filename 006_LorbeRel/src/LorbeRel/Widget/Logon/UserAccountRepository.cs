@@ -112,6 +112,7 @@ namespace TordeNia.Widget.Logon
                 var account = accounts.First(t => t.UserName.Equals(userAccount.UserName, StringComparison.Ordinal));
                 account.LastLoggedIn = userAccount.LastLoggedIn;
                 account.AccessToken = userAccount.AccessToken;
+                account.UserReference = userAccount.UserReference;
                 account.SystmOneUserCredential = userAccount.SystmOneUserCredential;
                 account.IsCurrent = userAccount.IsCurrent;
                 account.LoggedIn = userAccount.LoggedIn;

@@ -9,5 +9,11 @@ namespace TordeNia.Widget.Manager
         public bool callSuccessful { get; set; }
         public string errorMessage { get; set; }
         public string guid { get; set; }
+
+        /// <summary>Whether the token was out of date when it was checked.</summary>
+        public bool IsOutOfDate { get; set; }
+        public string TokenLifetime { get; set; }
+        public string Message { get => errorMessage; set => errorMessage = value; }
+        public HttpStatusCode StatusCode { get => statusCode; set => statusCode = value; }
     }
 }

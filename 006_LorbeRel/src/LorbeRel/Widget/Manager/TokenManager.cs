@@ -1,4 +1,3 @@
-using BuddyCommon.Widget.BuddyCommon.Model;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -47,7 +46,7 @@ namespace TordeNia.Widget.Manager
 
         public ApplicationManagerResponse CheckLoggedInUserToken()
         {
-            return _buddyState.IsClosed
+            return !_buddyState.IsTokenOutOfDate
                 ? GetNotOutOfDateResponse()
                 : GetRefreshedToken();
         }
@@ -57,6 +56,7 @@ namespace TordeNia.Widget.Manager
             var response = new ApplicationManagerResponse
             {
                 IsOutOfDate = false,
+                callSuccessful = true,
             };
             return response;
         }
@@ -101,6 +101,7 @@ namespace TordeNia.Widget.Manager
             {
                 Message = string.Empty,
                 IsOutOfDate = false,
+                callSuccessful = true,
                 StatusCode = response.StatusCode,
                 TokenLifetime = response.TokenLifetime
             };
@@ -137,7 +138,7 @@ namespace TordeNia.Widget.Manager
 
         private void SetCurrentUser(string token, string userLevel)
         {
-            if (System.Windows.Threading.Dispatcher.CurrentDispatcher != _dispatchProvider.Dispatcher)
+            if (System.Threading.Thread.CurrentThread != _dispatchProvider.DispatcherThread)
             {
                 _dispatchProvider.Invoke(() =>
                 {
@@ -153,7 +154,7 @@ namespace TordeNia.Widget.Manager
             var tokenHandler = new BuddyTokenHandler(token);
             var currentUserReference = tokenHandler.GetClaimValue("user_ref");
             var currentTokenExpiryTime = tokenHandler.GetTokenExpiry();
-            _buddyState.SetTokenData(new UserTokenData(tokenHandler.GetClaimValue("EGU_1_BIN"), tokenHandler.GetClaimValue("EGU_1_DISPLAY"), tokenHandler.GetClaimValue("HST_1_BIN"), token, currentUserReference, tokenHandler.GetClaimValue("Claim.TenantId"), currentTokenExpiryTime, userLevel));
+            _buddyState.SetCurrentUser(BuddyUser.GetUser(tokenHandler.GetClaimValue("un"), tokenHandler.GetClaimValue("fn"), tokenHandler.GetClaimValue("ln"), token, tokenHandler.GetClaimValue("em"), tokenHandler.GetClaimValue("mi"), currentTokenExpiryTime, userLevel));
         }
     }
 }

@@ -36,5 +36,10 @@ namespace TordeNia.Widget.BuddyCommon
 
 		event EventHandler TriedPatientRefresh;
 		CALL_RESULT ClinicalSystemState { get; }
+
+		bool IsBuddyRunning { get; set; }
+		bool IsRunningOutOfHours { get; }
+		bool IsPinned { get; set; }
+		void Dispose();
 	}
 }

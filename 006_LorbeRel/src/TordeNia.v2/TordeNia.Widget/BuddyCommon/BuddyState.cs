@@ -116,7 +116,12 @@ namespace TordeNia.Widget.BuddyCommon
             }
             set
             {
+                var isOtherPatient = !Equals(ClinicalSystem.Patient?.ClinicalSystemPatientId, value?.ClinicalSystemPatientId);
                 ClinicalSystem.Patient = value;
+                if (isOtherPatient)
+                {
+                    _eventAggregator.Publish(new CurrentPatientChangedEvent(this));
+                }
             }
         }
         public GetCombinedPatientDataResult CurrentPatientDetails { get; set; }
@@ -367,6 +372,36 @@ namespace TordeNia.Widget.BuddyCommon
         /// Gets a boolean value indicating whether the widget has been paused in the access control window
         /// </summary>
         public bool IsPaused { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the toolbar's background work is running
+        /// </summary>
+        public bool IsBuddyRunning { get; set; }
+
+        /// <summary>
+        /// Gets whether it is now outside the practice's working hours
+        /// </summary>
+        public bool IsRunningOutOfHours
+        {
+            get
+            {
+                var timeOfDay = _timeProvider.Now.TimeOfDay;
+                return timeOfDay < _settings.WorkingHoursStartTime || timeOfDay > _settings.WorkingHoursEndTime;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the toolbar is pinned above the other windows
+        /// </summary>
+        public bool IsPinned { get; set; }
+
+        /// <summary>
+        /// Releases the clinical system adapter of the user who signed out
+        /// </summary>
+        public void Dispose()
+        {
+            (ClinicalSystem as IDisposable)?.Dispose();
+        }
 
         /// <summary>
         /// Raised when the buddy attempts to refetch the current patient from the clinical system

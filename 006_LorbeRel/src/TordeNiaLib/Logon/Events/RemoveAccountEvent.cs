@@ -7,7 +7,7 @@ namespace TordeNia.Widget.Logon.Events
     {
         public RemoveAccountEvent(object sender) : base(sender)
         {
-            UserName = (sender as UserAccountViewModel).Account.UserName;
+            UserName = (sender as UserAccountViewModel).UserAccount.UserName;
         }
 
         public string UserName { get; }

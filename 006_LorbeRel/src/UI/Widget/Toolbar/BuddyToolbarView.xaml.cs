@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace TordeNia.Widget.Toolbar
 {
@@ -20,6 +21,21 @@ namespace TordeNia.Widget.Toolbar
 
 
         public event EventHandler DragRequested;
+
+        public void SetViewModel(IBuddyToolbarViewModel viewModel)
+        {
+            DataContext = viewModel;
+        }
+
+        public void SetTitleText(string text)
+        {
+            UserNameString = text;
+        }
+
+        public void SetTitleColour(Brush brush)
+        {
+            ToolbarDropdown.Foreground = brush;
+        }
 
         public string UserNameString
         {
@@ -53,6 +69,11 @@ namespace TordeNia.Widget.Toolbar
         {
             MenuItemListbox.Width = Root.Width;
             DropDown.IsOpen = !DropDown.IsOpen;
+        }
+
+        private void MenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            DropDown.IsOpen = false;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -2,6 +2,7 @@ using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.Common.ViewModels;
 using System;
 using System.ComponentModel;
+using System.Windows;
 
 namespace TordeNia.Widget.Logon
 {
@@ -13,5 +14,6 @@ namespace TordeNia.Widget.Logon
 
 		event EventHandler<EventArgs> Finished;
 		void HandleActiveAccountSelection();
+		void SetWindow(Window window);
 	}
 }

@@ -611,6 +611,11 @@ namespace TordeNia.Widget.MyGPService.Repository
 			return client;
 		}
 
+		public async Task SaveUpdateVersionAvailableAsync(string version)
+		{
+			await PostAsync($"{_endPoints}Practice/UpdateVersionAvailable", new { version });
+		}
+
 		public VersionCheckResponse VersionCheck2(string buddyRequest, string version)
 		{
 			var url = _endPoints.ToString();

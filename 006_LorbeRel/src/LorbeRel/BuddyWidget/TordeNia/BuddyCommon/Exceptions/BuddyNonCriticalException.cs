@@ -1,4 +1,5 @@
 using System;
+using TordeNia.Widget.Common;
 
 namespace TordeNia.Widget.BuddyCommon.Exceptions;
 
@@ -13,4 +14,8 @@ public class BuddyNonCriticalException : Exception
 
     public BuddyNonCriticalException(string message, Exception innerException) : base(message, innerException)
     { }
+
+    public string ExceptionDetailingMessage => this.GetFullMessage();
+
+    public Guid ExceptionGuid { get; } = Guid.NewGuid();
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Windows;
 using TordeNia.Widget.Common.ViewModels;
 
 namespace TordeNia.Widget.Toolbar
@@ -14,5 +15,7 @@ namespace TordeNia.Widget.Toolbar
         event EventHandler CloseRequested;
         event EventHandler PatientListRequested;
         event EventHandler NHSServiceDirectoryRequested;
+
+        void SetWindow(Window window);
     }
 }
