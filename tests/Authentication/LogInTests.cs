@@ -1,10 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading.Tasks;
+using TordeNia.DataAccess.Http;
 using TordeNia.Tests.Hosts;
+using TordeNia.Widget.ApplicationUpdates;
 using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.ClinicalSystems.Events;
+using TordeNia.Widget.Common;
+using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Common.Exceptions;
 using TordeNia.Widget.Logon;
 using TordeNia.Widget.MyGPService.Repository;
@@ -59,38 +67,103 @@ namespace TordeNia.Tests.Authentication
         }
 
         [Fact]
-        public async Task LogOffEndsTheSessionAndTheAccountIsNoLongerCurrent()
+        public async Task LogOffEndsTheSessionAndLoggingInAgainKeepsTheNewSessionForTheNextStart()
         {
             var accounts = new UserAccountRepository(new FolderLocations());
-            var user = await _hosts.SignInAsync("c.singh", "Riverside-3");
-            var account = await AddAccountAsync(accounts, user, isCurrent: true);
+            var state = NewState(new EventAggregator());
+            var manager = NewAccountManager(accounts, state);
+            var account = await AddAccountAsync(accounts, await _hosts.SignInAsync("c.singh", "Riverside-3"), isCurrent: true);
 
-            await _hosts.Authentication.LogoutAsync(account.UserReference, account.AccessToken);
-            await accounts.LoggedoutAsync(account, false);
+            Assert.True(await manager.TryCurrentUserLogOutAsync());
 
             Assert.Null(await accounts.GetCurrentAccoutAsync());
             Assert.False((await accounts.GetAccountsAsync()).Single().LoggedIn);
-            await Assert.ThrowsAsync<ServiceFailureException>(() =>
-                _hosts.Authentication.AuthenticateAsync(account.UserReference, true, HostsFixture.Version, HostsFixture.InstallationContext));
+            Assert.False(await manager.TryAutoLogInAsync(account));
+
+            // as the log-in window does when the user signs in again with the password
+            var session = await manager.TryLogInAsync("c.singh", "Riverside-3");
+            account.UserReference = session.UserReference;
+            account.AccessToken = session.User.LoggedInToken;
+            account.IsCurrent = true;
+            await accounts.UpdateAccountAsync(account);
+            state.ClearCurrentUser();
+
+            Assert.True(await manager.TryAutoLogInAsync(await accounts.GetCurrentAccoutAsync()));
+            Assert.Equal("c.singh", state.CurrentUser.Id);
         }
 
         [Fact]
-        public async Task SwitchAccountSignsInTheOtherStoredAccountAndMakesItCurrent()
+        public async Task SwitchAccountSignsInTheOtherStoredAccountAndTheToolbarFollowsTheNewUser()
         {
             var accounts = new UserAccountRepository(new FolderLocations());
+            var events = new EventAggregator();
+            var changes = new List<CurrentUserChangedEvent>();
+            events.Subscribe<CurrentUserChangedEvent>(this, changes.Add);
+            var state = NewState(events);
+            var manager = NewAccountManager(accounts, state);
             var first = await AddAccountAsync(accounts, await _hosts.SignInAsync("a.carter", "Riverside-1"), isCurrent: true);
             var second = await AddAccountAsync(accounts, await _hosts.SignInAsync("b.okafor", "Riverside-2"), isCurrent: false);
 
+            // at start, the current account signs in by itself
+            Assert.True(await manager.TryAutoLogInAsync(await accounts.GetCurrentAccoutAsync()));
+
             // as the account list does on picking the second account
-            var session = await _hosts.Authentication.AuthenticateAsync(second.UserReference, true, HostsFixture.Version, HostsFixture.InstallationContext);
+            Assert.True(await manager.TryLogInAsync(second));
             first.IsCurrent = false;
             second.IsCurrent = true;
             await accounts.UpdateAccountAsync(second);
             await accounts.UpdateAccountAsync(first);
 
-            Assert.Equal("b.okafor", session.User.Id);
+            Assert.Equal("b.okafor", state.CurrentUser.Id);
+            Assert.Equal(new[] { null, "a.carter" }, changes.Select(c => c.OldBuddyUser?.Id));
+            Assert.Equal(new[] { "a.carter", "b.okafor" }, changes.Select(c => c.NewBuddyUser.Id));
             Assert.Equal(2, (await accounts.GetAccountsAsync()).Count());
             Assert.Equal("b.okafor", (await accounts.GetCurrentAccoutAsync()).UserName);
+        }
+
+        [Fact]
+        public async Task NhsMailSignInComesBackToTheToolbarWithAReferenceItSignsInWith()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var callback = new LocalHttpServer();
+            var received = new TaskCompletionSource<HttpRequestData>();
+            callback.DataRecieved += (sender, data) => received.TrySetResult(data);
+            callback.OpenSocket("127.0.0.1", port);
+
+            // the browser: the NHSmail page signs the user in and sends it back to the toolbar
+            using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            var signIn = await browser.PostAsync(_hosts.Hosts.Backend.Url + "nhsmail/login",
+                new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "a.carter", ["password"] = "Riverside-1" }));
+            var back = browser.GetAsync($"http://127.0.0.1:{port}{signIn.Headers.Location.PathAndQuery}");
+            var request = await received.Task;
+            callback.FileResponse = "<!DOCTYPE html><p>Signed in</p>";
+            var page = await (await back).Content.ReadAsStringAsync();
+            callback.Close();
+
+            Assert.Equal("/login/", request.Path);
+            var token = Uri.UnescapeDataString(request.Query.Substring("?token=".Length));
+            var state = NewState(new EventAggregator());
+            var session = await NewAccountManager(new UserAccountRepository(new FolderLocations()), state)
+                .AuthenticateAsync(new UserAccount { UserReference = token, IsNHSMailAccount = true });
+            Assert.Equal("a.carter", session.User.Id);
+            Assert.Contains("Signed in", page);
+        }
+
+        private BuddyState NewState(EventAggregator events)
+        {
+            return new BuddyState(_hosts.Settings, events, new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
+        }
+
+        /// <summary>The account manager as the App's container builds it.</summary>
+        private UserAccountManager NewAccountManager(UserAccountRepository accounts, BuddyState state)
+        {
+            var versions = new ApplicationVersionProvider(
+                new ApplicationRepository(state, _hosts.EndPoints, _hosts.ClientFactory, _hosts.LoggerFactory, _hosts.Settings),
+                _hosts.Settings, _hosts.LoggerFactory);
+            return new UserAccountManager(accounts, _hosts.Authentication, versions, _hosts.LoggerFactory, state);
         }
 
         /// <summary>Keeps the signed-in user in the accounts file, as the log-in window does.</summary>

@@ -14,6 +14,7 @@ using TordeNia.Widget.Patient;
 using TordeNia.Widget.TargetSystems;
 using TordeNia.Widget.TargetSystems.SystmOne;
 using TordeNia.Widget.TargetSystems.SystmOne.Session;
+using TordeNia.Widget.ClinicalSystems.Events;
 using Xunit;
 
 namespace TordeNia.Tests.Clinical
@@ -76,10 +77,13 @@ namespace TordeNia.Tests.Clinical
         [Fact]
         public void TheToolbarStateFollowsThePatientOpenInSystmOne()
         {
-            var state = new BuddyState(_hosts.Settings, new EventAggregator(), new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
+            var events = new EventAggregator();
+            var state = new BuddyState(_hosts.Settings, events, new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
             var systmOne = CreateSystmOne();
             var changes = 0;
+            var published = 0;
             systmOne.PatientChanged += (sender, patient) => changes++;
+            events.Subscribe<CurrentPatientChangedEvent>(this, _ => published++);
             state.SetClinicalSystem(systmOne);
 
             state.RefreshClinicalSystemState(false, CancellationToken.None);
@@ -97,6 +101,7 @@ namespace TordeNia.Tests.Clinical
             Assert.Null(state.CurrentPatient);
             Assert.False(state.HasPatientRefreshError);
             Assert.Equal(3, changes);
+            Assert.Equal(3, published);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
-// Stands in for the talnoVik sign-in service: password sign-in, refresh by user reference, sign-out; mints unsigned JWTs.
+// Stands in for the talnoVik sign-in service: password sign-in, refresh by user reference, sign-out, and the NHSmail
+// sign-in page that hands the toolbar a user reference on this machine; mints unsigned JWTs.
 using System;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -11,6 +12,9 @@ namespace Hosts.Backend
     public static class AuthRoutes
     {
         public static readonly TimeSpan TokenLifetime = TimeSpan.FromHours(1);
+
+        /// <summary>Where the toolbar waits for the NHSmail sign-in to come back (LogInViewModel).</summary>
+        public const string NhsMailCallback = "http://127.0.0.1:46082/login/";
 
         public static void Map(WebApplication app, BackendStore store)
         {
@@ -34,6 +38,29 @@ namespace Hosts.Backend
 
             app.MapPost("getForGuid", async (HttpRequest request) => Refresh(store, await BackendStore.ReadJsonAsync(request)));
             app.MapPost("Authentication/PostAuthenticate", async (HttpRequest request) => Refresh(store, await BackendStore.ReadJsonAsync(request)));
+            app.MapGet("nhsmail/login", () => Results.Content(
+                "<!DOCTYPE html><html><body><form method=\"post\"><p>NHSmail address <input name=\"username\"></p>"
+                + "<p>Password <input name=\"password\" type=\"password\"></p><p><button type=\"submit\">Sign in</button></p></form></body></html>",
+                "text/html"));
+            app.MapPost("nhsmail/login", async (HttpRequest request) =>
+            {
+                var form = await request.ReadFormAsync();
+                lock (store.Sync)
+                {
+                    foreach (var user in store.Items("users"))
+                    {
+                        if (string.Equals((string)user["username"], form["username"], StringComparison.OrdinalIgnoreCase)
+                            && (string)user["password"] == form["password"])
+                        {
+                            var reference = Guid.NewGuid().ToString();
+                            store.SignIn((JsonObject)user, MintToken(store, (JsonObject)user, reference), reference);
+                            return Results.Redirect(NhsMailCallback + "?token=" + Uri.EscapeDataString(reference));
+                        }
+                    }
+
+                    return Results.Redirect(NhsMailCallback + "?error=" + Uri.EscapeDataString("The NHSmail address or password is wrong"));
+                }
+            });
             app.MapGet("api/sessions/logout", (string userReference) =>
             {
                 lock (store.Sync)
