@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -185,7 +186,8 @@ namespace TordeNia.Tests.Authentication
 
         private sealed class FolderLocations : IDirectoryLocationProvider
         {
-            private readonly string _folder = HostsFixture.NewFolder();
+            // a new computer: the toolbar's data folder is not there yet
+            private readonly string _folder = Path.Combine(HostsFixture.NewFolder(), "files") + Path.DirectorySeparatorChar;
 
             public string LocalDataFolder => _folder;
             public string CompanyFolder => _folder;

@@ -40,7 +40,7 @@ namespace TordeNia.Widget.Logon
                 else
                 {
                     var directoryInfo =
-                        new DirectoryInfo(_directoryLocationProvider.DataFolder);
+                        Directory.CreateDirectory(_directoryLocationProvider.DataFolder);
                     accounts = new List<UserAccount>();
                 }
                 accounts.Add(userAccount as UserAccount);
