@@ -40,7 +40,7 @@ namespace TordeNia.Tests.Authentication
             Assert.Equal("Alice", session.User.FirstName);
             Assert.Equal("Carter", session.User.LastName);
             Assert.Equal("Clinician", session.User.UserLevel);
-            Assert.True(session.User.TokenValidTo > DateTime.UtcNow);
+            Assert.True(session.User.TokenValidTo > DateTime.Now);
             Assert.False(string.IsNullOrEmpty(session.UserReference));
             Assert.Equal(session.UserReference, new JwtSecurityTokenHandler().ReadJwtToken(session.User.LoggedInToken).Claims.First(c => c.Type == "user_ref").Value);
         }
@@ -116,6 +116,7 @@ namespace TordeNia.Tests.Authentication
             await accounts.UpdateAccountAsync(first);
 
             Assert.Equal("b.okafor", state.CurrentUser.Id);
+            Assert.False(state.IsTokenOutOfDate);
             Assert.Equal(new[] { null, "a.carter" }, changes.Select(c => c.OldBuddyUser?.Id));
             Assert.Equal(new[] { "a.carter", "b.okafor" }, changes.Select(c => c.NewBuddyUser.Id));
             Assert.Equal(2, (await accounts.GetAccountsAsync()).Count());

@@ -84,7 +84,7 @@ namespace TordeNia.Tests.Hosts
         public string LoggedInToken => Session.User.LoggedInToken;
         public string LoggedInUserId => Session.User.Id;
         public DateTime TokenValidTo => Session.User.TokenValidTo;
-        public bool IsTokenOutOfDate => TokenValidTo <= DateTime.UtcNow;
+        public bool IsTokenOutOfDate => TokenValidTo <= DateTime.Now;
     }
 
     [CollectionDefinition(Name)]

@@ -125,7 +125,7 @@ namespace TordeNia.DataAccess.Authentication
             var userToken = tokenString;
             var email = claims.GetClaimValue("em");
             var memberId = claims.GetClaimValue("mi");
-            DateTime expireClaim = jsonToken.ValidTo;
+            DateTime expireClaim = jsonToken.ValidTo.ToLocalTime();
 
             return BuddyUser.GetUser(userName, firstName, lastName, userToken, email, memberId, expireClaim, userLevel);
         }
