@@ -35,7 +35,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Media;
 using System.Windows.Threading;
 using TordeNia.ClinicalSystems;
 using TordeNia.DataAccess;
