@@ -16,5 +16,9 @@ namespace TordeNia.Widget.InTray
         public string MessageText { get; set; }
         public string OriginalMessageDate { get; set; }
         public string PatientClinicalSystemId { get; set; }
+        public string ConversationMO => PatientClinicalSystemId;
+        public string ConversationOld => MessageText;
+        public string Reply => OriginalMessageId;
+        public string MsgType => OriginalMessageDate;
     }
 }

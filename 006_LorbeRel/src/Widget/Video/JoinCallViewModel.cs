@@ -1,9 +1,11 @@
 namespace TordeNia.Widget.Video;
 
 using System.Timers;
+using System.Windows;
 using System.Windows.Input;
 using Commands.Application;
 using DataAccess.Video;
+using TordeNia.DataAccess.Video;
 using TordeNia.Widget.Common.ViewModels;
 
 public class JoinCallViewModel : ViewModelBase, IJoinCallViewModel
@@ -61,12 +63,12 @@ public class JoinCallViewModel : ViewModelBase, IJoinCallViewModel
 
     private void ExecuteJoinCall(object? obj)
     {
-        _videoCallProvider.JoinVideoCall(VideoSessionData.Url);
+        _videoCallProvider.JoinVideoCall(VideoSessionData.PractitionerUrl);
     }
 
     private void ExecuteCopyLink(object? obj)
     {
-        _videoCallProvider.CopyToClipboard(VideoSessionData.Url);
+        Clipboard.SetText(VideoSessionData.GuestUrl);
 
         IsCopyLinkTooltipEnabled = IsLinkCopied = true;
         _timer.Enabled = true;

@@ -200,13 +200,12 @@ namespace TordeNia.Widget.Video
         protected override async Task InitializeMessageInputAsync(talnoVikApi.SMSSettings smsSettings, talnoVikApi.EmailSettings emailSettings)
         {
             var response = await _videoRepository.GetVideoInviteTemplateAsync();
-            _defaultMessageText = response.EmailMessage;
-            _defaultMessageAppendix = response.EmailMessageNhsAppendix;
+            _defaultMessageText = response.Editable;
+            _defaultMessageAppendix = response.NonEditable;
             this.MessageInputViewModel.CanAddDefaultTemplate = false;
-            MessageInputViewModel.SmsSmsSettings = smsSettings;
-            MessageInputViewModel.EmailSettings = emailSettings;
-            this.MessageInputViewModel.VideoInviteText = _defaultMessageText;
-            this.MessageInputViewModel.VideoInviteAppendix = _defaultMessageAppendix;
+            MessageInputViewModel.Initialize(smsSettings, emailSettings);
+            this.MessageInputViewModel.MessageText = _defaultMessageText;
+            this.MessageInputViewModel.Appendix = _defaultMessageAppendix;
             this.MessageInputViewModel.CanAddDefaultTemplate = true;
         }
 
@@ -236,8 +235,8 @@ namespace TordeNia.Widget.Video
         {
             await base.ResetAsync();
             this.MessageInputViewModel.CanAddDefaultTemplate = false;
-            this.MessageInputViewModel.VideoInviteText = _defaultMessageText;
-            this.MessageInputViewModel.VideoInviteAppendix = _defaultMessageAppendix;
+            this.MessageInputViewModel.MessageText = _defaultMessageText;
+            this.MessageInputViewModel.Appendix = _defaultMessageAppendix;
             this.MessageInputViewModel.CanAddDefaultTemplate = true;
         }
 
@@ -245,8 +244,8 @@ namespace TordeNia.Widget.Video
         {
             CreateVideoSessionRequest request = new CreateVideoSessionRequest();
             request.PatientId = Convert.ToInt32(CurrentPatient().PatientId);
-            request.EmailMessage = this.MessageInputViewModel.VideoInviteText;
-            request.ClinicianId = ClinicianId;
+            request.Message = this.MessageInputViewModel.MessageText;
+            request.CustomPatientPhoneNumber = CustomMobileNumber;
 
             return request;
         }

@@ -131,6 +131,10 @@ namespace TordeNia.Widget
 
             container.RegisterType<ISelectInviteViewModel, SelectInviteViewModel>();
 
+            container.RegisterType<IJoinCallViewModel, JoinCallViewModel>();
+
+            container.RegisterType<IStartInstantVideoRoomViewModel, StartInstantVideoRoomViewModel>();
+
             container.RegisterType<IGeneralSettingsViewModel, GeneralSettingsViewModel>();
 
             container.RegisterType<IMessagingSettingsViewModel, MessagingSettingsViewModel>();

@@ -40,22 +40,22 @@ namespace TordeNia.Widget.Video
 
         private async void SelectInviteViewModel_CreateVideoConsultation(object sender, EventArgs e)
         {
-            await _sendInviteViewModel.Prepare();
+            await _sendInviteViewModel.InitializeAsync();
 
-            this.Window.Title = "";
+            this.OwningWindow.Title = "";
             this.ContentViewModel = _sendInviteViewModel;
-            _sendInviteViewModel.SetWindow(this.Window);
+            _sendInviteViewModel.SetWindow(this.OwningWindow);
         }
 
         public async Task Prepopulate(string patientId, string messageText, string originalMessageId, string originalMessageDate)
         {
-            await _sendInviteViewModel.Prepare();
+            await _sendInviteViewModel.InitializeAsync();
 
-            this.Window.Title = "";
+            this.OwningWindow.Title = "";
             this.ContentViewModel = _sendInviteViewModel;
 
             var updatedMessageText = messageText.DefaultTo(string.Empty);
-            _sendInviteViewModel.Consultation.PrePopulate(updatedMessageText);
+            _sendInviteViewModel.MessageInputViewModel.MessageText = updatedMessageText;
         }
 
         private async void SelectInviteViewModel_StartInstantRoom(object sender, EventArgs e)
@@ -66,12 +66,17 @@ namespace TordeNia.Widget.Video
 
         private void SendInviteViewModel_WindowTitleChanged(object sender, EventArgs e)
         {
-            this.Window.Title = (sender as SendInviteViewModel).WindowTitle;
+            this.OwningWindow.Title = (sender as SendInviteViewModel).WindowTitle;
         }
 
         public void Dispose()
         {
             _sendInviteViewModel.Dispose();
+        }
+
+        public void CleanUp()
+        {
+            this.Dispose();
         }
     }
 }

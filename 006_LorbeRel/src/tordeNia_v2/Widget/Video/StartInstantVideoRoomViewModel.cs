@@ -64,10 +64,11 @@ namespace TordeNia.Widget.Video
         {
             this.IsCopyLinkTooltipVisible = true;
 
-            _timer.Start(Stop, _waitTime, TimeSpan.Zero);
-            _timer.Restart();
+            _timer.Set(Stop, _waitTime, TimeSpan.Zero);
+            _timer.Stop();
+            _timer.Start();
 
-            Clipboard.SetText(_videoSessionData.VideoLink);
+            Clipboard.SetText(_videoSessionData.GuestUrl);
         }
 
         private void Stop()

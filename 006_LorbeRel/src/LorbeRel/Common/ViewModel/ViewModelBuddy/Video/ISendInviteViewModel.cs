@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using System.Windows;
 
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.MessagingWindow;
@@ -16,5 +17,6 @@ namespace TordeNia.Widget.Video
         event EventHandler WindowTitleChanged;
 
         Task InitializeAsync();
+        void SetWindow(Window window);
     }
 }
