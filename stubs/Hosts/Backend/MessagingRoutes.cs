@@ -50,6 +50,13 @@ namespace Hosts.Backend
                     ? BackendStore.Error(StatusCodes.Status400BadRequest, "ERROR_CODE_7", "Not a self-book message")
                     : SaveToPatientRecord(user, message)));
 
+            // the message's attachments are kept once it is filed: they no longer expire
+            app.MapPost("api/sessions/{id}/keep-attachments", (HttpRequest request, string id) => WithOutgoing(store, request, id, (user, conversation, message) =>
+            {
+                message["attachmentsKept"] = true;
+                return Results.Ok();
+            }));
+
             // read-coded: the message's code was added to the patient record
             app.MapPost("api/sessions/{id}", (HttpRequest request, string id) => WithOutgoing(store, request, id, (user, conversation, message) =>
             {

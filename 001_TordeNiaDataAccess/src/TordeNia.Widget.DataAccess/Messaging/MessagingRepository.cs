@@ -46,6 +46,8 @@ namespace TordeNia.Widget.DataAccess.Messaging
 
         Task MarkMessageAsReadCodedAsync(string messageId);
 
+        Task MarkAttachmentsAsKeptInCloudAsync(string messageId);
+
         Task<HttpResult<SaveToPatientRecordResponse>> SaveToClinicalSystemAsync(string messageId);
         Task<HttpResult<SaveToPatientRecordResponse>> SaveSelfbookToClinicalSystemAsync(string messageId);
 

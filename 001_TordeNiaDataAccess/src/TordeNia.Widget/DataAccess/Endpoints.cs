@@ -13,6 +13,7 @@ namespace TordeNia.Widget.DataAccess
         string SaveToClinicalSystem { get; }
         string MarkMessageAsReadCoded { get; }
         string SaveSelfbookToClinicalSystem { get; }
+        string KeepAttachmentsInCloud { get; }
         string SendClinicianToClinicianMessage  { get; }
         string ConnectHost { get; }
         string NHSApiHost { get; }

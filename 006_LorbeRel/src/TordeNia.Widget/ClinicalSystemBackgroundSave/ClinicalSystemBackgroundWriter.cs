@@ -3,6 +3,8 @@ using TordeNia.Common.Enums;
 using TordeNia.DataAccess.Http;
 using TordeNia.DataAccess.ReferenceData;
 using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.Common;
+using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Common.Extensions;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.DataAccess.InTray;
@@ -13,11 +15,10 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Threading;
 using System.Xml.Serialization;
 using TordeNia.Widget.ClinicalSystems;
+using TordeNia.Widget.ClinicalSystems.Events;
 using TordeNia.Widget.DataAccess.Messaging;
-using TordeNia.Widget.WidgetArea.Main;
 
 namespace TordeNia.Widget.ClinicalSystemBackgroundSave
 {
@@ -28,11 +29,12 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
         private readonly IInTrayRepository _inTrayRepository;
         private readonly IDirectoryLocationProvider _directoryLocationProvider;
         private readonly IMessagingRepository _messagingRepository;
+        private readonly IEventAggregator _eventAggregator;
         private readonly IBuddyLogger Logger;
         private readonly string _filePath;
         private readonly SemaphoreSlim _writeQueueSemaphore = new SemaphoreSlim(1);
         private readonly SemaphoreSlim _enQueueSemaphore = new SemaphoreSlim(1);
-        private DispatcherTimer _queueReadTimer;
+        private System.Timers.Timer _queueReadTimer;
         private bool _isWritingToClinicalSystem;
         private int _timerCycle = 5;
         private List<QueueItem> Queue = new List<QueueItem>();
@@ -43,14 +45,16 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
             IDirectoryLocationProvider directoryLocationProvider,
             IMessagingRepository messagingRepository,
             IBuddyLoggerFactory loggerFactory,
-            IBuddyState buddyState)
+            IBuddyState buddyState,
+            IEventAggregator eventAggregator)
         {
             _inTrayRepository = inTrayRepository;
             _directoryLocationProvider = directoryLocationProvider;
             _messagingRepository = messagingRepository;
             Logger = loggerFactory.GetLoggerFor<ClinicalSystemBackgroundWriter>();
             BuddyState = buddyState;
-            _filePath = Path.Combine(_directoryLocationProvider.GetStorageDirectory(), "clinicalsystemqueue.txt");
+            _eventAggregator = eventAggregator;
+            _filePath = Path.Combine(Directory.CreateDirectory(_directoryLocationProvider.StorageFolder).FullName, "clinicalsystemqueue.txt");
             Initialise();
         }
 
@@ -60,12 +64,12 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
         {
             get
             {
-                if (BuddyState?.Settings == null)
+                if (BuddyState?.CurrentUser == null)
                 {
                     return 0;
                 }
 
-                return Queue.Where(s => string.Equals(s.PracticeId, BuddyState.Settings.PracticeId)).Count();
+                return Queue.Where(s => string.Equals(s.PracticeId, BuddyState.CurrentUser.PracticeId)).Count();
             }
         }
 
@@ -79,7 +83,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
         {
             get
             {
-                if (BuddyState?.Settings == null) return true;
+                if (BuddyState?.CurrentUser == null) return true;
                 if (IsWritingToClinicalSystem) return false;
                 if (Queue.Count == 0) return true; // no items
 
@@ -103,10 +107,10 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
         {
             LoadFromDisk();
 
-            _queueReadTimer = new DispatcherTimer();
-            _queueReadTimer.Tick +=
+            _queueReadTimer = new System.Timers.Timer();
+            _queueReadTimer.Elapsed +=
             async (s, args) => await QueueReadTimer_TickAsync();
-            _queueReadTimer.Interval = TimeSpan.FromSeconds(_timerCycle);
+            _queueReadTimer.Interval = TimeSpan.FromSeconds(_timerCycle).TotalMilliseconds;
             _queueReadTimer.Start();
         }
 
@@ -232,7 +236,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
 
         private async Task QueueReadTimer_TickAsync()
         {
-            if (BuddyState?.Settings == null) return;
+            if (BuddyState?.CurrentUser == null) return;
 
             try
             {
@@ -242,7 +246,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
                 {
                     foreach (var item in Queue.ToList())
                     {
-                        if (string.Equals(item.PracticeId, BuddyState.Settings.PracticeId))
+                        if (string.Equals(item.PracticeId, BuddyState.CurrentUser.PracticeId))
                         {
                             await ProcessItem(item);
                             if (CanBeRemoved(item))
@@ -261,7 +265,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warning(ex, nameof(QueueReadTimer_TickAsync));
+                    Logger.Warn(ex, nameof(QueueReadTimer_TickAsync));
                 }
 
                 SaveToDisk();
@@ -313,7 +317,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
             }
             catch (Exception ex)
             {
-                Logger.Warning(ex, nameof(ProcessItem));
+                Logger.Warn(ex, nameof(ProcessItem));
             }
 
             return updatedWithAttachments;
@@ -326,15 +330,15 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
 
             try
             {
-                var message = await _inTrayRepository.MarkConversationMessageAsAddingToPatientRecordAsync(item.MessageId);
-                Logger.Information($"Attempting to mark message as adding to Patient record: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddingToPatientRecord));
+                var message = await _inTrayRepository.MarkMessageAsAddingToPatientRecordAsync(item.MessageId);
+                Logger.Info($"Attempting to mark message as adding to Patient record: {item.MessageId} for Practice: {item.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddingToPatientRecord));
                 item.Actions.Add(new Action(ActionTypeEnum.AddingToPatientRecord, true));
             }
             catch (Exception ex)
             {
-                Logger.Information($"Error attempting to mark message as adding to Patient record: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddingToPatientRecord));
-                Logger.Information(ex.FullMessage(), nameof(MarkMessageAsAddingToPatientRecord));
-                item.Actions.Add(new Action(ActionTypeEnum.AddingToPatientRecord, false, ex.FullMessage()));
+                Logger.Info($"Error attempting to mark message as adding to Patient record: {item.MessageId} for Practice: {item.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddingToPatientRecord));
+                Logger.Info(ex.GetFullMessage(), nameof(MarkMessageAsAddingToPatientRecord));
+                item.Actions.Add(new Action(ActionTypeEnum.AddingToPatientRecord, false, ex.GetFullMessage()));
             }
         }
 
@@ -357,15 +361,16 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
 
             try
             {
-                var message = await _inTrayRepository.MarkConversationMessageAsAddedToPatientRecordAsync(item.MessageId);
-                Logger.Information($"Attempting to mark message as added to Patient record: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddedToPatientRecordAsync));
+                var message = await _inTrayRepository.MarkMessageAsAddedToPatientRecordAsync(item.MessageId);
+                Logger.Info($"Attempting to mark message as added to Patient record: {item.MessageId} for Practice: {item.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddedToPatientRecordAsync));
                 item.Actions.Add(new Action(ActionTypeEnum.AddedToPatientRecord, true));
+                _eventAggregator.Publish(new MessageFilingStatusChangedEvent(this, message));
             }
             catch (Exception ex)
             {
-                Logger.Information($"Error attempting to mark message as added to Patient record: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddedToPatientRecordAsync));
-                Logger.Information(ex.FullMessage(), nameof(MarkMessageAsAddedToPatientRecordAsync));
-                item.Actions.Add(new Action(ActionTypeEnum.AddedToPatientRecord, false, ex.FullMessage()));
+                Logger.Info($"Error attempting to mark message as added to Patient record: {item.MessageId} for Practice: {item.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsAddedToPatientRecordAsync));
+                Logger.Info(ex.GetFullMessage(), nameof(MarkMessageAsAddedToPatientRecordAsync));
+                item.Actions.Add(new Action(ActionTypeEnum.AddedToPatientRecord, false, ex.GetFullMessage()));
             }
         }
 
@@ -390,19 +395,18 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
             {
                 if (await BuddyState.ClinicalSystem.TryAddToClinicalRecordAsync(item.ClinicalSystemUpdateRequest))
                 {
-                    Logger.Information($"Attempting to create conversation for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
+                    Logger.Info($"Attempting to create conversation for message {item.MessageId} from Practice {item.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
                     item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemLocally, true));
                     return;
                 }
 
-                Logger.Information($"Attempting to upload conversation to cloud for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
-                var conversationMessage = await _inTrayRepository.GetConversationMessage(item.MessageId);
+                Logger.Info($"Attempting to upload conversation to cloud for message {item.MessageId} from Practice {item.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
                 await SaveToClinicalSystemViaCloudAsync(item, false);
             }
             catch (Exception ex)
             {
-                Logger.Information($"Error attempting to save conversation for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
-                item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemLocally, false, ex.FullMessage()));
+                Logger.Info($"Error attempting to save conversation for message {item.MessageId} from Practice {item.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
+                item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemLocally, false, ex.GetFullMessage()));
             }
         }
 
@@ -414,7 +418,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
 
             if (result.StatusCode == HttpStatusCode.OK)
             {
-                Logger.Information($"Succeeded in uploading conversation to cloud for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
+                Logger.Info($"Succeeded in uploading conversation to cloud for message {item.MessageId} from Practice {item.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(SaveToClinicalSystem));
                 item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemViaCloud, true));
                 return;
             }
@@ -424,9 +428,9 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
                 return;
             }
 
-            Logger.Information($"Bad status code saving conversation {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink} to EMIS server", nameof(SaveToClinicalSystem));
-            Logger.Information(result.Error?.FullMessage(), nameof(SaveToClinicalSystem));
-            item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemViaCloud, false, result.Error?.FullMessage() ?? string.Empty));
+            Logger.Info($"Bad status code saving conversation {item.MessageId} from Practice {item.PracticeId} with messagetype {item.ContainsSelfbookLink} to EMIS server", nameof(SaveToClinicalSystem));
+            Logger.Info(result.Error?.GetFullMessage(), nameof(SaveToClinicalSystem));
+            item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemViaCloud, false, result.Error?.GetFullMessage() ?? string.Empty));
         }
 
         private async Task MarkMessageAsReadCoded(QueueItem item)
@@ -437,14 +441,14 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
             try
             {
                 await _messagingRepository.MarkMessageAsReadCodedAsync(item.MessageId);
-                Logger.Information($"Succeeded in marking conversation as read code: {item.MessageId} for Practice: {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsReadCoded));
+                Logger.Info($"Succeeded in marking conversation as read code: {item.MessageId} for Practice: {item.PracticeId} with messagetype: {item.ContainsSelfbookLink}", nameof(MarkMessageAsReadCoded));
                 item.Actions.Add(new Action(ActionTypeEnum.MarkMessageAsReadCoded, true));
             }
             catch (Exception ex)
             {
-                Logger.Information($"Moronic exception in MarkMessageAsReadCoded: conversation for message {item.MessageId} from Practice {item.ClinicalSystemUpdateRequest.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(MarkMessageAsReadCoded));
-                Logger.Information(ex.FullMessage(), nameof(MarkMessageAsReadCoded));
-                item.Actions.Add(new Action(ActionTypeEnum.MarkMessageAsReadCoded, false, ex.FullMessage()));
+                Logger.Info($"Moronic exception in MarkMessageAsReadCoded: conversation for message {item.MessageId} from Practice {item.PracticeId} with messagetype {item.ContainsSelfbookLink}", nameof(MarkMessageAsReadCoded));
+                Logger.Info(ex.GetFullMessage(), nameof(MarkMessageAsReadCoded));
+                item.Actions.Add(new Action(ActionTypeEnum.MarkMessageAsReadCoded, false, ex.GetFullMessage()));
             }
         }
 
@@ -473,7 +477,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
             }
             catch (Exception ex)
             {
-                Logger.Warning(ex);
+                Logger.Warn(ex, ex.Message);
             }
         }
 
@@ -490,7 +494,7 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
             }
             catch (Exception ex)
             {
-                Logger.Warning(ex);
+                Logger.Warn(ex, ex.Message);
             }
         }
 

@@ -416,6 +416,14 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
         var response = await PostMessageAsync(string.Format(EndPoints.MarkMessageAsReadCoded, messageId), new SaveToPatientRecordRequest { ClinicianMessageId = messageId });
     }
 
+    /// <summary>
+    /// Keeps the message's attachments in the cloud once it is filed, instead of letting them expire
+    /// </summary>
+    public async Task MarkAttachmentsAsKeptInCloudAsync(string messageId)
+    {
+        var response = await PostMessageAsync(string.Format(EndPoints.KeepAttachmentsInCloud, messageId), new MarkMessageReadyRequest { MessageId = messageId });
+    }
+
     public async Task<HttpResult<SaveToPatientRecordResponse>> SaveSelfbookToClinicalSystemAsync(string messageId)
     {
         try

@@ -91,6 +91,8 @@ namespace TordeNia.Widget
         {
             container.RegisterSingleton<IEventAggregator, EventAggregator>();
 
+            container.RegisterSingleton<IClinicalSystemBackgroundWriter, ClinicalSystemBackgroundWriter>();
+            
             container.RegisterType<ITimer, ThreadingTimer>();
 
             container.RegisterType<IUserConfirmationProvider, UserConfirmationProvider>();

@@ -12,6 +12,7 @@ namespace TordeNia.Widget.DataAccess
         public string SaveToClinicalSystem { get; } = "api/sessions/{0}/save-message";
         public string MarkMessageAsReadCoded { get; } = "api/sessions/{0}";
         public string SaveSelfbookToClinicalSystem { get; } = "api/sessions/{0}/save-selfbook";
+        public string KeepAttachmentsInCloud { get; } = "api/sessions/{0}/keep-attachments";
         public string SendClinicianToClinicianMessage { get; } = "api/clinician-email";
         public string UploadAttachment { get; } = "api/attachments";
         public string UploadAttachmentForClinicianEmail { get; } = "api/attachments/{0}/clinician-emails";

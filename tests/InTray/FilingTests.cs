@@ -1,0 +1,141 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using TordeNia.Common;
+using TordeNia.Common.Enums;
+using TordeNia.Tests.Hosts;
+using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.ClinicalSystemBackgroundSave;
+using TordeNia.Widget.ClinicalSystems;
+using TordeNia.Widget.ClinicalSystems.Events;
+using TordeNia.Widget.Common;
+using TordeNia.Widget.Common.Composition;
+using TordeNia.Widget.Common.Data;
+using TordeNia.Widget.DataAccess.InTray;
+using TordeNia.Widget.DataAccess.Messaging;
+using TordeNia.Widget.TargetSystems;
+using TordeNia.Widget.TargetSystems.SystmOne;
+using TordeNia.Widget.TargetSystems.SystmOne.Session;
+using Xunit;
+
+namespace TordeNia.Tests.InTray
+{
+    /// <summary>
+    /// Filing a message into the patient record (job 7) as the in-tray hands it on: ClinicalSystemBackgroundWriter keeps
+    /// the filing in its queue and, on its timer, writes it to the clinical system (SystmOne's stand-in, where
+    /// patient 9434765919 of conversation c-3001 is open) or has the backend file it, and tells the backend.
+    /// </summary>
+    [Collection(HostsCollection.Name)]
+    public class FilingTests
+    {
+        private const string Patient = "9434765919";
+
+        private readonly HostsFixture _hosts;
+        private readonly string _folder = HostsFixture.NewFolder();
+
+        public FilingTests(HostsFixture hosts)
+        {
+            _hosts = hosts;
+            _hosts.Hosts.SystmOne.Unit.OpenPatient(Patient);
+        }
+
+        private async Task<(ClinicalSystemBackgroundWriter Writer, InTrayRepository InTray, string PracticeId, Task<ConversationMessage> Filed)> CreateWriterAsync(int systmOnePort)
+        {
+            var user = await _hosts.SignInAsync("a.carter", "Riverside-1");
+            var events = new EventAggregator();
+            var state = new BuddyState(_hosts.Settings, events, new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
+            state.SetCurrentUser(user.Session.User);
+            var systmOne = new SystmOne(_hosts.LoggerFactory, new SystmOneClient(new Widget.Common.TimeProvider(), _hosts.LoggerFactory),
+                new SystmOneSessionRepository(new FolderLocations(_folder)));
+            systmOne.AddSupplierKey(Clinical.SystmOneTests.ApiKey);
+            systmOne.AddPracticeCode("P81001");
+            systmOne.AddIpAddress("127.0.0.1");
+            systmOne.AddPort(systmOnePort);
+            systmOne.CodingDetails = new Coding("XaIrN", "XaIrO", "SMS from patient", "SMS to patient", "XaPzS", "Email to patient",
+                "XaQ7y", "Email to clinician", ReadCodeVersion.ReadCodeV3_SystemOne);
+            state.SetClinicalSystem(systmOne);
+
+            var filed = new TaskCompletionSource<ConversationMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
+            events.Subscribe<MessageFilingStatusChangedEvent>(this, e => filed.TrySetResult(e.Message));
+
+            var inTray = new InTrayRepository(user, _hosts.EndPoints, _hosts.ClientFactory, _hosts.LoggerFactory);
+            var messaging = new MessagingRepository(user, _hosts.EndPoints, null, _hosts.ClientFactory, _hosts.LoggerFactory);
+            var writer = new ClinicalSystemBackgroundWriter(inTray, new FolderLocations(_folder), messaging, _hosts.LoggerFactory, state, events);
+            return (writer, inTray, user.Session.User.PracticeId, filed.Task);
+        }
+
+        [Fact]
+        public async Task AQueuedFilingReachesThePatientRecordAndTheBackendIsTold()
+        {
+            var (writer, inTray, practiceId, filed) = await CreateWriterAsync(_hosts.Hosts.SystmOne.Port);
+            var request = new ClinicalSystemUpdateRequest(Patient, PatientContactChannel.SMS, "Thanks, I will book in.", "m-3001-2",
+                null, false, true, false, null);
+
+            writer.Enqueue("m-3001-2", null, false, PatientContactChannel.SMS, request, practiceId);
+            Assert.False(writer.CanExit);
+
+            var message = await filed.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(("m-3001-2", MessageFilingStatus.Filed), (message.Id, message.FilingStatus));
+            var entry = _hosts.Hosts.SystmOne.Unit.Events(Patient).Last();
+            Assert.Equal("Thanks, I will book in.", entry.Element("ClinicalCode").Value);
+            var conversation = await inTray.GetConversationDetailAsync("c-3001");
+            Assert.Equal(MessageFilingStatus.Filed, conversation.Messages.Single(m => m.Id == "m-3001-2").FilingStatus);
+            await WaitUntilAsync(() => writer.QueueCount == 0);
+            Assert.True(writer.CanExit);
+        }
+
+        [Fact]
+        public async Task WhenTheClinicalSystemCannotBeReachedTheBackendFilesTheMessage()
+        {
+            var (writer, inTray, practiceId, filed) = await CreateWriterAsync(FreePort());
+            var entries = _hosts.Hosts.SystmOne.Unit.Events(Patient).Count();
+            var request = new ClinicalSystemUpdateRequest(Patient, PatientContactChannel.SMS, "Please book a blood test.", "m-3002-1",
+                null, true, false, false, null);
+
+            writer.Enqueue("m-3002-1", null, false, PatientContactChannel.SMS, request, practiceId);
+
+            var message = await filed.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(("m-3002-1", MessageFilingStatus.Filed), (message.Id, message.FilingStatus));
+            Assert.Equal(entries, _hosts.Hosts.SystmOne.Unit.Events(Patient).Count());
+            var conversation = await inTray.GetConversationDetailAsync("c-3002");
+            Assert.Equal(MessageFilingStatus.Filed, conversation.Messages.Single(m => m.Id == "m-3002-1").FilingStatus);
+        }
+
+        private static async Task WaitUntilAsync(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                await Task.Delay(100);
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private sealed class FolderLocations : IDirectoryLocationProvider
+        {
+            private readonly string _folder;
+
+            public FolderLocations(string folder)
+            {
+                _folder = folder;
+            }
+
+            public string LocalDataFolder => _folder;
+            public string CompanyFolder => _folder;
+            public string BuddyFolder => _folder;
+            public string WorkFolder => _folder;
+            public string ImageCache => _folder;
+            public string StorageFolder => _folder;
+            public string WebBrowserProfilesFolder => _folder;
+            public string DataFolder => _folder;
+            public string AppParentFolder => _folder;
+        }
+    }
+}
