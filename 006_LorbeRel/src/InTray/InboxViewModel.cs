@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -13,6 +14,7 @@ using TordeNia.DataAccess.ReferenceData;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.Common.Composition;
+using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.Data;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Common.ViewModels;
@@ -20,11 +22,12 @@ using TordeNia.Widget.Commands.Application;
 using TordeNia.Widget.ClinicalSystems.Events;
 using TordeNia.Widget.DataAccess;
 using TordeNia.Widget.DataAccess.InTray;
+using TordeNia.Widget.DataAccess.InTray.FailedMessages;
+using TordeNia.Widget.DataAccess.InTray.Triage;
 using TordeNia.Widget.InTray;
 using TordeNia.Widget.InTray.FailedMessages;
 using TordeNia.Widget.InTray.Triage;
 using TordeNia.Widget.MyGPService.Repository;
-using TordeNia.Widget.ViewModels.Reception;
 
 namespace TordeNia.Widget.ViewModels.InTray
 {
@@ -100,7 +103,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             _eventAggregator.Subscribe<CurrentPatientChangedEvent>(this, OnCurrentPatientChanged);
             _eventAggregator.Subscribe<ClinicalSystemRunningStateChangedEvent>(this, OnClinicalSystemRunningStateChanged);
             _eventAggregator.Subscribe<MessageFilingStatusChangedEvent>(this, OnMessageFilingStatusChanged);
-            _eventAggregator.Subscribe<ConversationStatusChangedEvent>(this, _ =>
+            _eventAggregator.Subscribe<ConversationStatusChangedEvent>(this, e =>
             {
                 _ = UpdateStatusAndTriageTypeAvailable();
             });
@@ -178,10 +181,14 @@ namespace TordeNia.Widget.ViewModels.InTray
         async Task InitializeAsync()
         {
             await RefreshConversationListAsync();
-            await _inboxObserver.InitializeObservation();
+            await _inboxObserver.RefreshAsync(true);
+            _inboxObserver.NewMyReply += InboxObserver_NewMyReply;
+            _inboxObserver.UnreadCountChanged += InboxObserver_UnreadCountChanged;
+            _userAndTeamsResponse = await _referenceDataService.GetUsersAndTeamsAsync();
+            RefreshUsersAndTeams();
         }
 
-        public bool IsDisabled => _buddyState.IsDisabled;
+        public bool IsDisabled => _buddyState.IsPaused;
         public bool HideSentAndScheduled { get; set; }
         public IConversationViewModel SelectedConversation
         {
@@ -197,11 +204,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             _selectedConversation = null;
             if (currentSelected != null)
             {
-                if (currentSelected.IsTouched)
-                {
-                    await currentSelected.Cleanup();
-                    _ = RefreshConversationListAsync();
-                }
+                currentSelected.IsSelected = false;
             }
             _selectedConversation = newConversation;
 
@@ -211,7 +214,7 @@ namespace TordeNia.Widget.ViewModels.InTray
                 {
                     try
                     {
-                        s.Conversation = await GetTriageConversationDetailAsync(((TriageViewModel)_selectedConversation).ConversationId);
+                        s.UpdateDetail(await GetTriageConversationDetailAsync(((TriageViewModel)_selectedConversation).ConversationId));
                         
                     }
                     catch (Exception ex)
@@ -225,13 +228,13 @@ namespace TordeNia.Widget.ViewModels.InTray
                     {
                         if ((_selectedConversation as ConversationViewModel)?.ConversationId != null)
                         {
-                            _selectedConversation.Conversation =
-                                await GetConversationDetailAsync(((ConversationViewModel)_selectedConversation).ConversationId);
+                            _selectedConversation.UpdateDetail(
+                                await GetConversationDetailAsync(((ConversationViewModel)_selectedConversation).ConversationId));
                         }
                         else
                         {
-                            _selectedConversation.Conversation =
-                                await GetConversationDetailByOutgoingIdAsync(((FailedMessageViewModel)_selectedConversation).OutgoingMessageId);
+                            _selectedConversation.UpdateDetail(
+                                await GetConversationDetailByOutgoingIdAsync(((FailedMessageViewModel)_selectedConversation).ConversationId));
                         }
                     }
                     catch (Exception ex)
@@ -240,15 +243,19 @@ namespace TordeNia.Widget.ViewModels.InTray
                     }
                 }
             }
+            if (_selectedConversation != null)
+            {
+                _selectedConversation.IsSelected = true;
+            }
             OnPropertyChanged(nameof(SelectedConversation));
         }
 
         private async Task<IConversation> GetConversationDetailAsync(string conversationId)
         {
-            var detail = await _orchestrator.GetConversationDetail(conversationId);
+            IConversation detail = await _orchestrator.GetConversationDetailAsync(conversationId);
             if (detail == null)
             {
-                _logger.LogMessage("Message not found.");
+                _logger.Info("Message not found.");
                 await RefreshConversationListAsync();
                 return null;
             }
@@ -257,10 +264,10 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         private async Task<IConversation> GetConversationDetailByOutgoingIdAsync(string outgoingId)
         {
-            var detail = await _orchestrator.GetConversationDetailFromOutgoing(outgoingId);
+            IConversation detail = await _orchestrator.GetConversationDetailByOutgoingIdAsync(outgoingId);
             if (detail == null)
             {
-                _logger.LogMessage("Message not found.");
+                _logger.Info("Message not found.");
                 await RefreshConversationListAsync();
                 return null;
             }
@@ -271,10 +278,10 @@ namespace TordeNia.Widget.ViewModels.InTray
         {
             try
             {
-                var detail = await _orchestrator.GetTriageDetail(conversationId);
+                var detail = await _orchestrator.GetTriageConversationDetailAsync(conversationId);
                 if (detail == null)
                 {
-                    _logger.LogMessage("Message not found.");
+                    _logger.Info("Message not found.");
                     await RefreshConversationListAsync();
 
                     return null;
@@ -283,7 +290,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex);
+                _logger.Error(ex, ex.Message);
                 return null;
             }
         }
@@ -388,9 +395,9 @@ namespace TordeNia.Widget.ViewModels.InTray
                 }
                 _messageFilter = value;
                 OnPropertyChanged(nameof(MessageFilter));
-                if (value == ConversationFilter.Triage)
+                if (value == ConversationFilter.TriageRequests)
                 {
-                    TriageTypeFilter = (TriageTypeFilter)(int)ConversationFilter.Total;
+                    TriageTypeFilter = TriageTypeFilter.All;
                     _ = RefreshConversationListAsync();
                 }
                 else
@@ -409,7 +416,6 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         async Task RefreshConversationListAsync()
         {
-            await Cleanup();
             await RefreshConversationListAsync(1);
         }
 
@@ -418,23 +424,23 @@ namespace TordeNia.Widget.ViewModels.InTray
             await _filterLock.WaitAsync();
             try
             {
-                _dispatchProvider.Current.Invoke(() =>
+                _dispatchProvider.Invoke(() =>
                 {
                     IsLoading = true;
                 });
                 var results = await _orchestrator.GetConversations(MessageFilter, ConversationStatusFilter, TriageTypeFilter, page, HideSentAndScheduled);
                 AreNewConversationsAvailable = await _orchestrator.UnreadMessageCount() > 0;
                 var oldSelectedConversation = SelectedConversation;
-                _dispatchProvider.Current.Invoke(() =>
+                _dispatchProvider.Invoke(() =>
                 {
                     IsLoading = false;
                     Conversations.Clear();
-                    foreach (var result in results.Items)
+                    foreach (var result in results.Conversations)
                     {
                         var newConversation = CreateConversationViewModel(result);
                         Conversations.Add(newConversation);
                     }
-                    CurrentPage = results.PageNumber;
+                    CurrentPage = page;
                     PageCount = results.PageCount > 0 ? results.PageCount : 1;
                     OnPropertyChanged(nameof(IsPageNavigationVisible));
                     OnPropertyChanged(nameof(IsNextPageButtonVisible));
@@ -448,8 +454,8 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex);
-                _dispatchProvider.Current.Invoke(() =>
+                _logger.Error(ex, ex.Message);
+                _dispatchProvider.Invoke(() =>
                 {
                     IsLoading = false;
                 });
@@ -459,11 +465,151 @@ namespace TordeNia.Widget.ViewModels.InTray
                 _filterLock.Release();
             }
         }
+        IConversationViewModel CreateConversationViewModel(IConversationSummary summary)
+        {
+            var isClosedList = ConversationStatusFilter == ConversationStatusFilter.Closed;
+
+            switch (summary)
+            {
+                case TriageItem _:
+                    return _triageViewModelFactory.Get(summary, isClosedList ? TriageStatusFilter.Done : TriageStatusFilter.Open);
+                case FailedMessage _:
+                    return _failedMessageViewModelFactory.Get(summary, isClosedList ? FailedMessageStatusFilter.Done : FailedMessageStatusFilter.Open);
+                default:
+                    return _conversationViewModelFactory.Get(summary, ConversationStatusFilter);
+            }
+        }
+
+        void MoveToNextPage()
+        {
+            if (IsNextPageButtonVisible)
+            {
+                _ = RefreshConversationListAsync(CurrentPage + 1);
+            }
+        }
+
+        void MoveToPreviousPage()
+        {
+            if (IsPreviousPageButtonVisible)
+            {
+                _ = RefreshConversationListAsync(CurrentPage - 1);
+            }
+        }
+
+        void ShowFilterWindow()
+        {
+            IsFilterPageVisible = true;
+        }
+
+        void HideFilterWindow()
+        {
+            IsFilterPageVisible = false;
+        }
+
+        void ApplyFilters()
+        {
+            HideFilterWindow();
+            _ = RefreshConversationListAsync();
+        }
+
+        void ClearFilters()
+        {
+            Reset();
+            _triageTypeFilter = TriageTypeFilter.All;
+            OnPropertyChanged(nameof(TriageTypeFilter));
+            ApplyFilters();
+        }
+
+        void UpdateFilterConditions()
+        {
+            IsFilterButtonVisible = MessageFilter != ConversationFilter.FailedMessages;
+            FilteringSelectionAvailable = MessageFilter == ConversationFilter.AllReplies || MessageFilter == ConversationFilter.PatientQuestionnaires;
+        }
+
+        async Task UpdateStatusAndTriageTypeAvailable(bool refresh = true)
+        {
+            IsTriageAvailable = MessageFilter == ConversationFilter.TriageRequests;
+
+            if (refresh)
+            {
+                await RefreshConversationListAsync(CurrentPage);
+            }
+        }
+
+        void OnCurrentPatientChanged(CurrentPatientChangedEvent e)
+        {
+            if (MessageFilter == ConversationFilter.CurrentPatientReplies)
+            {
+                _ = RefreshConversationListAsync();
+            }
+        }
+
+        void OnClinicalSystemRunningStateChanged(ClinicalSystemRunningStateChangedEvent e)
+        {
+            _dispatchProvider.Invoke(() =>
+            {
+                foreach (var conversation in Conversations)
+                {
+                    conversation.RefreshClinicalSystemState();
+                }
+            });
+        }
+
+        void OnMessageFilingStatusChanged(MessageFilingStatusChangedEvent e)
+        {
+            _dispatchProvider.Invoke(() =>
+            {
+                var conversation = SelectedConversation;
+                if (conversation != null && conversation.Messages.Any(m => m.Id == e.Message.Id))
+                {
+                    conversation.SetMessageFilingStatus(e.Message);
+                }
+            });
+        }
+
+        void InboxObserver_NewMyReply(object sender, EventArgs e)
+        {
+            if (CurrentPage <= 1)
+            {
+                _ = RefreshConversationListAsync();
+            }
+        }
+
+        void InboxObserver_UnreadCountChanged(object sender, EventArgs e)
+        {
+            AreNewConversationsAvailable = _inboxObserver.UnreadCount > 0;
+        }
+
+        public System.Windows.Window CreateNativeView()
+        {
+            return new TitleWindow(new InboxView(this) { DataContext = this });
+        }
+
+        public void SetView(System.Windows.Window window)
+        {
+            OwningWindow = window;
+        }
+
+        public void UnsetView()
+        {
+            CleanUp();
+        }
+
+        public void CleanUp()
+        {
+            _eventAggregator.Unsubscribe<CurrentPatientChangedEvent>(this);
+            _eventAggregator.Unsubscribe<ClinicalSystemRunningStateChangedEvent>(this);
+            _eventAggregator.Unsubscribe<MessageFilingStatusChangedEvent>(this);
+            _eventAggregator.Unsubscribe<ConversationStatusChangedEvent>(this);
+            _inboxObserver.NewMyReply -= InboxObserver_NewMyReply;
+            _inboxObserver.UnreadCountChanged -= InboxObserver_UnreadCountChanged;
+        }
+
         void ShowError(int errorNo, Exception ex)
         {
-            _dispatchProvider.Current.Invoke(() =>
+            _dispatchProvider.Invoke(() =>
             {
-                _logger.LogError(ex);
+                _logger.Error(ex, ex.Message);
             });
         }
     }

@@ -28,7 +28,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
         public FailedMessageViewModel Get(IConversationSummary conversation, FailedMessageStatusFilter statusFilter)
         {
-            Func<FailedMessageViewModel> viewModelConstructor = _buddyState.ClinicalSystemType switch
+            Func<FailedMessageViewModel> viewModelConstructor = _buddyState.TargetSystemType switch
             {
                 ClinicalRecordsSystemType.SystmOne => _systmOneViewModelConstructor, _ => _defaultViewModelConstructor
             };
@@ -38,14 +38,17 @@ namespace TordeNia.Widget.InTray.FailedMessages
             FailedMessageViewModel viewModel = viewModelConstructor();
 
             viewModel.ConversationId = conv.ConversationId;
-            viewModel.MessageId = conv.MessageId;
-            viewModel.RecordedDateTime = conv.RecordedDateTime;
-            viewModel.Source = conv.Source;
-            viewModel.ResendAttempts = conv.ResendAttempts;
-            viewModel.ReceivedDateTime = conv.ReceivedDateTime;
-            viewModel.HasAttachments = conv.HasAttachments;
-            viewModel.Attachments = conv.Attachments;
-            viewModel.StatusFilter = statusFilter;
+            viewModel.PatientId = conv.PatientId;
+            viewModel.PatientName = conv.Recipient;
+            viewModel.RecipientPhoneNumber = conv.RecipientEndpoint;
+            viewModel.Sender = conv.Sender;
+            viewModel.Gateway = conv.Gateway;
+            viewModel.SMSType = conv.SMSType;
+            viewModel.MessageDateTime = conv.RecentMessageDateTime;
+            viewModel.Description = conv.Body;
+            viewModel.ReplyRequested = conv.ReplyRequested;
+            viewModel.PQTemplateId = conv.PQTemplateId;
+            viewModel.FailedMessageStatusFilter = statusFilter;
 
             return viewModel;
         }

@@ -25,12 +25,12 @@ namespace TordeNia.Widget.ViewModels.InTray
                     int numOfteams = _userAndTeamsResponse.Teams.Count();
                     if (numOfteams > 0)
                     {
-                        var category = new UserCategory { Category = "TEAMS" };
+                        var category = new UserCategory { CategoryName = "TEAMS" };
                         UsersAndTeams.Add(category);
 
                         foreach (var team in _userAndTeamsResponse.Teams)
                         {
-                            var item = new UserItem { ID = team.Id, Name = team.Name, IsTeam = true };
+                            var item = new UserItem { Id = team.Id, Name = team.Name, IsTeam = true };
                             UsersAndTeams.Add(item);
                         }
                     }
@@ -40,12 +40,12 @@ namespace TordeNia.Widget.ViewModels.InTray
                 {
                     if (_userAndTeamsResponse.Users.Count() > 0)
                     {
-                        var category = new UserCategory { Category = "USERS" };
+                        var category = new UserCategory { CategoryName = "USERS" };
                         UsersAndTeams.Add(category);
 
                         foreach (var user in _userAndTeamsResponse.Users)
                         {
-                            var item = new UserItem { ID = user.Id, Name = user.Name };
+                            var item = new UserItem { Id = user.Id, Name = user.Name };
                             UsersAndTeams.Add(item);
                         }
                     }
@@ -60,13 +60,13 @@ namespace TordeNia.Widget.ViewModels.InTray
                 {
                     if (team.Name.ToLower().Contains(SelectedItemText.ToLower()))
                     {
-                        var item = new UserItem { ID = team.Id, Name = team.Name };
+                        var item = new UserItem { Id = team.Id, Name = team.Name, IsTeam = true };
                         teamsToAdd.Add(item);
                     }
                 }
                 if (teamsToAdd.Count > 0)
                 {
-                    var category = new UserCategory { Category = "TEAMS" };
+                    var category = new UserCategory { CategoryName = "TEAMS" };
                     UsersAndTeams.Add(category);
 
                     teamsToAdd.ForEach(ti => { UsersAndTeams.Add(ti); });
@@ -76,22 +76,24 @@ namespace TordeNia.Widget.ViewModels.InTray
                 {
                     if (user.Name.ToLower().Contains(SelectedItemText.ToLower()))
                     {
-                        var item = new UserItem { ID = user.Id, Name = user.Name };
+                        var item = new UserItem { Id = user.Id, Name = user.Name };
                         usersToAdd.Add(item);
                     }
                 }
 
                 if (usersToAdd.Count > 0)
                 {
-                    var category = new UserCategory { Category = "USERS" };
+                    var category = new UserCategory { CategoryName = "USERS" };
                     UsersAndTeams.Add(category);
 
                     usersToAdd.ForEach(ti => { UsersAndTeams.Add(ti); });
                 }
             }
 
-            NotifyPropertyChanged(nameof(UsersAndTeams));
+            OnPropertyChanged(nameof(UsersAndTeams));
         }
+
+        public ObservableCollection<IUserSearchItem> UsersAndTeams { get; set; }
 
         public bool IsDropDownOpen
         {
@@ -128,8 +130,8 @@ namespace TordeNia.Widget.ViewModels.InTray
                         }
 
                         IsDropDownOpen = true;
-                        NotifyPropertyChanged(nameof(SelectedItemText));
-                        NotifyPropertyChanged(nameof(FilteredUsersAndTeams));
+                        OnPropertyChanged(nameof(SelectedItemText));
+                        OnPropertyChanged(nameof(UsersAndTeams));
                     }
                 }
             }
@@ -150,7 +152,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
                 SetProperty(ref _selectedItemText, value);
 
-                if (!HasModifiedSelectedItem)
+                if (_selectedItem == null)
                 {
                     if (!string.IsNullOrEmpty(value))
                     {
@@ -180,22 +182,7 @@ namespace TordeNia.Widget.ViewModels.InTray
         {
             SelectedItemText = null;
             _selectedItem = null;
-            NotifyPropertyChanged(nameof(FilteredUsersAndTeams));
-        }
-
-        private void SendPqTemplate(PqTemplate s)
-        {
-            _MyFacade.OpenPqTemplateConversationView(s);
-        }
-
-        private void CloseConversation()
-        {
-            var conversationView = _GetSelectedConversationView();
-
-            if (conversationView != null)
-            {
-                conversationView.Close();
-            }
+            OnPropertyChanged(nameof(UsersAndTeams));
         }
 
         private void AddUserSearchItem(IUserSearchItem ti)

@@ -157,7 +157,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
       private bool GetHasPatientAttachments()
       {
-         var lastMessage = Messages.OrderBy(m => m.TimeSent).LastOrDefault(m => m.DisplayMode == MessageDisplayMode.Full);
+         var lastMessage = Messages.OrderBy(m => m.CreationTime).LastOrDefault();
 
          return lastMessage != null && lastMessage.Attachments.Any();
       }
@@ -453,118 +453,44 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
       private void ReloadData(Conversation details)
       {
-         FailedMessageStatusFilter = details.FailedMessageStatus;
-         DateTime dateOfBirth = details.DateOfBirth;
+         DateTime dateOfBirth = details.PatientDateOfBirth;
          DateOfBirth = dateOfBirth.ToString("dd-MMM-yyyy");
          PatientGender = details.PatientGender;
          _combinedPatientData = GetPatientInfo(details.PatientClinicalSystemId).Result;
-         if (string.Equals(SMSType, "ClinicianEmail"))
-         {
-            PatientNameAgeGender = string.Format(
-                      "{0} {1} ({2}y, {3})",
-                      Enumerable.First(_combinedPatientData.Patient.GetAllNames()).GivenName,
-                      Enumerable.First(_combinedPatientData.Patient.GetAllNames()).FamilyName,
-                      details.DateOfBirth.GetAgeInYears(_timeProvider.Now),
-                      details.PatientGender[0]);
-         }
-         else
-         {
-            PatientNameAgeGender = string.Format(
-               "{0} ({1}y, {2})",
-               PatientName,
-               details.DateOfBirth.GetAgeInYears(_timeProvider.Now),
-               details.PatientGender[0]);
-         }
+         PatientNameAgeGender = string.Format(
+            "{0} ({1}y, {2})",
+            PatientName,
+            details.PatientDateOfBirth.GetAgeAt(_timeProvider.Now),
+            string.IsNullOrEmpty(details.PatientGender) ? ' ' : details.PatientGender[0]);
 
          PatientClinicalSystemId = details.PatientClinicalSystemId;
-         PatientId = details.PatientClinicalSystemId;
-         Title = details.Subject;
-         RequestType = details.RequestType;
-         Sender = details.Sender;
-         Gateway = details.Gateway;
-         HasStatusChanges = details.LastStatusChange != null && !string.IsNullOrEmpty(details.LastStatusChange.ChangedByName);
+         HasStatusChanges = details.StatusChangeLog.Any();
          _selfbookDetails = details.Selfbook;
+         ResendAllowed = details.ResendAllowed;
+         ResendMessage = details.ResendMessage;
+         RetryAllowed = details.ResetAllowed;
+         RetryMessage = details.ResetMessage;
          Messages.Clear();
          foreach (var message in details.Messages)
          {
-            MessageViewModel messageGroupViewModel;
-
-            if (message.AuthorType != MessageAuthorType.None)
-            {
-               messageGroupViewModel = new OutgoingMessageViewModel()
-               {
-                  IsSent = message.SentTime.HasValue,
-               };
-            }
-            else
-            {
-               messageGroupViewModel = new MessageViewModel();
-            }
-
-            messageGroupViewModel.ConversationId = message.ConversationID;
-            messageGroupViewModel.MessageId = message.MessageID;
-            messageGroupViewModel.Author = new PersonViewModel
-            {
-               FirstName = message.AuthorFirstName,
-               LastName = message.AuthorLastName,
-               RoleString = message.AuthorRole
-            };
-            messageGroupViewModel.MessageText = message.DisplayText;
-            messageGroupViewModel.MessageType = message.DisplayType;
-            messageGroupViewModel.MessageTime = message.DisplayTime;
-            messageGroupViewModel.SenderPhoneNumber = message.SenderPhoneNumber;
-            messageGroupViewModel.PatientFirstName = message.PatientFirstName;
-            messageGroupViewModel.PatientLastName = message.PatientLastName;
-            DateTime? sentTime = message.SentTime;
-            if (sentTime != null)
-            {
-               messageGroupViewModel.MessageDateTime = sentTime.GetValueOrDefault();
-            }
-
-            if (messageGroupViewModel is OutgoingMessageViewModel outgoingMessage)
-            {
-               outgoingMessage.SetDelivery(
-                  message.GetDeliveryNotificationText(),
-                  message.StatusSetAt,
-                  message.ReadReceiptConfirmations,
-                  OwningWindow,
-                  message.BillingCode,
-                  message.BillingUnits,
-                  ConversationId);
-            }
-
-            foreach (MessageAttachment attachment in message.Attachments)
-            {
-               ObservableCollection<IAttachmentViewModel> currentAttachments = messageGroupViewModel.Attachments;
-               var newAttachment = new AttachmentViewModel(_orchestrator, _imageViewerFactory, OwningWindow);
-               newAttachment.FileName = attachment.DisplayText;
-               newAttachment.OwningFile = attachment.OwningFile;
-               newAttachment.MimeType = attachment.OwningFile.MimeType;
-               newAttachment.Thumbnail = attachment.Thumbnail;
-               newAttachment.ConversationId = message.ConversationID;
-               newAttachment.MessagePatientFirstName = FirstName;
-               newAttachment.MessageNoAttachmentPosition = attachment.MessageNoAttachmentPosition;
-               currentAttachments.Add(newAttachment);
-            }
-
-            Messages.Add(messageGroupViewModel);
+            Messages.Add(ConversationViewModel.CreateMessageViewModel(message, _orchestrator, _imageViewerFactory, OwningWindow, PatientId));
          }
       }
       public ObservableCollection<IAttachmentViewModel> Attachments { get; set; }
-      public ObservableCollection<DownloadedFile> Files { get; set; }
+      public ObservableCollection<AttachmentViewModel> Files { get; set; }
       public void SetMessagePreview(string fullText) { }
 
       private async Task<GetCombinedPatientDataResult> GetPatientInfo(string patientNumber)
       {
-         return _tordeNiaConnectRepository.GetPatient(_tokenProvider.GetToken(), patientNumber);
+         return _tordeNiaConnectRepository.GetCombinedPatientInfo(_tokenProvider.LoggedInToken, patientNumber);
       }
 
       private async Task UpdateConversationStatusAsync()
       {
-         IsBusy = true;
+         IsInputEnabled = false;
          try
          {
-            ToggleFailedMessageResult toggleFailedMessageResult = await _orchestrator.ToggleFailedMessageAsync(ConversationId);
+            ToggleFailedMessageResult toggleFailedMessageResult = await _orchestrator.ToggleFailedMessageStatusAsync(ConversationId);
          }
          catch (Exception ex)
          {
@@ -573,7 +499,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
          }
          finally
          {
-            IsBusy = false;
+            IsInputEnabled = true;
             _eventAggregator.Publish(new ConversationStatusChangedEvent(this));
          }
       }
@@ -582,7 +508,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
       {
          try
          {
-            Conversation conversation = await _orchestrator.GetConversation(ConversationId);
+            Conversation conversation = await _orchestrator.GetConversationDetailByOutgoingIdAsync(ConversationId);
             ReloadData(conversation);
             ReloadMetaData(conversation);
          }
@@ -595,23 +521,22 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
       private async Task RefreshMetadata()
       {
-         Conversation conversation = await _orchestrator.GetConversation(ConversationId);
+         Conversation conversation = await _orchestrator.GetConversationDetailByOutgoingIdAsync(ConversationId);
          ReloadData(conversation);
       }
 
       private void ShowError(int errorNo, Exception ex)
       {
          string caption = "TordeNia";
-         BuddyErrorMessage buddyErrorMessage = BuddyErrorMessage.GetMethodFailedWithExceptionErrorMessage(errorNo);
-         var message = buddyErrorMessage.ToString();
+         var message = "Sorry, something went wrong. Please report this error.";
          string exceptionAllText = ex?.ToString() ?? string.Empty;
                
-         BuddyErrorMessage.DisplayMessageFromBuddy(
+         DialogHandler.DisplayErrorMessage(
             caption,
             message,
             exceptionAllText,
             "Error number: ",
-            errorNo.ToString(),          
+            errorNo.ToString(),
             OwningWindow);
       }
 
@@ -623,9 +548,9 @@ namespace TordeNia.Widget.InTray.FailedMessages
             "Sorry, something went wrong connecting to the service. Please contact ZalneRel if this problem is unresolved.";
          string error = ex.ToString();
          var errorText = "Error number: ";
-         int errorNo = GeneralError;
+         int errorNo = 10000;
 
-         BuddyErrorMessage.DisplayMessageFromBuddy(caption, messageToDisplay, error, errorText, errorNo.ToString(), OwningWindow);
+         DialogHandler.DisplayErrorMessage(caption, messageToDisplay, error, errorText, errorNo.ToString(), OwningWindow);
       }
 
       private async Task ExecuteToggleDoneStatusCommandAsync()
@@ -647,37 +572,37 @@ namespace TordeNia.Widget.InTray.FailedMessages
          {
             RetryFailedMessageResult result = await _orchestrator.RetryFailedMessageAsync(ConversationId);
 
-            if (result.Success)
+            if (result.Succeeded)
             {
-               ToggleFailedMessageResult ToggleFailedMessageResult = await _orchestrator.ToggleFailedMessageAsync(
+               ToggleFailedMessageResult ToggleFailedMessageResult = await _orchestrator.ToggleFailedMessageStatusAsync(
                    this.ConversationId);
-               if (ToggleFailedMessageResult.Success)
+               if (ToggleFailedMessageResult.Succeeded)
                {
                     _eventAggregator.Publish(new ConversationStatusChangedEvent(this));
                }
                else
                {
-                  BuddyErrorMessage.ShowError("571", "ToggleFailedMessageAsync", "", string.Empty, OwningWindow, DisplayMessageType.Message);
+                  DialogHandler.DisplayErrorMessage("TordeNia", "ToggleFailedMessageAsync", string.Empty, "571", OwningWindow);
                   IsRetrying = false;
                   OnPropertyChanged(nameof(IsRetrying));
                }
             }
-            else if (string.Equals(result.Value, RetryFailedMessageResult.RejectedBecauseOfNoPending))
+            else if (!string.IsNullOrEmpty(result.ErrorCode))
             {
-               BuddyErrorMessage.ShowError("569", "RetryFailedMessageAsync","", string.Empty,OwningWindow, DisplayMessageType.Message);
+               DialogHandler.DisplayErrorMessage("TordeNia", "RetryFailedMessageAsync", string.Empty, "569", OwningWindow);
                IsRetrying = false;
                OnPropertyChanged(nameof(IsRetrying));
             }
             else
             {
-               BuddyErrorMessage.ShowError("571", "RetryFailedMessageAsync", "", string.Empty, OwningWindow, DisplayMessageType.Message);
+               DialogHandler.DisplayErrorMessage("TordeNia", "RetryFailedMessageAsync", string.Empty, "571", OwningWindow);
                IsRetrying = false;
                OnPropertyChanged(nameof(IsRetrying));
             }
          }
          catch (Exception)
          {
-            BuddyErrorMessage.ShowError("571", "RetryFailedMessageAsync", "", string.Empty, OwningWindow, DisplayMessageType.Message);
+            DialogHandler.DisplayErrorMessage("TordeNia", "RetryFailedMessageAsync", string.Empty, "571", OwningWindow);
             IsRetrying = false;
             OnPropertyChanged(nameof(IsRetrying));
          }
@@ -695,7 +620,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
             try
          {
 
-            _dispatchProvider.Dispatch(() => IsSwitchingPatient = true);
+            _dispatchProvider.Invoke(() => IsSwitchingPatient = true);
 
          _backgroundTask = Task.Run(() =>
          {
@@ -704,7 +629,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
          }
          catch (Exception ex)
          {
-            _dispatchProvider.Dispatch(() => IsSwitchingPatient = false);
+            _dispatchProvider.Invoke(() => IsSwitchingPatient = false);
          }
          finally
          {
@@ -738,9 +663,9 @@ namespace TordeNia.Widget.InTray.FailedMessages
             int waitedMilliseconds = 0;
             bool timedOut = false;
             bool patientSelected = false;
-            while (_buddyState.CurrentlySelectedPatientId != null)
+            while (_buddyState.CurrentPatient != null)
             {
-               if (_buddyState.CurrentlySelectedPatientId.Local == this.PatientId)
+               if (_buddyState.CurrentPatient.PatientId == this.PatientId)
                {
                   patientSelected = true;
                }
@@ -753,7 +678,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
                if (waitedMilliseconds >= maxWaitMilliseconds)
                {
                   timedOut = true;
-                  _dispatchProvider.Dispatch(() => _userConfirmationProvider.OverrideCurrentPatientAsync(
+                  _dispatchProvider.Invoke(() => _userConfirmationProvider.ConfirmAsync(
                      this,
                      "The patient could not be selected in your clinical system. Please select them and try again.",
                      "Select patient"));
@@ -766,7 +691,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
             if (patientSelected && !timedOut)
             {
-               _dispatchProvider.Dispatch(ShowMessagingWindow);
+               _dispatchProvider.Invoke(ShowMessagingWindow);
             }
          }
          catch (Exception ex)
@@ -790,7 +715,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
             _eventAggregator.Publish(new ShowClinicianEmailWindowEvent(
                this,
                PatientId,
-               Messages.First().MessageId,
+               Messages.First().Id,
                ConversationId,
                messageDateTime.ToString(),
                Title));
@@ -803,7 +728,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
             _eventAggregator.Publish(new ShowVideoMessagingWindowEvent(
                this,
                PatientId,
-               Messages.First().MessageId,
+               Messages.First().Id,
                ConversationId,
                messageDateTime.ToString()));
             return;
@@ -813,7 +738,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
          _eventAggregator.Publish(new ShowMessagingWindowEvent(
             this,
             PatientId,
-            Messages.First().MessageId,
+            Messages.First().Id,
             ConversationId,
             messageDateTime.ToString(),
             ReplyRequested,
@@ -856,15 +781,15 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
       private bool CanSwapPatient(object arg)
       {
-         if (!_buddyState.IsPatientSelected)
+         if (_buddyState.CurrentPatient == null)
          {
             this.SwapPatientTooltip = "Please select a patient";
             return false;
          }
 
-         if (_buddyState.CurrentlySelectedPatientId != null)
+         if (_buddyState.CurrentPatient != null)
          {
-            if (_buddyState.CurrentlySelectedPatientId.Local == this.PatientId)
+            if (_buddyState.CurrentPatient.PatientId == this.PatientId)
             {
                this.SwapPatientTooltip = "This patient is already selected";
                return false;
@@ -878,24 +803,24 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
       private bool CanExecuteResend(object arg)
       {
-         var tordeNiaPracticeInfo = _tordeNiaConnectRepository.GetPracticeInfo(_tokenProvider.GetToken());
+         var tordeNiaPracticeInfo = _tordeNiaConnectRepository.GetPracticeInfo(_tokenProvider.LoggedInToken);
 
          if (string.Equals(SMSType, "ClinicianEmail"))
          {
-            if (!tordeNiaPracticeInfo.IsEmailEnabled)
+            if (!tordeNiaPracticeInfo.EnableNHSMail)
             {
                this.ResendTooltip = "Unable to check your settings, please try again later";
                return false;
             }
          }
 
-         if (!_settingsManager.ResendEnabled)
+         if (!ResendAllowed)
          {
             this.ResendTooltip = "Unable to check your settings, please try again later";
                return false;
          }
 
-         if (!tordeNiaPracticeInfo.IsMessagingEnabled)
+         if (!tordeNiaPracticeInfo.IsSMSActivated)
          {
             this.ResendTooltip = "Unable to check your settings, please try again later";
             return false;
@@ -903,11 +828,11 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
          if (string.Equals(Gateway, "Email"))
          {
-            if (!tordeNiaPracticeInfo.IsEmailEnabled)
+            if (!tordeNiaPracticeInfo.EnableNHSMail)
             {
-               if (!_combinedPatientData.Demographics.HasMobileNumber)
+               if (string.IsNullOrEmpty(RecipientPhoneNumber))
                {
-                  if (string.IsNullOrEmpty(_combinedPatientData.Demographics.EmailAddress))
+                  if (string.IsNullOrEmpty(_combinedPatientData?.PatientCommunicationDetails?.EmailAddress))
                   {
                      this.ResendTooltip = "Unable to check your settings, please try again later";
                      return false;
@@ -922,7 +847,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
             return false;
          }
 
-         if (!_buddyState.IsPatientSelected)
+         if (_buddyState.CurrentPatient == null)
          {
             this.ResendTooltip = "Please select a patient";
             return false;
@@ -934,17 +859,17 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
       private bool CanExecuteRetry(object arg)
       {
-         var tordeNiaPracticeInfo = _tordeNiaConnectRepository.GetPracticeInfo(_tokenProvider.GetToken());
+         var tordeNiaPracticeInfo = _tordeNiaConnectRepository.GetPracticeInfo(_tokenProvider.LoggedInToken);
          if (string.Equals(SMSType, "ClinicianEmail"))
          {
-            if (!tordeNiaPracticeInfo.IsEmailEnabled)
+            if (!tordeNiaPracticeInfo.EnableNHSMail)
             {
                   this.RetryTooltip = "Unable to check your settings, please try again later";
                   return false;
             }
          }
 
-         if (!tordeNiaPracticeInfo.IsMessagingEnabled)
+         if (!tordeNiaPracticeInfo.IsSMSActivated)
          {
             this.RetryTooltip = "Unable to check your settings, please try again later";
                 return false;
@@ -952,7 +877,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
          
          if (string.Equals(Gateway, "Email"))
          {
-            if (!tordeNiaPracticeInfo.IsEmailEnabled)
+            if (!tordeNiaPracticeInfo.EnableNHSMail)
             {
                this.RetryTooltip = "Unable to check your settings, please try again later";
                return false;
@@ -972,12 +897,12 @@ namespace TordeNia.Widget.InTray.FailedMessages
 
       private void SwitchPatient()
       {
-         bool isAlreadySelectedPatient = _buddyState.CurrentlySelectedPatientId == this.PatientId;
-         _dispatchProvider.Dispatch(()=>
+         bool isAlreadySelectedPatient = _buddyState.CurrentPatient?.PatientId == this.PatientId;
+         _dispatchProvider.Invoke(()=>
          IsSwitchingPatient = true);
          if (!isAlreadySelectedPatient)
          {
-            _dispatchProvider.Dispatch(()=>_userConfirmationProvider.OverrideCurrentPatientAsync(
+            _dispatchProvider.Invoke(()=>_userConfirmationProvider.ConfirmAsync(
                this,
                "Please select this patient in your clinical system to continue.",
                "Select patient"));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using TordeNia.Widget.DataAccess.InTray;
 
 namespace TordeNia.Widget.Common.Data
 {
@@ -31,7 +32,7 @@ namespace TordeNia.Widget.Common.Data
         {
             return _originalClinicalMessage ?? (_originalClinicalMessage = Messages.ToArray()
                 .OrderBy(m => m.CreatedAt)
-                .Where(m => m.AuthorType == MessageAuthorType.Staff)
+                .Where(m => MessageAuthorTypeFactory.IsClinician(m.AuthorType))
                 .First());
         }
 
@@ -39,7 +40,7 @@ namespace TordeNia.Widget.Common.Data
         {
             return _latestPatientReply ?? (_latestPatientReply = Messages.ToArray()
                 .OrderBy(m => m.CreatedAt)
-                .Where(m => m.AuthorType == MessageAuthorType.Patient)
+                .Where(m => MessageAuthorTypeFactory.IsPatient(m.AuthorType))
                 .Last());
         }
     }

@@ -107,6 +107,22 @@ namespace TordeNia.Widget
 
             container.RegisterType<IInTrayTriageRepository, InTrayTriageRepository>();
 
+            container.RegisterType<IInTrayOrchestrator, InTrayOrchestrator>();
+
+            container.RegisterType<IInboxViewModel, InboxViewModel>();
+
+            container.RegisterType<IImageViewerViewModel, ImageViewerViewModel>();
+
+            container.RegisterType<IImageViewerFactory, ImageViewerFactory>();
+
+            container.RegisterType<IMessageViewModelToSourceMapperFactory, MessageViewModelToSourceMapperFactory>();
+
+            container.RegisterType<IAddNoteViewModel, AddNoteViewModel>();
+
+            container.RegisterType<InTray.IAssignViewModel, InTray.AssignViewModel>();
+
+            container.RegisterType<InTray.Triage.IAssignViewModel, InTray.Triage.AssignViewModel>();
+
             container.RegisterSingleton<IReferenceDataService, ReferenceDataService>();
 
             container.RegisterSingleton<ITordeNiaConnectRepository, TordeNiaConnectRepository>();
@@ -176,6 +192,18 @@ namespace TordeNia.Widget
             container.RegisterSingleton<ITimeProvider, TimeProvider>();
 
             container.RegisterSingleton<IReportingService, ReportingService>();
+
+            container.RegisterSingleton<IConversationViewModelFactory<IConversationViewModel,
+                IConversationSummary, ConversationStatusFilter>,
+                ConversationViewModelFactory>();
+
+            container.RegisterSingleton<IConversationViewModelFactory<TriageViewModel,
+                IConversationSummary, TriageStatusFilter>,
+                TriageViewModelFactory>();
+
+            container.RegisterSingleton<IConversationViewModelFactory<FailedMessageViewModel,
+                IConversationSummary, FailedMessageStatusFilter>,
+                FailedMessagesViewModelFactory>();
             container.RegisterSingleton<IAttachmentRepository, DataAccess.Messaging.AttachmentRepository>();
 
             container.RegisterSingleton<IFileRepository, FileRepository>();
@@ -210,6 +238,8 @@ namespace TordeNia.Widget
 
             container.RegisterType<EmisWeb>();
 
+            container.RegisterType<IConversationViewModel, ConversationViewModel>();
+
             container.RegisterInstance<Func<SecureString, string, EmisAPIManager>>((apiKey, address) =>
             {
                 return new EmisAPIManager(apiKey, address,
@@ -228,11 +258,15 @@ namespace TordeNia.Widget
             container.RegisterSingleton<ISystmOneSessionRepository, SystmOneSessionRepository>();
 
             container.RegisterType<SystmOne>();
+
+            container.RegisterType<IConversationViewModel, SystmOneInTrayConversationViewModel>(ClinicalSystemType.SystmOne.ToString());
         }
 
         private static void ConfigureIllusionPractice(IUnityContainer container)
         {
             container.RegisterType<global::TordeNia.ClinicalSystems.Illusion.IllusionClinicalSystem>();
+
+            container.RegisterType<IConversationViewModel, ConversationViewModel>();
         }
 
         private static void ConfigureWidgetManager(IUnityContainer container)

@@ -16,10 +16,10 @@ namespace TordeNia.Widget.InTray.Triage
         {
             get
             {
-                 if (Triage.Request.Subject.Equals("e-Consult Request"))
-                    return $"  /  {CommonStrings.STR_CONSULT_TYPE}: {Triage.Request.RequestType}";
+                 if (Triage.Triage.Topic == "e-Consult Request")
+                    return $"  /  Consultation type: {Triage.Triage.RequestType}";
 
-                return Triage.Request.Subject;
+                return Triage.Triage.Topic;
             }
         }
 

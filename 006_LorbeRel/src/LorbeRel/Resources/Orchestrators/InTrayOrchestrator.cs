@@ -10,7 +10,6 @@ using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.DataAccess.Http;
 using TordeNia.Widget.DataAccess.InTray.Triage;
 using TordeNia.Widget.MessagingWindow;
-using TordeNia.Widget.Resources.Utils;
 using TordeNia.Widget.ViewModels.InTray;
 using System;
 using System.Collections.Concurrent;
@@ -21,6 +20,8 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using TordeNia.DataAccess.File;
+using TordeNia.Widget.ClinicalSystemBackgroundSave;
+using TordeNia.Common;
 
 namespace TordeNia.Widget.DataAccess.InTray
 {
@@ -31,7 +32,8 @@ namespace TordeNia.Widget.DataAccess.InTray
         private readonly IInboxObserver _inboxObserver;
         private readonly IAttachmentRepository _attachmentRepository;
         private readonly IFileRepository _fileRepository;
-        private readonly IClinicalSystemAdapter _clinicalSystem;
+        private readonly IBuddyState _buddyState;
+        private readonly IClinicalSystemBackgroundWriter _clinicalSystemBackgroundWriter;
         private readonly IBuddyLogger _logger;
         private readonly Func<ISendMessageViewModel> _sendMessageViewModelFactory;
 
@@ -43,6 +45,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             IAttachmentRepository attachmentRepository,
             IFileRepository fileRepository,
             IBuddyState buddyState,
+            IClinicalSystemBackgroundWriter clinicalSystemBackgroundWriter,
             IBuddyLoggerFactory loggerFactory)
         {
             _sendMessageViewModelFactory = sendMessageViewModelFactory;
@@ -53,7 +56,8 @@ namespace TordeNia.Widget.DataAccess.InTray
             _inboxObserver = inboxObserver;
             _attachmentRepository = attachmentRepository;
             _fileRepository = fileRepository;
-            _clinicalSystem = buddyState.ClinicalSystemFactory();
+            _buddyState = buddyState;
+            _clinicalSystemBackgroundWriter = clinicalSystemBackgroundWriter;
         }
 
         public async Task<Conversation> GetConversationDetailAsync(string conversationId)
@@ -65,7 +69,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             catch (Exception ex)
             {
                 var message = $"Unable to get conversation {conversationId}";
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
                 throw new InTrayException(message, ex);
             }
         }
@@ -79,7 +83,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             catch (Exception ex)
             {
                 var message = $"Unable to get conversation by outgoing id {outgoingId}";
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
                 throw new InTrayException(message, ex);
             }
         }
@@ -93,7 +97,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             catch (Exception ex)
             {
                 var message = $"Unable to get triage request {conversationId}";
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
                 throw new InTrayException(message, ex);
             }
         }
@@ -107,7 +111,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             catch (Exception ex)
             {
                 var message = $"Unable to toggle done status for triage item {triageId}";
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
                 throw new InTrayException(message, ex);
             }
         }
@@ -123,7 +127,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             catch (Exception ex)
             {
                 var message = $"Unable to toggle done status for failed message with id {failedMessageId}";
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
                 throw new InTrayException(message, ex);
             }
         }
@@ -144,7 +148,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             catch (Exception ex)
             {
                 var message = $"Unable to update flagged status for triage item {triageId}";
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
                 throw new InTrayException(message, ex);
             }
         }
@@ -154,21 +158,54 @@ namespace TordeNia.Widget.DataAccess.InTray
             await _inTrayRepository.UpdateConversationStatusAsync(conversationId, status);
         }
 
+        public Task CompleteConversationAsync(string conversationId)
+        {
+            return UpdateConversationStatusAsync(conversationId, ConversationStatus.Closed);
+        }
+
+        public Task UnCompleteConversationAsync(string conversationId)
+        {
+            return UpdateConversationStatusAsync(conversationId, ConversationStatus.Reopened);
+        }
+
+        public Task<IGetConversationsResponse> GetConversations(ConversationFilter filter, ConversationStatusFilter statusFilter, TriageTypeFilter triageTypeFilter, int page, bool hideSentAndScheduled)
+        {
+            var isClosedList = statusFilter == ConversationStatusFilter.Closed;
+
+            switch (filter)
+            {
+                case ConversationFilter.TriageRequests:
+                    return GetTriageRequestsAsync(isClosedList ? TriageStatusFilter.Done : TriageStatusFilter.Open, TriageScopeFilter.All, triageTypeFilter, page);
+                case ConversationFilter.FailedMessages:
+                    return GetFailedMessagesAsync(isClosedList ? FailedMessageStatusFilter.Done : FailedMessageStatusFilter.Open, page);
+                case ConversationFilter.MyReplies:
+                    return GetCliniciansConversationsAsync(statusFilter, null, page);
+                case ConversationFilter.PatientQuestionnaires:
+                    return GetAllConversationsAsync(statusFilter, ConversationTypeFilter.PatientQuestionnaires, null, page);
+                default:
+                    return GetAllConversationsAsync(statusFilter, hideSentAndScheduled ? ConversationTypeFilter.Messages : ConversationTypeFilter.All, null, page);
+            }
+        }
+
+        public Task<int> UnreadMessageCount()
+        {
+            return Task.FromResult(_inboxObserver.UnreadCount);
+        }
+
         public async Task ShowNewMessageDialog()
         {
             var viewModel = _sendMessageViewModelFactory();
-            await viewModel.InitialiseAsync();
+            await viewModel.InitializeAsync();
 
             var view = new SendMessageView(viewModel);
 
-            var window = new SlimWindow(view) { Visibility = viewModel.WindowVisibility };
-            viewModel.MessageSendStarted += (s, args) => window.Visibility = viewModel.WindowVisibility;
+            var window = new SlimWindow(view);
 
             window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             window.Title = viewModel.WindowTitle;
             window.ShowInTaskbar = false;
             window.Topmost = true;
-            window.Closed += (s, args) => viewModel.OnWindowClosed();
+            window.Closed += (s, args) => viewModel.Dispose();
 
             window.Show();
         }
@@ -280,21 +317,16 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         public async Task<ConversationMessage> AddToPatientRecordAsync(PatientRecordMessageUpdateRequest request)
         {
-            var messageId = request.Message.MessageId;
-            _logger.LogInfo($"Adding message {messageId} to patient record, has attachments: {request.HasAttachments}");
+            var messageId = request.GetLatestPatientReply().Id;
+            _logger.Info($"Adding message {messageId} to patient record, has attachments: {request.IncludeAttachments}");
 
-            _clinicalSystem.AssertCanAddClinicalRecord();
+            _buddyState.ClinicalSystem.AssertCanAddClinicalRecord();
 
             var clinicalSystemRequest = await GetAddMessageToPatientRecordRequestAsync(request);
 
             var result = await MarkMessageAsAddingToClinicalSystemAsync(request);
 
-            var success = await AddMessageToClinicalRecordAsync(request, clinicalSystemRequest);
-
-            if (success)
-            {
-                result = await MarkMessageAsAddedToPatientRecordAsync(request);
-            }
+            _clinicalSystemBackgroundWriter.Enqueue(messageId, null, false, clinicalSystemRequest.PatientContactChannel, clinicalSystemRequest, _buddyState.CurrentUser.PracticeId);
 
             return result;
         }
@@ -315,7 +347,7 @@ namespace TordeNia.Widget.DataAccess.InTray
         private async Task<ConversationMessage> MarkMessageAsAddingToClinicalSystemAsync(
             PatientRecordMessageUpdateRequest request)
         {
-            var messageId = request.Message.MessageId;
+            var messageId = request.GetLatestPatientReply().Id;
 
             try
             {
@@ -324,7 +356,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             catch (Exception ex)
             {
                 var message = $"Unable to mark message {messageId} as LOADING_TO_RECORD";
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
                 throw;
             }
         }
@@ -332,7 +364,7 @@ namespace TordeNia.Widget.DataAccess.InTray
         private async Task<ConversationMessage> MarkMessageAsAddedToPatientRecordAsync(
             PatientRecordMessageUpdateRequest request)
         {
-            var messageId = request.Message.MessageId;
+            var messageId = request.GetLatestPatientReply().Id;
 
             try
             {
@@ -341,18 +373,18 @@ namespace TordeNia.Widget.DataAccess.InTray
             catch (Exception ex)
             {
                 var message = $"Unable to mark message {messageId} as ADDED_TO_RECORD";
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
                 throw new InTrayException(message, ex);
             }
         }
 
         private async Task<Exception?> RollbackAddingMessageAsync(PatientRecordMessageUpdateRequest request)
         {
-            var messageId = request.Message.MessageId;
+            var messageId = request.GetLatestPatientReply().Id;
 
             try
             {
-                _logger.LogWarning($"Rolling back adding message {messageId} to patient record");
+                _logger.Warn($"Rolling back adding message {messageId} to patient record");
 
                 await _inTrayRepository.MarkMessageAsNotFiledToPatientRecordAsync(messageId);
 
@@ -361,7 +393,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             catch (Exception ex)
             {
                 var message = $"Unable to roll back adding message {messageId} to patient record";
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
 
                 return new InTrayException(message, ex);
             }
@@ -371,13 +403,13 @@ namespace TordeNia.Widget.DataAccess.InTray
             PatientRecordMessageUpdateRequest request,
             ClinicalSystemUpdateRequest clinicalSystemRequest)
         {
-            var messageId = request.Message.MessageId;
+            var messageId = request.GetLatestPatientReply().Id;
 
             try
             {
-                var success = await _clinicalSystem.TryAddToClinicalRecordAsync(clinicalSystemRequest);
+                var success = await _buddyState.ClinicalSystem.TryAddToClinicalRecordAsync(clinicalSystemRequest);
 
-                _logger.LogInfo($"Added message {messageId} to the clinical record");
+                _logger.Info($"Added message {messageId} to the clinical record");
 
                 return success;
             }
@@ -385,7 +417,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             {
                 var message = $"Unable to add message {messageId} to patient record";
 
-                _logger.LogException(ex, message);
+                _logger.Error(ex, message);
 
                 var exception = await RollbackAddingMessageAsync(request) ?? new InTrayException(message, ex);
 
@@ -396,38 +428,39 @@ namespace TordeNia.Widget.DataAccess.InTray
         private async Task<ClinicalSystemUpdateRequest> GetAddMessageToPatientRecordRequestAsync(
             PatientRecordMessageUpdateRequest request)
         {
-            var attachments = request.HasAttachments
-                                  ? await GetAttachmentsAsync(request.Message, request.PatientMyGpUserId)
+            var message = request.GetLatestPatientReply();
+            var attachments = request.IncludeAttachments
+                                  ? await GetAttachmentsAsync(message, request.PatientMyGpId)
                                   : [];
 
-            var patientMyGpId = request.Message.PatientMyGpUserId;
-            var consultationDescription = GetConsultationText(request.ReplyToMessage, request.Message);
-            var isOutgoing = request.Message.From.First() == patientMyGpId;
+            var consultationDescription = GetConsultationText(request.GetOriginalClinicalMessage(), message);
+            var isFromPatient = MessageAuthorTypeFactory.IsPatient(message.AuthorType);
 
             var clinicalSystemRequest = new ClinicalSystemUpdateRequest(
-                request.Message.PatientMyGpUserId,
-                PatientContactChannel.Triage,
+                request.PatientClinicalSystemId,
+                message.SentViaChannel == "email" ? PatientContactChannel.Email : PatientContactChannel.SMS,
                 consultationDescription,
-                conversationId: request.Message.MessageId,
+                messageId: message.Id,
                 attachments: attachments,
-                isOutgoing: isOutgoing,
-                isOnlineConsultation: true,
-                isFilingOnly: false);
+                isOutgoing: !isFromPatient,
+                isPatientReply: isFromPatient,
+                isToClinician: false,
+                additionalCode: null);
 
             return clinicalSystemRequest;
         }
 
         private string GetConsultationText(IConversationMessageSource original, IConversationMessageSource reply)
         {
-            var originalSentTime = original.Sent.ToLocalTime();
-            var replySentTime = reply.Sent.ToLocalTime();
+            var originalSentTime = original.CreatedAt.ToLocalTime();
+            var replySentTime = reply.CreatedAt.ToLocalTime();
 
             var message = new StringBuilder()
                          .AppendLine($"<SPAN class=\"author\">{GetAuthorFullName(original)}</SPAN> {originalSentTime:dd MMM yyyy} {originalSentTime:hh:mm tt}")
-                         .AppendLine(original.MessageContent.Text)
+                         .AppendLine(original.MessageText)
                          .AppendLine("<hr>")
                          .AppendLine($"<SPAN class=\"author\">{GetAuthorFullName(reply)}</SPAN> {replySentTime:dd MMM yyyy} {replySentTime:hh:mm tt}")
-                         .AppendLine(reply.MessageContent.Text);
+                         .AppendLine(reply.MessageText);
 
             return message.ToString();
         }
@@ -436,9 +469,9 @@ namespace TordeNia.Widget.DataAccess.InTray
         {
             var authorParts = new[]
             {
-                message.FromFirstName,
+                message.AuthorFirstName,
                 " ",
-                message.FromLastName,
+                message.AuthorLastName,
                 " ",
                 FormatSenderLine(message)
             };
@@ -454,10 +487,10 @@ namespace TordeNia.Widget.DataAccess.InTray
 
             await Task.WhenAll(
                 message.Attachments
-                       .Where(x => x.IsClinical)
+                       .Where(x => !x.IsExpired)
                        .Select(async source =>
                        {
-                           var attach = await GetAttachmentPathAsync(source, message.MessageId, patientMyGpId);
+                           var attach = await GetAttachmentPathAsync(source, message.Id, patientMyGpId);
 
                            bag.Add(attach);
                        })
@@ -465,8 +498,8 @@ namespace TordeNia.Widget.DataAccess.InTray
 
             var attachmentUploadRecords = bag.OrderBy(b => b.Id)
                                              .Select(a => new AttachmentUploadRecord(
-                                                 a.Id,
-                                                 Path.GetFileNameWithoutExtension(a.File)
+                                                 Path.GetFileName(a.File),
+                                                 a.File
                                              ));
 
             return attachmentUploadRecords;
@@ -477,11 +510,11 @@ namespace TordeNia.Widget.DataAccess.InTray
             string messageId,
             string patientId)
         {
-            var requestDTO = new GetMessageAttachmentRequest(source.FileName!, source.AttachmentId!, messageId, patientId);
+            var requestDTO = new GetMessageAttachmentRequest(source.FileName!, source.Id!, messageId, patientId);
 
             var file = await _attachmentRepository.GetAttachmentPathAsync(requestDTO);
 
-            return (file, source.AttachmentId!);
+            return (file, source.Id!);
         }
 
         public async Task MarkCoversationAsReadAsync(string conversationId)
@@ -491,8 +524,8 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         private static string FormatSenderLine(IConversationMessageSource message)
         {
-            return !string.IsNullOrWhiteSpace(message.FromRole)
-                       ? $" ({message.FromRole})"
+            return !string.IsNullOrWhiteSpace(message.AuthorTitle)
+                       ? $" ({message.AuthorTitle})"
                        : string.Empty;
         }
     }

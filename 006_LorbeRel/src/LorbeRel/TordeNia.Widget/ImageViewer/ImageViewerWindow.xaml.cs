@@ -14,8 +14,6 @@ namespace TordeNia.Widget.ImageViewer
             InitializeComponent();
 
             DataContext = viewModel;
-            OnBeforeLoadStyle(InternalHelpers.GetFontSizeFromParentWindows());
-            OnAfterLoadStyle(InternalHelpers.GetFontSizeFromParentWindows());
         }
 
 
@@ -47,7 +45,7 @@ namespace TordeNia.Widget.ImageViewer
 
         private void SV_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            var scale = (DataContext as IImageViewerViewModel).Scale;
+            var scale = (DataContext as IImageViewerViewModel).ZoomValue;
 
             Canv.Width = Imgsrc.RenderSize.Width;
             Canv.Height = Imgsrc.RenderSize.Height;
@@ -60,7 +58,7 @@ namespace TordeNia.Widget.ImageViewer
 
         private void Image_MouseMove(object sender, MouseEventArgs e)
         {
-            var scale = (DataContext as IImageViewerViewModel).Scale;
+            var scale = (DataContext as IImageViewerViewModel).ZoomValue;
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 var mpos = e.GetPosition(Canv);

@@ -18,7 +18,7 @@ namespace TordeNia.Widget.InTray
         {
         }
 
-        public override MessageAuthorType AuthorType => MessageAuthorType.PatientOut;
+        public override MessageAuthorType AuthorType => MessageAuthorType.Clinician;
 
         public string DeliveryStatusText
         {

@@ -7,8 +7,8 @@ using System.Windows.Input;
 
 using TordeNia.Common;
 using TordeNia.ClinicalSystems;
-using TordeNia.ClinicalSystems.Emis.Requests;
 using TordeNia.Widget.Commands.Application;
+using TordeNia.Widget.MessageDialogs;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.DataAccess.InTray;
 using TordeNia.Widget.ImageViewer;
@@ -96,6 +96,13 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         public bool IsExpired { get; set; }
 
+        private bool _isWaiting;
+        public bool IsWaiting
+        {
+            get => _isWaiting;
+            set => SetProperty(ref _isWaiting, value);
+        }
+
         #endregion
 
         #region methods
@@ -117,7 +124,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             catch (Exception ex)
             {
-                ApplicationLogger.LogError(AppConstants.ApplicationName, "Error viewing attachment", ex.Message, "", "Error", OwningWindow);
+                DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName, "Error viewing attachment", ex.Message, "", "Error", OwningWindow);
             }
         }
 
@@ -135,7 +142,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             catch (Exception ex)
             {
-                ApplicationLogger.LogError(AppConstants.ApplicationName, "Error downloading attachment", ex.Message, "", "Error", OwningWindow);
+                DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName, "Error downloading attachment", ex.Message, "", "Error", OwningWindow);
             }
         }
 
@@ -157,7 +164,7 @@ namespace TordeNia.Widget.ViewModels.InTray
         private void ShowAttachedImage(GetMessageAttachmentRequest request)
         {
             //call the image window to show the result of this request
-            var window = _imageViewerFactory.GetImageViewerFromAttachmentRequest(request);
+            var window = new ImageViewerWindow(_imageViewerFactory.Get(request));
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             window.Owner = OwningWindow;
             var result = window.ShowDialog();

@@ -19,11 +19,11 @@ using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.DataAccess.InTray;
 using TordeNia.Widget.DataAccess.InTray.Triage;
+using TordeNia.Widget.ViewModels;
 using TordeNia.Widget.ViewModels.InTray;
 using TordeNia.Widget.MessagingWindow;
 using TordeNia.Widget.ViewModels.InTray.Triage;
 using TordeNia.Widget.Views.ImageViewer;
-using TordeNia.Widget.Views.InTray;
 using TordeNia.Widget.Common.Extensions;
 using TordeNia.Widget.MessageDialogs;
 using TordeNia.Widget.MyGPService.Repository;
@@ -120,11 +120,11 @@ namespace TordeNia.Widget.InTray.Triage
 
         public override Window OwningWindow
         {
-            get => Owner;
+            get => base.OwningWindow;
 
             set
             {
-                Owner = value;
+                base.OwningWindow = value;
                 PatientReplyViewModel.OwningWindow = value;
             }
         }
@@ -195,7 +195,7 @@ namespace TordeNia.Widget.InTray.Triage
         public ConversationFilter ConversationFilter { get; set; }
 
         public bool IsIncludeAttachmentsVisible => 
-            ClinicalRecordStatusDetails?.State == ClinicalRecordStatus.Waiting
+            ClinicalRecordStatusDetails?.Status == ClinicalRecordStatus.Awaiting
                 ? GetHasPatientAttachments()
                 : false;
 
@@ -217,8 +217,8 @@ namespace TordeNia.Widget.InTray.Triage
         private bool GetHasPatientAttachments()
         {
             var lastPatientMessage = Messages
-                .OrderBy(m => m.MessageTime)
-                .LastOrDefault(m => m.MessageType == MessageType.Incoming);
+                .OrderBy(m => m.CreationTime)
+                .LastOrDefault(m => m.AuthorType == MessageAuthorType.Patient);
 
             return lastPatientMessage?.Attachments.Any() ?? false;
         }
@@ -443,22 +443,13 @@ namespace TordeNia.Widget.InTray.Triage
         private void ReloadMetaData(TriageDetailItem details)
         {
             _triageDetailItem = details;
-            TriageStatusFilter = TriageStatusFilter.Pending;
-            if (_triageDetailItem.Metadata.CompletedOn.HasValue)
+            TriageStatusFilter = TriageStatusFilter.Open;
+            if (_triageDetailItem.Triage.DoneAt.HasValue)
             {
-                TriageStatusFilter = TriageStatusFilter.Completed;
+                TriageStatusFilter = TriageStatusFilter.Done;
             }
-            switch (details.Metadata.FlaggedItem)
-            {
-                case "Flagged":
-                    Flagged = TriageFlagFilter.Flagged;
-                    FlaggedText = InTrayMessages.TriageFlagFilter_Flagged;
-                    break;
-                case "Unflagged":
-                    Flagged = TriageFlagFilter.Unflagged;
-                    FlaggedText = InTrayMessages.TriageFlagFilter_Unflagged;
-                    break;
-            }
+            Flagged = Enum.TryParse<TriageFlagFilter>(details.Triage.Flagged, out var flagged) ? flagged : TriageFlagFilter.Normal;
+            FlaggedText = Flagged.ToString();
 
             OnPropertyChanged(nameof(Flagged));
             OnPropertyChanged(nameof(FlaggedText));
@@ -471,95 +462,71 @@ namespace TordeNia.Widget.InTray.Triage
 
             _triageDetailItem = details;
 
-            RequestType = details.Metadata.Category;
-            NhsNumber = details.Demographics.NhsNumber;
-            Title = details.Demographics.Title;
-            PatientName = details.Demographics.FullName;
-            PatientClinicalSystemId = details.Demographics.ClinicalSystemId;
-            DateOfBirth = details.Demographics.DateOfBirth.ToString("dd/MM/yyyy");
-            RecipientPhoneNumber = details.Demographics.MobileNumber;
-            PatientGender = details.Demographics.Gender;
+            RequestType = details.Triage.RequestType;
+            NhsNumber = details.Patient.NhsNumber;
+            Title = details.Patient.Title;
+            PatientName = details.Patient.Name;
+            PatientClinicalSystemId = details.Patient.PatientId;
+            DateOfBirth = details.Patient.DateOfBirth.ToString("dd/MM/yyyy");
+            RecipientPhoneNumber = details.Patient.MobileNumber;
+            PatientGender = details.Patient.Gender;
             PatientNameAgeGender = string.Format(
                 "{0} {1}, {2}, {3}",
                 Title,
                 PatientName,
-                details.Demographics.DateOfBirth.GetAge(_timeProvider.Now()),
-                details.Demographics.Gender[0]);
-            AssignedTo = GetAssignedDetails(details.Assigned);
+                details.Patient.Age,
+                string.IsNullOrEmpty(details.Patient.Gender) ? ' ' : details.Patient.Gender[0]);
+            AssignedTo = GetAssignedDetails(details.Assigned ?? new Assigned());
 
             var triageViewDetails = new TriageResponsesViewModel();
-            triageViewDetails.MessageDateTime = details.Metadata.CreatedOn;
-            triageViewDetails.TriageViewDetails = details;
+            triageViewDetails.CreationTime = details.Triage.SendAt;
+            triageViewDetails.Triage = details;
             Attachments = new ObservableCollection<Widget.ViewModels.InTray.IAttachmentViewModel>();
             triageViewDetails.Attachments = new ObservableCollection<Widget.ViewModels.InTray.Triage.IAttachmentViewModel>();
 
-            details.Urls.ForEach(item => triageViewDetails.Attachments.Add(new Widget.ViewModels.InTray.Triage.AttachmentViewModel(_orchestrator, _imageViewerFactory, OwningWindow)
+            details.Attachments?.ForEach(item => triageViewDetails.Attachments.Add(new Widget.ViewModels.InTray.Triage.AttachmentViewModel(_orchestrator, _imageViewerFactory, OwningWindow)
             {
-                FriendlyName = item.FriendlyName,
-                FriendlyTag = item.FriendlyTag,
-                Href = item.Href
+                Id = item.Id,
+                FileName = item.Filename,
+                IsExpired = item.Expired
             }));
 
             messages.Add(triageViewDetails);
 
-            details.Notices.Where(s => s.StatusLastUpdatedBy.Trim() != "Sent").ToList().ForEach(note => messages.Add(new TriageAdminNoteViewModel
+            details.Notices?.ForEach(note => messages.Add(new TriageAdminNoteViewModel
             {
-                MessageBody = note.MessageBody,
-                MessageDateTime = note.MessageDateTime,
-                CreatedByName = note.StatusLastUpdatedBy
+                Note = note.Text,
+                CreationTime = note.CreatedAt,
+                Author = note.Author
             }));
 
-            if (details.Metadata.History != null)
+            details.Triage.History?.ForEach(history =>
             {
-                details.Metadata.History.Where(s => s.StatusType == "Sent").ToList().ForEach(history => messages.Add(new OutgoingMessageViewModel
-                {
-                    MessageBody = history.MessageBody,
-                    MessageDateTime = history.MessageDateTime,
-                    CreatedByName = history.StatusLastUpdatedBy,
-                    Attachments = history.Urls.Select(s => new Widget.ViewModels.InTray.Triage.AttachmentViewModel(_orchestrator, _imageViewerFactory, OwningWindow)
-                    {
-                        FriendlyName = s.FriendlyName,
-                        FriendlyTag = s.FriendlyTag,
-                        Href = s.Href
-                    }).ToList()
-                }));
-                details.Metadata.History.Where(s => s.StatusType == "Received").ToList().ForEach(history => messages.Add(new IncomingMessageViewModel
-                {
-                    MessageBody = history.MessageBody,
-                    MessageDateTime = history.MessageDateTime,
-                    CreatedByName = history.StatusLastUpdatedBy,
-                    Attachments = history.Urls.Select(s => new Widget.ViewModels.InTray.Triage.AttachmentViewModel(_orchestrator, _imageViewerFactory, OwningWindow)
-                    {
-                        FriendlyName = s.FriendlyName,
-                        FriendlyTag = s.FriendlyTag,
-                        Href = s.Href
-                    }).ToList()
-                }));
-                details.Metadata.History.Where(s => s.StatusType == "Assigned").Where(s => s.StatusLastUpdatedBy.Trim() != "System").ToList().ForEach(history => messages.Add(new TriageAssignViewModel
-                {
-                    MessageBody = string.Format("{0}{1}{2}", history.StatusLastUpdatedBy, InTrayMessages.TriageAssignView_Label1, history.MessageBody),
-                    MessageDateTime = history.MessageDateTime
-                }));
-            } 
+                MessageViewModel message = history.From == "patient" ? new IncomingMessageViewModel() : new OutgoingMessageViewModel();
+                message.MessageText = history.Text;
+                message.CreationTime = history.DateTime;
+                message.Author = new PersonViewModel { FirstName = history.From };
+                messages.Add(message);
+            });
 
             Messages.Clear();
 
-            messages.OrderBy(m => m.MessageTime).ToList().ForEach(m => Messages.Add(m));
+            messages.OrderBy(m => m.CreationTime).ToList().ForEach(m => Messages.Add(m));
         }
 
         public ObservableCollection<Widget.ViewModels.InTray.IAttachmentViewModel> Attachments { get; set; }
 
-        public ObservableCollection<DownloadedFile> Files { get; set; }
+        public ObservableCollection<Widget.ViewModels.InTray.Triage.AttachmentViewModel> Files { get; set; }
 
         private string GetAssignedDetails(Assigned assigned)
         {
             if (assigned.Teams != null)
             {
-                return string.Join(InTrayMessages.TriageMessageContent, assigned.Teams.Select(t => t.FullName));
+                return string.Join("; ", assigned.Teams.Select(t => t.Name));
             }
             if (assigned.Users != null)
             {
-                return string.Join(InTrayMessages.TriageMessageContent, assigned.Users.Select(u => u.FullName));
+                return string.Join("; ", assigned.Users.Select(u => u.Name));
             }
 
             return string.Empty;
@@ -567,16 +534,16 @@ namespace TordeNia.Widget.InTray.Triage
 
         public virtual void SetMessageFilingStatus(ConversationMessage message)
         {
-            switch (message.MessageFilingLogEntry.Status)
+            switch (message.FilingStatus)
             {
-                case MessageFilingStatus.Retrying:
-                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.Waiting();
+                case MessageFilingStatus.NotFiled:
+                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetNotSaved();
                     break;
                 case MessageFilingStatus.Filing:
-                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.Filing(message.ClinicalRecordUpdateLogEntry.SystemType, message.ClinicalRecordUpdateLogEntry.Time);
+                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetSaving(message.PatientRecordUpdateLog?.Clinician?.ToString(), message.PatientRecordUpdateLog?.FilingTime ?? DateTime.MinValue);
                     break;
                 case MessageFilingStatus.Filed:
-                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.Filed(message.ClinicalRecordUpdateLogEntry?.SystemType, message.ClinicalRecordUpdateLogEntry?.Time ?? DateTime.MinValue);
+                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetSaved(message.PatientRecordUpdateLog?.Clinician?.ToString(), message.PatientRecordUpdateLog?.FilingTime ?? DateTime.MinValue);
                     break;
             }
         }
@@ -586,12 +553,10 @@ namespace TordeNia.Widget.InTray.Triage
             switch (status)
             {
                 case MessageFilingStatus.Filing:
-                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.Waiting();
+                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetAwaiting(null, DateTime.Now);
                     break;
                 case MessageFilingStatus.Filed:
-                case MessageFilingStatus.Compromised:
-                case MessageFilingStatus.Indeterminate:
-                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.Error();
+                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetSent();
                     break;
             }
         }
@@ -608,8 +573,8 @@ namespace TordeNia.Widget.InTray.Triage
 
         private async Task ExecuteShowAddNoteCommand()
         {
-            AddNoteViewModel.PatientReplyRequestSendMessage += AddNoteViewModel_AddNoteViewAddNote;
-            AddNoteViewModel.PatientReplyRequestClose += AddNoteViewModel_AddNoteViewRequestClose;
+            AddNoteViewModel.AddNoteViewAddNote += AddNoteViewModel_AddNoteViewAddNote;
+            AddNoteViewModel.AddNoteViewRequestClose += AddNoteViewModel_AddNoteViewRequestClose;
 
             IsEditing = true;
             IsAddingNote = true;
@@ -617,24 +582,24 @@ namespace TordeNia.Widget.InTray.Triage
 
         private void AddNoteViewModel_AddNoteViewRequestClose(object sender, EventArgs e)
         {
-            AddNoteViewModel.PatientReplyRequestSendMessage -= AddNoteViewModel_AddNoteViewAddNote;
-            AddNoteViewModel.PatientReplyRequestClose -= AddNoteViewModel_AddNoteViewRequestClose;
+            AddNoteViewModel.AddNoteViewAddNote -= AddNoteViewModel_AddNoteViewAddNote;
+            AddNoteViewModel.AddNoteViewRequestClose -= AddNoteViewModel_AddNoteViewRequestClose;
             IsEditing = false;
             IsAddingNote = false;
         }
 
         private async void AddNoteViewModel_AddNoteViewAddNote(object sender, string e)
         {
-            AddNoteViewModel.PatientReplyRequestSendMessage -= AddNoteViewModel_AddNoteViewAddNote;
-            AddNoteViewModel.PatientReplyRequestClose -= AddNoteViewModel_AddNoteViewRequestClose;
+            AddNoteViewModel.AddNoteViewAddNote -= AddNoteViewModel_AddNoteViewAddNote;
+            AddNoteViewModel.AddNoteViewRequestClose -= AddNoteViewModel_AddNoteViewRequestClose;
             try
             {
-                await _orchestrator.CreateAdminNote(PatientId, e);
+                await _orchestrator.AddTriageNoteAsync(ConversationId, e);
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, "Failed to save Admin Note with Buddy service", "Failed to save Admin Note to Buddy service");
-                AppMessageBox.ShowMessage(TordeNia.Common.AppConstants.ApplicationName, "UnExpected error!", "UnExpected error!", "OK", OwningWindow);
+                DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName, "UnExpected error!", string.Empty, string.Empty, OwningWindow);
             }
             IsEditing = false;
             IsAddingNote = false;
@@ -644,60 +609,59 @@ namespace TordeNia.Widget.InTray.Triage
 
         private async Task ExecuteShowAssignCommand()
         {
-            AssignViewModel.AssignRequestClose += AssignViewModel_AssignViewRequestClose;
-            AssignViewModel.AssignRequestAssignTriage += AssignViewModel_AssignViewAssignTriage;
-            var response = await _tordeNiaConnectRepository.GetUsersAndTeamsAsync(_buddyState.GetSiteKey());
-            AssignViewModel.PopulateUsersAndTeams(response);
-            AssignViewModel.Populate();
+            AssignViewModel.AssignViewRequestClose += AssignViewModel_AssignViewRequestClose;
+            AssignViewModel.AssignViewAssignTriage += AssignViewModel_AssignViewAssignTriage;
+            AssignViewModel.Items = await _orchestrator.GetTriageUsersAndTeams(ConversationId);
+            AssignViewModel.RefreshUsersAndTeams();
             IsEditing = true;
             IsAssigning = true;
         }
 
-        private async void AssignViewModel_AssignViewAssignTriage(object sender, AssignRequestArgs e)
+        private async void AssignViewModel_AssignViewAssignTriage(object sender, AssignTriageRequestArgs e)
         {
             var assignee = (TriageEntity)e.Assignee;
             try
             {
-                if (_triageDetailItem.Assigned.Teams != null && _triageDetailItem.Assigned.Teams.Count() >= 1)
+                if (_triageDetailItem.Assigned?.Teams != null && _triageDetailItem.Assigned.Teams.Count() >= 1)
                 {
-                    await _orchestrator.UnassignTriageTeamAsync(PatientId, _triageDetailItem.Assigned.Teams.First().Id);
+                    await _orchestrator.RemoveTriageTeamAssignmentAsync(ConversationId, _triageDetailItem.Assigned.Teams.First().Id);
                 }
 
-                if (_triageDetailItem.Assigned.Users != null && _triageDetailItem.Assigned.Users.Count() >= 1)
+                if (_triageDetailItem.Assigned?.Users != null && _triageDetailItem.Assigned.Users.Count() >= 1)
                 {
-                    await _orchestrator.UnassignTriageUserAsync(PatientId, _triageDetailItem.Assigned.Users.First().Id);
+                    await _orchestrator.RemoveTriageUserAssignmentAsync(ConversationId, _triageDetailItem.Assigned.Users.First().Id);
                 }
                 if (!string.IsNullOrWhiteSpace(e.Message))
                 {
-                    await _orchestrator.CreateAdminNote(PatientId, string.Format(InTrayMessages.ConversationViewModel_AssignViewAssignConversation, assignee.Serialize(), e.Message));
+                    await _orchestrator.AddTriageNoteAsync(ConversationId, string.Format("Assigned to {0}: {1}", assignee.Name, e.Message));
                 }
 
-                if (assignee.IsUser)
+                if (!assignee.IsTeam)
                 {
-                    await _orchestrator.AssignTriageUserAsync(PatientId, assignee.Id, e.Message);
+                    await _orchestrator.AssignTriageToUserAsync(ConversationId, assignee.Id, e.Message);
                 }
                 else
                 {
-                    await _orchestrator.AssignTriageTeamAsync(PatientId, assignee.Id, e.Message);
+                    await _orchestrator.AssignTriageToTeamAsync(ConversationId, assignee.Id, e.Message);
                 }
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, "Failed to assign triage with Buddy service", "Failed to assign triage to Buddy service");
-                AppMessageBox.ShowMessage(TordeNia.Common.AppConstants.ApplicationName, "UnExpected error!", "UnExpected error!", "OK", OwningWindow);
+                DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName, "UnExpected error!", string.Empty, string.Empty, OwningWindow);
             }
 
             IsEditing = false;
             IsAssigning = false;
-            AssignViewModel.AssignRequestClose -= AssignViewModel_AssignViewRequestClose;
-            AssignViewModel.AssignRequestAssignTriage -= AssignViewModel_AssignViewAssignTriage;
+            AssignViewModel.AssignViewRequestClose -= AssignViewModel_AssignViewRequestClose;
+            AssignViewModel.AssignViewAssignTriage -= AssignViewModel_AssignViewAssignTriage;
             await Refresh();
         }
 
         private void AssignViewModel_AssignViewRequestClose(object sender, EventArgs e)
         {
-            AssignViewModel.AssignRequestClose -= AssignViewModel_AssignViewRequestClose;
-            AssignViewModel.AssignRequestAssignTriage -= AssignViewModel_AssignViewAssignTriage;
+            AssignViewModel.AssignViewRequestClose -= AssignViewModel_AssignViewRequestClose;
+            AssignViewModel.AssignViewAssignTriage -= AssignViewModel_AssignViewAssignTriage;
             IsEditing = false;
             IsAddingNote = false;
             IsAssigning = false;
@@ -705,20 +669,20 @@ namespace TordeNia.Widget.InTray.Triage
 
         private async Task UpdateConversationStatusAsync()
         {
-            IsSaving = true;
+            IsInputEnabled = false;
             try
             {
-                await _orchestrator.UpdateTriageStatusAsync(PatientId);
+                await _orchestrator.ToggleTriageDoneStatusAsync(ConversationId);
                 await RefreshMetadata();
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, "Failed to refresh triage conversation", ErrorText);
-                ShowError((int)AppErrorNo.BuddyError_Connected_ErrorMessageReceived, ex);
+                ShowError(10000, ex);
             }
             finally
             {
-                IsSaving = false;
+                IsInputEnabled = true;
                 _eventAggregator.Publish(new ConversationStatusChangedEvent(this));
             }
         }
@@ -727,52 +691,49 @@ namespace TordeNia.Widget.InTray.Triage
             CanAddMessageToPatientRecord;
 
         public bool CanAddMessageToPatientRecord =>
-            ClinicalRecordStatusDetails?.State == ClinicalRecordStatus.Waiting
-                && Messages.Any(m => m.MessageType == MessageType.Incoming) 
-                && _buddyState.HasRightToDo(SystemRight.EnableMessageToPatientRecord);
+            ClinicalRecordStatusDetails?.Status == ClinicalRecordStatus.Awaiting
+                && Messages.Any(m => m.AuthorType == MessageAuthorType.Patient);
 
         private async Task ExecuteShowReplyToPatientMessageAsync()
         {
             PatientReplyViewModel.PatientReplyRequestClose += PatientReplyViewModel_PatientReplyRequestClose;
             PatientReplyViewModel.PatientReplyRequestSendMessage += PatientReplyViewModel_PatientReplyRequestSendMessage;
-            PatientReplyViewModel.Populate(PatientName, PatientId, _triageDetailItem.Demographics.ClinicalSystemId, _triageDetailItem.Demographics.MobileNumber);
+            PatientReplyViewModel.Initialise(_triageDetailItem.Patient.PatientId, ConversationId, PatientClinicalSystemId, _triageDetailItem.Patient.MobileNumber);
 
             IsEditing = true;
             IsReplyingToPatient = true;
         }
 
         private bool CanExecuteShowReplyToPatient() =>
-            !string.IsNullOrWhiteSpace(_triageDetailItem.Demographics.MobileNumber);
+            !string.IsNullOrWhiteSpace(_triageDetailItem?.Patient?.MobileNumber);
 
         private async Task Refresh()
         {
             try
             {
-                var triageDetailItem = await _orchestrator.GetTriageDetailItem(PatientId);
+                var triageDetailItem = await _orchestrator.GetTriageConversationDetailAsync(ConversationId);
                 ReloadMetaData(triageDetailItem);
                 ReloadData(triageDetailItem);
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, ErrorText, "Failed to refresh triage");
-                ShowError((int)AppErrorNo.BuddyError_Connected_ErrorMessageReceived, ex);
+                ShowError(10000, ex);
             }
         }
 
         private async Task RefreshMetadata()
         {
-            var triageDetailItem = await _orchestrator.GetTriageDetailItem(PatientId);
+            var triageDetailItem = await _orchestrator.GetTriageConversationDetailAsync(ConversationId);
             ReloadMetaData(triageDetailItem);
         }
 
         private void ShowError(int errorNo, Exception ex)
         {
             var title = "Error";
-            var message = new BuddyErrorMessage(errorNo).AsString();
+            var message = "Sorry, something went wrong. Please report this error.";
             var detail = ex?.Message ?? string.Empty;
-            var button = "OK";
-
-            AppMessageBox.ShowMessage(title, message, detail, button, errorNo.ToString(), OwningWindow);
+            DialogHandler.DisplayErrorMessage(title, message, detail, string.Empty, errorNo.ToString(), OwningWindow);
         }
 
         private void ShowBuddyErrorMessage(Exception ex)
@@ -781,9 +742,9 @@ namespace TordeNia.Widget.InTray.Triage
             const string message = "The buddy service has encountered an error";
             var detail = ex.Message;
             const string button = "OK";
-            var errorNo = (int)AppErrorNo.BuddyError_Connected_ErrorMessageReceived;
+            var errorNo = 10000;
 
-            AppMessageBox.ShowMessage(title, message, detail, button, errorNo.ToString(), OwningWindow);
+            DialogHandler.DisplayErrorMessage(title, message, detail, button, errorNo.ToString(), OwningWindow);
         }
 
         private async Task ExecuteToggleDoneStatusCommandAsync()
@@ -796,12 +757,12 @@ namespace TordeNia.Widget.InTray.Triage
             try
             {
                 var flaggedStatus = (string)state;
-                Task.Run(() => _orchestrator.UpdateFlaggedStatus(PatientId, flaggedStatus)).Wait();
+                Task.Run(() => _orchestrator.UpdageTriageFlaggedStatus(ConversationId, flaggedStatus)).Wait();
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, ErrorText, "Failed to send to Buddy service");
-                ShowError((int)AppErrorNo.BuddyError_Connected_ErrorMessageReceived, ex);
+                ShowError(10000, ex);
             }
 
             try
@@ -811,7 +772,7 @@ namespace TordeNia.Widget.InTray.Triage
             catch (Exception ex)
             {
                 _logger.Error(ex, ErrorText, "Failed to send to Buddy service");
-                ShowError((int)AppErrorNo.BuddyError_Connected_ErrorMessageReceived, ex);
+                ShowError(10000, ex);
             }
 
         }

@@ -3,6 +3,13 @@ using System;
 
 namespace TordeNia.Widget.DataAccess.InTray
 {
+    public class InTrayException : BuddyException
+    {
+        public InTrayException(string message, Exception ex) : base(message, 0, ex)
+        {
+        }
+    }
+
     public class GetConversationDetailException : BuddyException
     {
         public GetConversationDetailException(string message, int errorCode, Exception ex) : base(message, errorCode, ex)

@@ -24,17 +24,18 @@ namespace TordeNia.Widget.InTray.Triage
 
         public TriageViewModel Get(IConversationSummary conversation, TriageStatusFilter conversationStatusFilter)
         {
-            Func<TriageViewModel> constructor = _buddyState.ClinicalRecordsSystemType == ClinicalRecordsSystemType.TPP_SystmOne ? _systmOneViewModelConstructor : _defaultViewModelConstructor;
+            Func<TriageViewModel> constructor = _buddyState.TargetSystemType == ClinicalRecordsSystemType.SystmOne ? _systmOneViewModelConstructor : _defaultViewModelConstructor;
             TriageItem triageItem = conversation as TriageItem;
             var viewModel = constructor();
 
-            viewModel.IsRequestEprScrStatus = triageItem.IsRequestEprScrStatus;
-            viewModel.IsFyiScrStatus = triageItem.IsFyiScrStatus;
-            viewModel.IsDoneInSystmOneStatus = triageItem.IsDoneInSystmOneStatus;
-            viewModel.IsKioskVoicemailStatus = triageItem.IsKioskVoicemailStatus;
-            viewModel.IsReadPatientContactMessage = triageItem.IsReadPatientContactMessage;
-            viewModel.IsUrgent = triageItem.IsUrgent;
-            viewModel.IsImmunisation = triageItem.IsImmunisation;
+            viewModel.ConversationId = triageItem.ConversationId;
+            viewModel.PatientName = triageItem.PatientName;
+            viewModel.RequestType = triageItem.RequestType;
+            viewModel.Flagged = triageItem.Flagged;
+            viewModel.HasAttachments = triageItem.HasAttachments;
+            viewModel.MessageDateTime = triageItem.CreatedAt;
+            viewModel.TriageStatusFilter = conversationStatusFilter;
+            viewModel.SetMessagePreview(triageItem.Description);
 
             return viewModel;
         }

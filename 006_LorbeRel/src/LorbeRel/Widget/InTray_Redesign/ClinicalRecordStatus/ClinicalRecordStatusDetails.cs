@@ -27,7 +27,7 @@ public class ClinicalRecordStatusDetails
 
     public static ClinicalRecordStatusDetails GetAwaiting(string user, DateTime time)
     {
-        return new ClinicalRecordStatusDetails(ClinicalRecordStatus.AwaitingSending, user, time,
+        return new ClinicalRecordStatusDetails(ClinicalRecordStatus.Awaiting, user, time,
             $"{user} saved at {time}");
     }
 

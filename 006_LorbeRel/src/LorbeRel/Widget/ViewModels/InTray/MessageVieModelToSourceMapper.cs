@@ -10,13 +10,13 @@ namespace TordeNia.Widget.ViewModels.InTray
         {
             Id = vm.Id;
             MessageText = vm.MessageText;
-            AuthorType = vm.Author.Type;
-            AuthorTitle = vm.Author.BasicInfo.Title;
-            AuthorFirstName = vm.Author.BasicInfo.FirstName;
-            AuthorLastName = vm.Author.BasicInfo.LastName;
-            CreatedAt = vm.MessageCreatedAt;
+            AuthorType = MessageAuthorTypeFactory.GetKey(vm.AuthorType);
+            AuthorTitle = vm.Author?.Title;
+            AuthorFirstName = vm.Author?.FirstName;
+            AuthorLastName = vm.Author?.LastName;
+            CreatedAt = vm.CreationTime;
 			SentAt = vm.SentAt;
-            FilingStatus = vm.FilingStatus.DisplayValue;
+            FilingStatus = vm.FilingStatus.ToString();
             Attachments = GetAttachments(vm.Attachments.ToArray());
             RecipientPhoneNumber = vm.RecipientPhoneNumber;
             RecipientEmailAddress = vm.RecipientEmailAddress;
@@ -53,10 +53,10 @@ namespace TordeNia.Widget.ViewModels.InTray
             {
                 var source = new AttachmentSource();
                 source.Id = vm.Id;
-                source.AttachmentType = vm.AttachmentType;
-                source.AttachmentContentType = vm.AttachmentContentType;
-                source.AttachmentData = vm.ImageData;
-                source.AttachmentName = vm.AttachmentName;
+                source.FileName = vm.FileName;
+                source.FileSizeInBytes = vm.AttachmentSizeInBytes;
+                source.Status = vm.Status;
+                source.IsExpired = vm.IsExpired;
                 return source;
             }).ToArray();
         }

@@ -18,6 +18,10 @@ namespace TordeNia.Widget.DataAccess.InTray
 		Task<TriageDetailItem> GetTriageConversationDetailAsync(string conversationId);
 
 		Task UpdateConversationStatusAsync(string selectedConversationConversationId, ConversationStatus status);
+		Task CompleteConversationAsync(string conversationId);
+		Task UnCompleteConversationAsync(string conversationId);
+		Task<IGetConversationsResponse> GetConversations(ConversationFilter filter, ConversationStatusFilter statusFilter, TriageTypeFilter triageTypeFilter, int page, bool hideSentAndScheduled);
+		Task<int> UnreadMessageCount();
 		Task<IGetConversationsResponse> GetAllConversationsAsync(ConversationStatusFilter statusFilter, ConversationTypeFilter conversationTypeFilter, ConversationExtendedFilter conversationExtendedFilter, int page);
 		Task<IGetConversationsResponse> GetCliniciansConversationsAsync(ConversationStatusFilter statusFilter, ConversationExtendedFilter conversationExtendedFilter, int page);
         Task<IGetConversationsResponse> GetTriageRequestsAsync(TriageStatusFilter statusFilter, TriageScopeFilter scopeFilter, TriageTypeFilter triageTypeFilter, int page);

@@ -1,7 +1,8 @@
 using TordeNia.DataAccess;
 using TordeNia.DataAccess.InTray;
+using TordeNia.DataAccess.Data;
 using TordeNia.Widget.BuddyCommon;
-using TordeNia.Widget.BuddyCommon.Extensions;
+using TordeNia.Widget.BuddyCommon.Exceptions;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.Commands.Application;
 using TordeNia.Widget.Common;
@@ -27,12 +28,22 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Tpp.Common.ReportsClient.Data;
 
 namespace TordeNia.Widget.ViewModels.InTray
 {
     public partial class ConversationViewModel : ViewModelBase, IConversationViewModel
     {
+        private enum ErrorReference
+        {
+            ChangeConversationStatus = 1,
+            NotAbleToRetriveLastMessage,
+            AssignConversation,
+            CompleteConversation,
+            RefreshConversation,
+            AddMessageToPatientRecord,
+            UpdateConversationMessage
+        }
+
         private const string ErrorText = "Sorry something went wrong saving to the record. Please contact support";
 
         private readonly Regex _lineBreakPattern;
@@ -82,7 +93,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             ITimeProvider timeProvider,
             Func<IJoinCallViewModel> joinCallViewModelFactory,
             Func<ISendMessageViewModel> sendMessageViewModelFactory,
-            IAssignViewModel assignViewModel,
+            Widget.InTray.IAssignViewModel assignViewModel,
             IInTrayOrchestrator orchestrator,
             IMessageViewModelToSourceMapperFactory sourceMapperFactory,
             IImageViewerFactory imageViewerFactory,
@@ -117,9 +128,9 @@ namespace TordeNia.Widget.ViewModels.InTray
             ShowAssignCommand = new RelayCommand(async _ => await ExecuteShowAssignCommand());
             SwapPatientCommand = new RelayCommand(async _ => await ExecuteSwapPatientAsync(), CanSwapPatient);
 
-            if (_buddyState.ActivePatient != null)
+            if (_buddyState.ClinicalSystem != null)
             {
-                _buddyState.ActivePatient.PatientChanged += ClinicalSystem_PatientChanged;
+                _buddyState.ClinicalSystem.PatientChanged += ClinicalSystem_PatientChanged;
             }
         }
 
@@ -127,7 +138,7 @@ namespace TordeNia.Widget.ViewModels.InTray
         {
             get
             {
-                if (ClinicalRecordStatusDetails?.PortType == PortTypes.PortTypeJournal && GetHasPatientAttachments())
+                if (GetHasPatientAttachments())
                 {
                     return true;
                 }
@@ -170,8 +181,8 @@ namespace TordeNia.Widget.ViewModels.InTray
         private bool GetHasPatientAttachments()
         {
             var lastPatientMessage = Messages
-                .OrderBy(m => m.DateTime)
-                .LastOrDefault(m => m.MessageSource == MessageSource.External);
+                .OrderBy(m => m.CreationTime)
+                .LastOrDefault(m => m.AuthorType == MessageAuthorType.Patient);
 
             if (lastPatientMessage is null)
                 return false;
@@ -395,7 +406,7 @@ namespace TordeNia.Widget.ViewModels.InTray
                 OnPropertyChanged(nameof(IsEditing));
             }
         }
-        public IAssignViewModel AssignViewModel { get; set; }
+        public Widget.InTray.IAssignViewModel AssignViewModel { get; set; }
         public ConversationFilter ConversationFilter { get; set; }
 
         private async Task ExecuteCloseConversationAsync()
@@ -405,7 +416,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         private async Task ExecuteReOpenConversationAsync()
         {
-            await UpdateConversationStatusAsync(ConversationStatus.Active);
+            await UpdateConversationStatusAsync(ConversationStatus.Reopened);
         }
 
         private async Task UpdateConversationStatusAsync(ConversationStatus status)
@@ -413,12 +424,12 @@ namespace TordeNia.Widget.ViewModels.InTray
             IsEditing = true;
             try
             {
-                await _orchestrator.UpdateStatusAsync(ConversationId, status);
+                await _orchestrator.UpdateConversationStatusAsync(ConversationId, status);
             }
             catch (Exception ex)
             {
-                _logger.Exception(ex, MyGpLoggingConstants.ConversationLogCategory, MyGpLoggingConstants.ConversationEntity);
-                ShowError((int)ErrorConstants.ErrorReference.ChangeConversationStatus, ex);
+                _logger.Error(ex, ex.Message);
+                ShowError((int)ErrorReference.ChangeConversationStatus, ex);
             }
             finally
             {
@@ -427,14 +438,84 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
         }
 
-        public bool ShowAssignedTo => ConversationFilter == ConversationFilter.Inbox
-                               || ConversationFilter == ConversationFilter.Deferred
-                               || (ConversationFilter == ConversationFilter.Completed && ConversationStatusFilter == ConversationStatusFilter.All);
+        public bool ShowAssignedTo => ConversationFilter == ConversationFilter.AllReplies
+                               || ConversationFilter == ConversationFilter.MyReplies
+                               || (ConversationFilter == ConversationFilter.All && ConversationStatusFilter == ConversationStatusFilter.AllReplies);
 
         public void UpdateDetail(IConversation conversation)
         {
             var convo = (Conversation)conversation;
             SetDetail(convo);
+
+            if (!convo.IsRead)
+            {
+                _ = _orchestrator.MarkCoversationAsReadAsync(ConversationId);
+                IsRead = true;
+            }
+        }
+
+        private void SetDetail(Conversation conversation)
+        {
+            PatientClinicalSystemId = conversation.PatientClinicalSystemId;
+            NhsNumber = conversation.PatientNhsNumber;
+            PatientGender = conversation.PatientGender;
+            DateOfBirth = conversation.PatientDateOfBirth.ToShortDateString();
+            IsRead = conversation.IsRead;
+
+            Messages.Clear();
+            foreach (var message in conversation.Messages)
+            {
+                Messages.Add(CreateMessageViewModel(message, _orchestrator, _imageViewerFactory, OwningWindow, PatientId));
+            }
+
+            SetConversationStatusMessage(conversation);
+            SetFilingStatus(conversation);
+        }
+
+        internal static IMessageViewModel CreateMessageViewModel(ConversationMessage message, IInTrayOrchestrator orchestrator, IImageViewerFactory imageViewerFactory, System.Windows.Window owningWindow, string patientId)
+        {
+            MessageViewModel viewModel;
+            if (message.AuthorType == MessageAuthorType.Patient)
+            {
+                viewModel = new IncomingMessageViewModel();
+            }
+            else
+            {
+                var outgoing = new OutgoingMessageViewModel();
+                outgoing.SetDeliveryStatus(message.DeliveryStatus, message.SentViaChannel ?? string.Empty, message.CreatedAt, message.SentAt, message.DeliveryTime, message.ReadTime);
+                viewModel = outgoing;
+            }
+
+            viewModel.Id = message.Id;
+            viewModel.MessageText = message.MessageText;
+            viewModel.Author = new PersonViewModel { Title = message.AuthorTitle, FirstName = message.AuthorFirstName, LastName = message.AuthorLastName };
+            viewModel.CreationTime = message.CreatedAt;
+            viewModel.FilingStatus = message.FilingStatus;
+            viewModel.RecipientPhoneNumber = message.RecipientPhoneNumber;
+            viewModel.RecipientEmailAddress = message.RecipientEmailAddress;
+            viewModel.SentViaChannel = message.SentViaChannel;
+            viewModel.DeliveryStatus = message.DeliveryStatus;
+            viewModel.DeliveryTime = message.DeliveryTime;
+            viewModel.SentAt = message.SentAt;
+            viewModel.ReadById = message.ReadById ?? 0;
+            viewModel.ReadByName = message.ReadByName;
+            viewModel.ReadTime = message.ReadTime;
+
+            foreach (var attachment in message.Attachments)
+            {
+                viewModel.Attachments.Add(new AttachmentViewModel(orchestrator, imageViewerFactory, owningWindow)
+                {
+                    Id = attachment.Id,
+                    FileName = attachment.FileName,
+                    AttachmentSizeInBytes = attachment.FileSizeInBytes,
+                    Status = attachment.Status,
+                    MessageId = message.Id,
+                    PatientId = patientId,
+                    IsExpired = attachment.IsExpired
+                });
+            }
+
+            return viewModel;
         }
 
         private string GetAssignedDetails(Assigned assigned)
@@ -446,7 +527,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
             if (assigned.Users != null && assigned.Users.Count > 0)
             {
-                return string.Join("; ", assigned.Users.Select(u => u.DisplayName));
+                return string.Join("; ", assigned.Users.Select(u => u.Name));
             }
 
             return "Completed";
@@ -454,31 +535,36 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         public virtual void SetMessageFilingStatus(ConversationMessage message)
         {
-            var currentStatus = message.GetStatus();
+            var currentStatus = message.FilingStatus;
             switch (currentStatus)
             {
-                case MessageFilingStatus.None:
-                    SetPqFilingStatus(MessageFilingStatus.None);
+                case MessageFilingStatus.NotFiled:
+                    SetPqFilingStatus(MessageFilingStatus.NotFiled);
                     break;
-                case MessageFilingStatus.InPqArea:
-                    PqName = MessageFilingStatusText.InPqArea(message.PatientRecordUpdateLog.Colleague.UserToString(), message.PatientRecordUpdateLog.ActionDateTime);
+                case MessageFilingStatus.Filing:
+                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetSaving(_buddyState.CurrentUser?.FullName, _timeProvider.Now);
                     break;
-                case MessageFilingStatus.SentToPatientRecord:
-                    PqName = MessageFilingStatusText.SentToPatientRecord(message.PatientRecordUpdateLog?.Colleague.UserToString(), message.PatientRecordUpdateLog?.ActionDateTime ?? DateTime.MinValue);
+                case MessageFilingStatus.Filed:
+                    ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetSaved(message.PatientRecordUpdateLog?.Clinician?.ToString(), message.PatientRecordUpdateLog?.FilingTime ?? DateTime.MinValue);
                     break;
+            }
+
+            foreach (var messageViewModel in Messages.OfType<MessageViewModel>().Where(m => m.Id == message.Id))
+            {
+                messageViewModel.FilingStatus = message.FilingStatus;
             }
         }
 
         public void SetPqFilingStatus(MessageFilingStatus status)
         {
-            if (status == MessageFilingStatus.None)
+            if (status == MessageFilingStatus.NotFiled)
             {
-                PqName = MessageFilingStatus.None.ToHumanizedFilingStatus();
+                ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetNotSaved();
                 return;
             }
-            else if (status == MessageFilingStatus.InPqArea || status == MessageFilingStatus.SentToPatientRecord)
+            else if (status == MessageFilingStatus.Filing || status == MessageFilingStatus.Filed)
             {
-                PqName = MessageFilingStatus.InPqArea.ToHumanizedFilingStatus();
+                ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetSent();
                 return;
             }
         }
@@ -486,7 +572,7 @@ namespace TordeNia.Widget.ViewModels.InTray
         public void SetMessagePreview(string fullText)
         {
             MessagePreview = (fullText is null)
-                ? ErrorConstants.NoMessageText
+                ? "No message text"
                 : _lineBreakPattern.Replace(fullText, string.Empty);
         }
 
@@ -498,14 +584,13 @@ namespace TordeNia.Widget.ViewModels.InTray
         private void SetConversationStatusMessage(Conversation conversation)
         {
             var lastStatusChange = conversation
-                .StatusChanges
-                .Skip(1)
-                .OrderBy(l => l.ActionDateTime)
+                .StatusChangeLog
+                .OrderBy(l => l.ChangeTime)
                 .LastOrDefault();
             if (lastStatusChange != null)
             {
-                LastStatusChangeTime = lastStatusChange.ActionDateTime;
-                LastStatusChangedByName = lastStatusChange.Colleague.UserToString();
+                LastStatusChangeTime = lastStatusChange.ChangeTime;
+                LastStatusChangedByName = lastStatusChange.Clinician.ToString();
                 HasStatusChanges = true;
             }
             else
@@ -518,15 +603,9 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         private void SetFilingStatus(Conversation conversation)
         {
-            if (conversation.PatientRecordStatus != null)
-            {
-                SetPqFilingStatus(conversation.PatientRecordStatus.Status.ToMessageFilingStatus());
-                return;
-            }
-
             var lastMessage = conversation.Messages
-                .Where(m => m.MessageSource == MessageSource.External)
-                .OrderBy(m => m.DateTime)
+                .Where(m => m.AuthorType == MessageAuthorType.Patient)
+                .OrderBy(m => m.CreatedAt)
                 .Cast<ConversationMessage?>()
                 .LastOrDefault();
             if (!lastMessage.HasValue)
@@ -539,7 +618,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         private IEnumerable<IMessageVieModelToSourceMapper> GetMessageMapper()
         {
-            return Messages.Select(m => _sourceMapperFactory.Create(m));
+            return Messages.Select(m => _sourceMapperFactory.Get(m));
         }
 
         private async Task AddMessageToPatientRecordAsync(PatientRecordMessageUpdateRequest request)
@@ -561,10 +640,9 @@ namespace TordeNia.Widget.ViewModels.InTray
         private void ShowError(int errorNo, Exception ex)
         {
             var title = "An error occurred";
-            var errorMessage = ErrorConstants.ReportThisErrorMessage(errorNo);
-            var errorText = errorMessage.Message;
+            var errorText = "Sorry, something went wrong. Please report this error.";
             var exceptionText = ex?.Message ?? string.Empty;
-            WidgetMessageDialogs.Error(title, errorText, exceptionText, LogFile.ErrorLog, errorNo.ToString(), Id);
+            DialogHandler.DisplayErrorMessage(title, errorText, exceptionText, string.Empty, errorNo.ToString(), OwningWindow);
         }
 
         private void ShowBuddyErrorMessage(Exception ex)
@@ -572,41 +650,40 @@ namespace TordeNia.Widget.ViewModels.InTray
             var title = "Save patient record error";
             var errorText = $"Sorry, something went wrong and patient record is not updated.";
             var exceptionText = ex.Message;
-            var errorNo = (int)ErrorConstants.ErrorReference.UpdateConversationMessage;
-            WidgetMessageDialogs.Error(title, errorText, exceptionText, LogFile.ErrorLog, errorNo.ToString(), Id);
+            var errorNo = (int)ErrorReference.UpdateConversationMessage;
+            DialogHandler.DisplayErrorMessage(title, errorText, exceptionText, string.Empty, errorNo.ToString(), OwningWindow);
         }
 
         private async Task OrchestrateAddToPatientRecordAsync(PatientRecordMessageUpdateRequest request)
         {
             try
             {
-                PqName = MessageFilingStatusText.InPqArea(_buddyState.CurrentUser.FullName, _timeProvider.Now);
+                ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetSaving(_buddyState.CurrentUser.FullName, _timeProvider.Now);
 
                 if (IsPq)
                 {
-                    await _orchestrator.AddMessageToPqAreaAsync(request.AllMessageSources.First().MessageId);
-                    SetPqFilingStatus(MessageFilingStatus.InPqArea);
+                    await _orchestrator.AddPqToClinicalRecordAsync(request.Messages.First().Id);
+                    SetPqFilingStatus(MessageFilingStatus.Filing);
                 }
                 else
                 {
-                    var conversationMessage = await _orchestrator.AddMessageToPatientRecordAsync(request);
+                    var conversationMessage = await _orchestrator.AddToPatientRecordAsync(request);
                     SetMessageFilingStatus(conversationMessage);
                 }
             }
             catch (Exception)
             {
-                _logger.Error($"Unable to create import patient record for message=[{request.MessageSource.MessageId}]{MyGpLoggingConstants.PatientRecordEntity}", MyGpLoggingConstants.PatientRecordLogCategory);
-                PqName = MessageFilingStatus.None.ToHumanizedFilingStatus();
+                _logger.Error($"Unable to create import patient record for message=[{request.GetLatestPatientReply().Id}]");
+                ClinicalRecordStatusDetails = ClinicalRecordStatusDetails.GetNotSaved();
                 throw;
             }
         }
 
         public bool CanAddMessageToPatientRecord
         {
-            get => (ClinicalRecordStatusDetails?.PortType == PortTypes.PortTypeJournal
-                   || ClinicalRecordStatusDetails?.PortDescription == PortTypes.PortTypePrescription)
-                && Messages.Any(m => m.MessageSource == MessageSource.External)
-                && _buddyState.IsOnline;
+            get => ClinicalRecordStatusDetails?.Status != ClinicalRecordStatus.Saved
+                && Messages.Any(m => m.AuthorType == MessageAuthorType.Patient)
+                && _buddyState.IsClinicalSystemAvailable;
         }
 
         public bool ShouldIncludeAttachments
@@ -656,7 +733,8 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         private async Task ExecuteReplyToPatientMessageAsync()
         {
-            await _orchestrator.ReplyToPatientAsync();
+            var lastMessage = Messages.OrderBy(m => m.CreationTime).LastOrDefault();
+            _eventAggregator.Publish(new ShowMessagingWindowEvent(this, PatientClinicalSystemId, string.Empty, lastMessage?.Id, lastMessage?.CreationTime.ToString(), false, 0, null));
         }
 
         private async Task CancelScheduledMessageAsyc()
@@ -665,7 +743,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             {
                 if (MessageDateTime < DateTime.Now)
                 {
-                    WidgetMessageDialogs.Display("Cancel scheduled message", "This scheduled message has already been sent and can no longer be cancelled.", string.Empty, string.Empty, Id, DisplayMessageType.Information);
+                    DialogHandler.DisplayInformationMessage("This scheduled message has already been sent and can no longer be cancelled.", OwningWindow, DisplayMessageType.Information);
                     return;
                 }
 
@@ -674,8 +752,8 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             catch (Exception ex)
             {
-                _logger.Exception(ex, MyGpLoggingConstants.ConversationLogCategory, "Unable to CancelScheduled message for conversation");
-                ShowError((int)ErrorConstants.ErrorReference.NotAbleToRetriveLastMessage, ex);
+                _logger.Error(ex, "Unable to CancelScheduled message for conversation");
+                ShowError((int)ErrorReference.NotAbleToRetriveLastMessage, ex);
             }
         }
 
@@ -688,17 +766,16 @@ namespace TordeNia.Widget.ViewModels.InTray
                 AssignViewModel.AssignViewRequestClose += AssignViewModel_AssignViewRequestClose;
                 AssignViewModel.AssignViewAssignTriage += AssignViewModel_AssignViewAssignTriage;
 
-                var colleagues = await _tordeNiaConnectRepository.GetUsersAndTeamsAsync(_buddyState.Organisation.Id);
-
-                AssignViewModel.Prime(colleagues);
+                AssignViewModel.Items = await _tordeNiaConnectRepository.GetUsersAndTeamsAsync(_buddyState.LoggedInToken);
+                AssignViewModel.RefreshUsersAndTeams();
 
                 IsEditing = false;
                 IsAssigning = true;
             }
             catch (Exception ex)
             {
-                _logger.Exception(ex, MyGpLoggingConstants.ConversationLogCategory, MyGpLoggingConstants.ConversationEntity);
-                ShowError((int)ErrorConstants.ErrorReference.AssignConversation, ex);
+                _logger.Error(ex, ex.Message);
+                ShowError((int)ErrorReference.AssignConversation, ex);
             }
         }
 
@@ -717,27 +794,13 @@ namespace TordeNia.Widget.ViewModels.InTray
             TriageEntity triageEntity = (TriageEntity)e.Assignee;
             try
             {
-                var conversation = await _orchestrator.GetAsync(ConversationId);
-                if (conversation.Assigned.Teams?.Count() <= 1 && conversation.Assigned.Users?.Count() <= 1)
+                if (!triageEntity.IsTeam)
                 {
-                    await _orchestrator.UpdateAssignedAsync(ConversationId, triageEntity);
-                }
-                else if (conversation.Assigned.Teams?.Count() > 1)
-                {
-                    await _orchestrator.AssignConversationAsync(ConversationId, conversation.Assigned.Teams.First().ToTriageEntity());
-                }
-                else if (conversation.Assigned.Users?.Count() > 1)
-                {
-                    await _orchestrator.AssignConversationAsync(ConversationId, conversation.Assigned.Users.First().ToTriageEntity());
-                }
-
-                if (triageEntity.IsUser)
-                {
-                    await _orchestrator.AssignToMeAsync(ConversationId);
+                    await _orchestrator.AssignConversationToUserAsync(ConversationId, triageEntity.Id);
                 }
                 else
                 {
-                    await _orchestrator.AssignToTeamAsync(ConversationId, triageEntity);
+                    await _orchestrator.AssignConversationToTeamAsync(ConversationId, triageEntity.Id);
                 }
 
                 IsAssigning = false;
@@ -746,27 +809,27 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             catch (Exception ex)
             {
-                _logger.Exception(ex, MyGpLoggingConstants.ConversationLogCategory, MyGpLoggingConstants.ConversationEntity);
-                ShowError((int)ErrorConstants.ErrorReference.AssignConversation, ex);
+                _logger.Error(ex, ex.Message);
+                ShowError((int)ErrorReference.AssignConversation, ex);
             }
 
             if (assignmentSuccess)
             {
                 try
                 {
-                    if (triageEntity.FullName == "Completed")
+                    if (triageEntity.Name == "Completed")
                     {
-                        await _orchestrator.CompleteConversationAsync(Id);
+                        await _orchestrator.CompleteConversationAsync(ConversationId);
                     }
                     else
                     {
-                        await _orchestrator.UnCompleteConversationAsync(Id);
+                        await _orchestrator.UnCompleteConversationAsync(ConversationId);
                     }
                 }
                 catch (Exception ex)
                 {
-                    _logger.Exception(ex, MyGpLoggingConstants.ConversationLogCategory, MyGpLoggingConstants.ConversationEntity);
-                    ShowError((int)ErrorConstants.ErrorReference.CompleteConversation, ex);
+                    _logger.Error(ex, ex.Message);
+                    ShowError((int)ErrorReference.CompleteConversation, ex);
                 }
             }
 
@@ -780,13 +843,13 @@ namespace TordeNia.Widget.ViewModels.InTray
         {
             try
             {
-                Conversation conversation = await _orchestrator.GetAsync(ConversationId);
+                Conversation conversation = await _orchestrator.GetConversationDetailAsync(ConversationId);
                 SetDetail(conversation);
             }
             catch (Exception ex)
             {
-                _logger.Exception(ex, MyGpLoggingConstants.ConversationLogCategory, MyGpLoggingConstants.ConversationEntity);
-                ShowError((int)ErrorConstants.ErrorReference.RefreshConversation, ex);
+                _logger.Error(ex, ex.Message);
+                ShowError((int)ErrorReference.RefreshConversation, ex);
             }
         }
 
@@ -812,7 +875,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         private void SwitchPatientOnTheBackground()
         {
-            var patientSelected = _buddyState.ActivePatient.IsSamePatient(PatientId);
+            var patientSelected = _buddyState.CurrentPatient?.PatientId == PatientId;
             _dispatchProvider.Invoke(
                 () => IsSwitchingPatient = false);
             if (!patientSelected)
@@ -820,7 +883,8 @@ namespace TordeNia.Widget.ViewModels.InTray
                 _dispatchProvider.Invoke(
                     () =>
                     {
-                        var response = _userConfirmationProvider.RequestConfirmation(this, "Please confirm you wish to select this patient, this will replace your currently active patient selection", "Swap patient?");
+                        _ = _userConfirmationProvider.ConfirmAsync(this, "Please confirm you wish to select this patient, this will replace your currently active patient selection", "Swap patient?")
+                            .ContinueWith(response => { if (response.Result) _buddyState.ClinicalSystem.ShowPatientInClinicalSystem(PatientClinicalSystemId); });
                     });
             }
         }
@@ -853,15 +917,15 @@ namespace TordeNia.Widget.ViewModels.InTray
         }
         private bool CanSwapPatient(object arg)
         {
-            if (!_buddyState.IsOnline)
+            if (!_buddyState.IsClinicalSystemAvailable)
             {
                 SwapPatientTooltip = "No internet connection";
                 return false;
             }
 
-            if (_buddyState.ActivePatient != null)
+            if (_buddyState.CurrentPatient != null)
             {
-                if (string.Compare(_buddyState.ActivePatient.Id, PatientId) == 0)
+                if (string.Compare(_buddyState.CurrentPatient.PatientId, PatientId) == 0)
                 {
                     SwapPatientTooltip = "This is the patient";
                     return false;
@@ -877,30 +941,28 @@ namespace TordeNia.Widget.ViewModels.InTray
             try
             {
                 IsEditing = true;
-                var request = _orchestrator.CreatePatientRecordMessageUpdateRequestFromViewModel(this, _buddyState.ActivePatient, _timeProvider.Now);
+                var request = new PatientRecordMessageUpdateRequest(PatientId, PatientClinicalSystemId, GetMessageMapper(), ShouldIncludeAttachments);
                 await OrchestrateAddToPatientRecordAsync(request);
             }
             catch (BuddyException buddyException)
             {
                 var event_message = $"Cannot add conversations to patient record!" +
                                     $"\nCause {buddyException.Message}" +
-                                    $"\nLast published message source for conversation [{Id}] - " +
-                                    $"\n{ClinicalRecordStatusDetails?.ClinicalSystem.SystemMessages}" +
-                                    $"\n{Messages.ToLogStatement()}";
-                _logger.Exception(buddyException, MyGpLoggingConstants.PatientRecordLogCategory, $"Unable to create patiend record entry for conversation=[{Id}]");
-                _logger.Event(LogFile.ActionLog, MyGpLoggingConstants.PatientRecordLogCategory, MyGpLoggingConstants.PatientRecordEntity, event_message);
+                                    $"\nLast published message source for conversation [{ConversationId}] - " +
+                                    $"\n{ClinicalRecordStatusDetails?.Description}";
+                _logger.Error(buddyException, $"Unable to create patiend record entry for conversation=[{ConversationId}]");
+                _logger.Info(event_message);
                 ShowBuddyErrorMessage(buddyException);
             }
             catch (Exception ex)
             {
                 var event_message = $"Cannot add conversations to patient record!" +
                                     $"\nCause {ex.Message}" +
-                                    $"\nLast published message source for conversation [{Id}] - " +
-                                    $"\n{ClinicalRecordStatusDetails?.ClinicalSystem.SystemMessages}" +
-                                    $"\n{Messages.ToLogStatement()}";
-                _logger.Exception(ex, MyGpLoggingConstants.ConversationLogCategory, $"Unable to update or save to patien record conversation=[{Id}]");
-                _logger.Event(LogFile.ActionLog, MyGpLoggingConstants.ConversationLogCategory, MyGpLoggingConstants.ConversationEntity, event_message);
-                ShowError((int)ErrorConstants.ErrorReference.AddMessageToPatientRecord, ex);
+                                    $"\nLast published message source for conversation [{ConversationId}] - " +
+                                    $"\n{ClinicalRecordStatusDetails?.Description}";
+                _logger.Error(ex, $"Unable to update or save to patien record conversation=[{ConversationId}]");
+                _logger.Info(event_message);
+                ShowError((int)ErrorReference.AddMessageToPatientRecord, ex);
             }
             finally
             {

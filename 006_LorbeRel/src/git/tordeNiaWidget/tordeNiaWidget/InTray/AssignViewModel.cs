@@ -1,12 +1,8 @@
 using TordeNia.Common;
 using TordeNia.DataAccess.ReferenceData;
 using TordeNia.Widget.Commands.Application;
-using TordeNia.Widget.InTray.Common;
 using TordeNia.Widget.InTray.Triage;
-using TordeNia.Widget.Common.Models.Navigate;
 using TordeNia.Widget.Common.ViewModels;
-using TordeNia.Widget.MiniWindow.Common.Models;
-using TordeNia.Widget.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -18,6 +14,8 @@ namespace TordeNia.Widget.InTray
 {
     public partial class AssignViewModel : ViewModelBase, IAssignViewModel
     {
+        private const int CommentLengthThreshold = 250;
+
         public event EventHandler<AssignRequestArgs> AssignViewAssignTriage;
         public event EventHandler AssignViewRequestClose;
 
@@ -67,7 +65,7 @@ namespace TordeNia.Widget.InTray
                         SetProperty(ref _selectedItem, value);
                         if (_selectedItem != null)
                         {
-                            SelectedItemText = _selectedItem.Display;
+                            SelectedItemText = (_selectedItem as TriageEntity)?.Name;
                         }
 
                         IsDropDownOpen = false;
@@ -122,50 +120,57 @@ namespace TordeNia.Widget.InTray
             OnPropertyChanged(nameof(SelectedItemText));
             TriageUsersAndTeams = new ObservableCollection<ITriageEntity>();
 
-            if (Items.UsersByTeam != null)
+            if (Items.Teams != null)
             {
-                if (Items.UsersByTeam.Count > 0)
+                if (Items.Teams.Count > 0)
                 {
                     ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
 
-                    TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                    TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
                     assignToObservableCollection.Add(cat1);
 
-                    foreach (Team team in Items.UsersByTeam)
+                    foreach (Team team in Items.Teams)
                     {
                         ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
 
                         TriageEntity entity = new TriageEntity();
-                        entity.EditedUserName = team.TeamName;
-                        entity.UserGroupId = team.TeamId;
-                        entity.UserId = 0;
+                        entity.Name = team.Name;
+                        entity.Id = team.Id;
+                        entity.IsTeam = true;
                         assignToObservableCollection2.Add(entity);
                     }
                 }
             }
 
-            if (Items.UsersByAdmin != null)
+            if (Items.Users != null)
             {
-                if (Items.UsersByAdmin.Count > 0)
+                if (Items.Users.Count > 0)
                 {
                     ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
 
-                    TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                    TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
                     assignToObservableCollection.Add(cat1);
 
-                    foreach (User userRef in Items.UsersByAdmin)
+                    foreach (User userRef in Items.Users)
                     {
                         ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
 
                         TriageEntity entity = new TriageEntity();
-                        entity.EditedUserName = userRef.UserName;
-                        entity.UserId = userRef.UserId;
+                        entity.Name = userRef.Name;
+                        entity.Id = userRef.Id;
                         assignToObservableCollection2.Add(entity);
                     }
                 }
             }
 
             OnPropertyChanged(nameof(TriageUsersAndTeams));
+        }
+
+        public bool CanExecuteAssign => SelectedItem is TriageEntity && !HasNoteInputError;
+
+        private bool CanExecuteAssignCommand(object parameter)
+        {
+            return CanExecuteAssign;
         }
 
         private async Task ExecuteAssignCommand()
@@ -209,45 +214,46 @@ namespace TordeNia.Widget.InTray
         {
             TriageUsersAndTeams.Clear();
 
-            if (string.IsNullOrEmpty(AssignFromTeam))
+            if (string.IsNullOrEmpty(SelectedItemText))
             {
-                if (Items.UsersByTeam != null)
+                if (Items.Teams != null)
                 {
-                    if (Items.UsersByTeam.Count > 0)
+                    if (Items.Teams.Count > 0)
                     {
                         ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
 
-                        TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                        TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
                         assignToObservableCollection.Add(cat1);
 
-                        Items.UsersByTeam.ForEach(item =>
+                        Items.Teams.ForEach(item =>
                         {
                             ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
 
                             TriageEntity entity = new TriageEntity();
-                            entity.EditedUserName = item.TeamName;
-                            entity.UserId = item.TeamId;
+                            entity.Name = item.Name;
+                            entity.Id = item.Id;
+                            entity.IsTeam = true;
                             assignToObservableCollection2.Add(entity);
                         });
                     }
                 }
 
-                if (Items.UsersByAdmin != null)
+                if (Items.Users != null)
                 {
-                    if (Items.UsersByAdmin.Count > 0)
+                    if (Items.Users.Count > 0)
                     {
                         ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
 
-                        TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                        TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
                         assignToObservableCollection.Add(cat1);
 
-                        Items.UsersByAdmin.ForEach(item =>
+                        Items.Users.ForEach(item =>
                         {
                             ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
 
                             TriageEntity entity = new TriageEntity();
-                            entity.EditedUserName = item.UserName;
-                            entity.UserId = item.UserId;
+                            entity.Name = item.Name;
+                            entity.Id = item.Id;
                             assignToObservableCollection2.Add(entity);
                         });
                     }
@@ -258,13 +264,14 @@ namespace TordeNia.Widget.InTray
                 List<TriageEntity> _teams = new List<TriageEntity>();
                 List<TriageEntity> _users = new List<TriageEntity>();
 
-                foreach (Team team in Items.UsersByTeam)
+                foreach (Team team in Items.Teams)
                 {
-                    if (team.TeamId.ToString() == AssignFromTeam.ToString())
+                    if (team.Name.IndexOf(SelectedItemText, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         TriageEntity entity = new TriageEntity();
-                        entity.EditedUserName = team.TeamName;
-                        entity.UserId = team.TeamId;                        
+                        entity.Name = team.Name;
+                        entity.Id = team.Id;
+                        entity.IsTeam = true;
                         _teams.Add(entity);
                     }
                 }
@@ -273,7 +280,7 @@ namespace TordeNia.Widget.InTray
                 {
                     ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
 
-                    TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                    TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
                     assignToObservableCollection.Add(cat1);
 
                     _teams.ForEach(ti => 
@@ -282,13 +289,13 @@ namespace TordeNia.Widget.InTray
                     });
                 }
 
-                foreach (User user in Items.UsersByAdmin)
+                foreach (User user in Items.Users)
                 {
-                    if (user.UserId.ToString() == AssignFromTeam.ToString())
+                    if (user.Name.IndexOf(SelectedItemText, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         TriageEntity entity = new TriageEntity();
-                        entity.EditedUserName = user.UserName;
-                        entity.UserId = user.UserId;
+                        entity.Name = user.Name;
+                        entity.Id = user.Id;
                         _users.Add(entity);
                     }
                 }
@@ -297,7 +304,7 @@ namespace TordeNia.Widget.InTray
                 {
                     ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
 
-                    TriageEntityCategory cat1 = new TriageEntityCategory() { GroupingFieldName = ITriageEntity.AssignTo };
+                    TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
                     assignToObservableCollection.Add(cat1);
 
                     _users.ForEach(ti =>

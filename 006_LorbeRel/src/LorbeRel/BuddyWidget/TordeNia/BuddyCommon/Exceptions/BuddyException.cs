@@ -19,7 +19,7 @@ public abstract class BuddyException : Exception
 
     public virtual string GetUserErrorMessage()
     {
-        var dialogMessage = this.ToBuddyErrorString();
+        var dialogMessage = $"{Message} (error {ErrorCode})";
 
         return dialogMessage;
     }

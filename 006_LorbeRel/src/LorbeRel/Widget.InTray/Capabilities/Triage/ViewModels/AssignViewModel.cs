@@ -75,7 +75,7 @@ namespace TordeNia.Widget.InTray.Triage
                         SetProperty(ref _selectedItem, value);
                         if (_selectedItem != null)
                         {
-                            SelectedItemText = $"{_selectedItem.Name}";
+                            SelectedItemText = $"{(_selectedItem as TriageEntity)?.Name}";
                         }
 
                         IsDropDownOpen = _isDropDownOpen == true;
@@ -131,24 +131,24 @@ namespace TordeNia.Widget.InTray.Triage
 
             if (Items?.Teams is { Count: > 0 })
             {
-                if (Items.Teams.Count > 5)
+                if (Items.Teams.Count > 0)
                 {
-                    TriageUsersAndTeams.Add(new TriageEntityCategory { Name = Resources.TitleSelectTeams });
+                    TriageUsersAndTeams.Add(new TriageEntityCategory { CategoryName = "Teams" });
                     foreach (var item in Items.Teams)
                     {
-                        TriageUsersAndTeams.Add(new TriageEntity {Name = item.TeamName, Category = item.Category, RecordIdentifier = item.RecordIdentifier});
+                        TriageUsersAndTeams.Add(new TriageEntity { Id = item.Id, Name = item.Name, IsTeam = true });
                     }
                 }
             }
 
             if (Items?.Users is { Count: > 0 })
             {
-                if (Items.Users.Count > 5)
+                if (Items.Users.Count > 0)
                 {
-                    TriageUsersAndTeams.Add(new TriageEntityCategory { Name = Resources.TitleSelectIndividuals });
+                    TriageUsersAndTeams.Add(new TriageEntityCategory { CategoryName = "Individuals" });
                     foreach (var item in Items.Users)
                     {
-                        TriageUsersAndTeams.Add(new TriageEntity { Name = item.UserName, Category = item.Category, RecordIdentifier = item.UserName});
+                        TriageUsersAndTeams.Add(new TriageEntity { Id = item.Id, Name = item.Name });
                     }
                 }
             }
@@ -184,6 +184,11 @@ namespace TordeNia.Widget.InTray.Triage
             SelectedItem = null;
         }
 
+        private bool CanExecuteAssignCommand(object parameter)
+        {
+            return SelectedItem is TriageEntity && !HasNoteInputError;
+        }
+
         private void ExecuteReset(object obj)
         {
             Reset();
@@ -200,29 +205,30 @@ namespace TordeNia.Widget.InTray.Triage
         {
             TriageUsersAndTeams.Clear();
 
-            if (IsTeamTask(SelectedItemText))
+            if (string.IsNullOrEmpty(SelectedItemText))
             {
                 if (Items?.Teams is { Count: > 0 })
                 {
-                    if (Items.Teams.Count > 5)
+                    if (Items.Teams.Count > 0)
                     {
-                        TriageUsersAndTeams.Add(new TriageEntityCategory { Name = Resources.TitleSelectTeams });
+                        TriageUsersAndTeams.Add(new TriageEntityCategory { CategoryName = "Teams" });
                         Items.Teams.ForEach(s => TriageUsersAndTeams.Add(new TriageEntity
                         {
-                            Name = s.TeamName,
-                            RecordIdentifier = s.RecordIdentifier
+                            Id = s.Id,
+                            Name = s.Name,
+                            IsTeam = true
                         }));
                     }
                 }
                 if (Items?.Users is { Count: > 0 })
                 {
-                    if (Items.Users.Count > 5)
+                    if (Items.Users.Count > 0)
                     {
-                        TriageUsersAndTeams.Add(new TriageEntityCategory { Name = Resources.TitleSelectIndividuals });
+                        TriageUsersAndTeams.Add(new TriageEntityCategory { CategoryName = "Individuals" });
                         Items.Users.ForEach(s => TriageUsersAndTeams.Add(new TriageEntity
                         {
-                            Name = s.UserName,
-                            RecordIdentifier = s.RecordIdentifier
+                            Id = s.Id,
+                            Name = s.Name
                         }));
                     }
                 }
@@ -236,17 +242,18 @@ namespace TordeNia.Widget.InTray.Triage
                 {
                     foreach (var item in Items.Teams)
                     {
-                        if (item.TeamName.ToLower().Contains(SelectedItemText.ToLower()))
+                        if (item.Name.ToLower().Contains(SelectedItemText.ToLower()))
                             teams.Add(new TriageEntity
                                 {
-                                    Name = item.TeamName,
-                                    RecordIdentifier = item.RecordIdentifier
+                                    Id = item.Id,
+                                    Name = item.Name,
+                                    IsTeam = true
                                 });
                     }
 
                     if (teams.Count > 0)
                     {
-                        TriageUsersAndTeams.Add(new TriageEntityCategory { Name = Resources.TitleSelectTeams });
+                        TriageUsersAndTeams.Add(new TriageEntityCategory { CategoryName = "Teams" });
                         teams.ForEach(ti => TriageUsersAndTeams.Add(ti));
                     }
                 }
@@ -255,17 +262,17 @@ namespace TordeNia.Widget.InTray.Triage
                 {
                     foreach (var item in Items.Users)
                     {
-                        if (item.UserName.ToLower().Contains(SelectedItemText.ToLower()))
+                        if (item.Name.ToLower().Contains(SelectedItemText.ToLower()))
                             users.Add(new TriageEntity
                                 {
-                                    Name = item.UserName,
-                                    RecordIdentifier = item.RecordIdentifier
+                                    Id = item.Id,
+                                    Name = item.Name
                                 });
                     }
 
                     if (users.Count > 0)
                     {
-                        TriageUsersAndTeams.Add(new TriageEntityCategory { Name = Resources.TitleSelectIndividuals });
+                        TriageUsersAndTeams.Add(new TriageEntityCategory { CategoryName = "Individuals" });
                         users.ForEach(ti => TriageUsersAndTeams.Add(ti));
                     }
                 }
@@ -280,11 +287,11 @@ namespace TordeNia.Widget.InTray.Triage
             HasNoteInputError = AssignCommentText.Length > 250;
             if (HasNoteInputError)
             {
-                NoteInputStatus = $"{Resources.LblCharactersExceedingLengthError}{AssignCommentText.Length - 250}]";
+                NoteInputStatus = $"Characters over the limit: [{AssignCommentText.Length - 250}]";
             }
             else
             {
-                NoteInputStatus = $"{Resources.LblCharactersAvailable}{AssignCommentText.Length}]";
+                NoteInputStatus = $"Characters: [{AssignCommentText.Length}]";
             }
         }
 

@@ -27,7 +27,7 @@ namespace TordeNia.Widget.ViewModels.InTray.Triage
             //set anything from dependency injection first
             _orchestrator = orchestrator;
             _imageViewerFactory = imageViewerFactory;
-            WindowHelper.CopyAppStyles(this, owningWindow);
+            OwningWindow = owningWindow;
 
 
             ViewAttachmentCommand = new RelayCommand(async _ => await ExecuteViewFileAsync(), CanExecuteViewFileCommand);
@@ -69,7 +69,7 @@ namespace TordeNia.Widget.ViewModels.InTray.Triage
 
         private bool CanExecuteViewFileCommand(object parameter)
         {
-            var canView = Status == DownloadStatus.Downloaded;
+            var canView = Status == "Downloaded";
             return canView;
         }
 
@@ -87,7 +87,7 @@ namespace TordeNia.Widget.ViewModels.InTray.Triage
         private bool CanExecuteDownloadAttachmentCommand(object parameter)
         {
             //if we have not started downloading then we can download it
-            var canDownload = Status == DownloadStatus.NotDownloaded;
+            var canDownload = Status != "Downloaded";
             return canDownload;
         }
 
@@ -103,23 +103,23 @@ namespace TordeNia.Widget.ViewModels.InTray.Triage
         }
         private void ShowAttachedImage(GetMessageAttachmentRequestAsDownload request)
         {
-            var imageViewer = _imageViewerFactory.Create(request);
+            var imageViewer = new ImageViewerWindow(_imageViewerFactory.Get(request));
             imageViewer.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            imageViewer.Owner = this;
+            imageViewer.Owner = OwningWindow;
             imageViewer.ShowDialog();
         }
 
         public async Task DownloadAttachmentAsync(GetMessageAttachmentRequestAsDownload request)
         {
 
-            await _orchestrator.DownloadAttachmentAsync(request);
-            Status = DownloadStatus.Downloaded;
+            await _orchestrator.DownloadFileAsync(request);
+            Status = "Downloaded";
             OnPropertyChanged(nameof(Status));
         }
 
         private bool IsImage(GetMessageAttachmentRequestAsDownload request)
         {
-            return ImageExtensions.Any(extn => request.Filename.EndsWith($".{extn}"));
+            return ImageExtensions.Any(extn => request.AttachmentName.EndsWith($".{extn}"));
         }
     }
 }

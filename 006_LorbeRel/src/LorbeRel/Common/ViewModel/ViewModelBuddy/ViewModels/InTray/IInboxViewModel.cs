@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -23,5 +24,11 @@ namespace TordeNia.Widget.ViewModels.InTray
         ConversationStatusFilter ConversationStatusFilter { get; set; }
 
         ICommand RefreshConversationsCommand { get; }
+
+        Window CreateNativeView();
+
+        void SetView(Window window);
+
+        void UnsetView();
     }
 }
