@@ -27,5 +27,10 @@ namespace TordeNia.Widget.InTray.Controls
                 AttachmentSizeDisplay = ConvertAttachmentSizeForDisplay(value);
             }
         }
+
+        private static string ConvertAttachmentSizeForDisplay(int size)
+        {
+            return size < 1024 ? $"{size} B" : size < 1024 * 1024 ? $"{size / 1024} KB" : $"{size / (1024 * 1024)} MB";
+        }
     }
 }

@@ -32,7 +32,7 @@ namespace TordeNia.Widget.ViewModels.DocumentViewer
             ZoomInOutCommand = new RelayCommand(ExecuteZoomInOut);
             ImageFilePath = filePath.Trim();
             FileName = filePath;
-            NotifyPropertyChanged();
+            OnPropertyChanged();
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace TordeNia.Widget.ViewModels.DocumentViewer
             ImageFilePath = filePath.Trim();
             FileName = filePath;
             IsPreviewOnly = isPreviewOnly;
-            NotifyPropertyChanged();
+            OnPropertyChanged();
         }
 
         public Task Initialized { get; }
@@ -67,7 +67,7 @@ namespace TordeNia.Widget.ViewModels.DocumentViewer
                 }
 
                 _isWaiting = value;
-                NotifyPropertyChanged(nameof(IsWaiting));
+                OnPropertyChanged(nameof(IsWaiting));
             }
         }
 
@@ -79,9 +79,9 @@ namespace TordeNia.Widget.ViewModels.DocumentViewer
                 if (_imageFilePath == value) return;
 
                 _imageFilePath = value; 
-                NotifyPropertyChanged(nameof(ImageFilePath)); 
+                OnPropertyChanged(nameof(ImageFilePath)); 
 
-                NotifyPropertyChanged();
+                OnPropertyChanged();
             }
         }
 
