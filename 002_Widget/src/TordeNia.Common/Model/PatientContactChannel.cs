@@ -4,6 +4,7 @@ namespace TordeNia.Common.Enums
     {
         SMS = 1,
         NHSApp = 2,
-        Email = 3
+        Email = 3,
+        Email_and_SMS = 4
     }
 }

@@ -14,5 +14,10 @@ namespace TordeNia.Widget.Common
             return s.Substring(s.Length - charactersToReveal)
                 .PadLeft(s.Length, '*');
         }
+
+        public static string Pluralize(this string word, int count)
+        {
+            return count == 1 ? word : word + "s";
+        }
     }
 }

@@ -37,6 +37,10 @@ namespace TordeNia.Widget.Patient
         public string AllocatedGpId { get; set; }
         public string AllocatedGpName { get; set; }
 
+        public bool? SmsConsent { get; set; }
+        public TordeNia.Common.ClinicalSystemConsent? ElectiveCareConsent { get; set; }
+        public TordeNia.Common.ClinicalSystemConsent? ElectiveCareEmailConsent { get; set; }
+
         public bool ExcludeSending { get; set; }
         public string SmsNumberVerificationCode { get; private set; }
         public string SmsNumberForManualVerification { get; set; }

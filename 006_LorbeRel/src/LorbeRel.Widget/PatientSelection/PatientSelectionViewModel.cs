@@ -5,9 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using TordeNia.Common;
 using TordeNia.Common.Patient;
-using TordeNia.DataAccess.EMIS.PatientSearch;
-using TordeNia.DataAccess.EMIS.PatientSearch.Patient;
-using TordeNia.DataAccess.EMIS.PatientSearch.PatientSearchWebsocket;
 using TordeNia.DataAccess.talnoVikApi;
 using TordeNia.DataAccess.Patient;
 using TordeNia.Widget.BuddyCommon;
@@ -73,7 +70,7 @@ namespace TordeNia.Widget.PatientSelection
 
                         GetPatientInfo();
 
-                        SelectedItemText = _selectedItem.Text;
+                        SelectedItemText = _selectedItem.DisplayName;
                         IsDropDownOpen = false;
                         OnPropertyChanged(nameof(IsDropDownOpen));
                         _isEditMode = false;
@@ -102,29 +99,28 @@ namespace TordeNia.Widget.PatientSelection
         {
             if (_selectedItem != null)
             {
-                var result = await _tordeNiaConnectRepository.GetPatientAsync(_buddyState.GetPracticeId().ToString(), _selectedItem.Id);
+                var result = await _tordeNiaConnectRepository.GetPatientInfoV2Async(_buddyState.LoggedInToken, _selectedItem.ClientId);
 
-                if (result.Status == GetPatientV2Status.Selected)
+                if (result.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    var combinedResult = _tordeNiaConnectRepository.GetCombinedPatientData(_buddyState.GetPracticeId(), _selectedItem.Id);
+                    var combinedResult = _tordeNiaConnectRepository.GetCombinedPatientInfo(_buddyState.LoggedInToken, _selectedItem.ClientId);
                     
-                    if (combinedResult.Status == GetCombinedPatientDataStatus.Selected)
+                    if (combinedResult.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         var patientUpdate = new PatientUpdate();
 
-                        patientUpdate.LastName = combinedResult.CombinedPatientData.Name[0].Family;
-                        patientUpdate.FirstName = combinedResult.CombinedPatientData.Name[0].Given[0];
-                        patientUpdate.FullName = combinedResult.CombinedPatientData.Name[0].Text;
-                        patientUpdate.DateOfBirth = combinedResult.CombinedPatientData.BirthDate;
-                        patientUpdate.PatientId = combinedResult.CombinedPatientData.Id;
-                        patientUpdate.NNN = combinedResult.CombinedPatientData.identifier.First(s => s.system == "https://fhir.nhs.uk/Id/nhs-number").value;
-                        patientUpdate.PatientOrderForDisplay = combinedResult.CombinedPatientData.identifier.First(s => s.system == "https://fhir.hl7.org.uk/Id/emisproductpatientnumber").value;
-                        patientUpdate.PatientNumber = combinedResult.CombinedPatientData.identifier.First(s => s.system == "https://fhir.hl7.org.uk/Id/emisproductpatientnumber").value;
-                        patientUpdate.Email = combinedResult.CombinedPatientData.telecom.Where(s => s.system == "email").FirstOrDefault()?.value;
-                        patientUpdate.IsSexMale = result.Patient.IsMale;
-                        patientUpdate.ClinicalSystemConsentType = result.Patient.IsMale ? ClinicalSystemConsent.LaunchedFromTordeNiaConnectAccessMale : ClinicalSystemConsent.LaunchedFromTordeNiaConnectAccessFemale;
+                        patientUpdate.LastName = combinedResult.Patient.name[0].family;
+                        patientUpdate.FirstName = combinedResult.Patient.name[0].given[0];
+                        patientUpdate.FullName = combinedResult.Patient.name[0].text;
+                        patientUpdate.DateOfBirth = combinedResult.Patient.birthDate;
+                        patientUpdate.PatientId = combinedResult.Patient.id.ToString();
+                        patientUpdate.NhsNumber = combinedResult.Patient.identifier.First(s => s.system == "https://fhir.nhs.uk/Id/nhs-number").value;
+                        patientUpdate.ClinicalSystemPatientId = combinedResult.Patient.identifier.First(s => s.system == "https://fhir.hl7.org.uk/Id/emisproductpatientnumber").value;
+                        patientUpdate.PatientNumber = combinedResult.Patient.identifier.First(s => s.system == "https://fhir.hl7.org.uk/Id/emisproductpatientnumber").value;
+                        patientUpdate.Email = combinedResult.Patient.telecom.Where(s => s.system == "email").FirstOrDefault()?.value;
+                        patientUpdate.IsSexMale = string.Equals(combinedResult.Patient.gender, "male", StringComparison.OrdinalIgnoreCase);
 
-                        _buddyState.BindCombinedPatientData(combinedResult);
+                        _buddyState.CurrentPatientDetails = combinedResult;
 
                         var handler = PatientSelected;
                         handler?.Invoke(this, patientUpdate);
@@ -149,25 +145,25 @@ namespace TordeNia.Widget.PatientSelection
 
                 try
                 {
-                    var peopleResponse = await _patientRepository.SearchForPatient(_selectedItemText);
+                    var peopleResponse = await _patientRepository.PatientSearchAsync(_selectedItemText);
 
-                    if (peopleResponse.Status == PatientSearchServiceResult.Success)
+                    if (peopleResponse.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        Items = peopleResponse.ResponseItems;
+                        Items = peopleResponse.Results;
                         IsDropDownOpen = true;
                     }
                     else
                     {
                         _hasError = true;
                         OnPropertyChanged(nameof(HasError));
-                        _logger.LogError($"Error received from search: {peopleResponse.Status}");
+                        _logger.Error($"Error received from search: {peopleResponse.StatusCode}");
                     }
                 }
                 catch (Exception e)
                 {
                     _hasError = true;
                     OnPropertyChanged(nameof(HasError));
-                    _logger.LogError(e, "Error retrieving patient search result");
+                    _logger.Error(e, "Error retrieving patient search result");
                 }
             }
             else
@@ -215,6 +211,6 @@ namespace TordeNia.Widget.PatientSelection
             get => _isExplanationVisible;
             set => SetProperty(ref _isExplanationVisible, value);
         }
-        public string HelpUrl => _settingsProvider.HelpUrl;
+        public string HelpUrl => _settingsProvider.BuddyHelpUrl;
     }
 }

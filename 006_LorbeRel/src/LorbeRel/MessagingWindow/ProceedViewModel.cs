@@ -6,12 +6,32 @@ using TordeNia.DataAccess.Selfbook;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Resources;
+using TordeNia.Widget.Common.ViewModels;
 using Unity;
 
 namespace TordeNia.Widget.MessagingWindow
 {
     public class ProceedViewModel : YesNoViewModelBase
     {
+        private const string strNotificationSentBy = "The message will be sent by text message to";
+        private const string strNotificationSentByEmail = "The message will be sent by email to";
+        private const string strPatientWillBePhoned = "The message will be sent to the patient's NHS App";
+        private const string strForInPerson = "text message";
+        private const string strEmail = "email";
+        private const string strNotification = "NHS App notification";
+        private const string strTheRequestWillNotPromptMessageCC = "The patient has not consented to messages; the {0} will not ask them to reply.";
+        private const string strTheirPhoneNumberDoesNotMatch = "The mobile number differs from the one held in {0}.";
+        private const string strTheirEmailAddressDoesNotMatch = "The email address differs from the one held in {0}.";
+        private const string strPatientIdNotFound = "The patient could not be found in {0}.";
+        private const string strPatientIdsInSOEAndEmisDoNotMatch = "The patient open in {0} is not the recipient of this message.";
+        private const string strZAttachedFileWillBeSent = "The attached files will be sent to the patient.";
+        private const string strApiFailureAccessDeniedToPatientRecord = "{0} denied access to the patient's record.";
+        private const string strApiFailureBuddyCanOnlyPushFilesWhenSOEIsOpen = "Files can only be saved to the record while {0} is open.";
+        private const string strApiFailurePatientNotFound = "The patient was not found in {0}.";
+        private const string strApiFailureUndocumentedSOE = "{0} did not answer as expected; the message will not be saved to the record.";
+        private const string strSucceedNoteUrgentItemsOutOfHours = "The surgery is closed: urgent replies will not be seen until {0}; the surgery closes at {1}.";
+        private const string strNoSlotsMessageontheirselfbook = "There are no free slots of the self-book slot type.";
+
         private readonly ClinicalSystemStateResponse _clinicalSystemState;
         private readonly ClinicalSystemPatientIdResponse _clinicalSystemPatientIdResponse;
         private readonly ISettingsProvider _settingsProvider;
@@ -23,17 +43,17 @@ namespace TordeNia.Widget.MessagingWindow
         public ProceedViewModel(IBuddyState buddyState, ProcessMessageRequestInfo request, ISettingsProvider settingsProvider)
         {
             _clinicalSystemState = request.ClinicalSystemState;
-            _clinicalSystemPatientIdResponse = request.ClinicalSystemPatientIdResponse;
+            _clinicalSystemPatientIdResponse = request.CurrentPatientId;
             _buddyState = buddyState;
-            RecipientNhsNumber = request.PatientNHSNumber;
-            RecipientIdentityText = request.PatientIdentity;
+            RecipientNhsNumber = request.PatientNhsNumber;
+            RecipientIdentityText = request.RecipientIdentityText;
             _recipientClinicalSystemId = request.PatientClinicalSystemId;
             AttachmentName = request.HasAttachment && request.AttachmentName != string.Empty
                 ? request.AttachmentName
                 : string.Empty;
             PatientContactChannel = request.PatientContactChannel;
-            PatientContactDetails = request.PatientContactValue;
-            var slotType = request.SlotType;
+            PatientContactDetails = request.PatientContactDetails;
+            var slotType = request.SelfbookSlotType;
             SelfbookLink = slotType == null ? string.Empty : slotType.ToString();
             Subject = request.Subject;
 
@@ -43,7 +63,7 @@ namespace TordeNia.Widget.MessagingWindow
 
             TryAddConsentMessage(request);
             TryAddPhoneMessage(request.DoesPhoneNumberMatch);
-            TryAddEmailMessage(request.DoesEmailAddressMatch);
+            TryAddEmailMessage(request.DoesEmailMatch);
             TryAddPatientSystemMessage();
             TryAddClinicalSystemErrorMessage();
             TryAddAttachmentMessage(request);
@@ -61,11 +81,11 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 switch (PatientContactChannel)
                 {
-                    case PatientContactChannel.TextMessage:
+                    case PatientContactChannel.SMS:
                         return strNotificationSentBy;
                     case PatientContactChannel.Email:
                         return strNotificationSentByEmail;
-                    case PatientContactChannel.Telephone:
+                    case PatientContactChannel.NHSApp:
                         return strPatientWillBePhoned;
                     default:
                         return strForInPerson;
@@ -79,11 +99,11 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 switch (PatientContactChannel)
                 {
-                    case PatientContactChannel.TextMessage:
+                    case PatientContactChannel.SMS:
                         return strForInPerson;
                     case PatientContactChannel.Email:
                         return strEmail;
-                    case PatientContactChannel.Telephone:
+                    case PatientContactChannel.NHSApp:
                         return strNotification;
                     default:
                         return strForInPerson;
@@ -95,7 +115,7 @@ namespace TordeNia.Widget.MessagingWindow
         public string SelfbookLink { get; set; }
         public string AttachmentName { get; set; }
         public string Subject { get; set; }
-        public bool IsNHSNumberVisible => _messageType == MessageType.Record;
+        public bool IsNHSNumberVisible => _messageType == MessageType.ClinicianToClinician;
         public List<RichText> Warnings { get; set; }
 
         public DateTime? ScheduledDateTime
@@ -113,15 +133,15 @@ namespace TordeNia.Widget.MessagingWindow
 
         private void TryAddConsentMessage(ProcessMessageRequestInfo request)
         {
-            if (request.IsReplyAllowed)
+            if (request.IsConsentGiven)
             {
                 return;
             }
 
             Warnings.Add(new RichText
             {
-                Pattern = strTheRequestWillNotPromptMessageCC,
-                Replacements = new[] { PatientContactChannelShortText }
+                TemplateKey = strTheRequestWillNotPromptMessageCC,
+                Params = new[] { PatientContactChannelShortText }
             });
         }
 
@@ -134,8 +154,8 @@ namespace TordeNia.Widget.MessagingWindow
 
             Warnings.Add(new RichText
             {
-                Pattern = strTheirPhoneNumberDoesNotMatch,
-                Replacements = new[] { _clinicalSystemState.ToString() }
+                TemplateKey = strTheirPhoneNumberDoesNotMatch,
+                Params = new[] { _clinicalSystemState.SystemName }
             });
         }
 
@@ -148,30 +168,30 @@ namespace TordeNia.Widget.MessagingWindow
 
             Warnings.Add(new RichText
             {
-                Pattern = strTheirEmailAddressDoesNotMatch,
-                Replacements = new[] { _clinicalSystemState.ToString() }
+                TemplateKey = strTheirEmailAddressDoesNotMatch,
+                Params = new[] { _clinicalSystemState.SystemName }
             });
         }
 
         private void TryAddPatientSystemMessage()
         {
-            if (!_clinicalSystemPatientIdResponse.IsSuccess)
+            if (!_clinicalSystemPatientIdResponse.IsPatientSelected)
             {
                 Warnings.Add(new RichText
                 {
-                    Pattern = strPatientIdNotFound,
-                    Replacements = new[] { _clinicalSystemState.ToString() }
+                    TemplateKey = strPatientIdNotFound,
+                    Params = new[] { _clinicalSystemState.SystemName }
                 });
             }
 
             if (!PatientAndRecipientMatch())
             {
-                if (_buddyState.State != BuddyState.CHECK_PATIENT_IDENTITY)
+                if (_buddyState.IsClinicalSystemAvailable)
                 {
                     Warnings.Add(new RichText
                     {
-                        Pattern = strPatientIdsInSOEAndEmisDoNotMatch,
-                        Replacements = new[] { _clinicalSystemState.ToString() }
+                        TemplateKey = strPatientIdsInSOEAndEmisDoNotMatch,
+                        Params = new[] { _clinicalSystemState.SystemName }
                     });
                 }
             }
@@ -186,13 +206,13 @@ namespace TordeNia.Widget.MessagingWindow
 
             Warnings.Add(new RichText
             {
-                Pattern = strZAttachedFileWillBeSent
+                TemplateKey = strZAttachedFileWillBeSent
             });
         }
 
         internal bool GetIsConfirmationRequired()
         {
-            if (_clinicalSystemState.IsIdentified())
+            if (_clinicalSystemState.IsAvailable)
             {
                 return Warnings.Count > 0;
             }
@@ -205,44 +225,44 @@ namespace TordeNia.Widget.MessagingWindow
         /// </summary>
         private bool PatientAndRecipientMatch()
         {
-            return _clinicalSystemPatientIdResponse.Id == _recipientClinicalSystemId;
+            return _clinicalSystemPatientIdResponse.PatientId == _recipientClinicalSystemId;
         }
 
         private void TryAddClinicalSystemErrorMessage()
         {
-            switch (_clinicalSystemState.CallResult)
+            switch (_clinicalSystemState.GetErrorCode())
             {
                 case CALL_RESULT.SUCCESS:
                     return;
                 case CALL_RESULT.ACCESS_DENIED:
                     Warnings.Add(new RichText
                     {
-                        Pattern = strApiFailureAccessDeniedToPatientRecord,
-                        Replacements = new[] { _clinicalSystemState.ToString() }
+                        TemplateKey = strApiFailureAccessDeniedToPatientRecord,
+                        Params = new[] { _clinicalSystemState.SystemName }
                     });
 
                     break;
                 case CALL_RESULT.INVALID_ON_SITE_SECRET:
                     Warnings.Add(new RichText
                     {
-                        Pattern = strApiFailureBuddyCanOnlyPushFilesWhenSOEIsOpen,
-                        Replacements = new[] { _clinicalSystemState.ToString() }
+                        TemplateKey = strApiFailureBuddyCanOnlyPushFilesWhenSOEIsOpen,
+                        Params = new[] { _clinicalSystemState.SystemName }
                     });
                     break;
                 case CALL_RESULT.PATIENT_NOT_FOUND:
                     Warnings.Add(new RichText
                     {
-                        Pattern = strApiFailurePatientNotFound,
-                        Replacements = new[] { _clinicalSystemState.ToString() }
+                        TemplateKey = strApiFailurePatientNotFound,
+                        Params = new[] { _clinicalSystemState.SystemName }
                     });
                     break;
                 default:
-                    if (_buddyState.State != BuddyState.CHECK_PATIENT_IDENTITY)
+                    if (_buddyState.IsClinicalSystemAvailable)
                     {
                         Warnings.Add(new RichText
                         {
-                            Pattern = strApiFailureUndocumentedSOE,
-                            Replacements = new[] { _clinicalSystemState.ToString() }
+                            TemplateKey = strApiFailureUndocumentedSOE,
+                            Params = new[] { _clinicalSystemState.SystemName }
                         });
                     }
                     break;
@@ -258,24 +278,24 @@ namespace TordeNia.Widget.MessagingWindow
 
             Warnings.Add(new RichText
             {
-                Pattern = strSucceedNoteUrgentItemsOutOfHours,
-                Replacements = new[]
+                TemplateKey = strSucceedNoteUrgentItemsOutOfHours,
+                Params = new[]
                 {
-                    _settingsProvider.GetOOHEndTime().ToString(),
-                    _settingsProvider.GetOOHStartTime().ToString()
+                    _settingsProvider.WorkingHoursStartTime.ToString(),
+                    _settingsProvider.WorkingHoursEndTime.ToString()
                 }
             });
         }
 
         private void TrySelfbookNoSlotsMessage(ProcessMessageRequestInfo request)
         {
-            if (request.SlotType != null)
+            if (request.SelfbookSlotType != null)
             {
-                if (request.SlotType.SlotsCount == 0)
+                if (request.SelfbookSlotType.SlotsAvailable == 0)
                 {
                     Warnings.Add(new RichText
                     {
-                        Pattern = strNoSlotsMessageontheirselfbook,
+                        TemplateKey = strNoSlotsMessageontheirselfbook,
                     });
                 }
             }

@@ -1,9 +1,7 @@
 using TordeNia.ClinicalSystems;
 using TordeNia.Common.Enums;
 using TordeNia.DataAccess.Messaging;
-using TordeNia.DataAccess.Repositories;
 using TordeNia.Widget.ClinicalSystems;
-using TordeNia.Widget.Common.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -13,5 +13,11 @@ namespace TordeNia.Widget.MessagingWindow
             InitializeComponent();
         }
         #endregion
+
+        private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
+        {
+            System.Diagnostics.Process.Start(e.Uri.AbsoluteUri);
+            e.Handled = true;
+        }
     }
 }

@@ -32,9 +32,9 @@ namespace TordeNia.Widget.MessagingWindow
 
         #region public props
 
-        public bool HasPatientRefreshError => _buddyState.PatientRefreshError;
+        public bool HasPatientRefreshError => _buddyState.HasPatientRefreshError;
         public ICommand ShowDiagnosticsCommand { get; }
-        public string HelpUrl => _settingsProvider.HelpUrl;
+        public string HelpUrl => _settingsProvider.BuddyHelpUrl;
         #endregion
 
         #region public methods

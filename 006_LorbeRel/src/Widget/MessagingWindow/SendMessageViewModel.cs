@@ -3,8 +3,6 @@ using System.Linq;
 using TordeNia.Common.Enums;
 using TordeNia.DataAccess.GreetingsAndSignatures;
 using TordeNia.DataAccess.MessageTemplates;
-using TordeNia.Widget.MessagingWindow.Attachments;
-using TordeNia.Widget.MessagingWindow.Selfbook;
 
 namespace TordeNia.Widget.MessagingWindow
 {

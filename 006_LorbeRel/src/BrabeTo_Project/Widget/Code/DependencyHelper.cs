@@ -95,6 +95,53 @@ namespace TordeNia.Widget
 
             container.RegisterType<IUserConfirmationProvider, UserConfirmationProvider>();
 
+            container.RegisterType<IPatientDetailsSource, PatientDetailsSource>();
+
+            container.RegisterInstance<Func<IPatientDetailsSource, IPatientDetailsViewModel>>((s) =>
+                new PatientDetailsViewModel(container.Resolve<IBuddyState>(),
+                s,
+                container.Resolve<IDispatchProvider>(),
+                container.Resolve<ITimeProvider>(),
+                container.Resolve<ITordeNiaConnectRepository>()));
+
+            container.RegisterInstance<Func<IPatientDetailsSource, IMessageInputViewModel>>((s) =>
+                new MessageInputViewModel(s,
+                container.Resolve<IBuddyState>(),
+                container.Resolve<ISettingsProvider>(),
+                container.Resolve<ISettingsService>(),
+                container.Resolve<ITimeProvider>(),
+                container.Resolve<IEndPoints>()));
+
+            container.RegisterType<ITemplateSelectionViewModel, TemplateSelectionViewModel>();
+
+            container.RegisterType<INHSAdviceAttachmentWindowModel, NHSAdviceAttachmentWindowModel>();
+
+            container.RegisterType<IClinicalSystemAttachmentWindowModel, ClinicalSystemAttachmentWindowModel>();
+
+            container.RegisterType<IAttachPatientCareSummaryWindowModel, AttachPatientCareSummaryWindowModel>();
+
+            container.RegisterType<IImproveWithAIWindowModel, ImproveWithAIWindowModel>();
+
+            container.RegisterType<IAttachmentSelector, AttachmentSelector>();
+
+            container.RegisterType<INoPatientViewModel, NoPatientViewModel>();
+
+            container.RegisterType<IPatientChangedViewModel, PatientChangedViewModel>();
+
+            container.RegisterType<IPatientSelectionViewModel, PatientSelectionViewModel>();
+
+            container.RegisterType<IConnectSmsConsentViewModel, ConnectSmsConsentViewModel>();
+
+            container.RegisterType<ISelfBookSlotTypeWindowModel, SelfBookSlotStypeWindowModel>();
+
+            container.RegisterType<ClinicalSystemAttachmentWindow>();
+
+            container.RegisterType<NHSAdviceAttachmentWindow>();
+
+            container.RegisterType<IScheduleDateTimeSelectorViewModel, ScheduledDateTimeSelectorViewModel>();
+
+            container.RegisterType<IPatientNotInConnectViewModel, PatientNotInConnectViewModel>();
+
             container.RegisterType<IDiagnosticsViewModel, DiagnosticsViewModel>();
 
             container.RegisterType<ISettingsViewModel, SettingsViewModel>();

@@ -1,7 +1,7 @@
 namespace TordeNia.Widget.MessagingWindow
 {
     using System.Windows;
-    using TordeNia.Widget.TpPatientSystem.Controllers;
+    using TordeNia.Widget.Common.ViewModels;
 
     public class ConnectSmsConsentViewModel : YesNoViewModelBase, IConnectSmsConsentViewModel
     {
@@ -20,6 +20,6 @@ namespace TordeNia.Widget.MessagingWindow
         /// <summary>
         /// Define the Help link URL
         /// </summary>
-        public string HelpUrl => _settingsProvider.ConnectSmsConsentUrl;
+        public string HelpUrl => _settingsProvider.BuddyHelpUrl;
     }
 }

@@ -38,7 +38,7 @@ namespace TordeNia.Widget.MessagingWindow
             // opening the popup in the relevant location. 
             MessagePreviewPopup.CustomPopupPlacementCallback = new CustomPopupPlacementCallback(customPopupPlacementCallback);
 
-            ScreenHelper.GetMonitorDpi(ScreenHelper.GetWindow(w), ScreenHelper.DpiType.Effective, out dpiX, out dpiY);
+            ScreenHelper.GetDpi(w.CurrentScreen(), ScreenHelper.DpiType.Effective, out dpiX, out dpiY);
 
             // 40.. adds on an offset so that the popup doesn't take up whole screen
             double offset = MessagePreviewPopup.MinWidth;
@@ -53,7 +53,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 w.LocationChanged += (locationSender, args) =>
                 {
-                    ScreenHelper.GetMonitorDpi(ScreenHelper.GetWindow(w), ScreenHelper.DpiType.Effective, out this.dpiX, out this.dpiY);
+                    ScreenHelper.GetDpi(w.CurrentScreen(), ScreenHelper.DpiType.Effective, out this.dpiX, out this.dpiY);
 
                     MessagePreviewPopup.Width = offset + 40;
                     MessagePreviewPopup.Width = offset;
@@ -84,6 +84,14 @@ namespace TordeNia.Widget.MessagingWindow
                 };
 
             return ttplaces;
+        }
+
+        /// <summary>
+        /// Lets through only the characters a text message can carry.
+        /// </summary>
+        private void MessageTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            e.Handled = !e.Text.All(c => char.IsWhiteSpace(c) || acceptableCharacters.Contains(c));
         }
 
         private void ScrollViewer_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -66,13 +66,13 @@ namespace TordeNia.Widget.MessagingWindow
         {
             try
             {
-                SelectedCondition = _viewModel.SelectedCondition;
+                SelectedCondition = _viewModel.SelectedItem;
                 DialogResult = true;
                 Close();
             }
             catch (Exception exception)
             {
-                ErrorReporter.ReportError(FileLocations.ErrorLog, PasswordResetWindowStrings.ErrorCaption, exception, "", PasswordResetWindowStrings.ErrorFormat, this);
+                MessageDialogs.DialogHandler.DisplayErrorMessage("NHS advice", exception.Message, exception.ToString(), string.Empty, string.Empty, this);
             }
         }
 

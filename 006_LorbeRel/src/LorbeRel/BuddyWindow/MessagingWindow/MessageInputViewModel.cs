@@ -3,9 +3,9 @@ using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.DataAccess;
-using TordeNia.Widget.DocumentViewer;
 using TordeNia.Widget.talnoVikApi;
 using TordeNia.Widget.Manager;
+using TordeNia.Widget.Patient;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -40,9 +40,26 @@ namespace TordeNia.Widget.MessagingWindow {
 
 		public ObservableCollection<IAttachment> Attachments { get; set; }
 
-		public int MessageSizeLimit => _smsSettings.MaxMessageLength;
-		public int MaxSmsPages => _smsSettings.MaxMessagePages;
-        public int SmsPageSize => _smsSettings.MaxMessageLength / _smsSettings.MaxMessagePages;
+		public MessageInputViewModel(IPatientDetailsSource patientDetailsSource, IBuddyState buddyState, ISettingsProvider settingsProvider,
+			ISettingsService settingsService, ITimeProvider timeProvider, IEndPoints endPoints) {
+			_patientDetailsSource = patientDetailsSource;
+			_buddyState = buddyState;
+			_settingsProvider = settingsProvider;
+			_settingsService = settingsService;
+			_timeProvider = timeProvider;
+			_endPoints = endPoints;
+			Attachments = new ObservableCollection<IAttachment>();
+			_messagePreviewIsOpen = settingsProvider.ShowMessagePreview;
+			EditAttachmentCommand = new Commands.Application.RelayCommand(ExecuteEditAttachment);
+			DeleteAttachmentCommand = new Commands.Application.RelayCommand(ExecuteDeleteAttachment);
+			PreviewAttachmentCommand = new Commands.Application.RelayCommand(ExecutePreviewAttachment);
+			CloseMessagePreviewCommand = new Commands.Application.RelayCommand(ExecuteCloseMessagePreview);
+			ShowMessagePreviewCommand = new Commands.Application.RelayCommand(ExecuteShowMessagePreview);
+		}
+
+		public int MessageSizeLimit => _smsSettings.CharLimit;
+		public int MaxSmsPages => _smsSettings.PartLimit;
+        public int SmsPageSize => _smsSettings.CharLimit / _smsSettings.PartLimit;
 
 		public string MessageText {
 			get => _messageText; 
@@ -160,7 +177,7 @@ namespace TordeNia.Widget.MessagingWindow {
 		}
 
 		public void ApplyMarkup(string markup) {
-			MessageText = MessageSettings.LocationSpecificLogic(this, markup);
+			MessageText = MarkupToText(markup);
 		}
 
         #region user function
@@ -184,31 +201,20 @@ namespace TordeNia.Widget.MessagingWindow {
 				if (attachment != null) {
 					if (attachment as IFileSystemAttachment != null) {
 						var file = attachment as IFileSystemAttachment;
-						var extension = Path.GetExtension(file.Path).ToUpperInvariant().Substring(1); //SubString to remove the dot!!
-						
-						if (ImageExtensions.Contains(extension) || PreviewableDocumentExtensions.Contains(extension)) {
-							var d = new DocumentViewerWindow(new DocumentViewerOptions(file.Path), file) { WindowStartupLocation = WindowStartupLocation.CenterScreen };
-							d.Owner = Application.Current.MainWindow;
-							var response = d.ShowDialog();
-							return;
-						}
-						else //All other file extensions that we cannot preview go to second choice
-						{
-							var open = Process.Start(Path.GetFullPath(file.Path));
-							return;
-						}
+						var open = Process.Start(Path.GetFullPath(file.AttachmentInfo.FullName));
+						return;
 					}
 				}
 			}
 		}
 
 		private void ExecuteCloseMessagePreview(object obj) {
-			_settingsProvider.SetSetting(ReusableLocalSettings.MessageWindowPreviewIsOpen, false);
+			_settingsProvider.ShowMessagePreview = false;
 			MessagePreviewIsOpen = false;
 		}
 
 		private void ExecuteShowMessagePreview(object obj) {
-			_settingsProvider.SetSetting(ReusableLocalSettings.MessageWindowPreviewIsOpen, true);
+			_settingsProvider.ShowMessagePreview = true;
 			MessagePreviewIsOpen = true;
 		}
 
@@ -221,30 +227,26 @@ namespace TordeNia.Widget.MessagingWindow {
 
 			AppendixTextPreview = string.Empty;
 			var regex = new Regex(@"\[[^\]]+?\]");
-			var expectedText = regex.Replace(FullText, _settingsProvider.ReplaceTags);
+			var expectedText = ReplaceTags(FullText);
 
 			var nhsAdviceAttachments = Attachments.Where(s => s.GetType() == typeof(NHSAdviceAttachment)).ToList();
 			var selfbookAttachments = Attachments.Where(s => s.GetType() == typeof(SelfbookAttachment)).ToList();
 
-			selfbookAttachments.ForEach(s => expectedText = expectedText + "\r\n" + _settingsProvider.OperatorIconFooter);
-			selfbookAttachments.ForEach(s => AppendixTextPreview = AppendixTextPreview + "\r\n" + _settingsProvider.OperatorIconFooter + "\r\n");
-			nhsAdviceAttachments.ForEach(s => expectedText = expectedText + "\r\n" + ((NHSAdviceAttachment)s).Advice.GetUrl(_endPoints));
-			nhsAdviceAttachments.ForEach(s => AppendixTextPreview = AppendixTextPreview + "\r\n" + ((NHSAdviceAttachment)s).Advice.GetUrl(_endPoints) + "\r\n");
+			selfbookAttachments.ForEach(s => expectedText = expectedText + "\r\n" + _settingsProvider.SelfbookUrlExample);
+			selfbookAttachments.ForEach(s => AppendixTextPreview = AppendixTextPreview + "\r\n" + _settingsProvider.SelfbookUrlExample + "\r\n");
+			nhsAdviceAttachments.ForEach(s => expectedText = expectedText + "\r\n" + ((NHSAdviceAttachment)s).ConditionInfo.FormattedUrl(_endPoints));
+			nhsAdviceAttachments.ForEach(s => AppendixTextPreview = AppendixTextPreview + "\r\n" + ((NHSAdviceAttachment)s).ConditionInfo.FormattedUrl(_endPoints) + "\r\n");
 
 			if (Appendix != null) {
-				AppendixTextPreview = AppendixTextPreview + "\r\n" + regex.Replace(Appendix, _settingsProvider.ReplaceTags);
+				AppendixTextPreview = AppendixTextPreview + "\r\n" + ReplaceTags(Appendix);
 			}
 
-			//Provide talnoVik settings if your ViewModel was not valid on instantiation
-			if (_smsSettings == null) {
-				_smsSettings = _settingsService.GetSmsSettings();
+			//The talnoVik settings come with Initialize
+			if (_smsSettings == null || _emailSettings == null) {
+				return;
 			}
 
-			if (_emailSettings == null) {
-				_emailSettings = _settingsService.GetEmailSettings();
-			}
-
-			HasInputError = MessageSettings.MessageSizeInvalid(expectedText, _smsSettings, _emailSettings, HasAttachments, FileAttachmentCount, PatientContactChannel, out string statusMessage);
+			HasInputError = !MessageValidationHelper.Validate(expectedText, _smsSettings, _emailSettings, FileAttachmentCount, MaxFileAttachments, PatientContactChannel, out string statusMessage);
 			OnPropertyChanged(nameof(AppendixTextPreview));
 			InputStatus = statusMessage;
 		}
@@ -272,41 +274,42 @@ namespace TordeNia.Widget.MessagingWindow {
 				return body;
 			}
 
+			var patient = _patientDetailsSource.SelectedPatientUpdate ?? PatientUpdate.Empty;
 			var name = string.Empty;
-			if (!_patientDetailsSource.Name.Contains(',')) {
-				name = _patientDetailsSource.Name;
+			if (!patient.FullName.Contains(',')) {
+				name = patient.FirstName ?? patient.FullName;
 			}
 			else {
-				name = _patientDetailsSource.Name.Split(new char[] { ',' })[1];
+				name = patient.FullName.Split(new char[] { ',' })[1];
 			}
 
 			var firstName = name;
 
 			//Non-key tags 
 			var tags = new Dictionary<string, string>();
-			tags.Add("[name]", _patientDetailsSource.Name);
+			tags.Add("[name]", patient.FullName);
 			tags.Add("[firstname]", firstName);
-			tags.Add("[dob]", _patientDetailsSource.DateOfBirth.ToPatientFormat ());
-			tags.Add("[gpname]", _patientDetailsSource.GpName);
-			tags.Add("[practicename]", _patientDetailsSource.PracticeName);
-			tags.Add("[session]", _buddyState.SessionName);
-			tags.Add("[patientno]", _patientDetailsSource.PatientNo);
-			tags.Add("[datetime]", _patientDetailsSource.End.ToDateFormatDDMMYYYY());
+			tags.Add("[dob]", patient.DateOfBirth);
+			tags.Add("[gpname]", patient.AllocatedGpName);
+			tags.Add("[practicename]", PracticeName);
+			tags.Add("[session]", SessionName);
+			tags.Add("[patientno]", patient.PatientNumber);
+			tags.Add("[datetime]", _timeProvider.Now.ToString("dd/MM/yyyy"));
 
-			var surgeryPhoneNumber = _patientDetailsSource.PhoneNumber;
-			DateTime date = _timeProvider.GetCurrentTime(_patientDetailsSource.CentralTimezoneId);
+			var surgeryPhoneNumber = SurgeryPhoneNumber;
+			DateTime date = _timeProvider.Now;
 
 			//Replace the phone number tag before the other tags
 			if (body.Contains("[phonenumber]")) {
-				if (!String.IsNullOrEmpty(_patientDetailsSource.PhoneNumber)) {
-					if (_patientDetailsSource.PhoneNumber.Contains("OUT OF HOURS NUMBER")) {
+				if (!String.IsNullOrEmpty(surgeryPhoneNumber)) {
+					if (surgeryPhoneNumber.Contains("OUT OF HOURS NUMBER")) {
 						body = body.Replace("[phonenumber]", ContactNumbers.OutOfHoursNumber);
 					}
-					else if (_patientDetailsSource.PhoneNumber.Contains("NHS111") || _patientDetailsSource.PhoneNumber.Contains("NHS 111")) {
+					else if (surgeryPhoneNumber.Contains("NHS111") || surgeryPhoneNumber.Contains("NHS 111")) {
 						body = body.Replace("[phonenumber]", ContactNumbers.NHS111Number);
 					}
 					else {
-						if (String.IsNullOrEmpty(_buddyState.SessionName)) {
+						if (String.IsNullOrEmpty(SessionName)) {
 							body = body.Replace("[phonenumber]", surgeryPhoneNumber);
 						}
 						else {
@@ -331,6 +334,35 @@ namespace TordeNia.Widget.MessagingWindow {
 			}
 
 			return body;
+		}
+
+		/// <summary>
+		/// The practice's name, its telephone number and the session, as the messaging window knows them, for the message's tags.
+		/// </summary>
+		public string PracticeName { get; set; }
+		public string SurgeryPhoneNumber { get; set; }
+		public string SessionName { get; set; }
+
+		/// <summary>
+		/// Keeps the appendix out of the message text: a text that ends with it (a reply or a template) loses it,
+		/// as FullText adds it once.
+		/// </summary>
+		private void TrimAppendix() {
+			if (!string.IsNullOrEmpty(_appendix) && _messageText != null && _messageText.EndsWith(_appendix)) {
+				_messageText = _messageText.Substring(0, _messageText.Length - _appendix.Length).TrimEnd();
+			}
+		}
+
+		/// <summary>
+		/// The text of a template's body: line breaks and paragraphs become new lines, other markup goes.
+		/// </summary>
+		private static string MarkupToText(string markup) {
+			if (string.IsNullOrEmpty(markup)) {
+				return markup;
+			}
+			var text = Regex.Replace(markup, @"<br\s*/?>|</p>", _newLine, RegexOptions.IgnoreCase);
+			text = Regex.Replace(text, "<[^>]+>", string.Empty);
+			return HtmlAgilityPack.HtmlEntity.DeEntitize(text).Trim();
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using TordeNia.Common.Messaging;
 
 namespace TordeNia.Widget.Email
 {

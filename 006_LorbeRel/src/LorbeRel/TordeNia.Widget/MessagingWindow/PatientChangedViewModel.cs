@@ -27,7 +27,7 @@ namespace TordeNia.Widget.MessagingWindow
             }
         }
 
-        public string BuddyPatientName => BuddyPatient?.Name ?? string.Empty;
+        public string BuddyPatientName => BuddyPatient?.FullName ?? string.Empty;
 
         public PatientUpdate ClinicalSystemPatient
         {
@@ -38,7 +38,7 @@ namespace TordeNia.Widget.MessagingWindow
                 OnPropertyChanged(nameof(ClinicalSystemPatientName));
             }
         }
-        public string ClinicalSystemPatientName => ClinicalSystemPatient?.Name ?? string.Empty;
+        public string ClinicalSystemPatientName => ClinicalSystemPatient?.FullName ?? string.Empty;
         public ICommand ContinueCommand { get; }
         public ICommand SwitchPatientCommand { get; }
 

@@ -33,12 +33,12 @@ namespace TordeNia.Widget.MessagingWindow
         {
             await _semaphore.WaitAsync();
 
-            ClinicalSystemPatientUpdate = _buddyState.CurrentPatientUpdate;
-            if(_buddyState.CurrentPatientUpdate != null)
+            ClinicalSystemPatientUpdate = _buddyState.CurrentPatient;
+            if(_buddyState.CurrentPatientDetails != null)
             {
-                ClinicalSystemPatientV2 = _buddyState.CurrentPatientUpdate.ClinicalSystemPatientV2;
-                ClinicalSystemPatientCommunicationDetails = _buddyState.CurrentPatientUpdate.PatientDetails;
-                LastMessageStatus = _buddyState.CurrentPatientUpdate.LastMessageStatus;
+                ClinicalSystemPatientV2 = _buddyState.CurrentPatientDetails.PatientV2;
+                ClinicalSystemPatientCommunicationDetails = _buddyState.CurrentPatientDetails.PatientCommunicationDetails;
+                LastMessageStatus = _buddyState.CurrentPatientDetails.LastMessageStatus;
             }
 
             _semaphore.Release();
@@ -48,12 +48,12 @@ namespace TordeNia.Widget.MessagingWindow
         {
             await _semaphore.WaitAsync();
 
-            ClinicalSystemPatientUpdate = _buddyState.CurrentPatientUpdate;
-            if(_buddyState.CurrentPatientUpdate != null)
+            ClinicalSystemPatientUpdate = _buddyState.CurrentPatient;
+            if(_buddyState.CurrentPatientDetails != null)
             {
-                ClinicalSystemPatientV2 = _buddyState.CurrentPatientUpdate.ClinicalSystemPatientV2;
-                ClinicalSystemPatientCommunicationDetails = _buddyState.CurrentPatientUpdate.PatientDetails;
-                LastMessageStatus = _buddyState.CurrentPatientUpdate.LastMessageStatus;
+                ClinicalSystemPatientV2 = _buddyState.CurrentPatientDetails.PatientV2;
+                ClinicalSystemPatientCommunicationDetails = _buddyState.CurrentPatientDetails.PatientCommunicationDetails;
+                LastMessageStatus = _buddyState.CurrentPatientDetails.LastMessageStatus;
             }
             if(SelectedPatientUpdate == null || setSelectedPatientToCurrentPatient)
             {

@@ -3,7 +3,6 @@ using TordeNia.Common.Enums;
 using TordeNia.Widget.DataAccess.Video;
 using TordeNia.Widget.Commands.Application;
 using TordeNia.Widget.Common.ViewModels;
-using TordeNia.Widget.extensions;
 using TordeNia.Widget.Video;
 
 namespace TordeNia.Widget.MessagingWindow
@@ -109,15 +108,15 @@ namespace TordeNia.Widget.MessagingWindow
             IsVideoInvite = true;
 
             PatientNameAgeGender = patientNameAgeGender;
-            Text = videoSession.InvitationMessage;
+            Text = videoSession.Message;
             MobileNumber = customMobileNumber;
             MessageSentBannerText = $"Video invite sent to {PatientName}";
-            JoinCallViewModel.RefreshData(videoSession);
+            JoinCallViewModel.Initialize(videoSession);
         }
 
         private void ExecuteOk(object obj)
         {
-            Widget.Instance.CloseWindow(this);
+            OwningWindow?.Close();
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using TordeNia.Common.Enums;
-using TordeNia.Widget.extensions;
+using TordeNia.Widget.Common;
 
 namespace TordeNia.Widget.MessagingWindow
 {
@@ -22,13 +22,13 @@ namespace TordeNia.Widget.MessagingWindow
 
         public static bool Validate(string message, SMSSettings smsSettings, EmailSettings emailSettings, int fileAttachments, int maxFileAttachments, PatientContactChannel patientContactChannel, out string status)
         {
-            var maxSmsCharacterCount = smsSettings.CharLimitMaximum;
+            var maxSmsCharacterCount = smsSettings.CharLimit;
             var maxSmsMessageCount = smsSettings.CharLimitsMulti.Count();
 
             var messageSize = (message?.Length ?? 0) + (message?.Count(c => _doubleWidthCharacters.Any(c1 => c == c1)) ?? 0);
             var messageCount = 0;
 
-            emailSettings = emailSettings ?? new EmailSettings { MaxCharacterCount = 99999 };
+            emailSettings = emailSettings ?? new EmailSettings { CharLimit = 99999 };
 
             switch (patientContactChannel)
             {
@@ -67,22 +67,22 @@ namespace TordeNia.Widget.MessagingWindow
                         return false;
                     }
 
-                    status = $"Message size: {messageSize}/{smsSettings.CharLimitMaximum} characters, {messageCount}/{maxSmsMessageCount} message{(maxSmsMessageCount == 1 ? "" : "s")}.";
+                    status = $"Message size: {messageSize}/{smsSettings.CharLimit} characters, {messageCount}/{maxSmsMessageCount} message{(maxSmsMessageCount == 1 ? "" : "s")}.";
 
                     return true;
                 }
                 case PatientContactChannel.Email:
                 {
-                    if (messageSize > emailSettings.MaxCharacterCount)
+                    if (messageSize > emailSettings.CharLimit)
                     {
-                        var excessMessageSize = messageSize - emailSettings.MaxCharacterCount;
+                        var excessMessageSize = messageSize - emailSettings.CharLimit;
 
-                        status = $"Message must not exceed {emailSettings.MaxCharacterCount} characters. Remove {excessMessageSize} {"character".Pluralize(excessMessageSize)}.";
+                        status = $"Message must not exceed {emailSettings.CharLimit} characters. Remove {excessMessageSize} {"character".Pluralize(excessMessageSize)}.";
 
                         return false;
                     }
 
-                    status = $"Message size: {messageSize}/{emailSettings.MaxCharacterCount}  characters, {fileAttachments}/{maxFileAttachments} attachments";
+                    status = $"Message size: {messageSize}/{emailSettings.CharLimit}  characters, {fileAttachments}/{maxFileAttachments} attachments";
 
                     return true;
                 }
@@ -97,13 +97,13 @@ namespace TordeNia.Widget.MessagingWindow
 
         public static string GetMessageParts(string message, SMSSettings smsSettings, EmailSettings emailSettings, PatientContactChannel patientContactChannel)
         {
-            var maxSmsCharacterCount = smsSettings.CharLimitMaximum;
+            var maxSmsCharacterCount = smsSettings.CharLimit;
             var maxSmsMessageCount = smsSettings.CharLimitsMulti.Count();
 
             var messageSize = (message?.Length ?? 0) + (message?.Count(c => _doubleWidthCharacters.Any(c1 => c == c1)) ?? 0);
             var messageCount = 0;
 
-            emailSettings = emailSettings ?? new EmailSettings { MaxCharacterCount = 99999 };
+            emailSettings = emailSettings ?? new EmailSettings { CharLimit = 99999 };
 
             switch (patientContactChannel)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using TordeNia.Common.Dispatching;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.PatientSelection;
 

@@ -9,7 +9,6 @@ using TordeNia.DataAccess;
 using System.Windows.Threading;
 using System.Timers;
 using TordeNia.Common;
-using TordeNia.BusinessLogic;
 using TordeNia.DataAccess.Selfbook;
 
 namespace TordeNia.Widget.MessagingWindow
@@ -29,7 +28,7 @@ namespace TordeNia.Widget.MessagingWindow
         {
             _viewModel = viewModel;
 
-            Task.Run(async () =>  { _viewModel.AvailableSlotTypes = await _viewModel.AppointmentManager2.GetAvailableSlotTypes(); });
+            Task.Run(async () =>  { await _viewModel.InitializeAsync(); });
 
             InitializeComponent();
             Deactivated += SelfBookSlotStypeWindow_Deactivated;
@@ -115,7 +114,7 @@ namespace TordeNia.Widget.MessagingWindow
             Clinician clinician = (sender as ListBoxItem).DataContext as Clinician;
             if (clinician != null)
             {
-                _viewModel.ClinicianSelectedOrUnselected(clinician);
+                _viewModel.ToggleClinincianSelection(clinician);
             }
         }
 
@@ -123,16 +122,16 @@ namespace TordeNia.Widget.MessagingWindow
         {
             try
             {
-                        SelectedClinicians = _viewModel.ClinicianReferenceNumbers;
-                        SelectedSlotType = _viewModel.SelectedSlotType;
+                        SelectedClinicians = _viewModel.SelectedClinicians;
+                        SelectedSlotType = _viewModel.SelectedItem;
 
-                        SelectedAppointmentType = _viewModel.AppointmentType;
+                        SelectedAppointmentType = _viewModel.SelectedAppointmentType;
                 DialogResult = true;
                     Close();
             }
             catch (Exception xx)
             {
-                ClUtils.ShowMessageBox2(xx.Message);
+                MessageDialogs.DialogHandler.DisplayErrorMessage("Self-book link", xx.Message, xx.ToString(), string.Empty, string.Empty, this);
             }
         }
 

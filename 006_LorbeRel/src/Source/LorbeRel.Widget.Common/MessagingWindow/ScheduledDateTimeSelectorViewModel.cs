@@ -19,7 +19,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         public ScheduledDateTimeSelectorViewModel(ITimeProvider timeProvider, IDispatchProvider dispatchProvider)
         {
-            DateToday = _selectedDate = timeProvider.Now();
+            DateToday = _selectedDate = timeProvider.Now;
             _timeProvider = timeProvider;
             _dispatchProvider = dispatchProvider;
 
@@ -41,7 +41,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 if (Equals(_scheduleMessageMinute, value))
                     return;
-                SetProperty(ref _scheduleMessageMinute, value, () => ScheduleMessageMinute);
+                SetProperty(ref _scheduleMessageMinute, value, nameof(ScheduleMessageMinute));
                 ValidateDateTime();
             }
         }
@@ -53,7 +53,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 if (Equals(_scheduleMessageHour, value))
                     return;
-                SetProperty(ref _scheduleMessageHour, value, () => ScheduleMessageHour);
+                SetProperty(ref _scheduleMessageHour, value, nameof(ScheduleMessageHour));
                 EnableDisableMinutes();
                 ValidateDateTime();
             }
@@ -64,7 +64,7 @@ namespace TordeNia.Widget.MessagingWindow
             get { return _selectedDate; }
             set
             {
-                SetProperty(ref _selectedDate, value, () => SelectedDate);
+                SetProperty(ref _selectedDate, value, nameof(SelectedDate));
                 EnableDisableHours();
                 ValidateDateTime();
             }
@@ -75,7 +75,7 @@ namespace TordeNia.Widget.MessagingWindow
         public bool IsTimeInPast
         {
             get { return _isTimeInPast; }
-            set { SetProperty(ref _isTimeInPast, value, () => IsTimeInPast); }
+            set { SetProperty(ref _isTimeInPast, value, nameof(IsTimeInPast)); }
         }
 
         public bool IsExecutingSchedule { get; set; }
@@ -85,7 +85,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         public void ResetDateAndTime()
         {
-            var now = _timeProvider.Now();
+            var now = _timeProvider.Now;
             var dateTime = now.AddMinutes(30);
             SelectedDate = dateTime < now ? now : dateTime;
             var selectedHour = dateTime.Hour;
@@ -140,16 +140,16 @@ namespace TordeNia.Widget.MessagingWindow
 
         private void EnableDisableHours()
         {
-            if (SelectedDate.Date == _timeProvider.Now().Date)
-                Hours.ForEach(t => { t.IsEnabled = t.Value >= _timeProvider.Now().Hour; });
+            if (SelectedDate.Date == _timeProvider.Now.Date)
+                Hours.ForEach(t => { t.IsEnabled = t.Value >= _timeProvider.Now.Hour; });
             else
                 Hours.ForEach(t => t.IsEnabled = true);
         }
 
         private void EnableDisableMinutes()
         {
-            if (SelectedDate.Date == _timeProvider.Now().Date && ScheduleMessageHour.Value == _timeProvider.Now().Hour)
-                Minutes.ForEach(t => { t.IsEnabled = t.Value >= _timeProvider.Now().Minute; });
+            if (SelectedDate.Date == _timeProvider.Now.Date && ScheduleMessageHour.Value == _timeProvider.Now.Hour)
+                Minutes.ForEach(t => { t.IsEnabled = t.Value >= _timeProvider.Now.Minute; });
             else
                 Minutes.ForEach(t => t.IsEnabled = true);
         }
@@ -161,7 +161,7 @@ namespace TordeNia.Widget.MessagingWindow
             var dateTime = new DateTime(SelectedDate.Year, SelectedDate.Month, SelectedDate.Day,
                 ScheduleMessageHour.Value, ScheduleMessageMinute.Value, 0);
 
-            IsTimeInPast = dateTime - _timeProvider.Now() <= TimeSpan.FromMinutes(0);
+            IsTimeInPast = dateTime - _timeProvider.Now <= TimeSpan.FromMinutes(0);
         }
     }
 
@@ -180,7 +180,7 @@ namespace TordeNia.Widget.MessagingWindow
         public bool IsEnabled
         {
             get { return _isEnabled; }
-            set { SetProperty(ref _isEnabled, value, () => IsEnabled); }
+            set { SetProperty(ref _isEnabled, value, nameof(IsEnabled)); }
         }
     }
 

@@ -2,20 +2,14 @@ using CefSharp;
 using HtmlAgilityPack;
 using Microsoft.IdentityModel.Tokens;
 using TordeNia.Common;
-using TordeNia.Common.Services;
 using TordeNia.DataAccess;
 using TordeNia.DataAccess.GreetingsAndSignatures;
 using TordeNia.DataAccess.ReferenceData;
 using TordeNia.DataAccess.Selfbook;
 using TordeNia.Widget.Common;
-using TordeNia.Widget.Common.Enums;
 using TordeNia.Widget.Common.Logging;
-using TordeNia.Widget.Common.Services;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Common.Extensions;
-using TordeNia.Widget.CommonApp;
-using TordeNia.Widget.MessageSending;
-using TordeNia.Widget.Common.UI.MessageDisplay;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -25,10 +19,8 @@ using System.Net.Security;
 using System.Timers;
 using System.Windows;
 using Unity;
-using Unity.Attributes;
 using System.Windows.Controls;
 using TordeNia.Widget.Common.ViewModels;
-using TordeNia.DataAccess.Enums;
 
 namespace TordeNia.Widget.MessagingWindow
 {

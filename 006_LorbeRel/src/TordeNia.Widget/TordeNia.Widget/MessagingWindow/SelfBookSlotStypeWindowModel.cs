@@ -1,14 +1,9 @@
 using Microsoft.Win32;
 using TordeNia.Common;
 using TordeNia.DataAccess.Selfbook;
-using TordeNia.ExceptionHandling;
 using TordeNia.Widget.Commands.Application;
-using TordeNia.Widget.Commands.Web;
-using TordeNia.Widget.Component;
-using TordeNia.Widget.Helper;
 using TordeNia.Widget.talnoVikApi;
 using TordeNia.Widget.Properties;
-using TordeNia.TordeNiaTheme;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,17 +14,15 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
-using IDataFile = TordeNia.DataAccess.File.IDataFile;
 using System.Collections;
 using TordeNia.Widget.MessagingWindow;
 using TordeNia.Widget.Common.Logging;
-using static TordeNia.Common.AppConstants;
 
 namespace TordeNia.Widget.MessagingWindow
 {
     public class SelfBookSlotStypeWindowModel : Common.ViewModels.ViewModelBase, ISelfBookSlotTypeWindowModel
     {
-        private DataAccess.Selfbook.ISelfbookSlotTypeRepository _selfbookSlotTypeRepository;
+        private ISelfbookSlotTypeRepository _selfbookSlotTypeRepository;
         private string _selectedItemText;
         private string _selectedCliniciansText;
 
@@ -46,7 +39,7 @@ namespace TordeNia.Widget.MessagingWindow
         private string _friendlyAppointmentName;
         private bool _isClinicianEditingEnabled;
 
-        public SelfBookSlotStypeWindowModel(DataAccess.Selfbook.ISelfbookSlotTypeRepository selfbookSlotTypeRepository, IBuddyLoggerFactory loggerFactory)
+        public SelfBookSlotStypeWindowModel(ISelfbookSlotTypeRepository selfbookSlotTypeRepository, IBuddyLoggerFactory loggerFactory)
         {
             _logger = loggerFactory.GetLoggerFor<SelfBookSlotStypeWindowModel>();
             _selfbookSlotTypeRepository = selfbookSlotTypeRepository;
@@ -61,18 +54,18 @@ namespace TordeNia.Widget.MessagingWindow
             _appointmentTypes = new List<SelfbookAppointmentType>() {
                 new SelfbookAppointmentType
                 {
-                    FriendlyName = Resources.PrimeCare,
-                    Key = Constants.SelfbookConstant.APPOINTMENT_TYPE_PRIME_CARE
+                    DisplayText = Properties.Resources.PrimeCare,
+                    Value = Constants.SelfbookConstant.APPOINTMENT_TYPE_PRIME_CARE
                 },
                   new SelfbookAppointmentType
                 {
-                    FriendlyName = Resources.Appointment,
-                    Key = Constants.SelfbookConstant.APPOINTMENT_TYPE_APPOINTMENT
+                    DisplayText = Properties.Resources.Appointment,
+                    Value = Constants.SelfbookConstant.APPOINTMENT_TYPE_APPOINTMENT
                 },
                  new SelfbookAppointmentType
                 {
-                    FriendlyName = Resources.Procedure,
-                    Key = Constants.SelfbookConstant.APPOINTMENT_TYPE_PROCEDURE
+                    DisplayText = Properties.Resources.Procedure,
+                    Value = Constants.SelfbookConstant.APPOINTMENT_TYPE_PROCEDURE
                 }
             };
             UpdateValidityStatus();
@@ -129,9 +122,9 @@ namespace TordeNia.Widget.MessagingWindow
                 OnPropertyChanged(nameof(ShowSelectedClinicians));
             }
         }
-        public bool IsValid => _selectedItem != null && _selectedItem.SlotDuration > 0 && _selectedAppointmentType != null && !IsSensitiveSlot;
-        public bool HasZeroSlots => _selectedItem != null && _selectedItem.SlotDuration == 0 && (_selectedItem.HasSlot == null || _selectedItem.HasSlot == true);
-        public bool IsSensitiveSlot => this.SelectedItem?.HasSlot == true;
+        public bool IsValid => _selectedItem != null && _selectedItem.SlotsAvailable > 0 && _selectedAppointmentType != null && !IsSensitiveSlot;
+        public bool HasZeroSlots => _selectedItem != null && _selectedItem.SlotsAvailable == 0 && (_selectedItem.IsSensitive == null || _selectedItem.IsSensitive == true);
+        public bool IsSensitiveSlot => this.SelectedItem?.IsSensitive == true;
 
         private bool _isAdditionalSettingsVisible;
         public bool IsAdditionalSettingsVisible
@@ -155,10 +148,10 @@ namespace TordeNia.Widget.MessagingWindow
                     SetProperty(ref _selectedItem, value, nameof(SelectedItem));
                     if (_selectedItem != null)
                     {
-                        FriendlyAppointmentName = _selectedItem.Name;
+                        FriendlyAppointmentName = _selectedItem.FriendlyName;
                         OnPropertyChanged(nameof(HasZeroSlots));
                         OnPropertyChanged(nameof(IsSensitiveSlot));
-                        _ = System.Threading.Tasks.Task.Run(async () => RefreshSlotTypeStaff(value.ID.ToString()));
+                        _ = System.Threading.Tasks.Task.Run(async () => RefreshSlotTypeStaff(value.Id.ToString()));
                     }
                     IsDropDownOpen = false;
                     OnPropertyChanged(nameof(IsValid));
@@ -170,7 +163,7 @@ namespace TordeNia.Widget.MessagingWindow
 
             get
             {
-                return _sourceClinicians.OfType<Clinician>().ToList().Where(s => s.IsSelected).Select(s => s.ID).ToList();
+                return _sourceClinicians.OfType<Clinician>().ToList().Where(s => s.IsSelected).Select(s => s.Id).ToList();
             }
 
         }
@@ -198,15 +191,16 @@ namespace TordeNia.Widget.MessagingWindow
                 var response = await _selfbookSlotTypeRepository.GetSlotStaffAsync(id);
                 ((List<IClinicianSearch>)_sourceClinicians).Clear();
 
-                if (response != null && response.Records != null && response.Records.Count > 0)
+                if (response != null && response.Result != null && response.Result.Count > 0)
                 {
-                    foreach (var item in response.Records)
+                    foreach (var item in response.Result)
                     {
                         var clinician = new Clinician
                         {
-                            ID = item.SiteuserId,
-                            FriendlyName = $"{item.Title} {item.Firstname} {item.Lastname}",
-                            IsSelected = item.IsSelected
+                            Id = item.Id,
+                            ClinicianName = $"{item.Title} {item.Forename} {item.Surname}",
+                            AvailableSlots = item.AvailableSlots,
+                            IsSelected = item.AnySlotsAvailable
                         };
                         clinician.PropertyChanged += ClinicianItem_PropertyChanged;
                         ((List<IClinicianSearch>)_sourceClinicians).Add(clinician);
@@ -215,7 +209,7 @@ namespace TordeNia.Widget.MessagingWindow
                 }
                 else
                 {
-                    MessageBoxEx.ShowErrorMessageBox(AppConstants.ApplicationName, Properties.Resources.FailedLoadStaffMessage, "", Helpers.HelpPageUtil.NhsFindSlotTypes, this);
+                    MessageDialogs.DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName, Properties.Resources.FailedLoadStaffMessage, string.Empty, string.Empty, OwningWindow);
                     IsClinicianEditingEnabled = false;
                 }
                 _clinicians = new ObservableCollection<IClinicianSearch>(_sourceClinicians);
@@ -225,14 +219,14 @@ namespace TordeNia.Widget.MessagingWindow
             }
             catch (Exception e)
             {
-                MessageBoxEx.ShowErrorMessageBox(AppConstants.ApplicationName, e.Message, "", Helpers.HelpPageUtil.NhsFindSlotTypes, this);
+                MessageDialogs.DialogHandler.DisplayErrorMessage(AppConstants.ApplicationName, e.Message, string.Empty, string.Empty, OwningWindow);
             }
         }
 
 
         private void ClinicianItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            SelectedCliniciansText = string.Join(nameof(SelectedClinicians), _sourceClinicians.OfType<Clinician>().Where(s => s.IsSelected).ToList().Select(s => s.FriendlyName));
+            SelectedCliniciansText = string.Join(", ", _sourceClinicians.OfType<Clinician>().Where(s => s.IsSelected).ToList().Select(s => s.ClinicianName));
             OnPropertyChanged(nameof(ShowSelectedClinicians));
         }
 
@@ -279,7 +273,7 @@ namespace TordeNia.Widget.MessagingWindow
         public async Task InitializeAsync()
         {
             var response = await _selfbookSlotTypeRepository.GetSelfbookSlotTypesAsync();
-            _sourceItems = response.Records.OrderBy(t=> t.Name).ToArray();
+            _sourceItems = response.Result.OrderBy(t=> t.FriendlyName).ToArray();
             Items = new ObservableCollection<SlotType>(_sourceItems);
             Clinicians = new ObservableCollection<IClinicianSearch>(_clinicians);
         }
@@ -291,14 +285,14 @@ namespace TordeNia.Widget.MessagingWindow
             try
             {
                 if (SelectedItemText != null)
-                    Items = new ObservableCollection<SlotType>(_sourceItems.Where(s => s.Name.ToLowerInvariant().Contains(SelectedItemText.ToLowerInvariant())).ToList());
+                    Items = new ObservableCollection<SlotType>(_sourceItems.Where(s => s.FriendlyName.ToLowerInvariant().Contains(SelectedItemText.ToLowerInvariant())).ToList());
                 else
                     Items = new ObservableCollection<SlotType>(_sourceItems);
             }
             catch (Exception e)
             {
                 OnPropertyChanged(nameof(HasZeroSlots));
-                _logger.LogError(e, "Error| Error filtering clinician slot names.", "");
+                _logger.Error(e, "Error| Error filtering clinician slot names.");
             }
         }
 
@@ -321,9 +315,9 @@ namespace TordeNia.Widget.MessagingWindow
         {
             if (_sourceClinicians != null)
             {
-                if(_sourceClinicians.OfType<Clinician>()?.Where(s=>s.ID == clinician.ID)?.Count()>1)
+                if(_sourceClinicians.OfType<Clinician>()?.Where(s=>s.Id == clinician.Id)?.Count()>1)
                 {
-                    _sourceClinicians.OfType<Clinician>().Where(s => s.ID == clinician.ID).First().IsSelected = !clinician.IsSelected;
+                    _sourceClinicians.OfType<Clinician>().Where(s => s.Id == clinician.Id).First().IsSelected = !clinician.IsSelected;
                 }
             }
         }
@@ -341,7 +335,7 @@ namespace TordeNia.Widget.MessagingWindow
                             ((ObservableCollection<IClinicianSearch>)_clinicians).Add(slot);
                             continue;
                         }
-                        else if (((Clinician)slot).FriendlyName.ToLowerInvariant().Contains(CliniciansSearchText.ToLowerInvariant()))
+                        else if (((Clinician)slot).ClinicianName.ToLowerInvariant().Contains(CliniciansSearchText.ToLowerInvariant()))
                         {
                             ((ObservableCollection<IClinicianSearch>)_clinicians).Add(slot);
                             continue;
@@ -356,7 +350,7 @@ namespace TordeNia.Widget.MessagingWindow
             }
             catch (Exception e)
             {
-                _logger.LogError(e, "Error| Error filtering clinician slot names.", "");
+                _logger.Error(e, "Error| Error filtering clinician slot names.");
             }
         }
 
@@ -364,23 +358,23 @@ namespace TordeNia.Widget.MessagingWindow
         {
             if (SelectedItem == null)
             {
-                AttachButtonTooltip = Resources.SelfBookingNameIsMissingErrorMessage;
+                AttachButtonTooltip = Properties.Resources.SelfBookingNameIsMissingErrorMessage;
             }
             else if (HasZeroSlots)
             {
-                AttachButtonTooltip = Resources.SelfBookingZeroSlotErrorMessage;
+                AttachButtonTooltip = Properties.Resources.SelfBookingZeroSlotErrorMessage;
             }
             else if (IsSensitiveSlot)
             {
-                AttachButtonTooltip = Resources.SelfBookingSensitiveSlotErrorMessage;
+                AttachButtonTooltip = Properties.Resources.SelfBookingSensitiveSlotErrorMessage;
             }
             else if (SelectedAppointmentType == null)
             {
-                AttachButtonTooltip = Resources.SelfBookingSelectAppointmentTypeMessage;
+                AttachButtonTooltip = Properties.Resources.SelfBookingSelectAppointmentTypeMessage;
             }
             else
             {
-                AttachButtonTooltip = Resources.AddToView;
+                AttachButtonTooltip = Properties.Resources.AddToView;
             }
             OnPropertyChanged(nameof(AttachButtonTooltip));
         }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using TordeNia.Common;
 using TordeNia.Common.Enums;
-using TordeNia.Common.SettingsProvider;
 using TordeNia.DataAccess.Messaging;
 using TordeNia.DataAccess.Patient;
 using TordeNia.Widget.BuddyCommon;
@@ -13,7 +12,6 @@ using TordeNia.Widget.ClinicalSystemBackgroundSave;
 using TordeNia.Widget.Commands.Application;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.Logging;
-using TordeNia.Widget.Common.Models;
 using TordeNia.Widget.Common.UserConfirmation;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.DataAccess.InTray;
@@ -21,7 +19,6 @@ using TordeNia.Widget.DataAccess.Messaging;
 using TordeNia.Widget.Manager;
 using TordeNia.Widget.Maintenance;
 using TordeNia.Widget.MessagingWindow;
-using TordeNia.Widget.MessagingWindow.Email;
 using TordeNia.Widget.PatientSelection;
 
 namespace TordeNia.Widget.Email

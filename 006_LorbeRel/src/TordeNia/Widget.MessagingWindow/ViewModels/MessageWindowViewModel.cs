@@ -7,24 +7,16 @@ using System.Windows.Input;
 
 using HtmlAgilityPack;
 
-using TordeNia.ClinicalSystems.Abstractions.Models;
 using TordeNia.Common;
 using TordeNia.DataAccess.MessageTemplates;
-using TordeNia.Widget.BuddyCommon.Communication;
 using TordeNia.Widget.BuddyCommon.Exceptions;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.Common.Composition;
-using TordeNia.Widget.Common.Dialogs;
-using TordeNia.Widget.Common.UiControls.Notification;
 using TordeNia.Widget.Commands.Application;
 using TordeNia.Widget.Common.ViewModels;
-using TordeNia.Widget.Common.Web;
-using TordeNia.Widget.Direct;
-using TordeNia.Widget.Instructions.Models;
 using TordeNia.Widget.talnoVikApi;
 using TordeNia.Widget.Maintenance;
 using TordeNia.Widget.MessageTemplates;
-using TordeNia.Widget.MessagingWindow.Models;
 
 using Unity;
 
@@ -183,13 +175,13 @@ namespace TordeNia.Widget.MessagingWindow
         {
             try
             {
-                _collapsedCategories = _settingsManager.CollapsedMessageCategories == string.Empty
+                _collapsedCategories = _settingsManager.CollapsedCategories == string.Empty
                     ? new List<int>()
-                    : _settingsManager.CollapsedMessageCategories.Split(',').Select(s => int.Parse(s)).ToList();
+                    : _settingsManager.CollapsedCategories.Split(',').Select(s => int.Parse(s)).ToList();
 
-                _recentlyUsedTemplatesIds = _settingsManager.RecentlyUsedTemplatesIds == string.Empty
+                _recentlyUsedTemplatesIds = _settingsManager.RecentlyUsedTemplates == string.Empty
                     ? new List<int>()
-                    : _settingsManager.RecentlyUsedTemplatesIds.Split(',').Select(s => int.Parse(s)).ToList();
+                    : _settingsManager.RecentlyUsedTemplates.Split(',').Select(s => int.Parse(s)).ToList();
 
                 _recentlyUsedTemplates = new List<TemplateViewModel>();
 
@@ -197,28 +189,28 @@ namespace TordeNia.Widget.MessagingWindow
                 GetTemplateCategoriesResponse categories  = await Task.Run(this.GetCategoriesFromTemplates);
                 
                 //Initialize categories
-                _categories = categories.Categories
-                                        .OrderBy(c => c.Name)
+                _categories = categories.TemplateCategories
+                                        .OrderBy(c => c.name)
                                         .Select(c =>
-                                                    new CategoryViewModel(c, templatesResponse.Templates.Where(t => t.CategoryId == c.Id)
-                                                                                              .OrderBy(t => t.Title)
+                                                    new CategoryViewModel(c, templatesResponse.Templates.Where(t => t.categoryId == c.id)
+                                                                                              .OrderBy(t => t.name)
                                                                                               .Select(t => new TemplateViewModel(t))
                                                                                               .ToArray())
                                            ).ToArray();
 
                 PqTemplate[] pqTemplates = await _templateRepository.GetPqTemplatesAsync(false);
 
-                _pqTemplates = pqTemplates.OrderBy(t => t.Name).Select(t => new TemplateViewModel(t)).ToArray();
+                _pqTemplates = pqTemplates.OrderBy(t => t.name).Select(t => new TemplateViewModel(t)).ToArray();
                 
                 //Populate recently used templates.
                 foreach (var item in _recentlyUsedTemplatesIds)
                 {                    
-                    var addTemplate = templatesResponse.Templates.Where(t => t.TemplateId == item).FirstOrDefault();
+                    var addTemplate = templatesResponse.Templates.Where(t => t.id == item).FirstOrDefault();
 
                     if (addTemplate != null)
                         _recentlyUsedTemplates.Add(new TemplateViewModel(addTemplate));
 
-                    var addPqTemplate = pqTemplates.Where(t => t.TemplateId == item).FirstOrDefault();
+                    var addPqTemplate = pqTemplates.Where(t => t.id == item).FirstOrDefault();
                     
                     if (addPqTemplate != null)
                         _recentlyUsedTemplates.Add(new TemplateViewModel(addPqTemplate));
@@ -233,7 +225,7 @@ namespace TordeNia.Widget.MessagingWindow
                 throw new OperationFailedException("Loading templates", ex);
             }
 
-            _categoryFilter = TemplateCategoryFilter.all;
+            _categoryFilter = TemplateCategoryFilter.AllTemplates;
             this.FilterTemplates();
         }
 
@@ -271,7 +263,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 try
                 {
-                    int? id = SelectedTemplate?.Template.TemplateId;
+                    int? id = SelectedTemplate?.Template.id;
 
                     TordeNia.Widget.MessageTemplates.Template templateFile = id.HasValue
                             ?
@@ -300,7 +292,7 @@ namespace TordeNia.Widget.MessagingWindow
 
             var window = _patientQuestionnaireViewerWindowFactory();
 
-            window.Initialise(item);
+            window.PatientQuestionnaireId = item;
             window.Owner = Application.Current.MainWindow;
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
@@ -327,15 +319,15 @@ namespace TordeNia.Widget.MessagingWindow
 
             if (category != null)
             {                  
-                if (!category.IsPinned)
-                    _collapsedCategories.Remove(category.Category.Id);
+                if (!category.IsTemplateListVisible)
+                    _collapsedCategories.Remove(category.TemplateCategory.id);
                 else
-                    _collapsedCategories.Add(category.Category.Id);                    
+                    _collapsedCategories.Add(category.TemplateCategory.id);                    
 
-                _settingsManager.CollapsedMessageCategories =
+                _settingsManager.CollapsedCategories =
                     string.Join(",", _collapsedCategories);
 
-                category.Refresh();                   
+                category.ShowHideTemplate();                   
                
                 RestoreSelectedItem();
 
@@ -364,7 +356,7 @@ namespace TordeNia.Widget.MessagingWindow
         //Asynchronously dispatch (we don't need to wait for the response)
         public async void PrePopulateTemplate(int id)
         {
-            var pqTemplate = Templates.OfType<TemplateViewModel>().Where(s => s.Template.TemplateId == id).FirstOrDefault();
+            var pqTemplate = Templates.OfType<TemplateViewModel>().Where(s => s.Template.id == id).FirstOrDefault();
 
             if (pqTemplate != null)
             {
@@ -372,7 +364,7 @@ namespace TordeNia.Widget.MessagingWindow
                 return;
             }
 
-            var nonPqTemplate = Templates.OfType<PqTemplate>().Where(s => s.TemplateId == id).FirstOrDefault();
+            var nonPqTemplate = Templates.OfType<PqTemplate>().Where(s => s.id == id).FirstOrDefault();
 
             await SetSelectedItemAsync((ITemplateListItemViewModel)nonPqTemplate);
         }
@@ -393,6 +385,40 @@ namespace TordeNia.Widget.MessagingWindow
             this.SelectedTemplateText = string.Empty;
             this.SelectedTemplate = null;
             TemplateReset?.Invoke(this, EventArgs.Empty);
+        }
+
+        private bool IsPqTemplateSelected() => SelectedTemplate?.Template is PqTemplate;
+
+        /// <summary>
+        /// Lists the categories of the current filter with the templates whose name holds the text typed;
+        /// a collapsed category shows its name only.
+        /// </summary>
+        private void FilterTemplates()
+        {
+            if (_categories == null)
+                return;
+
+            var text = SelectedTemplateText ?? string.Empty;
+            var categories = _categoryFilter == TemplateCategoryFilter.Pqs
+                ? new[] { new CategoryViewModel(new TemplateCategory { id = _questionnairesID, name = "Questionnaires" }, _pqTemplates) }
+                : new[] { new CategoryViewModel(new TemplateCategory { id = _recentlyUsedId, name = "Recently used" }, _recentlyUsedTemplates) }.Concat(_categories);
+
+            var items = new List<ITemplateListItemViewModel>();
+            foreach (var category in categories)
+            {
+                var templates = category.TemplateViewModels.Where(t => (t.Name ?? string.Empty).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+                if (templates.Count == 0)
+                    continue;
+
+                var isExpanded = !_collapsedCategories.Contains(category.TemplateCategory.id);
+                category.IsTemplateListVisible = isExpanded;
+                templates.ForEach(t => t.IsTemplateVisible = isExpanded);
+
+                items.Add(category);
+                items.AddRange(templates);
+            }
+
+            Items = items;
         }
         #endregion
 

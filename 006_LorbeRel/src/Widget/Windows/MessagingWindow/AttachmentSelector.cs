@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using TordeNia.DataAccess.Selfbook;
-using TordeNia.Widget.DataAccess.Patient;
 
 namespace TordeNia.Widget.MessagingWindow
 {
@@ -25,6 +24,8 @@ namespace TordeNia.Widget.MessagingWindow
         private readonly IUserConfirmationProvider _userConfirmationProvider;
 
         private Guid _attachmentId;
+
+        private const string AttachmentLimitExceeded = "No more than {0} files can be attached. Please remove some and try again.";
 
         public AttachmentSelector(IFileSystemRepository fileSystemRepository, 
             IBuddyState buddyState,
@@ -49,7 +50,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         public FileInfo PatientCareSummary { get; private set; }
 
-        public Condition ConditionInfo { get; private set; }
+        public TordeNia.DataAccess.NHS.Condition ConditionInfo { get; private set; }
 
         public SlotType SelfbookSlot { get; private set; }
         public SelfbookAppointmentType SelfbookAppointmentType { get; private set; }
@@ -99,10 +100,10 @@ namespace TordeNia.Widget.MessagingWindow
                     // and it crosses limit and user says no to proceed
                     if (currentFileCount + filePickerWindow.FilesToAttach_FullPath.Count > maxFileCount)
                     {
-                        _userConfirmationProvider.GetUserConfirmationAsync(
-                            this,
-                            string.Format(SC.Attachment_ExceedLimitPleaseReduceAndTryAgain.Localize(), maxFileCount),
-                            SC.Global_OK.Localize());
+                        _userConfirmationProvider.ConfirmAsync(
+                            OwningWindow,
+                            string.Format(AttachmentLimitExceeded, maxFileCount),
+                            "OK");
                     }
                     else 
                     {
@@ -121,7 +122,7 @@ namespace TordeNia.Widget.MessagingWindow
             }
             catch (Exception ex)
             {
-                Log.ErrorWithBuddy("AttachmentSelector", "AttachFileFromClinicalSystem", ex.Message, "", "Failed to open clinical file exporter", InstanceId);
+                System.Diagnostics.Trace.TraceError("AttachmentSelector.AttachFileFromClinicalSystem {0}: Failed to open clinical file exporter: {1}", InstanceId, ex);
                 filePickerWindow.Close();
                 AttachmentWindowClosed?.Invoke(this, EventArgs.Empty);
             }
@@ -140,10 +141,10 @@ namespace TordeNia.Widget.MessagingWindow
             // and it crosses limit and user says no to proceed
             if (currentFileCount + files.Count > maxFileCount)
             {
-                _userConfirmationProvider.GetUserConfirmationAsync(
-                    this,
-                    string.Format(SC.Attachment_ExceedLimitPleaseReduceAndTryAgain.Localize(), maxFileCount),
-                    SC.Global_OK.Localize());
+                _userConfirmationProvider.ConfirmAsync(
+                    OwningWindow,
+                    string.Format(AttachmentLimitExceeded, maxFileCount),
+                    "OK");
                 return;
             }
             foreach(var file in files)
@@ -175,24 +176,24 @@ namespace TordeNia.Widget.MessagingWindow
         public void AttachPatientCareSummary(string patientId, int currentFileCount, int maxFileCount)
         {
             var patientCareSummaryWindow = _attachPatientCareSummaryWindowFactory();
-            patientCareSummaryWindow.AttachmentSelector = this;
+            patientCareSummaryWindow.InstanceId = InstanceId;
             patientCareSummaryWindow.PatientId = patientId;
             patientCareSummaryWindow.Owner = OwningWindow;
             patientCareSummaryWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            patientCareSummaryWindow.SetTextBoxToClinicalSystemFolder();
+            patientCareSummaryWindow.RetrievePatientCareSummary();
             var dialogResult = patientCareSummaryWindow.ShowDialog();
             if (dialogResult == true)
             {
                 if (currentFileCount > maxFileCount)
                 {
-                    _userConfirmationProvider.GetUserConfirmationAsync(
-                        this,
-                        string.Format(SC.Attachment_ExceedLimitPleaseReduceAndTryAgain.Localize(), maxFileCount),
-                        SC.Global_OK.Localize());
+                    _userConfirmationProvider.ConfirmAsync(
+                        OwningWindow,
+                        string.Format(AttachmentLimitExceeded, maxFileCount),
+                        "OK");
                 }
-                else if (IsAttachmentOk(new FileInfo(patientCareSummaryWindow.PatienCareSummaryFile_FullPath)))
+                else if (IsAttachmentOk(new FileInfo(patientCareSummaryWindow.PatientCareSummaryFilename)))
                 {
-                    UpdatePatientCareSummary(new FileInfo(patientCareSummaryWindow.PatienCareSummaryFile_FullPath));
+                    UpdatePatientCareSummary(new FileInfo(patientCareSummaryWindow.PatientCareSummaryFilename));
                 }
             }
         }
@@ -206,9 +207,9 @@ namespace TordeNia.Widget.MessagingWindow
             var result = selfbookWindow.ShowDialog();
             if (result == true)
             {
-                SelfbookSlot = selfbookWindow.SelectedSlot;
+                SelfbookSlot = selfbookWindow.SelectedSlotType;
                 SelfbookAppointmentType = selfbookWindow.SelectedAppointmentType;
-                SelfbookRequestedClinicians = selfbookWindow.RequestedClinicians;
+                SelfbookRequestedClinicians = selfbookWindow.SelectedClinicians;
 
                 SelfbookAttachmentChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -227,7 +228,7 @@ namespace TordeNia.Widget.MessagingWindow
             var result = selfbookWindow.ShowDialog();
             if (result == true)
             {
-                SelfbookSlot = selfbookWindow.SelectedSlot;
+                SelfbookSlot = selfbookWindow.SelectedSlotType;
                 SelfbookAttachmentChanged?.Invoke(this, EventArgs.Empty);
             }
             else
@@ -245,19 +246,19 @@ namespace TordeNia.Widget.MessagingWindow
         private bool IsAttachmentOk(FileInfo attachmentInfo)
         {
             // PMS-5458: only check size
-            if (attachmentInfo.Length > _settingsProvider.AttachmentMaxSize)
+            if (attachmentInfo.Length > _settingsProvider.MaxAttachmentSizeInBytes)
             {
-                var errMessage = BuddyErrorMessage.Create(SC.Attachment_FileOverSizeLimit.Localize()); // "Attachment file has exceeded the limit. Please check the details."
+                var errMessage = "The attachment {0} is larger than the limit. ";
                 var message = string.Format(errMessage, attachmentInfo.Name);
                 message += string.Format(
                    "{0} {1} KB\n\n",
-                   SC.Attachment_MaximumAllowedAttachmentSizeIs.Localize(),
-                   _settingsProvider.AttachmentMaxSize);
+                   "The maximum attachment size is",
+                   _settingsProvider.MaxAttachmentSizeInBytes / 1024);
 
-                _userConfirmationProvider.GetUserConfirmationAsync(
-                    this,
+                _userConfirmationProvider.ConfirmAsync(
+                    OwningWindow,
                     message,
-                    SC.Global_OK.Localize());
+                    "OK");
                 return false;
             }
             return true;

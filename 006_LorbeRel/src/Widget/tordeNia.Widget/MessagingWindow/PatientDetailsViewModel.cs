@@ -40,6 +40,7 @@ namespace TordeNia.Widget.MessagingWindow
         bool _isNHSAppAvailable;
         bool _isEmailAvailable;
         PatientUpdate _patientUpdate;
+        bool AttemptingPatientLoad;
 
 
         public List<ICommunicationChannel> CommunicationChannels { get; set; } = new List<ICommunicationChannel>();
@@ -128,8 +129,8 @@ namespace TordeNia.Widget.MessagingWindow
                 SetProperty(ref _selectedCommunicationChannel, value);
                 if (value != null)
                 {
-                    PatientContactDetails = value.Recipient;
-                    PatientContactChannel = value.CommunicationChannel;
+                    PatientContactDetails = value.Content;
+                    PatientContactChannel = value.Type;
                 }
                 UpdateConsentStatus(_patientUpdate);
                 UpdateContactChannelWarningStatus(_patientDetailsSource.LastMessageStatus);
@@ -159,17 +160,17 @@ namespace TordeNia.Widget.MessagingWindow
             var preferredChannel = state?.ToString();
             if (string.Equals(preferredChannel, "SMS", StringComparison.OrdinalIgnoreCase))
             {
-                SelectedCommunicationChannel = CommunicationChannels.Where(s => s.CommunicationChannel == TordeNia.Common.Enums.PatientContactChannel.SMS).First();
+                SelectedCommunicationChannel = CommunicationChannels.Where(s => s.Type == TordeNia.Common.Enums.PatientContactChannel.SMS).First();
             }
             else
             if (string.Equals(preferredChannel, "NHSApp", StringComparison.OrdinalIgnoreCase))
             {
-                SelectedCommunicationChannel = CommunicationChannels.Where(s => s.CommunicationChannel == TordeNia.Common.Enums.PatientContactChannel.NHSApp).First();
+                SelectedCommunicationChannel = CommunicationChannels.Where(s => s.Type == TordeNia.Common.Enums.PatientContactChannel.NHSApp).First();
             }
             else
             if (string.Equals(preferredChannel, "Email", StringComparison.OrdinalIgnoreCase))
             {
-                SelectedCommunicationChannel = CommunicationChannels.Where(s => s.CommunicationChannel == TordeNia.Common.Enums.PatientContactChannel.Email).First();
+                SelectedCommunicationChannel = CommunicationChannels.Where(s => s.Type == TordeNia.Common.Enums.PatientContactChannel.Email).First();
             }
         }
 
@@ -229,8 +230,8 @@ namespace TordeNia.Widget.MessagingWindow
         async Task ExecuteRefreshPatientDetailsAsync()
         {
             IsRefreshing = true;
-            await Task.Run(() => _buddyState.TryLoadPatientAsync(false, true)).ConfigureAwait(true);
-            await _patientDetailsSource.LastMessageForPatientAsync(true).ConfigureAwait(true);
+            await Task.Run(() => _buddyState.RefreshClinicalSystemState(true, System.Threading.CancellationToken.None)).ConfigureAwait(true);
+            await _patientDetailsSource.RefreshAsync(true).ConfigureAwait(true);
             UpdatePatientDetalis();
             IsRefreshing = false;
         }
@@ -241,28 +242,28 @@ namespace TordeNia.Widget.MessagingWindow
         public void UpdatePatientDetalis()
         {
             AttemptingPatientLoad = true;
-            var patient = _patientDetailsSource.Patient;
+            var patient = _patientDetailsSource.SelectedPatientUpdate;
             if (patient != null)
             {
                 PatientId = patient.ClinicalSystemId;
-                PatientName = patient.PatientName;
-                PatientContactDetails = Convert.ToString(patient.Phone);
+                PatientName = patient.FullName;
+                PatientContactDetails = Convert.ToString(patient.MobileNumber);
                 NhsNumber = patient.NhsNumber;
-                var dob = Convert.ToDateTime(patient.Dob);
+                var dob = Convert.ToDateTime(patient.DateOfBirth);
                 DateOfBirth = dob.ToString("dd-MM-yyyy");
                 var gender = string.IsNullOrEmpty(patient.Gender) ? "?" : patient.Gender[0].ToString();
-                PatientNameAgeGender = string.Format("{0} ({1}, {2})", PatientName, DateHelper.CalculateAge(dob, _timeProvider.Now), gender);
-                AcceptChanges();
+                PatientNameAgeGender = string.Format("{0} ({1}, {2})", PatientName, CalculateAge(dob, _timeProvider.Now), gender);
+                ResetIsEdited();
                 UpdateContactChannelWarningStatus(_patientDetailsSource.LastMessageStatus);
             }
             else
             {
-                PatientId = Common.Constants.NONE_AVAILABLE;
-                PatientName = Common.Constants.NONE_AVAILABLE;
-                PatientContactDetails = Common.Constants.NONE_AVAILABLE;
-                NhsNumber = Common.Constants.NONE_AVAILABLE;
-                DateOfBirth = Common.Constants.NONE_AVAILABLE;
-                PatientNameAgeGender = Common.Constants.NONE_AVAILABLE;
+                PatientId = Constants.NONE_AVAILABLE;
+                PatientName = Constants.NONE_AVAILABLE;
+                PatientContactDetails = Constants.NONE_AVAILABLE;
+                NhsNumber = Constants.NONE_AVAILABLE;
+                DateOfBirth = Constants.NONE_AVAILABLE;
+                PatientNameAgeGender = Constants.NONE_AVAILABLE;
             }
             _patientUpdate = patient;
             UpdateConsentStatus(_patientUpdate);
@@ -291,36 +292,36 @@ namespace TordeNia.Widget.MessagingWindow
             switch (selectedCommunicationChannel)
             {
                 case TordeNia.Common.Enums.PatientContactChannel.Email:
-                    if (lastMessageStatus.EmailMessage is not null)
+                    if (lastMessageStatus?.LastNHSMailStatus is not null)
                     {
-                        if (lastMessageStatus.EmailMessage.MessageStatusId.ToString().Equals("Failed"))
+                        if (lastMessageStatus.LastNHSMailStatus.LastStatus == "Failed")
                         {
                             IsCommunicationChannelWarningShown = true;
-                            CommunicationChannelWarning = lastMessageStatus.EmailMessage.ErrorMessage;
+                            CommunicationChannelWarning = lastMessageStatus.LastNHSMailStatus.Message;
                             return;
                         }
                     }
                     IsCommunicationChannelWarningShown = false;
                     break;
                 case TordeNia.Common.Enums.PatientContactChannel.SMS:
-                    if (lastMessageStatus.SmsMessage is not null)
+                    if (lastMessageStatus?.LastSMSStatus is not null)
                     {
-                        if (lastMessageStatus.SmsMessage.MessageStatusId.ToString().Equals("Failed"))
+                        if (lastMessageStatus.LastSMSStatus.LastStatus == "Failed")
                         {
                             IsCommunicationChannelWarningShown = true;
-                            CommunicationChannelWarning = lastMessageStatus.SmsMessage.ErrorMessage;
+                            CommunicationChannelWarning = lastMessageStatus.LastSMSStatus.Message;
                             return;
                         }
                     }
                     IsCommunicationChannelWarningShown = false;
                     break;
                 case TordeNia.Common.Enums.PatientContactChannel.NHSApp:
-                    if (lastMessageStatus.NhsAppMessage is not null)
+                    if (lastMessageStatus?.LastNHSAppStatus is not null)
                     {
-                        if (lastMessageStatus.NhsAppMessage.MessageStatusId.ToString().Equals("Failed"))
+                        if (lastMessageStatus.LastNHSAppStatus.LastStatus == "Failed")
                         {
                             IsCommunicationChannelWarningShown = true;
-                            CommunicationChannelWarning = lastMessageStatus.NhsAppMessage.ErrorMessage;
+                            CommunicationChannelWarning = lastMessageStatus.LastNHSAppStatus.Message;
                             return;
                         }
                     }
@@ -331,15 +332,15 @@ namespace TordeNia.Widget.MessagingWindow
 
         public void RefreshCommunicationChannels()
         {
-            var patient = _patientDetailsSource.CommunicationDetails;
+            var patient = _patientDetailsSource.SelectedPatientCommunicationDetails;
             CommunicationChannels.Clear();
             if (patient != null)
             {
-                var practiceInfo = _connectRepository.PracticeInfo(_buddyState.AccessToken);
+                var practiceInfo = _connectRepository.GetPracticeInfo(_buddyState.LoggedInToken);
                 if (AllowedPatientContactChannels.Contains(TordeNia.Common.Enums.PatientContactChannel.SMS))
                 {
                     var smsChannel = new SMSCommunicationChannel();
-                    smsChannel.UpdateRecipient(patient.Mobile);
+                    smsChannel.Content = patient.MobileNumber;
                     CommunicationChannels.Add(smsChannel);
                     IsSMSAvailable = true;
                 }
@@ -347,14 +348,14 @@ namespace TordeNia.Widget.MessagingWindow
                 {
                     IsSMSAvailable = false;
                 }
-                if (practiceInfo.NhsAppEnabled)
+                if (practiceInfo.EnableNHSAppMessaging)
                 {
                     if (AllowedPatientContactChannels.Contains(TordeNia.Common.Enums.PatientContactChannel.NHSApp))
                     {
-                        if (patient.IsNhsAppEnabled)
+                        if (patient.NHSAppEnrolled)
                         {
                             var nhsAppChannel = new NHSAppCommunicationChannel();
-                            nhsAppChannel.UpdateRecipient("NHS App Available");
+                            nhsAppChannel.Content = "NHS App Available";
                             CommunicationChannels.Add(nhsAppChannel);
                             IsNHSAppAvailable = true;
                         }
@@ -374,21 +375,21 @@ namespace TordeNia.Widget.MessagingWindow
                 }
 
 
-                if (practiceInfo.EmailEnabled)
+                if (practiceInfo.EnableNHSMail)
                 {
                     if (AllowedPatientContactChannels.Contains(TordeNia.Common.Enums.PatientContactChannel.Email))
                     {
-                        if (!string.IsNullOrEmpty(patient.Email))
+                        if (!string.IsNullOrEmpty(patient.EmailAddress))
                         {
                             var emailChannel = new EmailCommunicationChannel();
-                            emailChannel.UpdateRecipient(patient.Email);
+                            emailChannel.Content = patient.EmailAddress;
                             CommunicationChannels.Add(emailChannel);
                             IsEmailAvailable = true;
                         }
                         else
                         {
                             var emailChannel = new EmailCommunicationChannel();
-                            emailChannel.UpdateRecipient(string.Empty);
+                            emailChannel.Content = string.Empty;
                             CommunicationChannels.Add(emailChannel);
                             IsEmailAvailable = false;
                         }
@@ -410,14 +411,14 @@ namespace TordeNia.Widget.MessagingWindow
                 {
                     if (SelectedCommunicationChannel is null)
                     {
-                        if (practiceInfo.CommSetting.ToString().Equals("SMS"))
+                        if (practiceInfo.PrimaryMessagingChannel.Equals("SMS"))
                         {
                             if (CommunicationChannels.
-                                Where(s => s.CommunicationChannel == TordeNia.Common.Enums.PatientContactChannel.SMS)
+                                Where(s => s.Type == TordeNia.Common.Enums.PatientContactChannel.SMS)
                                 .Count() > 0)
                             {
                                 SelectedCommunicationChannel =
-                                CommunicationChannels.Where(s => s.CommunicationChannel
+                                CommunicationChannels.Where(s => s.Type
                                 == TordeNia.Common.Enums.PatientContactChannel.SMS).First();
                             }
                             else
@@ -425,14 +426,14 @@ namespace TordeNia.Widget.MessagingWindow
                                 SelectedCommunicationChannel = CommunicationChannels.First();
                             }
                         }
-                        else if (practiceInfo.CommSetting.ToString().Equals("Email"))
+                        else if (practiceInfo.PrimaryMessagingChannel.Equals("Email"))
                         {
                             if (CommunicationChannels.
-                                Where(s => s.CommunicationChannel == TordeNia.Common.Enums.PatientContactChannel.Email)
+                                Where(s => s.Type == TordeNia.Common.Enums.PatientContactChannel.Email)
                                 .Count() > 0)
                             {
                                 SelectedCommunicationChannel =
-                                CommunicationChannels.Where(s => s.CommunicationChannel
+                                CommunicationChannels.Where(s => s.Type
                                 == TordeNia.Common.Enums.PatientContactChannel.Email).First();
                             }
                             else
@@ -462,24 +463,24 @@ namespace TordeNia.Widget.MessagingWindow
                 try
                 {
                     SelectedCommunicationChannel = null;
-                    await _patientDetailsSource.LastMessageForPatientAsync(false).ConfigureAwait(true);
-                    _ = _dispatchProvider.Dispatch(() => UpdatePatientDetalis());
+                    await _patientDetailsSource.RefreshAsync(false).ConfigureAwait(true);
+                    _dispatchProvider.BeginInvoke(() => UpdatePatientDetalis());
                 }
                 catch (Exception)
                 {
-                    _ = _dispatchProvider.Dispatch(() => PatientNotInConnect?.Invoke(this, EventArgs.Empty));
+                    _dispatchProvider.BeginInvoke(() => PatientNotInConnect?.Invoke(this, EventArgs.Empty));
                 }
             }
             else
             {
                 try
                 {
-                    await _patientDetailsSource.LoadPatientAsync().ConfigureAwait(true);
-                    _ = _dispatchProvider.Dispatch(() => PatientOutOfSync?.Invoke(this, EventArgs.Empty));
+                    await _patientDetailsSource.TryRefreshAsync().ConfigureAwait(true);
+                    _dispatchProvider.BeginInvoke(() => PatientOutOfSync?.Invoke(this, EventArgs.Empty));
                 }
                 catch (Exception)
                 {
-                    _ = _dispatchProvider.Dispatch(() => PatientNotInConnect?.Invoke(this, EventArgs.Empty));
+                    _dispatchProvider.BeginInvoke(() => PatientNotInConnect?.Invoke(this, EventArgs.Empty));
                 }
             }
         }
@@ -494,6 +495,12 @@ namespace TordeNia.Widget.MessagingWindow
             UpdateConsentStatus(patient);
         }
 
+        static int CalculateAge(DateTime dateOfBirth, DateTime now)
+        {
+            var age = now.Year - dateOfBirth.Year;
+            return dateOfBirth.Date > now.Date.AddYears(-age) ? age - 1 : age;
+        }
+
         public void Dispose()
         {
             _buddyState.ClinicalSystem.PatientChanged -= ClinicalSystem_PatientChanged;
@@ -505,7 +512,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 if (patient.SmsConsent.Value)
                 {
-                    Consent = ClinicalSystemConsent.Optin;
+                    Consent = ClinicalSystemConsent.ConsentGiven;
                 }
             }
 
@@ -515,27 +522,27 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 switch (consent)
                 {
-                    case ClinicalSystemConsent.NotAsked:
-                        Consent = ClinicalSystemConsent.NotAsked;
-                        ConsentText = Common.Constants.CONSENT_NOT_KNOWN;
-                        ConsentExplanation = Common.Constants.SMS_CONSENT_NOT_KNOWN_TEXT;
+                    case ClinicalSystemConsent.ConsentUnknown:
+                        Consent = ClinicalSystemConsent.ConsentUnknown;
+                        ConsentText = Constants.CONSENT_NOT_KNOWN;
+                        ConsentExplanation = Constants.SMS_CONSENT_NOT_KNOWN_TEXT;
                         return;
-                    case ClinicalSystemConsent.Optin:
-                        Consent = ClinicalSystemConsent.Optin;
-                        ConsentText = Common.Constants.CONSENT_OPT_IN;
-                        ConsentExplanation = Common.Constants.SMS_CONSENT_OPT_IN_TEXT;
+                    case ClinicalSystemConsent.ConsentGiven:
+                        Consent = ClinicalSystemConsent.ConsentGiven;
+                        ConsentText = Constants.CONSENT_OPT_IN;
+                        ConsentExplanation = Constants.SMS_CONSENT_OPT_IN_TEXT;
                         return;
-                    case ClinicalSystemConsent.Optout:
-                        Consent = ClinicalSystemConsent.Optout;
-                        ConsentText = Common.Constants.CONSENT_OPT_OUT;
-                        ConsentExplanation = Common.Constants.SMS_CONSENT_OPT_OUT_TEXT;
+                    case ClinicalSystemConsent.ConsentDeclined:
+                        Consent = ClinicalSystemConsent.ConsentDeclined;
+                        ConsentText = Constants.CONSENT_OPT_OUT;
+                        ConsentExplanation = Constants.SMS_CONSENT_OPT_OUT_TEXT;
                         return;
                 }
             }
 
             Consent = null;
-            ConsentText = Common.Constants.NONE_AVAILABLE;
-            ConsentExplanation = Common.Constants.NONE_AVAILABLE;
+            ConsentText = Constants.NONE_AVAILABLE;
+            ConsentExplanation = Constants.NONE_AVAILABLE;
         }
         void UpdateEmailConsent(PatientUpdate patient)
         {
@@ -543,7 +550,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 if (patient.SmsConsent.Value)
                 {
-                    Consent = ClinicalSystemConsent.Optin;
+                    Consent = ClinicalSystemConsent.ConsentGiven;
                 }
             }
 
@@ -553,27 +560,27 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 switch (consent)
                 {
-                    case ClinicalSystemConsent.NotAsked:
-                        Consent = ClinicalSystemConsent.NotAsked;
-                        ConsentText = Common.Constants.CONSENT_NOT_KNOWN;
-                        ConsentExplanation = Common.Constants.EMAIL_CONSENT_NOT_KNOWN_TEXT;
+                    case ClinicalSystemConsent.ConsentUnknown:
+                        Consent = ClinicalSystemConsent.ConsentUnknown;
+                        ConsentText = Constants.CONSENT_NOT_KNOWN;
+                        ConsentExplanation = Constants.EMAIL_CONSENT_NOT_KNOWN_TEXT;
                         return;
-                    case ClinicalSystemConsent.Optin:
-                        Consent = ClinicalSystemConsent.Optin;
-                        ConsentText = Common.Constants.CONSENT_OPT_IN;
-                        ConsentExplanation = Common.Constants.EMAIL_CONSENT_OPT_IN_TEXT;
+                    case ClinicalSystemConsent.ConsentGiven:
+                        Consent = ClinicalSystemConsent.ConsentGiven;
+                        ConsentText = Constants.CONSENT_OPT_IN;
+                        ConsentExplanation = Constants.EMAIL_CONSENT_OPT_IN_TEXT;
                         return;
-                    case ClinicalSystemConsent.Optout:
-                        Consent = ClinicalSystemConsent.Optout;
-                        ConsentText = Common.Constants.CONSENT_OPT_OUT;
-                        ConsentExplanation = Common.Constants.EMAIL_CONSENT_OPT_OUT_TEXT;
+                    case ClinicalSystemConsent.ConsentDeclined:
+                        Consent = ClinicalSystemConsent.ConsentDeclined;
+                        ConsentText = Constants.CONSENT_OPT_OUT;
+                        ConsentExplanation = Constants.EMAIL_CONSENT_OPT_OUT_TEXT;
                         return;
                 }
             }
 
             Consent = null;
-            ConsentText = Common.Constants.NONE_AVAILABLE;
-            ConsentExplanation = Common.Constants.NONE_AVAILABLE;
+            ConsentText = Constants.NONE_AVAILABLE;
+            ConsentExplanation = Constants.NONE_AVAILABLE;
         }
         void UpdateNHSAppConsent(PatientUpdate patient)
         {
@@ -581,7 +588,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 if (patient.SmsConsent.Value)
                 {
-                    Consent = ClinicalSystemConsent.Optin;
+                    Consent = ClinicalSystemConsent.ConsentGiven;
                 }
             }
 
@@ -591,27 +598,27 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 switch (consent)
                 {
-                    case ClinicalSystemConsent.NotAsked:
-                        Consent = ClinicalSystemConsent.NotAsked;
-                        ConsentText = Common.Constants.CONSENT_NOT_KNOWN;
-                        ConsentExplanation = Common.Constants.NHS_CONSENT_NOT_KNOWN_TEXT;
+                    case ClinicalSystemConsent.ConsentUnknown:
+                        Consent = ClinicalSystemConsent.ConsentUnknown;
+                        ConsentText = Constants.CONSENT_NOT_KNOWN;
+                        ConsentExplanation = Constants.NHS_CONSENT_NOT_KNOWN_TEXT;
                         return;
-                    case ClinicalSystemConsent.Optin:
-                        Consent = ClinicalSystemConsent.Optin;
-                        ConsentText = Common.Constants.CONSENT_OPT_IN;
-                        ConsentExplanation = Common.Constants.NHS_CONSENT_OPT_IN_TEXT;
+                    case ClinicalSystemConsent.ConsentGiven:
+                        Consent = ClinicalSystemConsent.ConsentGiven;
+                        ConsentText = Constants.CONSENT_OPT_IN;
+                        ConsentExplanation = Constants.NHS_CONSENT_OPT_IN_TEXT;
                         return;
-                    case ClinicalSystemConsent.Optout:
-                        Consent = ClinicalSystemConsent.Optout;
-                        ConsentText = Common.Constants.CONSENT_OPT_OUT;
-                        ConsentExplanation = Common.Constants.NHS_CONSENT_OPT_OUT_TEXT;
+                    case ClinicalSystemConsent.ConsentDeclined:
+                        Consent = ClinicalSystemConsent.ConsentDeclined;
+                        ConsentText = Constants.CONSENT_OPT_OUT;
+                        ConsentExplanation = Constants.NHS_CONSENT_OPT_OUT_TEXT;
                         return;
                 }
             }
 
             Consent = null;
-            ConsentText = Common.Constants.NONE_AVAILABLE;
-            ConsentExplanation = Common.Constants.NONE_AVAILABLE;
+            ConsentText = Constants.NONE_AVAILABLE;
+            ConsentExplanation = Constants.NONE_AVAILABLE;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace TordeNia.Widget.MessagingWindow
         {
             InitializeComponent();
             _viewModel = viewModel;
-            ((ViewModelBase)_viewModel).SetOwner(this);
+            ((Common.ViewModels.ViewModelBase)_viewModel).SetWindow(this);
             DataContext = _viewModel;
         }
 
@@ -38,7 +38,7 @@ namespace TordeNia.Widget.MessagingWindow
                 await Task.Run(async () =>
                 {
 
-                    var loadResponse = await _viewModel.RetrievePatientCareSummary(PatientId, InstanceId);
+                    var loadResponse = await _viewModel.GetPatientCareSummary(PatientId, InstanceId);
                     if (!ct.IsCancellationRequested)
                     {
                         Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -60,14 +60,14 @@ namespace TordeNia.Widget.MessagingWindow
         {
             try
             {
-                PatientCareSummaryFilename = _viewModel.SavePatientCareSummaryFilename();
+                PatientCareSummaryFilename = _viewModel.PatientCareSummaryFilename;
 
                 DialogResult = true;
                 this.Close();
             }
             catch (Exception ex)
             {
-                MessageDialogs.DisplayMessage("Save", "Error", "", "", Window.GetWindow(this), MessageDialogs.DisplayMessageType.Error);
+                MessageDialogs.DialogHandler.DisplayErrorMessage("Save", "Error", ex.ToString(), "", "", Window.GetWindow(this));
             }
         }
 
@@ -75,7 +75,7 @@ namespace TordeNia.Widget.MessagingWindow
         {
             Process fileViewer = null;
             {
-                fileViewer = Process.Start(_viewModel.SavePatientCareSummaryFilename());
+                fileViewer = Process.Start(_viewModel.PatientCareSummaryFilename);
             }
         }
 
@@ -85,7 +85,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 cancellationTokenSource.Cancel();
             }
-            _viewModel.RevertAsFirstSummary(true);
+            _viewModel.Cancelled = true;
             DialogResult = false;
             this.Close();
         }

@@ -9,10 +9,8 @@ using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.BuddyCommon.Exceptions;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.Common;
-using TordeNia.Widget.Common.Enums;
 using TordeNia.Widget.Common.UserConfirmation;
 using TordeNia.Widget.Commands.Application;
-using TordeNia.Widget.ConnectSmsConsent;
 
 using ClinicalSystem = TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Email;

@@ -1,5 +1,4 @@
 using TordeNia.Common.Enums;
-using TordeNia.Common.Extensions;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.MessagingWindow;
 using System;

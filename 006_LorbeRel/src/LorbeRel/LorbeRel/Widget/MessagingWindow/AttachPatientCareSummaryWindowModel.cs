@@ -1,4 +1,3 @@
-using CefSharp;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Common.ViewModels;
@@ -11,7 +10,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
-using TordeNia.Common.DataTransferObjects;
 
 namespace TordeNia.Widget.MessagingWindow
 {
@@ -26,7 +24,7 @@ namespace TordeNia.Widget.MessagingWindow
         {
             _logger = loggerFactory.GetLoggerFor<AttachPatientCareSummaryWindowModel>();
             _tordeNiaConnectRepository = tordeNiaConnectRepository;
-            _workFolder = directoryLocationProvider.GetDefaultWorkFolder();
+            _workFolder = directoryLocationProvider.WorkFolder;
             IsRetrievingPatientCareSummary = false;
 
             PreviewCommand = new RelayCommand(ExecutePreview);
@@ -77,7 +75,7 @@ namespace TordeNia.Widget.MessagingWindow
                 try
                 {
 
-                    var retrieveResponse = await _tordeNiaConnectRepository.RetrievePatientCareSummary(CreatePatientCareSummaryResponse.careSummaryId, workingFileName);
+                    var retrieveResponse = await _tordeNiaConnectRepository.RetrievePatientCareSummary(CreatePatientCareSummaryResponse.RequestId, workingFileName);
 
                     this.PatientCareSummaryFilename = workingFileName;
                     this.HasValidPatientCareSummary = true;
@@ -120,7 +118,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 if (!Cancelled)
                 {
-                    _WarningMessageDisplayService.ShowWarningMessage(string.Format("{0}:- {1}",TordeNia.Widget.Resources.Messages.Messages.AttachPatientCareSummaryFailure, errorDetails), "", "", this, TordeNia.Widget.MessageDialogs.DisplayMessageType.Ok);
+                    DialogHandler.DisplayInformationMessage(string.Format("{0}:- {1}", "The patient care summary could not be attached", errorDetails), OwningWindow, DisplayMessageType.Warning);
 
                     this.IsRetrievingPatientCareSummary = false;
                     this.OnPropertyChanged(nameof(IsRetrievingPatientCareSummary));

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using TordeNia.Common;
 using TordeNia.DataAccess.Contacts;
-using TordeNia.Localization;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.Commands.Application;
 using TordeNia.Widget.Common.ViewModels;

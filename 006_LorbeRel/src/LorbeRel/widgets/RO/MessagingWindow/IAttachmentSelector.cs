@@ -15,7 +15,7 @@ namespace TordeNia.Widget.MessagingWindow
         Guid AttachmentId { get; }
         Guid InstanceId { get; set; }
         
-        Condition ConditionInfo { get; }
+        TordeNia.DataAccess.NHS.Condition ConditionInfo { get; }
 
         SlotType SelfbookSlot { get; }
         SelfbookAppointmentType SelfbookAppointmentType { get; }

@@ -1,5 +1,4 @@
 using TordeNia.ClinicalSystems;
-using TordeNia.Widget.Common.DataModel;
 using System.ComponentModel;
 
 namespace TordeNia.Widget.MessagingWindow

@@ -1,4 +1,3 @@
-using TordeNia.Widget.Common.DataModel;
 using TordeNia.Widget.Common.ViewModels;
 using System;
 using System.ComponentModel;

@@ -1,6 +1,5 @@
 using TordeNia.Common;
 using TordeNia.Common.Enums;
-using TordeNia.Widget.Common.DataModel;
 using TordeNia.Widget.Common.ViewModels;
 using System;
 using System.Collections.Generic;

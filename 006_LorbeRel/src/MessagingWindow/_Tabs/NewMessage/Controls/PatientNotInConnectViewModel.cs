@@ -10,5 +10,5 @@ internal class PatientNotInConnectViewModel : Common.ViewModels.ViewModelBase,
         _settingsProvider = settingsProvider;
     }
 
-    public string HelpUrl => _settingsProvider.AskForHelpURL;
+    public string HelpUrl => _settingsProvider.BuddyHelpUrl;
 }

@@ -1,15 +1,12 @@
 using TordeNia.DataAccess;
 using TordeNia.DataAccess.MessageTemplates;
 using TordeNia.DataAccess.Patient;
-using TordeNia.DataAccess.Practice;
 using TordeNia.DataAccess.ReferenceData;
-using TordeNia.GmcValidation;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.ClinicalSystemBackgroundSave;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.Extensions;
-using TordeNia.Widget.Common.PatientSync;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.Commands.Application;
 using TordeNia.Widget.DataAccess;
@@ -18,9 +15,7 @@ using TordeNia.Widget.DataAccess.Messaging;
 using TordeNia.Widget.talnoVikApi;
 using TordeNia.Widget.Maintenance;
 using TordeNia.Widget.Manager;
-using TordeNia.Widget.MyGPService.Model;
 using TordeNia.Widget.MyGPService.Repository;
-using TordeNia.Widget.Narrative;
 using TordeNia.Widget.PatientSelection;
 using System;
 using System.Collections.Generic;
@@ -32,10 +27,7 @@ using System.Windows.Input;
 using IAppSettings = TordeNia.Widget.Manager.ISettingsService;
 using TordeNia.DataAccess.GreetingsAndSignatures;
 using UserConfirmation = TordeNia.Widget.Common.UserConfirmation;
-using TordeNia.Widget.UploadAttachmentService;
-using TordeNia.Widget.Common.FileSystem;
 using TordeNia.DataAccess.Selfbook;
-using TordeNia.DataAccess.Selfbook.Models;
 using TordeNia.Widget.Common.Logging;
 
 namespace TordeNia.Widget.MessagingWindow

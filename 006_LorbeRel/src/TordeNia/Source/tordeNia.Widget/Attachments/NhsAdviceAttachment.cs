@@ -34,7 +34,7 @@ namespace TordeNia.Widget.MessagingWindow
         /// The Name of the condition
         /// associated with this Attachment.
         /// </summary>
-        public string ConditionName => ConditionInfo?.name;
+        public string ConditionName => ConditionInfo?.Name;
 
     }
 }

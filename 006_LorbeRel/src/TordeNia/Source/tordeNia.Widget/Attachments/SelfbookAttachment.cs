@@ -34,7 +34,7 @@ namespace TordeNia.Widget.MessagingWindow
         /// <summary>
         /// Inheritated from IAttachment.
         /// </summary>
-        public string Name => SelfbookSlotType?.Description;
+        public string Name => SelfbookSlotType?.FriendlyName;
 
         /// <summary>
         /// The list of requested Clinicians

@@ -1,10 +1,7 @@
 using TordeNia.Common.Enums;
-using TordeNia.Common.Utils;
-using TordeNia.Widget.Common.Utils;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.DataAccess.Messaging;
 using TordeNia.Widget.Manager;
-using TordeNia.Widget.Utils;
 using System;
 using System.Windows.Media;
 using Unity;
@@ -111,10 +108,10 @@ namespace TordeNia.Widget.MessagingWindow
         /// </summary>
         public async void InitAsync()
         {
-            var smsSettings = await _settingsService.GetSMSSettings();
-            var emailSettings = await _settingsService.GetEmailSettings();
+            var smsSettings = await _settingsService.GetSmsSettingsAsync();
+            var emailSettings = await _settingsService.GetEmailSettingsAsync();
 
-            var sourceCharactersLeftText = Helper.GetRemainingCharactersString(SourceText, smsSettings, emailSettings, PatientContactChannel);
+            var sourceCharactersLeftText = MessageValidationHelper.GetMessageParts(SourceText, smsSettings, emailSettings, PatientContactChannel);
             if (PatientContactChannel == PatientContactChannel.SMS)
             {
                 SourceTextHint = string.Format("{1}\n\nInput Text ({0} chars)", SourceText.Length, sourceCharactersLeftText);
@@ -128,14 +125,14 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 var improveMessageWithAIResponse = await _messagingRepository.ImproveMessageWithAI(new ImproveMessageWithAIRequest
                 {
-                    TextToImprove = SourceText
+                    OriginalMessage = SourceText
                 });
 
-                var charactersLeftText = Helper.GetRemainingCharactersString(improveMessageWithAIResponse.ImprovedText, smsSettings, emailSettings, PatientContactChannel);
-                RewrittenText = improveMessageWithAIResponse.ImprovedText;
+                var charactersLeftText = MessageValidationHelper.GetMessageParts(improveMessageWithAIResponse.ShortenedMessage, smsSettings, emailSettings, PatientContactChannel);
+                RewrittenText = improveMessageWithAIResponse.ShortenedMessage;
 
                 var sourceTextCharsLen = SourceText.Length;
-                var improvedTextCharsLen = improveMessageWithAIResponse.ImprovedText.Length;
+                var improvedTextCharsLen = improveMessageWithAIResponse.ShortenedMessage.Length;
                 var updateCharsText = string.Empty;
                 if (improvedTextCharsLen > sourceTextCharsLen)
                 {
@@ -155,11 +152,11 @@ namespace TordeNia.Widget.MessagingWindow
 
                 if (PatientContactChannel == PatientContactChannel.SMS)
                 {
-                    RewrittenTextHint = string.Format("{2}\n\nImproved Text ({0} chars {1})", improveMessageWithAIResponse.ImprovedText.Length, updateCharsText, charactersLeftText);
+                    RewrittenTextHint = string.Format("{2}\n\nImproved Text ({0} chars {1})", improveMessageWithAIResponse.ShortenedMessage.Length, updateCharsText, charactersLeftText);
                 }
                 else
                 {
-                    RewrittenTextHint = string.Format("Improved Text ({0} chars {1})", improveMessageWithAIResponse.ImprovedText.Length, updateCharsText);
+                    RewrittenTextHint = string.Format("Improved Text ({0} chars {1})", improveMessageWithAIResponse.ShortenedMessage.Length, updateCharsText);
                 }
 
                 AreResultsAvailable = true;

@@ -4,7 +4,6 @@ using System.Linq;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.MessageTemplates;
-using TordeNia.Widget.Properties;
 
 namespace TordeNia.Widget.MessagingWindow
 {
@@ -30,7 +29,7 @@ namespace TordeNia.Widget.MessagingWindow
         {
             get
             {
-                return string.Format(Strings.TemplateListSelection_Templates, TemplateCategory.ToString(), TemplateViewModels.Count());
+                return string.Format("{0} ({1})", TemplateCategory.name, TemplateViewModels.Count());
             }
         }
 
@@ -41,7 +40,7 @@ namespace TordeNia.Widget.MessagingWindow
         public bool IsTemplateListVisible
         {
             get { return _isTemplateListVisible; }
-            set { SetProperty(ref _isTemplateListVisible, value, Properties.Resources.Templates_IsTemplatesVisible); }
+            set { SetProperty(ref _isTemplateListVisible, value); }
         }
         #endregion
 

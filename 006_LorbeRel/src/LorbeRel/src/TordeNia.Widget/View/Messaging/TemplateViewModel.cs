@@ -1,6 +1,5 @@
 using TordeNia.DataAccess.MessageTemplates;
 using TordeNia.Widget.Common.ViewModels;
-using TordeNia.Widget.Properties;
 
 namespace TordeNia.Widget.MessagingWindow
 {
@@ -9,6 +8,16 @@ namespace TordeNia.Widget.MessagingWindow
         #region Field(s)
         private bool _isTemplateVisible;
         #endregion
+        #region Constructor(s)
+
+        public TemplateViewModel(IMessageTemplate template)
+        {
+            Template = template;
+            IsPatientQuestionnaire = template is PqTemplate;
+            CanPreview = IsPatientQuestionnaire;
+            _isTemplateVisible = true;
+        }
+        #endregion
         #region ITemplateListItemViewModel
 
         public IMessageTemplate Template { get; }
@@ -16,7 +25,7 @@ namespace TordeNia.Widget.MessagingWindow
         public bool CanPreview { get; }
 
 
-        public string Name => Template.Name;
+        public string Name => Template.name;
 
         public bool IsEnabled => true;
 
@@ -25,7 +34,7 @@ namespace TordeNia.Widget.MessagingWindow
         public bool IsTemplateVisible
         {
             get { return _isTemplateVisible; }
-            set { SetProperty(ref _isTemplateVisible, value, Resources.Templates_IsMessageTemplateVisible); }
+            set { SetProperty(ref _isTemplateVisible, value); }
         }
         #endregion
     }

@@ -37,13 +37,13 @@ public partial class ScheduledDateTimeSelectorView : UserControl
     private bool ValidateMinutes()
     {
         return ((ScheduledDateTimeSelectorViewModel)DataContext)
-            .ValidateTime(MinutesComboBox.SelectedItem as ScheduleTimeComboBoxItem);
+            .IsValidMinutes(MinutesComboBox.SelectedItem as ScheduleTimeComboBoxItem);
     }
 
     private bool ValidateHours()
     {
         return ((ScheduledDateTimeSelectorViewModel)DataContext)
-            .ValidateHour(HoursComboBox.SelectedItem as ScheduleTimeComboBoxItem);
+            .IsValidHours(HoursComboBox.SelectedItem as ScheduleTimeComboBoxItem);
     }
 
     private void HoursComboBox_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

@@ -17,7 +17,6 @@ using TordeNia.Widget.Common.UserConfirmation;
 using TordeNia.Widget.DocumentViewer;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.TargetSystems;
-using TordeNia.Widget.Common.Helpers;
 
 namespace TordeNia.Widget.MessagingWindow
 {
@@ -31,6 +30,7 @@ namespace TordeNia.Widget.MessagingWindow
         private readonly IUserConfirmationProvider _userConfirmationProvider;
         private readonly IBuddyState _buddyState;
         private readonly IBuddyLogger _logger;
+        private readonly ISettingsProvider _settingsProvider;
         private string _patientName;
         private string _title;
         private string _searchText;
@@ -51,11 +51,16 @@ namespace TordeNia.Widget.MessagingWindow
         /// <summary>
         /// Initialises a new instance of the <see cref="ClinicalSystemAttachmentWindowModel"/>.
         /// </summary>
-        public ClinicalSystemAttachmentWindowModel(IUserConfirmationProvider userConfirmationProvider, IBuddyState buddyState, IBuddyLogger logger)
+        public ClinicalSystemAttachmentWindowModel(IUserConfirmationProvider userConfirmationProvider, IBuddyState buddyState, IBuddyLoggerFactory loggerFactory,
+            IDirectoryLocationProvider directoryLocationProvider, ISettingsProvider settingsProvider)
         {
             _userConfirmationProvider = userConfirmationProvider;
             _buddyState = buddyState;
-            _logger = logger;
+            _logger = loggerFactory.GetLoggerFor<ClinicalSystemAttachmentWindowModel>();
+            _workFolder = directoryLocationProvider.WorkFolder;
+            _settingsProvider = settingsProvider;
+            FilteredAttachments = new ObservableCollection<ClinicalSystemAttachment>();
+            PreviewAttachmentCommand = new Commands.Application.RelayCommand(ExecutePreviewAttachment);
             this.IsLoading = false;
         }
 
@@ -88,14 +93,14 @@ namespace TordeNia.Widget.MessagingWindow
                 // Always set to patient name passed in
                 PatientName = patientName;
                 Title = ClinicalSystem.TargetSystem + " Attachments";
-                ActionHint = Resources.GetLocale("ActionHintClinicalSystemAttachmentToPatient");
+                ActionHint = "Choose the documents to attach to the message";
 
                 IEnumerable<ClinicalSystemAttachment> attachments = new List<ClinicalSystemAttachment>();
 
                 await Task.Run(() => attachments = GetAttachmentsFromClinicalSystem(patientClinicalSystemId));
 
                 // Sort by attachment date, descending order
-                Attachments = attachments.OrderByDescending(s => s.AttachmentDate);
+                Attachments = attachments.OrderByDescending(s => s.DateWritten);
                 IsLoading = false;
                 IsEnabled = true;
 
@@ -158,19 +163,19 @@ namespace TordeNia.Widget.MessagingWindow
         {
             if (attachment.IsSelected)
             {
-                Attachments.Where(s => s.DocumentUid == attachment.DocumentUid).First().IsSelected = !attachment.IsSelected;
+                Attachments.Where(s => s.DocumentUID == attachment.DocumentUID).First().IsSelected = !attachment.IsSelected;
             }
             else if (Attachments.Where(s => s.IsSelected).Count() + ExistingAttachmentCount < MaxAttachmentCount)
             {
-                if (Attachments != null && Attachments.Where(s => s.DocumentUid == attachment.DocumentUid).Count() > 0)
+                if (Attachments != null && Attachments.Where(s => s.DocumentUID == attachment.DocumentUID).Count() > 0)
                 {
-                    Attachments.Where(s => s.DocumentUid == attachment.DocumentUid).First().IsSelected = !attachment.IsSelected;
+                    Attachments.Where(s => s.DocumentUID == attachment.DocumentUID).First().IsSelected = !attachment.IsSelected;
                 }
             }
             else
             {
                 IsEnabled = false;
-                await _userConfirmationProvider.ConfirmAsync(OwnerWindow, "The maximum number of attachments has been reached.", "Attachments");
+                await _userConfirmationProvider.ConfirmAsync(OwningWindow, "The maximum number of attachments has been reached.", "Attachments");
                 IsEnabled = true;
             }
 
@@ -270,20 +275,21 @@ namespace TordeNia.Widget.MessagingWindow
         private List<ClinicalSystemAttachment> GetAttachmentsFromClinicalSystem(string patientClinicalSystemId)
         {
             var result = ClinicalSystem.GetPatientAttachments(patientClinicalSystemId);
-            if (result.Result == CALL_RESULT.CALL_SUCCESS || result.Result == CALL_RESULT.DISABLED_ON_CLINICAL_SYSTEM)
+            if (result.callresult == CALL_RESULT.CALL_SUCCESS || result.callresult == CALL_RESULT.DISABLED_ON_CLINICAL_SYSTEM)
             {
                 var finalAttachmentList = new List<ClinicalSystemAttachment>();
 
                 foreach (var attachment in result.Attachments)
                 {
                     var tempAttachment = new ClinicalSystemAttachment();
-                    tempAttachment.Attachment = attachment.Attachment;
-                    tempAttachment.DocumentUid = attachment.DocumentUid;
-                    tempAttachment.EntityReference = attachment.EntityReference;
-                    tempAttachment.AttachmentDate = attachment.AttachmentDate;
-                    tempAttachment.Name = attachment.Name;
-                    tempAttachment.CorrectedBy = attachment.CorrectedBy;
-                    tempAttachment.IsCorrected = attachment.IsCorrected;
+                    tempAttachment.DocumentName = attachment.DocumentName;
+                    tempAttachment.FileName = attachment.FileName;
+                    tempAttachment.DocumentType = attachment.DocumentType;
+                    tempAttachment.FileSize = attachment.FileSize;
+                    tempAttachment.MimeType = attachment.MimeType;
+                    tempAttachment.DocumentUID = attachment.DocumentUID;
+                    tempAttachment.Owner = attachment.Owner;
+                    tempAttachment.DateWritten = attachment.DateWritten;
 
                     finalAttachmentList.Add(tempAttachment);
                 }
@@ -297,8 +303,8 @@ namespace TordeNia.Widget.MessagingWindow
                     "{0}: Failed To Download Patient Attachment list for Patient '{1}' Code:'{2}' Msg:'{3}'",
                         nameof(GetAttachmentsFromClinicalSystem),
                             _patientClinicalSystemId,
-                                result.Result,
-                                    result.Message
+                                result.callresult,
+                                    result.ErrorMessage
                     )
                 );
             }
@@ -309,31 +315,16 @@ namespace TordeNia.Widget.MessagingWindow
         /// </summary>
         private async void ExecutePreviewAttachment(object obj)
         {
-            ActionHint = Resources.GetLocale("ActionHintDownloadingClinicalSystemAttachment");
+            ActionHint = "Downloading the document from the clinical system...";
             IsLoading = true;
             OnPropertyChanged(nameof(ActionHint));
             OnPropertyChanged(nameof(IsLoading));
 
             var attachment = obj as Attachment;
             var result = string.Empty;
-            await Task.Run(() => result = GetSelectedAttachment(_instanceId, attachment.Name, attachment.DocumentUid));
+            await Task.Run(() => result = GetSelectedAttachment(_instanceId, attachment.DisplayName, attachment.DocumentUID));
 
-            var extName = Path.GetExtension(result).ToLower();
-            if (ImageExtensions.Contains(extName) || PreviewableDocumentExtensions.Contains(extName))
-            {
-                var doc = new DocumentViewerWindow(Path.GetFileName(result));
-                doc.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                doc.Owner = OwnerWindow;
-                var dialogResult = doc.ShowDialog();
-                if (dialogResult == true)
-                {
-                    AttachPreviewedAttachment?.Invoke(this, result);
-                }
-            }
-            else
-            {
-                var process = Process.Start(result);
-            }
+            var process = Process.Start(result);
         }
 
         /// <summary>
@@ -345,10 +336,10 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 var docToDownload = string.Empty;
                 var fileName = string.Empty;
-                if (documentUid.IsNullOrEmptyOrWhiteSpace())
+                if (string.IsNullOrWhiteSpace(documentUid))
                 {
-                    docToDownload = SelectedItem.DocumentUid;
-                    fileName = SelectedItem.Name;
+                    docToDownload = SelectedItem.DocumentUID;
+                    fileName = SelectedItem.DisplayName;
                 }
                 else
                 {
@@ -356,7 +347,7 @@ namespace TordeNia.Widget.MessagingWindow
                     fileName = filename;
                 }
 
-                ActionHint = Resources.GetLocale("ActionHintDownloadingClinicalSystemAttachment");
+                ActionHint = "Downloading the document from the clinical system...";
                 OnPropertyChanged(nameof(ActionHint));
                 IsLoading = true;
 
@@ -371,13 +362,13 @@ namespace TordeNia.Widget.MessagingWindow
                 string filepath = string.Empty;
                 if (documentResponse != null)
                 {
-                    if (documentResponse.Result == CALL_RESULT.CALL_SUCCESS)
+                    if (documentResponse.CallResult == CALL_RESULT.CALL_SUCCESS)
                     {
-                        if (documentResponse.Doc != null)
+                        if (documentResponse.Response != null)
                         {
-                            if (documentResponse.Doc.DocumentStream != null)
+                            if (documentResponse.Response.DocumentFile != null)
                             {
-                                var maxSize = (Properties.Settings.Default.AttachmentMaxSizeInMB * (1024d * 1024d));
+                                var maxSize = (_settingsProvider.MaxAttachmentSizeInMb * (1024d * 1024d));
                                 var safeFileName = Path.GetFileName(fileName);
 
                                 // Create New folder in root working folder for sub folders
@@ -395,7 +386,7 @@ namespace TordeNia.Widget.MessagingWindow
                                 }
 
                                 //Save Streamed File to Working Directory
-                                documentResponse.Doc.DocumentStream.CopyTo(saveLocation);
+                                File.Copy(documentResponse.Response.DocumentFile, saveLocation);
 
                                 //Check saved file size
                                 FileInfo fileInfo = new FileInfo(saveLocation);
@@ -411,9 +402,9 @@ namespace TordeNia.Widget.MessagingWindow
                             }
                         }
                     }
-                    else if(documentResponse.Result == CALL_RESULT.ADAPTER_NOT_FOUND)
+                    else if(documentResponse.CallResult == CALL_RESULT.ADAPTER_NOT_FOUND)
                     {
-                        throw new Exception(Resources.GetLocale("gs_TargetSystemDoesntExist"));
+                        throw new Exception("The clinical system is not available");
                     }
                 }
 
@@ -448,7 +439,7 @@ namespace TordeNia.Widget.MessagingWindow
                     CreateWorkDirectory(_workFolder);
                 }
 
-                ActionHint = Resources.GetLocale("ActionHintDownloadingClinicalSystemAttachment"); 
+                ActionHint = "Downloading the document from the clinical system..."; 
                 OnPropertyChanged(nameof(ActionHint));
                 IsLoading = true;
 
@@ -456,19 +447,19 @@ namespace TordeNia.Widget.MessagingWindow
                 var fileName = string.Empty;
                 foreach(var s in ((IEnumerable<ClinicalSystemAttachment>)FilteredAttachments).Where(s => s.IsSelected))
                 {
-                    docToDownload = s.DocumentUid;
-                    fileName = s.Name;
+                    docToDownload = s.DocumentUID;
+                    fileName = s.DisplayName;
                     GetDocumentResponse documentResponse = ClinicalSystem.GetPatientAttachment(_patientClinicalSystemId, docToDownload, _workFolder);
 
                     if (documentResponse != null)
                     {
-                        if (documentResponse.Result == CALL_RESULT.CALL_SUCCESS)
+                        if (documentResponse.CallResult == CALL_RESULT.CALL_SUCCESS)
                         {
-                            if (documentResponse.Doc != null)
+                            if (documentResponse.Response != null)
                             {
-                                if (documentResponse.Doc.DocumentStream != null)
+                                if (documentResponse.Response.DocumentFile != null)
                                 {
-                                    var maxSize = (Properties.Settings.Default.AttachmentMaxSizeInMB * (1024d * 1024d));
+                                    var maxSize = (_settingsProvider.MaxAttachmentSizeInMb * (1024d * 1024d));
                                     var safeFileName = Path.GetFileName(fileName);
 
                                     // Create New folder in root working folder for sub folders
@@ -486,7 +477,7 @@ namespace TordeNia.Widget.MessagingWindow
                                     }
 
                                     //Save Streamed File to Working Directory
-                                    documentResponse.Doc.DocumentStream.CopyTo(saveLocation);
+                                    File.Copy(documentResponse.Response.DocumentFile, saveLocation);
 
                                     //Check saved file size
                                     FileInfo fileInfo = new FileInfo(saveLocation);
@@ -502,9 +493,9 @@ namespace TordeNia.Widget.MessagingWindow
                                 }
                             }
                         }
-                        else if (documentResponse.Result == CALL_RESULT.ADAPTER_NOT_FOUND)
+                        else if (documentResponse.CallResult == CALL_RESULT.ADAPTER_NOT_FOUND)
                         {
-                            throw new Exception(Resources.GetLocale("gs_TargetSystemDoesntExist"));
+                            throw new Exception("The clinical system is not available");
                         }
                     }
                 }
@@ -552,9 +543,9 @@ namespace TordeNia.Widget.MessagingWindow
 
         private bool MatchesSearchText(ClinicalSystemAttachment s)
         {
-            if (!s.Name.ToLower().Contains(_searchText.ToLower()))
+            if (!s.DisplayName.ToLower().Contains(_searchText.ToLower()))
             {
-                return s.Attachment.ToLower().Contains(_searchText.ToLower());
+                return (s.DocumentType ?? string.Empty).ToLower().Contains(_searchText.ToLower());
             }
             return true;
         }
