@@ -11,12 +11,12 @@ namespace TordeNia.Widget.Email
 
         private bool IsSelectedAttachment(IAttachment s)
         {
-            return string.Equals(ClinicalSystemShortName(s), MessageWindowProvider.ClinicalSystemShortName(_attachmentSelector));
+            return s.Id == _attachmentSelector.AttachmentId;
         }
 
         private bool IsSelectedAttachmentForUpload(IAttachment s)
         {
-            return string.Equals(ClinicalSystemShortName(s), MessageWindowProvider.ClinicalSystemShortName(_attachmentSelector));
+            return s.Id == _attachmentSelector.AttachmentId;
         }
 
         private void ApplyFeatureFlags()

@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
+using TordeNia.ClinicalSystems.Common.Models.Messaging;
 using TordeNia.Widget.Common.ViewModels;
+using TordeNia.ClinicalSystems.Common.Models.Troubleshooting;
 using TordeNia.Widget.DataAccess.Messaging;
 using TordeNia.Widget.MessageDialogs;
 

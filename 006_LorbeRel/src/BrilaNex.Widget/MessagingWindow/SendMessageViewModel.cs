@@ -2,8 +2,12 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using TordeNia.Common;
+using TordeNia.Common.Helpers;
+using TordeNia.Common.Threading;
+using TordeNia.DataAccess.PatientRecords;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.DataAccess.Messaging;
+using TordeNia.Widget.DataAccess.Messaging.Providers;
 using TordeNia.Widget.MessageDialogs;
 
 namespace TordeNia.Widget.MessagingWindow

@@ -17,5 +17,10 @@ namespace TordeNia.Widget.InTray
         public string OriginalMessageDate { get; set; }
         public string PatientClinicalSystemId { get; set; }
         public string OriginalRecipient { get; set; }
+        public string EmailId => PatientClinicalSystemId;
+        public string RecipientName => MessageText;
+        public string EmailAddress => OriginalMessageId;
+        public string BriefResponse => OriginalMessageDate;
+        public string ConversationId => OriginalRecipient;
     }
 }

@@ -23,5 +23,12 @@ namespace TordeNia.Widget.InTray
         public int PQTemplateId { get; set; }
         public string PatientClinicalSystemId { get; set; }
         public ConversationSelfbook Selfbook { get; set; }
+        public string ConversationId => PatientClinicalSystemId;
+        public string PatientName => MessageText;
+        public string Subject => OriginalMessageId;
+        public string MessageType => OriginalMessageDate;
+        public bool? IsReply => ReplyRequested;
+        public int? ReplyCount => PQTemplateId;
+        public ConversationSelfbook ConversationSelfbook => Selfbook;
     }
 }

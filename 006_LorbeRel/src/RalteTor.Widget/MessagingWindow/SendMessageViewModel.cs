@@ -14,84 +14,85 @@ namespace TordeNia.Widget.MessagingWindow
         {
             var recordSendAttempt = false;
             var clinicalSystemUpdateRequest = new ClinicalSystemUpdateRequest(
-               sendMessageParameters.SelectedRecipient.Id,
-               sendMessageParameters.SelectedChannel.GetValueOrDefault(),
-               sendMessageParameters.MessageText,
+               sendMessageParameters.PatientClinicalSystemId,
+               sendMessageParameters.Recipient.PatientContactChannel,
+               sendMessageParameters.MessageTextForPatientRecord,
                messageId,
                attachments,
                false,
                false,
                false,
-               sendMessageParameters.UrgencyCode);
+               sendMessageParameters.AdditionalCode);
 
             if (!sendMessageParameters.AddConversationToRecord &&
                 attachments != null)
             {
-                await _messagingRepository.WaitForMessageProcessingComplete(messageId);
+                await _messagingRepository.MarkAsReadyToSendAsync(messageId);
             }
 
             try
             {
-                var conversationMessage = await _inTrayRepository.GetMessage(messageId);
-                var sendToClinicalSystemResult = await _sendMessageService.SendToClinicalSystem(clinicalSystemUpdateRequest);
+                var conversationMessage = await _inTrayRepository.MarkMessageAsAddingToPatientRecordAsync(messageId);
+                var sendToClinicalSystemResult = await ClinicalSystem.TryAddToClinicalRecordAsync(clinicalSystemUpdateRequest);
                 if (!sendToClinicalSystemResult)
                 {
                     recordSendAttempt = true;
-                    conversationMessage = await _inTrayRepository.GetMessage(messageId);
+                    conversationMessage = await _inTrayRepository.MarkMessageAsNotFiledToPatientRecordAsync(messageId);
                     if (!sendMessageParameters.AddConversationToRecord)
                     {
                         var updateLocalMessageStateResult =
-                            await _messagingRepository.UpdateLocalMessageStateAsCompletedSendFailed(messageId);
+                            await _inTrayRepository.MarkMessageAsNotFiledToPatientRecordAsync(messageId);
                     }
                     else
                     {
-                        var result2 = await _messagingRepository.SetSendToClinicalSystemStateAsSent(messageId);
+                        var result2 = await _messagingRepository.SaveToClinicalSystemAsync(messageId);
                     }
                 }
                 else if (!sendMessageParameters.AddConversationToRecord)
                 {
-                    await _messagingRepository.SetRecordConversationSaveStateAsComplete(messageId);
+                    await _messagingRepository.MarkMessageAsReadCodedAsync(messageId);
                 }
             }
             catch (Exception)
             {
                 recordSendAttempt = true;
-                var conversationMessage = await _inTrayRepository.GetMessage(messageId);
+                var conversationMessage = await _inTrayRepository.GetConversationDetailByOutgoingIdAsync(messageId);
                 if (!sendMessageParameters.AddConversationToRecord)
                 {
                     var updateLocalMessageStateResult =
-                        await _messagingRepository.UpdateLocalMessageStateAsCompletedSendFailed(messageId);
+                        await _inTrayRepository.MarkMessageAsNotFiledToPatientRecordAsync(messageId);
                 }
                 else
                 {
-                    var result2 = await _messagingRepository.SetSendToClinicalSystemStateAsSent(messageId);
+                    var result2 = await _messagingRepository.SaveToClinicalSystemAsync(messageId);
                 }
             }
 
             if (recordSendAttempt && sendMessageParameters.AddConversationToRecord)
             {
-                var conversationMessage = await _inTrayRepository.GetMessage(messageId);
+                var conversationMessage = await _inTrayRepository.GetConversationDetailByOutgoingIdAsync(messageId);
             }
         }
 
-        private async Task UpdateClinicalSystemInBackground(SendMessageParameters sendMessageParameters, string messageId, IEnumerable<AttachmentUploadRecord> attachments)
+        private Task UpdateClinicalSystemInBackground(SendMessageParameters sendMessageParameters, string messageId, IEnumerable<AttachmentUploadRecord> attachments)
         {
             var clinicalSystemUpdateRequest = new ClinicalSystemUpdateRequest(
-               sendMessageParameters.SelectedRecipient.Id,
-               sendMessageParameters.SelectedChannel.GetValueOrDefault(),
-               sendMessageParameters.MessageText,
+               sendMessageParameters.PatientClinicalSystemId,
+               sendMessageParameters.Recipient.PatientContactChannel,
+               sendMessageParameters.MessageTextForPatientRecord,
                messageId,
                attachments,
                false,
                false,
                false,
-               sendMessageParameters.UrgencyCode);
+               sendMessageParameters.AdditionalCode);
 
-            _clinicalSystemBackgroundWriter.SaveConversationToRecordInBackground(messageId, attachments,
-                sendMessageParameters.AddConversationToRecord,
-                sendMessageParameters.SelectedChannel.GetValueOrDefault(),
+            _clinicalSystemBackgroundWriter.Enqueue(messageId, attachments,
+                sendMessageParameters.HasSelfbookLink,
+                sendMessageParameters.Recipient.PatientContactChannel,
                 clinicalSystemUpdateRequest,
-                ClinicalSystemContext.Patient.Id);
+                BuddyState.CurrentUser?.PracticeId);
+            return Task.CompletedTask;
         }
     }
 }

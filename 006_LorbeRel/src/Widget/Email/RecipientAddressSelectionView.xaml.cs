@@ -43,7 +43,7 @@ namespace TordeNia.Widget.Email
             if (e.Key == Key.Escape || e.Key == Key.Down || e.Key == Key.Up)
             {
                 DropDown.IsOpen = false;
-                _viewModel.AddValue(txtInput.Text);
+                _viewModel.AddManualRecipient(txtInput.Text);
             }
         }
 
@@ -92,14 +92,14 @@ namespace TordeNia.Widget.Email
         private void ListBoxItem_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             var listBoxItem = (ListBoxItem)sender;
-            _viewModel.AddValue((string)listBoxItem.DataContext);
+            _viewModel.SelectedItem = (TordeNia.DataAccess.Contacts.IRecipient)listBoxItem.DataContext;
         }
 
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!DropDown.IsMouseOver)
             {
-                _viewModel.AddValue(txtInput.Text);
+                _viewModel.AddManualRecipient(txtInput.Text);
             }
         }
     }

@@ -13,14 +13,14 @@ namespace TordeNia.Widget.MessagingWindow
 		private void AttachmenSelector_AttachmentWindowClosed(object sender, EventArgs e)
 		{
 			if (MessageInputViewModel.Attachments
-			                         .Where(s => s.Name == _attachmentSelector.AttachmentName)
+			                         .Where(s => s.Id == _attachmentSelector.AttachmentId)
 			                         .Count() == 1)
 			{
-				if (MessageInputViewModel.Attachments.Where(s => s.Name == _attachmentSelector.AttachmentName).First().GetType() ==
+				if (MessageInputViewModel.Attachments.Where(s => s.Id == _attachmentSelector.AttachmentId).First().GetType() ==
 				    typeof(SelfbookAttachment))
 				{
 					ClearSelfbookDetails();
-					MessageInputViewModel.RemoveAttachment(_attachmentSelector.AttachmentName);
+					MessageInputViewModel.DeleteAttachment(_attachmentSelector.AttachmentId);
 					RaiseAttachmentsChanged();
 				}
 			}
@@ -30,12 +30,12 @@ namespace TordeNia.Widget.MessagingWindow
 
 		private string GetGreetingText()
 		{
-			DateTime recipientDOB = DateTime.Parse(PatientDetailsViewModel.Patient.DOB);
-			if (_settingsManager.UseGreeting)
+			DateTime recipientDOB = DateTime.Parse(PatientDetailsSource.SelectedPatientUpdate.DateOfBirth);
+			if (_settingsManager.IsMessageGreetingsEnabled)
 			{
-				if ((recipientDOB - _timeProvider.Now).TotalDays >= 504)
+				if ((_timeProvider.Now - recipientDOB).TotalDays >= 504)
 				{
-					if (string.IsNullOrWhiteSpace(PatientDetailsViewModel.Patient.Title))
+					if (string.IsNullOrWhiteSpace(PatientDetailsSource.SelectedPatientUpdate.Title))
 					{
 						if (_greetingsAndSignatures != null && _greetingsAndSignatures.Greetings != null)
 						{
@@ -45,7 +45,7 @@ namespace TordeNia.Widget.MessagingWindow
 							}
 						}
 
-						return SettingsProvider.GreetingWithoutTitle;
+						return SettingsProvider.MessageGreetingsTextWithoutTitle;
 					}
 					else
 					{
@@ -57,7 +57,7 @@ namespace TordeNia.Widget.MessagingWindow
 							}
 						}
 
-						return SettingsProvider.Greeting;
+						return SettingsProvider.MessageGreetingsText;
 					}
 				}
 				else
@@ -70,7 +70,7 @@ namespace TordeNia.Widget.MessagingWindow
 						}
 					}
 
-					return SettingsProvider.MinorGreeting;
+					return SettingsProvider.MessageGreetingsTextForMinor;
 				}
 			}
 			return string.Empty;
@@ -78,9 +78,9 @@ namespace TordeNia.Widget.MessagingWindow
 
 		private void ResetMessageText()
 		{
-			string messageText = MessageText;
+			string messageText = MessageInputViewModel.MessageText ?? string.Empty;
 			messageText = messageText + Environment.NewLine;
-			if (SettingsProvider.UseSignature)
+			if (SettingsProvider.IsUserSignatureEnabled)
 			{
 				if (_greetingsAndSignatures != null && _greetingsAndSignatures.Signatures != null)
 				{
@@ -90,12 +90,12 @@ namespace TordeNia.Widget.MessagingWindow
 					}
 					else
 					{
-						messageText = messageText + Environment.NewLine + SettingsProvider.Name;
+						messageText = messageText + Environment.NewLine + SettingsProvider.UserSignatureText;
 					}
 				}
 				else
 				{
-					messageText = messageText + Environment.NewLine + SettingsProvider.Name;
+					messageText = messageText + Environment.NewLine + SettingsProvider.UserSignatureText;
 				}
 			}
 
@@ -106,7 +106,7 @@ namespace TordeNia.Widget.MessagingWindow
 		{
 			_additionalCode = null;
 			_optionalNote = null;
-			MessageInputViewModel.SetMessageText(null);
+			MessageInputViewModel.MessageText = null;
 
 			CanSendMessage = false;
 
@@ -117,7 +117,7 @@ namespace TordeNia.Widget.MessagingWindow
 			RaiseAttachmentsChanged();
 			RaisePatientClinicalSystemChanged();
 			RaisePatientHasChanged();
-			MessageInputViewModel.ClearLeadingAttachments();
+			MessageInputViewModel.RequeryAttachmentCountInfo();
 		}
 
 		#endregion
@@ -131,7 +131,7 @@ namespace TordeNia.Widget.MessagingWindow
 				var sendingTemplate = _selectedTemplate as PqTemplate;
 				if (sendingTemplate != null)
 				{
-					var questionnareRequestId = sendingTemplate.QuestionnaireRequestId;
+					var questionnareRequestId = sendingTemplate.id;
 					return questionnareRequestId.ToString();
 				}
 				return null;
@@ -145,7 +145,7 @@ namespace TordeNia.Widget.MessagingWindow
 				var selectedTemplate = _selectedTemplate as IMessageTemplate;
 				if (selectedTemplate != null)
 				{
-					int templateId = selectedTemplate.Id;
+					int templateId = selectedTemplate.id;
 					return templateId.ToString();
 				}
 				return null;
@@ -160,14 +160,14 @@ namespace TordeNia.Widget.MessagingWindow
 		{
 			switch (recipient.PatientContactChannel)
 			{
-				case PatientContactChannel.MobileNumber:
-					return recipient.MobileTelephone;
-				case PatientContactChannel.EmailAddress:
-					return recipient.EmailAddress;
-				case PatientContactChannel.NhsApp:
-					return recipient.NhsNumber;
+				case PatientContactChannel.SMS:
+					return recipient.PatientContactDetails;
+				case PatientContactChannel.Email:
+					return recipient.PatientContactDetails;
+				case PatientContactChannel.NHSApp:
+					return recipient.PatientId;
 				default:
-					return recipient.MobileTelephone;
+					return recipient.PatientContactDetails;
 			}
 		}
 
@@ -175,20 +175,20 @@ namespace TordeNia.Widget.MessagingWindow
 		{
 			switch (recipient.PatientContactChannel)
 			{
-				case PatientContactChannel.MobileNumber:
-					return recipient.MobileTelephone;
-				case PatientContactChannel.EmailAddress:
-					return recipient.EmailAddress;
-				case PatientContactChannel.NhsApp:
-					return recipient.PatientHome;
+				case PatientContactChannel.SMS:
+					return recipient.PatientContactDetails;
+				case PatientContactChannel.Email:
+					return recipient.PatientContactDetails;
+				case PatientContactChannel.NHSApp:
+					return recipient.PatientId;
 				default:
-					return recipient.MobileTelephone;
+					return recipient.PatientContactDetails;
 			}
 		}
 
 		private string ProcessConditions(IMessageInputViewModel messageInputViewModel)
 		{
-			var nhsAdviceAttachments = messageInputViewModel.Attachments.Where(s => s.GetType() == typeof(NhsAdviceAttachment));
+			var nhsAdviceAttachments = messageInputViewModel.Attachments.Where(s => s.GetType() == typeof(NHSAdviceAttachment));
 			if (nhsAdviceAttachments.Count() <= 0)
 			{
 				return string.Empty;
@@ -196,7 +196,7 @@ namespace TordeNia.Widget.MessagingWindow
 
 			return string.Concat(
 				"The attached document can be found in your Conditions tab for this patient on their personal dashboard, you will need to log back into MyGP if you are not now logged in",
-				nhsAdviceAttachments.Select(s => ((NhsAdviceAttachment) s).Advice.ToConditionPatientUrl(_endPoints)).First());
+				nhsAdviceAttachments.Select(s => ((NHSAdviceAttachment) s).ConditionInfo.FormattedUrl(_endPoints)).First());
 		}
 
 		private string ProcessSelfbook(IMessageInputViewModel messageInputViewModel)

@@ -114,6 +114,8 @@ namespace TordeNia.Widget
 
             container.RegisterType<ITemplateSelectionViewModel, TemplateSelectionViewModel>();
 
+            container.RegisterType<IRecipientAddressSelectionViewModel, RecipientAddressSelectionViewModel>();
+
             container.RegisterType<INHSAdviceAttachmentWindowModel, NHSAdviceAttachmentWindowModel>();
 
             container.RegisterType<IClinicalSystemAttachmentWindowModel, ClinicalSystemAttachmentWindowModel>();
@@ -123,6 +125,8 @@ namespace TordeNia.Widget
             container.RegisterType<IImproveWithAIWindowModel, ImproveWithAIWindowModel>();
 
             container.RegisterType<IAttachmentSelector, AttachmentSelector>();
+
+            container.RegisterType<ISendMessageViewModel, SendMessageViewModel>();
 
             container.RegisterType<INoPatientViewModel, NoPatientViewModel>();
 
@@ -139,6 +143,8 @@ namespace TordeNia.Widget
             container.RegisterType<NHSAdviceAttachmentWindow>();
 
             container.RegisterType<IScheduleDateTimeSelectorViewModel, ScheduledDateTimeSelectorViewModel>();
+
+            container.RegisterType<ISendEmailViewModel, SendEmailViewModel>();
 
             container.RegisterType<IPatientNotInConnectViewModel, PatientNotInConnectViewModel>();
 

@@ -11,6 +11,7 @@ using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Common.Extensions;
 using System;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -28,25 +29,25 @@ namespace TordeNia.Widget.MessagingWindow
     {
         private void ExecuteAttachLinkFromNHS(object obj) {
             ShowNhsSelectionButtonSpinner = true; 
-            _attachmentSelector.SelectLink();
+            _attachmentSelector.AttachLinkFromNHS();
         }
 
         private void ExecuteAttachLinkFromSelfbook(object obj)
         {
             ShowSelfbookSelectLinkButtonSpinner = true;
-            _attachmentSelector.SelectSelfbookLink();
+            _attachmentSelector.AttachSelfbookLink();
         }
 
 
         private bool CanExecuteSendMessageLater(object arg) {
-            if (!IsSending && !WasSentSuccessfully && NotificationDateTime != null) 
+            if (!IsExecutingSend && !(ContentViewModel is MessageSentViewModel) && CanExecuteSendMessage(arg)) 
                 return true;
             return false;
         }
 
         private void MessageInputViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e) {
-            if (e.PropertyName == nameof(IsSelectedUserAnAdmin)) {
-                MessageInputViewModel.FillUserDropList();
+            if (e.PropertyName == nameof(IMessageInputViewModel.MessageText)) {
+                OnPropertyChanged(nameof(CanImproveWithAI));
             }
 
         }
@@ -60,7 +61,7 @@ namespace TordeNia.Widget.MessagingWindow
                 }
             }
             catch (Exception ex) {
-                _logger.ErrorAndStackTrace(ex, "SendMessage", "CreateWorkDirectory");
+                _logger.Error(ex, "SendMessage CreateWorkDirectory");
                 throw ex;
             }
 
@@ -80,32 +81,34 @@ namespace TordeNia.Widget.MessagingWindow
                 return $@"{directory}\{id}";
             }
             catch (Exception ex) {
-                _logger.ErrorAndStackTrace(ex, "SendMessage", "CreateTemporaryAttachmentFolder");
+                _logger.Error(ex, "SendMessage CreateTemporaryAttachmentFolder");
                 throw ex;
             }
         }
 
 
         private async void StartAttachLinkFromNhs(object obj) {
-            await AttachLinkFromNhsAsync();
+            ExecuteAttachLinkFromNHS(obj);
+            await Task.CompletedTask;
         }
 
 
         private async void StartAttachLinkFromSelfbook(object obj) {
-            await AttachLinkFromSelfbookAsync();
+            ExecuteAttachLinkFromSelfbook(obj);
+            await Task.CompletedTask;
         }
 
 
         private async void StartSendMessageLater(object obj) {
-            await SendMessageLaterAsync();
+            await ExecuteScheduleMessageAsync();
         }
 
         private bool IsAttachmentSelected(IAttachment a) {
-            return (a.ExternalDocumentCategory == _attachmentSelector.AttachmentSelectLinkReportId);
+            return (a.Id == _attachmentSelector.AttachmentId);
         }
 
         private bool IsAttachmentChecked(IAttachment a) {
-            return (a.ExternalDocumentCategory == _attachmentSelector.AttachmentSelectLinkReportId);
+            return (a.Id == _attachmentSelector.AttachmentId);
         }
 
 
@@ -116,11 +119,11 @@ namespace TordeNia.Widget.MessagingWindow
         }
 
         private bool IsAttachmentSendable(IAttachment s) {
-            return (s.ExternalDocumentCategory == _attachmentSelector.AttachmentSelectLinkReportId);
+            return (s.Id == _attachmentSelector.AttachmentId);
         }
 
         private bool IsAttachmentSendableChecked(IAttachment s) {
-            return (s.ExternalDocumentCategory == _attachmentSelector.AttachmentSelectLinkReportId);
+            return (s.Id == _attachmentSelector.AttachmentId);
         }
 
         public class SendMessageParameters : ISendMessageParams
@@ -147,6 +150,7 @@ namespace TordeNia.Widget.MessagingWindow
             public bool DoesPhoneNumberMatch { get; set; }
             public bool DoesEmailMatch { get; set; }
             public List<int> RequestedClinicians { get; set; }
+            public bool AddConversationToRecord { get; set; }
 
         }
 

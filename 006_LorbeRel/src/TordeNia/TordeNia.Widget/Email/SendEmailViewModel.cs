@@ -83,15 +83,15 @@ namespace TordeNia.Widget.Email
 
             _addAttachmentToPatientRecordViewModel = addAttachmentToPatientRecordViewModelFactory();
             
-            InputViewModel.DeleteAttachmentRequested += MessageInputViewModel_DeleteAttachmentRequested;
-            InputViewModel.EditAttachmentRequested += MessageInputViewModel_EditAttachmentRequested;
+            MessageInputViewModel.DeleteAttachmentRequested += MessageInputViewModel_DeleteAttachmentRequested;
+            MessageInputViewModel.EditAttachmentRequested += MessageInputViewModel_EditAttachmentRequested;
 
             RecipientAddressSelectionViewModel = recipientAddressSelectionViewModelFactory();
             RecipientAddressSelectionViewModel.RecipientChanged += RecipientAddressSelectionViewModel_RecipientChanged;
 
             SendMessageCommand = new RelayCommand(async _ =>
             {
-                await SendMessage();
+                await ExecuteSendMessageAsync();
             }, CanExecuteSendMessage);
             AttachFileFromDesktopCommand = new RelayCommand(ExecuteAttachFileFromDesktop);
             AttachFileFromClinicalSystemCommand = new RelayCommand(ExecuteAttachFileFromClinicalSystem);
@@ -99,16 +99,21 @@ namespace TordeNia.Widget.Email
            
             _inTrayRepository = inTrayRepository;
             _logger = loggerFactory.GetLoggerFor<SendEmailViewModel>();
-            PatientDetailsViewModel.PatientUpdated += ClinicalSystemPatientChanged;
-            SetContactChannel(PatientContactChannel.Email);
+            ClinicalSystem.PatientChanged += ClinicalSystemPatientChanged;
+            MessageInputViewModel.PatientContactChannel = PatientContactChannel.Email;
 
             _clinicalSystemBackgroundWriter = clinicalSystemBackgroundWriter;
-            _workFolder = directoryLocationProvider.WorkDirectory;
+            _workFolder = directoryLocationProvider.WorkFolder;
 
-            SaveToPatientRecord = settingsService.GetBooleanSettingValue(SettingId.ViewApplicationShowSaveAttachmentToPatientRecord);
+            SaveToPatientRecord = true;
         }
 
         public RelayCommand SendMessageCommand { get; }
+
+        public void CleanUp()
+        {
+            Dispose();
+        }
 
         public ICommand AttachFileFromClinicalSystemCommand { get; }
 
@@ -117,35 +122,34 @@ namespace TordeNia.Widget.Email
 
         private void ExecuteAttachFileFromDesktop(object obj)
         {
-          async void Action()
+          void Action()
             {
-                _attachmentSelector.StartFromDesktop(FileAttachments.Count(),0,_dispatchProvider,_workFolder);
+                _attachmentSelector.AttachFileFromDesktop(FileAttachmentCount, MaxFileAttachments);
             }
 
-          _dispatchProvider.InvokeAsync(Action);
+          _dispatchProvider.Invoke(Action);
         }
 
         private void ExecuteAttachFileFromClinicalSystem(object obj)
         {
-            _attachmentSelector.StartFromClinicalSystem(InputViewModel.PatientDetailsSource.PatientId, InputViewModel.PatientDetailsSource.PatientClinicalSystemType, FileAttachments.Count(), 0);
+            _attachmentSelector.AttachFileFromClinicalSystem(PatientDetailsSource.SelectedPatientUpdate?.FullName, PatientDetailsSource.SelectedPatientUpdate?.ClinicalSystemId, FileAttachmentCount, MaxFileAttachments);
              
         }
 
         private void ExecuteAttachPatientCareSummary(object obj)
         {
-            _attachmentSelector.StartFromDesktop(FileAttachments.Count(), 0, _dispatchProvider, _workFolder, InputViewModel.PatientDetailsSource.PatientCareSummaryFile);
+            _attachmentSelector.AttachPatientCareSummary(PatientDetailsSource.SelectedPatientV2?.id.ToString() ?? PatientDetailsSource.SelectedPatientUpdate?.PatientId, FileAttachmentCount, MaxFileAttachments);
            
         }
 
         private void MessageInputViewModel_EditAttachmentRequested(object sender, Guid e)
         {
-            Category = MessageCategory.Default;
-            _attachmentSelector.AllowEdit(e);
+            MessageInputViewModel.RequeryAttachmentCountInfo();
         }
 
         private void MessageInputViewModel_DeleteAttachmentRequested(object sender, Guid e)
         {
-            InputViewModel.DeleteAttachmentFile(e);
+            MessageInputViewModel.DeleteAttachment(e);
             OnPropertyChanged(nameof(FileAttachmentCount));
             OnPropertyChanged(nameof(IsAttachmentButtonEnabled));
             OnPropertyChanged(nameof(IsAttachPatientCareSummaryButtonEnabled));
@@ -153,20 +157,18 @@ namespace TordeNia.Widget.Email
 
         private void AttachmentUploadViewModel_AttachmentChanged(object sender, EventArgs e)
         {
-            var filename = Path.GetFileName(_attachmentSelector.FilePath);
+            var filename = _attachmentSelector.AttachmentInfo.Name;
 
-            if (InputViewModel.Attachments.OfType<FileAttachment>().Where(f => f.FileName == filename).Count() > 0)
+            if (MessageInputViewModel.Attachments.OfType<FileAttachment>().Where(f => f.AttachmentInfo.Name == filename).Count() > 0)
             {
                 _ = _userConfirmationProvider.ConfirmAsync(this, "File with this name has already been attached. A file already exists", "File already attached");
-                Category = MessageCategory.Default;
                 return;
             }
             else
             {
-                Category = Common.Enums.MessageCategory.Default;
                 var addFile = new FileAttachment();
-                addFile.SetAttachmentMetaData(filename, _attachmentSelector.TotalSize, _attachmentSelector.DocumentType);
-                InputViewModel.AddAttachment(addFile);
+                addFile.AttachmentInfo = _attachmentSelector.AttachmentInfo;
+                MessageInputViewModel.AddAttachment(addFile);
                 OnPropertyChanged(nameof(FileAttachmentCount));
                 OnPropertyChanged(nameof(IsAttachmentButtonEnabled));
                 OnPropertyChanged(nameof(IsAttachPatientCareSummaryButtonEnabled));
@@ -175,20 +177,18 @@ namespace TordeNia.Widget.Email
 
         private void AttachmentUploadViewModel_PatientCareSummaryChanged(object sender, EventArgs e)
         {
-            var filename = Path.GetFileName(_attachmentSelector.FilePath);
+            var filename = _attachmentSelector.PatientCareSummary.Name;
 
-            if (InputViewModel.Attachments.OfType<PatientCareSummaryAttachment>().Where(f => f.FileName == filename).Count() > 0)
+            if (MessageInputViewModel.Attachments.OfType<PatientCareSummaryAttachment>().Where(f => f.AttachmentInfo.Name == filename).Count() > 0)
             {
                 _ = _userConfirmationProvider.ConfirmAsync(this, "Patient Care Summary is already attached", "File already attached");
-                Category = MessageCategory.Default;
                 return;
             }
             else
             {
-                Category = Common.Enums.MessageCategory.Default;
                 var addFile = new PatientCareSummaryAttachment();
-                addFile.SetAttachmentMetaData(filename, _attachmentSelector.TotalSize, _attachmentSelector.DocumentType);
-                InputViewModel.AddAttachment(addFile);
+                addFile.AttachmentInfo = _attachmentSelector.PatientCareSummary;
+                MessageInputViewModel.AddAttachment(addFile);
                 OnPropertyChanged(nameof(FileAttachmentCount));
                 OnPropertyChanged(nameof(IsAttachmentButtonEnabled));
                 OnPropertyChanged(nameof(IsAttachPatientCareSummaryButtonEnabled));
@@ -197,15 +197,10 @@ namespace TordeNia.Widget.Email
 
         private void AttachmentSelector_AttachmentWindowClosed(object sender, EventArgs e)
         {
-            if (InputViewModel.Attachments.Where(s => s.AttachmentId == _attachmentSelector.AttachmentId).Count() == 0 &&
-                InputViewModel.Attachments.Where(s => s.AttachmentId == _attachmentSelector.AttachmentId).Count() == 0)
+            if (MessageInputViewModel.Attachments.Where(s => s.Id == _attachmentSelector.AttachmentId).Count() == 0 &&
+                MessageInputViewModel.Attachments.Where(s => s.Id == _attachmentSelector.AttachmentId).Count() == 0)
             {
-                if (_logger.IsInfo())
-                {
-                    _logger.Info($"Attachment {_attachmentSelector.AttachmentId} has been cancelled when returning from the file picker");
-                }
-
-                _messagingRepository.DeleteAttachmentFile(this, _attachmentSelector.AttachmentId);
+                _logger.Info($"Attachment {_attachmentSelector.AttachmentId} has been cancelled when returning from the file picker");
             }
         }
 
@@ -215,15 +210,17 @@ namespace TordeNia.Widget.Email
         {
             get
             {
-                return InputViewModel.Attachments.OfType<IFileSystemAttachment>().Count();
+                return MessageInputViewModel.Attachments.OfType<IFileSystemAttachment>().Count();
             }
         }
+
+        private const int MaxFileAttachments = 10;
 
         public bool IsAttachmentButtonEnabled
         {
             get
             {
-                return FileAttachmentCount < 10;
+                return FileAttachmentCount < MaxFileAttachments;
             }
         }
         public bool IsAttachPatientCareSummaryButtonEnabled
@@ -238,7 +235,7 @@ namespace TordeNia.Widget.Email
                 else
                 {
                     // Enabled if there is no pcs
-                    return InputViewModel.Attachments.OfType<PatientCareSummaryAttachment>().Count() == 0;
+                    return MessageInputViewModel.Attachments.OfType<PatientCareSummaryAttachment>().Count() == 0;
                 }
             }
         }

@@ -19,7 +19,7 @@ namespace TordeNia.Widget.MessagingWindow
         
         private void Root_Loaded(object sender, RoutedEventArgs e)
         {
-            var window = (sender as UserControl).GetParentWindow();
+            var window = Window.GetWindow((UserControl)sender);
             window.LocationChanged += Window_LocationChanged;
             window.PreviewMouseDown += Window_PreviewMouseDown;
         }

@@ -2,18 +2,26 @@ namespace TordeNia.Widget.Email
 {
     using TordeNia.Common.Enums;
     using TordeNia.ClinicalSystems;
+    using TordeNia.Common.Constants;
     using TordeNia.Widget.Common;
     using TordeNia.Widget.DataAccess.Messaging;
     using TordeNia.Widget.MessageDialogs;
     using TordeNia.Widget.MessagingWindow;
+    using TordeNia.Widget.MessagingWindow.Attachments;
     using System;
     using System.IO;
     using System.Linq;
     using System.Threading.Tasks;
     using System.Windows;
+    using TordeNia.Common.Models;
     using TordeNia.Widget.Common.Data;
     using TordeNia.Widget.Common.ViewModels;
     using TordeNia.Widget.Common.Extensions;
+    using TordeNia.Widget.DataAccess.Clinical;
+    using TordeNia.Widget.Common.Managers;
+    using TordeNia.Widget.Common.Messenger.Messages;
+    using TordeNia.Widget.Constants;
+    using TordeNia.Common.Interfaces;
 
     public partial class SendEmailViewModel : SendMessageViewModelBase, ISendEmailViewModel
     {

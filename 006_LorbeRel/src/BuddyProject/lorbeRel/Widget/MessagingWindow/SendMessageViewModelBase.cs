@@ -86,13 +86,13 @@ namespace TordeNia.Widget.MessagingWindow
             _patientRepository = patientRepository;
 
             PatientDetailsViewModel = patientDetailsViewModelFactory(PatientDetailsSource);
-            PatientDetailsViewModel.IsEdited = IsEdited = false;
+            IsEdited = false;
             PatientDetailsViewModel.PatientPhoneChanged += PatientDetailsViewModel_PatientPhoneChanged;
-            PatientDetailsViewModel.Edited += PatientDetailsViewModel_Edited;
+            PatientDetailsViewModel.IsEditedChanged += PatientDetailsViewModel_Edited;
             PatientDetailsViewModel.PatientOutOfSync += PatientDetailsViewModel_PatientOutOfSync;
             PatientDetailsViewModel.PatientNotInConnect += PatientDetailsViewModel_PatientNotInConnect;
 
-            MessageInputViewModel.Edited += MessageInputViewModel_Edited;
+            MessageInputViewModel.IsEditedChanged += MessageInputViewModel_Edited;
             ClinicalSystem.PatientChanged += ClinicalSystemPatientChanged;
 
             SendMessageCommand = new RelayCommand(
@@ -103,9 +103,9 @@ namespace TordeNia.Widget.MessagingWindow
 
         private void patientSelectionViewModel_PatientSelected(object sender, PatientUpdate patientUpdate)
         {
-            BuddyState.UpdatePatientSelectionForced(patientUpdate);
+            BuddyState.CurrentPatient = patientUpdate;
 
-            RaiseNotifyPropertyChanged();
+            OnPropertyChanged(string.Empty);
 
             ContentViewModel = this;
         }
@@ -114,6 +114,8 @@ namespace TordeNia.Widget.MessagingWindow
 
         public IPatientDetailsViewModel PatientDetailsViewModel { get; }
         public IMessageInputViewModel MessageInputViewModel { get; }
+
+        public bool IsEdited { get; private set; }
 
         public bool IsDisabled => _isDisabled;
 
@@ -132,19 +134,19 @@ namespace TordeNia.Widget.MessagingWindow
             get => _contentViewModel;
             protected set
             {
-                if (value is SendInviteViewModel)
+                if (value == this && !(value is SendMessageViewModel) && !(value is Email.SendEmailViewModel))
                 {
-                    PatientDetailsViewModel.AvailableContactChannels.Clear();
-                    PatientDetailsViewModel.AvailableContactChannels.Add(PatientContactChannel.Mobile);
-                    PatientDetailsViewModel.RefreshContactChannels();
+                    PatientDetailsViewModel.AllowedPatientContactChannels.Clear();
+                    PatientDetailsViewModel.AllowedPatientContactChannels.Add(PatientContactChannel.SMS);
+                    PatientDetailsViewModel.RefreshCommunicationChannels();
                 }
                 else if (value is SendMessageViewModel)
                 {
-                    PatientDetailsViewModel.AvailableContactChannels.Clear();
-                    PatientDetailsViewModel.AvailableContactChannels.Add(PatientContactChannel.Mobile);
-                    PatientDetailsViewModel.AvailableContactChannels.Add(PatientContactChannel.Email);
-                    PatientDetailsViewModel.AvailableContactChannels.Add(PatientContactChannel.App);
-                    PatientDetailsViewModel.RefreshContactChannels();
+                    PatientDetailsViewModel.AllowedPatientContactChannels.Clear();
+                    PatientDetailsViewModel.AllowedPatientContactChannels.Add(PatientContactChannel.SMS);
+                    PatientDetailsViewModel.AllowedPatientContactChannels.Add(PatientContactChannel.Email);
+                    PatientDetailsViewModel.AllowedPatientContactChannels.Add(PatientContactChannel.NHSApp);
+                    PatientDetailsViewModel.RefreshCommunicationChannels();
                 }
                 SetProperty(ref _contentViewModel, value);
             }
@@ -154,18 +156,18 @@ namespace TordeNia.Widget.MessagingWindow
         {
             try
             {
-                if (BuddyState.TypeOfSettings == TypeOfSettings.Manual)
+                if (!BuddyState.IsClinicalRecordsSystemLoaded)
                 {
-                    BuddyState.UpdatePatientSelectionForced(PatientUpdate.Empty);
+                    BuddyState.ClearCurrentPatient();
                 }
                 else
                 {
-                    await PatientDetailsSource.InitializeAsync();
-                    PatientDetailsViewModel.PatientUpdated();
+                    await PatientDetailsSource.RefreshAsync(true);
+                    PatientDetailsViewModel.UpdatePatientDetalis();
                 }
 
-                _smsSettings = await _settingsService.GetCurrentSmsSettingsAsync();
-                _emailSettings = await _settingsService.GetCurrentEmailSettingsAsync();
+                _smsSettings = await _settingsService.GetSmsSettingsAsync();
+                _emailSettings = await _settingsService.GetEmailSettingsAsync();
 
                 await InitializeMessageInputAsync(_smsSettings, _emailSettings);
 
@@ -207,21 +209,21 @@ namespace TordeNia.Widget.MessagingWindow
         public IPatientNotInConnectViewModel PatientNotInConnectViewModel { get; private set; }
         
         protected bool DoesPhoneNumberMatch => 
-            PatientDetailsViewModel.PatientPhoneChoice == BuddyCommunicationChannel.Mobile ? 
-                string.Equals(PatientDetailsViewModel.PatientPhone.Trim(), (PatientDetailsSource.CommunicationDetails?.Mobile ?? string.Empty).Trim()) : 
+            PatientDetailsViewModel.PatientContactChannel == PatientContactChannel.SMS ? 
+                string.Equals(PatientDetailsViewModel.PatientContactDetails.Trim(), (PatientDetailsSource.SelectedPatientCommunicationDetails?.MobileNumber ?? string.Empty).Trim()) : 
                 false;
 
-        protected string CustomMobileNumber => PatientDetailsViewModel.PatientPhoneChoice == BuddyCommunicationChannel.Mobile ? 
-            !DoesPhoneNumberMatch ? PatientDetailsViewModel.PatientPhone.Trim() : null : 
+        protected string CustomMobileNumber => PatientDetailsViewModel.PatientContactChannel == PatientContactChannel.SMS ? 
+            !DoesPhoneNumberMatch ? PatientDetailsViewModel.PatientContactDetails.Trim() : null : 
             null;
 
         protected bool DoesEmailMatch => 
-            PatientDetailsViewModel.PatientPhoneChoice == BuddyCommunicationChannel.Email ? 
-                string.Equals(PatientDetailsViewModel.PatientPhone, PatientDetailsSource.CommunicationDetails?.Email) : 
+            PatientDetailsViewModel.PatientContactChannel == PatientContactChannel.Email ? 
+                string.Equals(PatientDetailsViewModel.PatientContactDetails, PatientDetailsSource.SelectedPatientCommunicationDetails?.EmailAddress) : 
                 false;
 
-        protected string CustomEmailAddress => PatientDetailsViewModel.PatientPhoneChoice == BuddyCommunicationChannel.Email ?
-            !DoesEmailMatch ? PatientDetailsViewModel.PatientPhone : null : 
+        protected string CustomEmailAddress => PatientDetailsViewModel.PatientContactChannel == PatientContactChannel.Email ?
+            !DoesEmailMatch ? PatientDetailsViewModel.PatientContactDetails : null : 
             null;
 
         protected bool IsMesageTimeOutOfHours(DateTime? messageTime = null)
@@ -235,7 +237,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 time = new TimeSpan(_timeProvider.Now.Hour, _timeProvider.Now.Minute, 0);
             }
-            return time < SettingsProvider.StartOfDayTimeSpan || time >= SettingsProvider.EndOfDayTimeSpan;
+            return time < SettingsProvider.WorkingHoursStartTime || time >= SettingsProvider.WorkingHoursEndTime;
         }
 
         public override Window OwningWindow
@@ -257,14 +259,14 @@ namespace TordeNia.Widget.MessagingWindow
         {
             try
             {
-                await PatientDetailsSource.InitializeAsync();
+                await PatientDetailsSource.RefreshAsync(true);
             }
             catch (PatientInfoV2Exception)
             {
                 ShowPatientNotInConnectView();
             }
 
-            PatientDetailsViewModel.Reset();
+            PatientDetailsViewModel.UpdatePatientDetalis();
 
             await InitializeMessageInputAsync(_smsSettings, _emailSettings);
         }
@@ -288,15 +290,15 @@ namespace TordeNia.Widget.MessagingWindow
         }
 
         private bool CanExecuteSendMessage(object arg) =>
-            !string.IsNullOrEmpty(MessageInputViewModel.Message) &&
-            !MessageInputViewModel.IsBusy &&
-            !string.IsNullOrEmpty(PatientDetailsViewModel.PatientPhone);
+            !string.IsNullOrEmpty(MessageInputViewModel.MessageText) &&
+            !MessageInputViewModel.HasInputError &&
+            !string.IsNullOrEmpty(PatientDetailsViewModel.PatientContactDetails);
 
         protected virtual void UpdatePatient()
         {
-            if (BuddyState.SelectedPatient != null)
+            if (BuddyState.CurrentPatient != null)
             {
-                if (BuddyState.TypeOfSettings == TypeOfSettings.FromClinicalSystem)
+                if (BuddyState.IsClinicalRecordsSystemLoaded)
                 {
                     ContentViewModel = this;
                 }
@@ -309,7 +311,7 @@ namespace TordeNia.Widget.MessagingWindow
                 return;
             }
 
-            if (BuddyState.TypeOfSettings == TypeOfSettings.Manual)
+            if (!BuddyState.IsClinicalRecordsSystemLoaded)
             {
                 ContentViewModel = _patientSelectionViewModel;
                 return;
@@ -320,24 +322,24 @@ namespace TordeNia.Widget.MessagingWindow
 
         protected Task<bool> EnsureConnectMessagingEnabled()
         {
-            var patientInfo = PatientDetailsSource.PatientInfo;
+            var patientInfo = PatientDetailsSource.SelectedPatientV2;
 
-            var shouldDisplayPatient = patientInfo != null && patientInfo.ShouldDisplayConfirmationSms;
-            if (shouldDisplayPatient)
+            var shouldDisplayPatient = patientInfo != null && patientInfo.excludeSending;
+            if (!shouldDisplayPatient)
             {
-                return Task.FromResult(false);
+                return Task.FromResult(true);
             }
 
             var resultSource = new TaskCompletionSource<bool>();
             var contentViewModel = _connectSmsConsentViewModelFactory();
 
-            contentViewModel.SkipCurrentPatient += (a, e) => resultSource.SetResult(false);
-            contentViewModel.ConsentGiven += async (a, e) =>
+            contentViewModel.Canceled += (a, e) => resultSource.SetResult(false);
+            contentViewModel.Confirmed += async (a, e) =>
             {
                 await ConfirmConnectSmsConsentAsync();
                 resultSource.SetResult(true);
             };
-            _dispatchProvider.InvokeOnUi(() =>
+            _dispatchProvider.Invoke(() =>
             {
                 ContentViewModel = contentViewModel;
                 WindowTitle = "Patient consent required";
@@ -351,8 +353,9 @@ namespace TordeNia.Widget.MessagingWindow
         {
             try
             {
-                await _patientRepository.CreatePatientConsent(PatientDetailsSource.PatientInfo.PatientIdValue, true);
-                await PatientDetailsSource.InitializeAsync();
+                await _patientRepository.SetExcludeSendingAsync(PatientDetailsSource.SelectedPatientV2.id, false);
+                PatientDetailsSource.SelectedPatientV2.excludeSending = false;
+                await PatientDetailsSource.RefreshAsync(false);
             }
             catch (BuddyNonCriticalException)
             {
@@ -368,16 +371,16 @@ namespace TordeNia.Widget.MessagingWindow
             }
         }
 
-        public void SetDisabled(bool value) => _dispatchProvider.InvokeOnUi(() =>
+        public void SetDisabled(bool value) => _dispatchProvider.Invoke(() =>
         {
             _isDisabled = value;
-            RaiseNotifyPropertyChanged();
+            OnPropertyChanged(string.Empty);
         });
 
-        public void SetIsExecutingSend(bool value) => _dispatchProvider.InvokeOnUi(() =>
+        public void SetIsExecutingSend(bool value) => _dispatchProvider.Invoke(() =>
         {
             IsExecutingSend = value;
-            RaiseNotifyPropertyChanged();
+            OnPropertyChanged(string.Empty);
         });
 
         public bool IsExecutingSend { get; set; }
@@ -389,16 +392,16 @@ namespace TordeNia.Widget.MessagingWindow
 
         public async Task ExecuteSendMessageAsyncOnBackground(ISendMessageParams sendMessageParams)
         {
-            var doesContainSelfbookAttachment = MessageInputViewModel.Attachments.OfType<SelfbookAttachment>().Any(s => s.ShouldSend);
+            var doesContainSelfbookAttachment = MessageInputViewModel.Attachments.OfType<SelfbookAttachment>().Any();
             var isConfirmed = doesContainSelfbookAttachment
-                && await _userConfirmationProvider.AskForUserConfirmationAsync(this, FeatureNames.Video, "continue");
+                && await _userConfirmationProvider.ConfirmAsync(this, "The message holds a self-book link: the patient will be able to book an appointment.", "Continue");
 
             if (!doesContainSelfbookAttachment || isConfirmed)
             {
-                if (sendMessageParams.GetType() != typeof(SendEmailViewModel.SendMessageParameters)
+                if (sendMessageParams.GetType() != typeof(Email.SendEmailViewModel.SendMessageParameters)
                     && !await EnsureConnectMessagingEnabled())
                 {
-                    _dispatchProvider.InvokeOnUi(() =>
+                    _dispatchProvider.Invoke(() =>
                     {
                         ContentViewModel = this;
                         WindowTitle = "Send message";
@@ -410,7 +413,7 @@ namespace TordeNia.Widget.MessagingWindow
 
                 var proceedInfo =
                     GetProceedInfo(
-                        PatientDetailsViewModel.ClinicalSystemConsent == ClinicalSystemConsent.Accepted,
+                        PatientDetailsViewModel.Consent == ClinicalSystemConsent.ConsentGiven,
                         sendMessageParams);
                 var proceedViewModel = ProceedViewModelFactory.CreateWithSender(BuddyState, proceedInfo, SettingsProvider);
 
@@ -420,16 +423,16 @@ namespace TordeNia.Widget.MessagingWindow
                 }
                 else
                 {
-                    proceedViewModel.ProceedCompleted += async (s, args) =>
+                    proceedViewModel.Confirmed += async (s, args) =>
                     {
                         await ProceedSendMessageAsync(sendMessageParams);
                     };
-                    proceedViewModel.GoBackClicked += (s, args) =>
+                    proceedViewModel.Canceled += (s, args) =>
                     {
                         ShowWindowCloseButton();
                         ContentViewModel = this;
                     };
-                    _dispatchProvider.InvokeOnUi(() =>
+                    _dispatchProvider.Invoke(() =>
                     {
                         WindowTitle = "Confirm message";
                         ContentViewModel = proceedViewModel;
@@ -442,35 +445,33 @@ namespace TordeNia.Widget.MessagingWindow
 
         private void PatientDetailsViewModel_Edited(object sender, EventArgs e)
         {
-            PatientDetailsViewModel.IsEdited = IsEdited = true;
+            IsEdited = true;
         }
 
         private void MessageInputViewModel_Edited(object sender, EventArgs e)
         {
-            PatientDetailsViewModel.IsEdited = IsEdited = true;
+            IsEdited = true;
         }
 
         private void PatientDetailsViewModel_PatientOutOfSync(object sender, EventArgs e)
         {
             var contentViewModel = _patientChangedViewModelFactory();
-            contentViewModel.ConnectionInfo = PatientDetailsSource.ConnectionInfo;
-            contentViewModel.ConnectionNote = PatientDetailsSource.ClinicalSystemConnectionInfo;
-            contentViewModel.BackClicked += (s, args) =>
+            contentViewModel.BuddyPatient = PatientDetailsSource.SelectedPatientUpdate;
+            contentViewModel.ClinicalSystemPatient = PatientDetailsSource.ClinicalSystemPatientUpdate;
+            contentViewModel.ContinueRequested += (s, args) =>
             {
                 ContentViewModel = this;
             };
-            contentViewModel.ReloadClicked += async (s, args) =>
+            contentViewModel.SwitchPatientRequested += async (s, args) =>
             {
-                PatientDetailsViewModel.CommunicationChannel = CommunicationChannel.None;
-                PatientDetailsSource.ConnectionInfo = PatientDetailsSource.ClinicalSystemConnectionInfo;
-                PatientDetailsSource.ConnectionNote = PatientDetailsSource.ClinicalSystemConnectionNote;
-                PatientDetailsSource.CommunicationDetails = PatientDetailsSource.ClinicalSystemCommunicationDetails;
+                PatientDetailsViewModel.SelectedCommunicationChannel = null;
+                PatientDetailsSource.SelectedPatientUpdate = PatientDetailsSource.ClinicalSystemPatientUpdate;
+                PatientDetailsSource.SelectedPatientV2 = PatientDetailsSource.ClinicalSystemPatientV2;
+                PatientDetailsSource.SelectedPatientCommunicationDetails = PatientDetailsSource.ClinicalSystemPatientCommunicationDetails;
                 await ResetAsync();
                 ContentViewModel = this;
             };
-            if (ContentViewModel is SendMessageViewModel
-                || ContentViewModel is SendInviteViewModel
-                || ContentViewModel is SendEmailViewModel)
+            if (ContentViewModel == this)
             {
                 ContentViewModel = contentViewModel;
             }
@@ -488,7 +489,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         internal void ShowWindowCloseButton()
         {
-            _dispatchProvider.InvokeOnUi(() =>
+            _dispatchProvider.Invoke(() =>
             {
                 var window = OwningWindow;
                 if (window != null)
@@ -501,7 +502,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         internal void HideWindowCloseButton()
         {
-            _dispatchProvider.InvokeOnUi(() =>
+            _dispatchProvider.Invoke(() =>
             {
                 var window = OwningWindow;
                 if (window != null && window.GetType() == typeof(SlimWindow))

@@ -17,13 +17,13 @@ namespace TordeNia.Widget.Email
                                         IEnumerable<AttachmentUploadRecord> attachments,
                                         bool containsSelfbookLink)
         {
-            if (!string.IsNullOrEmpty(sendMessageParameters.MessageId))
+            if (!string.IsNullOrEmpty(sendMessageParameters.PatientClinicalSystemId))
             {
                 bool saveToInTray = true;
 
-                var csRequest = new ClinicalSystemUpdateRequest(sendMessageParameters.MessageId,
+                var csRequest = new ClinicalSystemUpdateRequest(sendMessageParameters.PatientClinicalSystemId,
                                                                 patientContactChannel,
-                                                                sendMessageParameters.Conversation.GetConversationIdOrCpid(),
+                                                                sendMessageParameters.MessageTextForPatientRecord,
                                                                 messageId,
                                                                 attachments,
                                                                 true,
@@ -33,25 +33,25 @@ namespace TordeNia.Widget.Email
 
                 if (!containsSelfbookLink && attachments != null)
                 {
-                    await _messagingRepository.SaveToTaskQueue(messageId);
+                    await _inTrayRepository.MarkMessageAsAddingToPatientRecordAsync(messageId);
                 }
 
                 try
                 {
-                    await _inTrayRepository.GetMessage(messageId);
+                    await _inTrayRepository.GetConversationDetailByOutgoingIdAsync(messageId);
 
                     if (await ClinicalSystem.TryAddToClinicalRecordAsync(csRequest))
                     {
                         if (!containsSelfbookLink)
                         {
-                            await _messagingRepository.RemoveFromTaskQueue(messageId);
+                            await _inTrayRepository.MarkMessageAsAddedToPatientRecordAsync(messageId);
                         }
                     }
                     else
                     {
                         saveToInTray = false;
 
-                        await _inTrayRepository.MarkMessageAsFailed(messageId);
+                        await _inTrayRepository.MarkMessageAsNotFiledToPatientRecordAsync(messageId);
 
                         if (!containsSelfbookLink)
                         {
@@ -67,7 +67,7 @@ namespace TordeNia.Widget.Email
                 {
                     saveToInTray = false;
 
-                    await _inTrayRepository.MarkMessageAsFailed(messageId);
+                    await _inTrayRepository.MarkMessageAsNotFiledToPatientRecordAsync(messageId);
 
                     if (!containsSelfbookLink)
                     {
@@ -81,22 +81,22 @@ namespace TordeNia.Widget.Email
 
                 if (saveToInTray && containsSelfbookLink)
                 {
-                    await _inTrayRepository.MarkMessageAsSent(messageId);
+                    await _inTrayRepository.MarkMessageAsAddedToPatientRecordAsync(messageId);
                 }
             }
         }
 
-        private async Task UpdateClinicalSystem(SendMessageParameters sendMessageParameters,
+        private Task UpdateClinicalSystem(SendMessageParameters sendMessageParameters,
                                                 PatientContactChannel patientContactChannel,
                                                 string messageId,
                                                 IEnumerable<AttachmentUploadRecord> attachments,
                                                 bool containsSelfbookLink)
         {
-            if (!string.IsNullOrEmpty(sendMessageParameters.MessageId))
+            if (!string.IsNullOrEmpty(sendMessageParameters.PatientClinicalSystemId))
             {
-                var clinicalSystemUpdateRequest = new ClinicalSystemUpdateRequest(sendMessageParameters.MessageId,
+                var clinicalSystemUpdateRequest = new ClinicalSystemUpdateRequest(sendMessageParameters.PatientClinicalSystemId,
                                                                                   patientContactChannel,
-                                                                                  sendMessageParameters.Conversation.GetConversationIdOrCpid(),
+                                                                                  sendMessageParameters.MessageTextForPatientRecord,
                                                                                   messageId,
                                                                                   attachments,
                                                                                   false,
@@ -104,13 +104,15 @@ namespace TordeNia.Widget.Email
                                                                                   false,
                                                                                   null);
 
-                _clinicalSystemBackgroundWriter.Persist(messageId,
+                _clinicalSystemBackgroundWriter.Enqueue(messageId,
                                                         attachments,
                                                         containsSelfbookLink,
                                                         patientContactChannel,
                                                         clinicalSystemUpdateRequest,
-                                                        Options.Options.IsClinicalSystemDownloadedDataOnLive);
+                                                        BuddyState.CurrentUser?.PracticeId);
             }
+
+            return Task.CompletedTask;
         }
 
         #endregion

@@ -10,10 +10,15 @@ using TordeNia.DataAccess.talnoVikApi;
 using CALL_RESULT = TordeNia.Common.CALL_RESULT;
 using System.Collections.Generic;
 using TordeNia.DataAccess.InTray;
+using TordeNia.DataAccess.ClinicalSystems;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Common.Enums;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.UserConfirmation;
+using TordeNia.Widget.MessagingWindow.ClinicalSystems;
+using TordeNia.Widget.MessagingWindow.HowCanIHelpYou;
+using TordeNia.Widget.MessagingWindow.PatientQuestionnaireSelection.TemplateSelection;
+using TordeNia.Widget.MessagingWindow.PatientQuestionnaireSelection.TemplatePreview;
 
 #nullable enable
 

@@ -21,47 +21,46 @@ namespace TordeNia.Widget.MessagingWindow
         {
             var proceedViewModel = new ProceedViewModel(
                 BuddyState,
-                MapClinicalSystemPatientSelectionSetting(
-                    UserSettings.ClinicalSystemConsent == ClinicalSystemConsent.Consent,
+                GetProceedInfo(
+                    PatientDetailsViewModel.Consent == ClinicalSystemConsent.ConsentGiven,
                     sendMessageParameters,
-                    sendMessageParameters.EnableMessageSchedulePerPatient),
+                    sendMessageParameters.ScheduledDateTime),
                 SettingsProvider);
 
-            proceedViewModel.Subject = Subject;
-            proceedViewModel.ProceedCompleted += async (s, args) =>
+            proceedViewModel.Subject = string.Empty;
+            proceedViewModel.Confirmed += async (s, args) =>
             {
                 IsProgressVisible = true;
-                await ExecuteSendMessage(sendMessageParameters);
+                await ProceedSendMessageAsync(sendMessageParameters);
             };
-            proceedViewModel.ExceptionOccurred += (s, args) =>
+            proceedViewModel.Canceled += (s, args) =>
             {
                 _dispatchProvider.Invoke(() =>
                 {
-                    LogInfo($@"{nameof(ProceedViewModel)} called {nameof(ProceedViewModel.ExceptionOccurred)} event.");
-                    CurrentViewModel = this;
-                    DateSent = null;
+                    _logger.Info($@"{nameof(ProceedViewModel)} called {nameof(ProceedViewModel.Canceled)} event.");
+                    ContentViewModel = this;
+                    ScheduledDateTime = null;
                 });
             };
             _dispatchProvider.Invoke(() =>
             {
-                CurrentViewModel = proceedViewModel;
-                LogInfo($@"{nameof(ProceedViewModel)} shown.");
+                ContentViewModel = proceedViewModel;
+                _logger.Info($@"{nameof(ProceedViewModel)} shown.");
                 IsProgressVisible = false;
-                IsSendMessageVisible = false;
             });
         }
 
         private async Task ImproveWithAI()
         {
             IsProgressVisible = true;
-            var improveWithAIWindow = _improveWithAIWindowFactory.Create();
-            improveWithAIWindow.PracticeCode = UserSettings.PracticeCode;
-            improveWithAIWindow.Message = MessageInput.Message;
-            improveWithAIWindow.Patient = Patient;
+            var improveWithAIWindow = _improveWithAIWindowFactory();
+            improveWithAIWindow.PatientContactChannel = PatientDetailsViewModel.PatientContactChannel;
+            improveWithAIWindow.SourceText = MessageInputViewModel.MessageText;
+            improveWithAIWindow.Owner = OwningWindow;
             improveWithAIWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             if (improveWithAIWindow.ShowDialog() == true)
             {
-                MessageInput.Message = improveWithAIWindow.ImprovedMessage;
+                MessageInputViewModel.MessageText = improveWithAIWindow.RewrittenText;
             }
             IsProgressVisible = false;
         }

@@ -17,7 +17,6 @@ using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.MessagingWindow;
 using TordeNia.Widget.Patient;
-using static TordeNia.Widget.ClinicalSystems.TrustHelpers;
 
 namespace TordeNia.Widget.Email
 {
@@ -29,11 +28,11 @@ namespace TordeNia.Widget.Email
         /// <summary>
         /// Gets a value indicating whether the current clinical system is EMIS
         /// </summary>
-        public bool IsEmis => ClinicalSystem == ClinicalSystemShortName.Emis;
+        public bool IsEmis => BuddyState.TargetSystemType == TordeNia.Widget.TargetSystems.ClinicalRecordsSystemType.Emis;
 
         private void UpdateMessageInputAppendix()
         {
-            MessageInput = string.Empty;
+            MessageInputViewModel.Appendix = string.Empty;
         }
 
         /// <summary>
@@ -43,8 +42,19 @@ namespace TordeNia.Widget.Email
 
         private void RecipientAddressSelectionViewModel_RecipientChanged(object sender, RecipientViewModel template)
         {
-            RecipientAddressSelectionChanged(template);
+            RecipientDetails = template;
+            ApplyFeatureFlags();
+            SendMessageCommand.RaiseCanExecuteChanged();
         }
+
+        public string RecipientWarning => RecipientDetails is null ? "Choose who the email is for" : string.Empty;
+
+        public bool ShowRecipientBlankWarning { get; private set; }
+
+        public string AttachmentFileNotFoundWarning => string.Join(", ", MessageInputViewModel.Attachments.OfType<IFileSystemAttachment>()
+            .Where(a => !a.AttachmentInfo.Exists).Select(a => a.AttachmentInfo.Name));
+
+        public bool ShowAttachmentWarning { get; private set; }
 
         /// <summary>
         /// Sends the message to the specified patient(s) from command button
@@ -52,9 +62,20 @@ namespace TordeNia.Widget.Email
         /// <returns>Send task</returns>
         public async Task ExecuteSendMessageAsync()
         {
-            await RunWithSendButtonBusyIndicatorAsync(() =>
+            var patient = PatientDetailsSource.SelectedPatientUpdate ?? BuddyState.CurrentPatient;
+            await ExecuteSendMessageAsyncOnBackground(new SendMessageParameters
             {
-                return ProceedAsync(AppConstants.ProcessMessageRequestInfo.SemRecordingNameCaption);
+                PatientClinicalSystemId = patient?.ClinicalSystemId,
+                PatientId = PatientDetailsSource.SelectedPatientV2 != null ? PatientDetailsSource.SelectedPatientV2.id.ToString() : patient?.PatientId,
+                Recipient = RecipientDetails,
+                PatientNameAgeGender = PatientDetailsViewModel.PatientNameAgeGender,
+                Subject = Subject,
+                MessageText = GetMessageText(),
+                MessageTextForPatientRecord = GetMessageTextForPatientRecord(),
+                HasAttachment = HasAttachment,
+                Attachments = MessageInputViewModel.Attachments.ToList(),
+                SaveToClinicalSystem = SaveToPatientRecord,
+                IncludePatientCareSummary = MessageInputViewModel.Attachments.OfType<PatientCareSummaryAttachment>().Any()
             });
         }
 
@@ -63,15 +84,15 @@ namespace TordeNia.Widget.Email
         /// </summary>
         private string GetMessageText()
         {
-            return string.Concat(string.Empty, MessageInput);
+            return string.Concat(string.Empty, MessageInputViewModel.FullText);
         }
 
         private bool CanExecuteSendMessage(object arg)
         {
-            return !string.IsNullOrWhiteSpace(MessageInput)
+            return !string.IsNullOrWhiteSpace(MessageInputViewModel.MessageText)
                    && !string.IsNullOrWhiteSpace(Subject)
                    && RecipientDetails is not null
-                   && (RecipientAddressSelectionViewModel.IsEnvelopeValid)
+                   && (!string.IsNullOrWhiteSpace(RecipientDetails.EmailAddress))
                    || IsDisabled;
         }
 
@@ -91,10 +112,7 @@ namespace TordeNia.Widget.Email
         /// <returns>Initialization task</returns>
         public override Task InitializeAsync()
         {
-            return RunWithMainContentBusyIndicatorAsync(() =>
-            {
-                return Task.CompletedTask;
-            });
+            return base.InitializeAsync();
         }
 
 
@@ -103,12 +121,9 @@ namespace TordeNia.Widget.Email
         /// </summary>
         protected override Task ResetAsync()
         {
-            IsPatientSelected = true;
-            MandatoryRisk = false;
-            MessageInput = string.Empty;
-            BusyText = string.Empty;
-            RiskMessageType = RiskMessageTypes.None;
-            HasErrorMessage = false;
+            MessageInputViewModel.MessageText = string.Empty;
+            Subject = string.Empty;
+            RecipientAddressSelectionViewModel.Reset();
             return Task.CompletedTask;
         }
 
@@ -124,18 +139,17 @@ namespace TordeNia.Widget.Email
         public Task Prepopulate(string patientId, string messageText, string originalMessageId,
             string originalMessageDate, string originalRecipient)
         {
-            return RunWithMainContentBusyIndicatorAsync(async () =>
+            return Task.Run(async () =>
             {
                 await ResetAsync().ConfigureAwait(false);
-                MessageInput = messageText;
-                if (!string.IsNullOrWhiteSpace(patientId))
+                MessageInputViewModel.MessageText = messageText;
+                _isResend = !string.IsNullOrEmpty(originalMessageId);
+                _originalMessageId = originalMessageId;
+                _originalMessageDate = originalMessageDate;
+                _originalRecipient = originalRecipient;
+                if (!string.IsNullOrWhiteSpace(originalRecipient))
                 {
-
-                    await RunWithBusyIndicatorAsync(BusyControl.Overlay, () =>
-                    {
-                        BusyText = AppConstants.BusyOverlayMessages.LookingUpPatientDetails;
-                        return Task.CompletedTask;
-                    });
+                    RecipientAddressSelectionViewModel.AddManualRecipient(originalRecipient);
                 }
             });
         }
@@ -149,11 +163,11 @@ namespace TordeNia.Widget.Email
         {
             if (patient is not null)
             {
-                Logger.LoggerClass.Log(Logger.LogLevel.Info,
-                    $"Recieved Patient Changed event with {nameof(patient.NhsId)}: {patient.NhsId}, {nameof(patient.ClinicalSystemId)}: {patient.ClinicalSystemId}, {nameof(patient.TelephoneNumber)}: {patient.TelephoneNumber}");
+                _logger.Info(
+                    $"Recieved Patient Changed event with {nameof(patient.NhsNumber)}: {patient.NhsNumber}, {nameof(patient.ClinicalSystemId)}: {patient.ClinicalSystemId}, {nameof(patient.MobileNumber)}: {patient.MobileNumber}");
 
                 // To refresh preferred contact method
-                this.RefreshPreferredContactMethod();
+                PatientDetailsViewModel.RefreshCommunicationChannels();
             }
         }
 
@@ -164,7 +178,7 @@ namespace TordeNia.Widget.Email
 
         private bool HasAttachment
         {
-            get { return Attachments.Count(a => a is not null) > 0; }
+            get { return MessageInputViewModel.Attachments.Count(a => a is not null) > 0; }
         }
 
         /// <summary>
@@ -179,28 +193,29 @@ namespace TordeNia.Widget.Email
         {
             SendMessageParameters sendEmailParameters = (SendMessageParameters)sendMessageParams;
 
-            ClinicalSystemPatientIdResponse psUrNumber = CurrentPatientResponse?.ClinicalSystemPatientIdResponse is ClinicalSystemPatientIdResponse { CallResult: CALL_RESULT.SUCCESSFUL }
-                ? new(CurrentPatientResponse.ClinicalSystemPatientIdResponse.Value, null, sendEmailParameters.CidrPolicyIsOkToProceed, sendEmailParameters.CidrPolicyIsOkToProceed, sendEmailParameters.CidrPolicyIsOkToProceed)
-                : new(CALL_RESULT.FAILED, Settings.Default.GetSettingValue<ClinicalSystem>(SettingName.ClinicalSystem).GetUrNumberFromNhsNumber(CurrentPatientResponse.Value.NhsNumber), null, null, null);
+            var psUrNumber = new ClinicalSystemPatientIdResponse(
+                BuddyState.ClinicalSystem?.Patient != null ? CALL_RESULT.SUCCESSFUL : CALL_RESULT.FAILED,
+                BuddyState.ClinicalSystem?.Patient?.ClinicalSystemId, BuddyState.ClinicalSystemName);
 
 
             var result = new ProcessMessageRequestInfo();
 
-            result.SetMainText(string.IsNullOrWhiteSpace(MessageInput));
-            result.SetMessageText(sendEmailParameters.MessageText);
-            result.SetIsConsentGiven(isConsentGiven);
-            result.SetSendRequested(sendEmailParameters.SendRequested);
-            result.SetIsLastSendSuccessful(sendEmailParameters.IsLastSendSuccessful);
-            result.SetAttachments(HasAttachment ? string.Join("\n", Attachments.OfType<IFileSystemAttachment>().Select(a => a.FilePath)) : Settings.Default.GetSettingValue<string>(SettingName.SEMNoAttachmentsText));
-            result.SetPatientContactChannel(PatientContactChannel.Email);
-            result.SetRecipientNumber(RecipientAddressSelectionViewModel.SelectedRecipientAddress.FindString());
+            result.PatientNhsNumber = PatientDetailsSource.SelectedPatientUpdate?.NhsNumber;
+            result.PatientClinicalSystemId = sendEmailParameters.PatientClinicalSystemId;
+            result.IsConsentGiven = isConsentGiven;
+            result.HasAttachment = HasAttachment;
+            result.AttachmentName = HasAttachment ? string.Join("\n", MessageInputViewModel.Attachments.OfType<IFileSystemAttachment>().Select(a => a.AttachmentInfo.FullName)) : string.Empty;
+            result.PatientContactChannel = PatientContactChannel.Email;
+            result.PatientContactDetails = sendEmailParameters.Recipient.EmailAddress;
+            result.DoesPhoneNumberMatch = true;
+            result.DoesEmailMatch = true;
+            result.ClinicalSystemState = new ClinicalSystemStateResponse(BuddyState.ClinicalSystemState, BuddyState.ClinicalSystemName);
+            result.CurrentPatientId = psUrNumber;
+            result.RecipientIdentityText = sendEmailParameters.Recipient.DisplayName;
+            result.Subject = sendEmailParameters.Subject;
+            result.MessageType = MessageType.ClinicianToClinician;
 
-            result.SetMandatoryRisk(MandatoryRisk);
-            result.SetIsDisabled(IsDisabled ? true : false);
-            result.SetPsUrNumber(psUrNumber);
-            result.SetMessageType(MessageType.EMS);
-
-            result.SetMessageTime(GetMessageTimeToUse(messageTime));
+            result.IsOutOfHours = IsMesageTimeOutOfHours(messageTime);
             return result;
         }
 
@@ -212,6 +227,8 @@ namespace TordeNia.Widget.Email
         /// <returns>Task</returns>
         protected override Task InitializeMessageInputAsync(SMSSettings smsSettings, EmailSettings emailSettings)
         {
+            MessageInputViewModel.Initialize(smsSettings, emailSettings);
+            MessageInputViewModel.PatientContactChannel = PatientContactChannel.Email;
             return Task.CompletedTask;
         }
 
@@ -223,8 +240,6 @@ namespace TordeNia.Widget.Email
         protected override async Task ProceedSendMessageAsync(ISendMessageParams sendMessageParameters)
         {
             SendMessageParameters sendEmailParameters = (SendMessageParameters)sendMessageParameters;
-            sendEmailParameters.SendRequested = true;
-            Recipients = new List<Recipient>() { RecipientAddressSelectionViewModel.SelectedRecipientAddress };
             await ProcessMessageAsync(sendEmailParameters).ConfigureAwait(false);
         }
 
@@ -237,32 +252,38 @@ namespace TordeNia.Widget.Email
         {
             var messageText = GetMessageText();
 
-            BusyText = AppConstants.BusyOverlayMessages.UploadingMessage;
-
-            using var cts = new CancellationTokenSource();
-            (Task<string> Task, Task NotificationTask) messageSendTask = default;
-            var emailsRequest = new Email(MessageInput) { AttachmentList = new(MessageAttachmentGeneratorService.GenerateAttachments(Attachments)), Subject = Subject, ApiUser = Settings.Default.GetSettingValue<string>(SettingName.EvlatorApiUser), AdminPanelId = int.Parse(Settings.Default.AdminPanelId), SenderIdentifier = Settings.Default.UseTppEmailBody ? Const.TPPSEM : Const.EMISSEM, CreateEmailPatientHistoryEvent = Settings.Default.CreateEmailPatientHistoryEvent, GPOrgId = Settings.Default.GPOrgId??0 };
+            SetIsExecutingSend(true);
             try
             {
-                Subscribe(ClinicalSystemNotificationType.ErrorOccurred, ErrorOccurredInAnotherThread);
-                Subscribe(ClinicalSystemNotificationType.CorrectPatientNotify, CorrectPatientNotifyFromAnotherThread);
+                var messageId = await SendMessageAsync(sendMessageParameters).ConfigureAwait(false);
+                _logger.Info($"Clinician email {messageId} sent ({messageText.Length} characters)");
 
-                var (cidrResult, cancelled) = await CidrManager.VerifyCidrAsync(sendMessageParameters, PatientContactChannel.Email);
-                if (cidrResult is CidrResult.VerificationFailed or CidrResult.NotAllowed)
+                if (sendMessageParameters.SaveToClinicalSystem && BuddyState.IsClinicalSystemAvailable)
                 {
-                    PeminderActionSender.Instance.SetPeminderStatus(PeminderStatus.Off);
+                    await ProcessAttachment(messageId, sendMessageParameters).ConfigureAwait(false);
                 }
-                else if (cancelled is false)
+
+                _dispatchProvider.Invoke(() =>
                 {
-                    await DisplayMessageWithComplexResultAsync(messageSendTask.Task).ConfigureAwait(true);
-                }
+                    _messageSentViewModel.RefreshData(sendMessageParameters.PatientNameAgeGender, sendMessageParameters.Recipient.DisplayName,
+                        sendMessageParameters.Recipient.EmailAddress, sendMessageParameters.MessageText, sendMessageParameters.Subject,
+                        PatientContactChannel.Email, null);
+                    WindowTitle = "Email sent";
+                    ContentViewModel = _messageSentViewModel;
+                });
             }
-            catch (HttpRequestException ex)
+            catch (Exception ex)
             {
-                HandleServerErrorState(ex);
+                _logger.Error(ex, "The clinician email could not be sent");
+                _dispatchProvider.Invoke(() => ContentViewModel = this);
+                MessageDialogs.DialogHandler.DisplayErrorMessage("Send email", "The email could not be sent: " + ex.Message, ex.ToString(),
+                    string.Empty, string.Empty, OwningWindow);
             }
-            
-
+            finally
+            {
+                SetIsExecutingSend(false);
+                SetDisabled(false);
+            }
         }
 
         /// <summary>
@@ -270,9 +291,19 @@ namespace TordeNia.Widget.Email
         /// </summary>
         /// <param name="sendMessageParameters">Send message parameters</param>
         /// <returns>Message id</returns>
-        private Task<string> SendMessageAsync(SendMessageParameters sendMessageParameters)
+        private async Task<string> SendMessageAsync(SendMessageParameters sendMessageParameters)
         {
-            return Task.FromResult(string.Empty);
+            var files = sendMessageParameters.Attachments.OfType<FileAttachment>().Select(a => a.AttachmentInfo).ToList();
+            var messageId = await _messagingRepository.SendClinicianToClinicianMessageAsync(sendMessageParameters.PatientId, sendMessageParameters.Subject,
+                sendMessageParameters.MessageText, files.Count > 0 ? files : null, sendMessageParameters.SaveToClinicalSystem,
+                sendMessageParameters.Recipient.PhonebookId, sendMessageParameters.Recipient.EmailAddress, sendMessageParameters.IncludePatientCareSummary);
+
+            if (files.Count > 0)
+            {
+                await _messagingRepository.MarkClinicianMessageAsReadyToSendAsync(messageId);
+            }
+
+            return messageId;
         }
 
         private string GetMessageTextForPatientRecord()
@@ -281,7 +312,7 @@ namespace TordeNia.Widget.Email
                     "Subject:",
                     Subject,
                     "Message:",
-                    MessageInput);
+                    MessageInputViewModel.MessageText);
         }
 
         /// <summary>
@@ -292,7 +323,8 @@ namespace TordeNia.Widget.Email
         /// <returns>Task</returns>
         private async Task ProcessAttachment(string messageId, SendMessageParameters sendMessageParameters)
         {
-            var attachmentsList = MessageAttachmentGeneratorService.GenerateAttachments(Attachments);
+            var attachmentsList = MessageInputViewModel.Attachments.OfType<IFileSystemAttachment>()
+                .Select(a => new AttachmentUploadRecord(a.AttachmentInfo.Name, a.AttachmentInfo.FullName)).ToList();
             await UpdateClinicalSystemInBackground(messageId, sendMessageParameters, attachmentsList, false, PatientContactChannel.Email).ConfigureAwait(false);
         }
 
@@ -310,7 +342,7 @@ namespace TordeNia.Widget.Email
         {
             using var cts = new CancellationTokenSource();
 
-            await new SynchronizationContextRemover();
+            await Task.Yield();
 
             await UpdateClinicalSystem(
                     messageId,
@@ -336,14 +368,12 @@ namespace TordeNia.Widget.Email
             bool containsSelfbookLink,
             PatientContactChannel patientContactChannel)
         {
-            await UpdateMessageRecordClinicalNotesAsync(
-                ClinicalSystem,
-                messageId,
+            await UpdateClinicalSystem(
                 sendMessageParameters,
+                patientContactChannel,
+                messageId,
                 attachments,
-                containsSelfbookLink,
-                GetMessageTextForPatientRecord(),
-                patientContactChannel);
+                containsSelfbookLink);
         }
 
         /// <summary>
@@ -378,8 +408,7 @@ namespace TordeNia.Widget.Email
             }
             catch (Exception ex)
             {
-                _logger.Exception(ex, MethodBase.GetCurrentMethod().DeclaringType.Namespace,
-                    MethodBase.GetCurrentMethod().Name);
+                _logger.Error(ex, $"{MethodBase.GetCurrentMethod().DeclaringType.Namespace}.{MethodBase.GetCurrentMethod().Name}");
                 throw ex;
             }
 

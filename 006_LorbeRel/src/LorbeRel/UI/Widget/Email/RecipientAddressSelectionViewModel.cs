@@ -17,6 +17,8 @@ namespace TordeNia.Widget.Email
     public class RecipientAddressSelectionViewModel : ViewModelBase, IRecipientAddressSelectionViewModel
     {
         private const string ManualRecipientType = "Manual";
+        private const string IndividualRecipientType = "Individual";
+        private const string OrganisationRecipientType = "Organisation";
 
         private readonly IContactRepository _contactRepository;
         private readonly IDispatchProvider _dispatchProvider;
@@ -114,20 +116,20 @@ namespace TordeNia.Widget.Email
         {
             var response = await _contactRepository.ListContactsAsync();
             var items = new List<IRecipient>();
-            response.Individuals.ForEach(
+            response.Individual?.ForEach(
                 i => items.Add(new Individual
                 {
-                    ContactSource = i.ContactSource,
-                    Name = i.Name,
-                    EMailAddresses = i.EMailAddresses,
-                    DefaultEmail = i.DefaultEmail
+                    Id = i.Id,
+                    FirstName = i.FirstName,
+                    LastName = i.LastName,
+                    EmailAddress = i.EmailAddress
                 }));
-            response.Organisations.ForEach(
+            response.Organisation?.ForEach(
                 i => items.Add(new Organisation
                 {
                     Id = i.Id,
-                    Name = i.Name,
-                    EMailAddresses = i.EMailAddresses
+                    OrganisationName = i.OrganisationName,
+                    EmailAddress = i.EmailAddress
                 }));
             _sourceItems = items;
             Items = _sourceItems;
@@ -287,10 +289,10 @@ namespace TordeNia.Widget.Email
                 TooltipTextName = string.Empty;
                 TooltipTextEmail = recipient;
                 var individual = new Individual();
-                individual.Name = recipient;
-                individual.DefaultEmail = recipient;
+                individual.FirstName = recipient;
+                individual.EmailAddress = recipient;
                 SelectedRecipient = individual;
-                selectedRecipientChanged?.Invoke(this, new RecipientViewModel(SelectedRecipient.Type, SelectedRecipient.Name, SelectedRecipient.DefaultEmail));
+                selectedRecipientChanged?.Invoke(this, new RecipientViewModel(TooltipTextType, recipient, SelectedRecipient.EmailAddress));
                 _ = this.UpdateRecipientList(false);
             }
             else
@@ -306,7 +308,7 @@ namespace TordeNia.Widget.Email
 
         private void ExecuteManageAddressBook(object obj)
         {
-            Process.Start($"{_settingsManager.Settings.GpServerUrl}/Contacts");
+            Process.Start($"{_settingsManager.ConnectWebHost}/Contacts");
         }
 
         private async Task SetSelectedItemAsync(IRecipient value)
@@ -318,21 +320,21 @@ namespace TordeNia.Widget.Email
                 SelectedRecipient = value;
                 if (value.GetType() == typeof(Individual))
                 {
-                    TooltipTextType = EmailDetailsStrings.RecipientTypeIndividual;
-                    TooltipTextName = value.Name;
-                    TooltipTextEmail = value.DefaultEmail;
+                    TooltipTextType = IndividualRecipientType;
+                    TooltipTextName = value.DisplayName;
+                    TooltipTextEmail = value.EmailAddress;
                 }
                 else if (value.GetType() == typeof(Organisation))
                 {
-                    TooltipTextType = EmailDetailsStrings.RecipientTypeOrganisation;
-                    TooltipTextName = value.Name;
-                    TooltipTextEmail = value.DefaultEmail;
+                    TooltipTextType = OrganisationRecipientType;
+                    TooltipTextName = value.DisplayName;
+                    TooltipTextEmail = value.EmailAddress;
                 }
                 else
                 {
                     TooltipTextType = ManualRecipientType;
                     TooltipTextName = string.Empty;
-                    TooltipTextEmail = value.DefaultEmail;
+                    TooltipTextEmail = value.EmailAddress;
                 }
 
                 _selectedItem = null;
@@ -345,7 +347,7 @@ namespace TordeNia.Widget.Email
         {
             if (SelectedRecipient != null)
             {
-                _selectedRecipientText = SelectedRecipient.DefaultEmail;
+                _selectedRecipientText = SelectedRecipient.EmailAddress;
                 OnPropertyChanged(nameof(SelectedRecipientText));
             }
 
@@ -355,7 +357,7 @@ namespace TordeNia.Widget.Email
                 return;
             }
 
-            selectedRecipientChanged?.Invoke(this, new RecipientViewModel(SelectedRecipient.Type, SelectedRecipient.Name, SelectedRecipient.DefaultEmail));
+            selectedRecipientChanged?.Invoke(this, new RecipientViewModel(TooltipTextType, SelectedRecipient.DisplayName, SelectedRecipient.EmailAddress) { PhonebookId = SelectedRecipient.Id });
             _selectedItem = null;
             OnPropertyChanged(nameof(SelectedItem));
             OnPropertyChanged("TooltipTextName");
@@ -363,7 +365,7 @@ namespace TordeNia.Widget.Email
 
         private bool IsSelectedRecipientMatch(IRecipient s)
         {
-            return string.Equals(s.Name, this.SelectedRecipientText) || string.Equals(s.DefaultEmail, this.SelectedRecipientText);
+            return string.Equals(s.DisplayName, this.SelectedRecipientText) || string.Equals(s.EmailAddress, this.SelectedRecipientText);
         }
     }
 }

@@ -11,6 +11,8 @@ namespace TordeNia.Widget.MessagingWindow
         }
 
         public Guid Id { get; }
+
+        public override string ToString() => "Patient care summary: " + AttachmentInfo?.Name;
         public FileInfo AttachmentInfo { get; set; }
 
         public string AttachmentFileName

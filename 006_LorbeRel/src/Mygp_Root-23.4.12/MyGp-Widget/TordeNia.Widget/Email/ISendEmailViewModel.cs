@@ -3,13 +3,16 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using System.Windows;
+using TordeNia.Widget.BuddyCommon;
 
 namespace TordeNia.Widget.Email
 {
-	public interface ISendEmailViewModel : IViewModel, INotifyPropertyChanged, IDisposable
+	public interface ISendEmailViewModel : IViewModel, INotifyPropertyChanged, IDisposable, ICleanable
 	{
 		string WindowTitle { get; }
 		event EventHandler WindowTitleChanged;
+		void SetWindow(Window window);
 
 		ICommand AttachFileFromClinicalSystemCommand { get; }
 		ICommand AttachFileFromDesktopCommand { get; }

@@ -1,3 +1,4 @@
+using TordeNia.Common;
 using TordeNia.DataAccess;
 using TordeNia.DataAccess.MessageTemplates;
 using TordeNia.DataAccess.Patient;
@@ -134,7 +135,7 @@ namespace TordeNia.Widget.MessagingWindow
             this.TemplateSelectionViewModel.ShowPQPreview += TemplateSelectionViewModel_ShowPQPreview;
             this.TemplateSelectionViewModel.HidePQPreview += TemplateSelectionViewModel_HidePQPreview;
             this._attachmentSelector = attachmenSelectorFactory();
-            this._attachmentSelector.CurrentPatientDetailsSource = PatientDetailsSource;
+            this._attachmentSelector.InstanceId = Guid.NewGuid();
             this._attachmentSelector.AttachmentChanged += AttachmentUploadViewModel_AttachmentChanged;
             this._attachmentSelector.NHSAdviceAttachmentChanged += AttachmentUploadViewModel_NHSAdviceAttachmentChanged;
             this._attachmentSelector.SelfbookAttachmentChanged += AttachmentSelector_SelfbookAttachmentChanged;
@@ -150,7 +151,7 @@ namespace TordeNia.Widget.MessagingWindow
                 try
                 {
                     appealState = _logger.LogElementStartActivity(1070);
-                    await ImproveWithAIAsync();
+                    await ImproveWithAI();
                 }
                 finally
                 {
@@ -189,6 +190,7 @@ namespace TordeNia.Widget.MessagingWindow
             this.MessageInputViewModel.DeleteAttachmentRequested += MessageInputViewModel_DeleteAttachmentRequested;
             this.MessageInputViewModel.EditAttachmentRequested += MessageInputViewModel_EditAttachmentRequested;
             this.PatientDetailsViewModel.PatientContactChannelChanged += PatientDetailsViewModel_PatientContactChannelChanged;
+            this.MessageInputViewModel.PropertyChanged += MessageInputViewModel_PropertyChanged;
             this._userConfirmationProvider = userConfirmationProvider;
             this._logger = loggerFactory.GetLoggerFor<SendMessageViewModel>();
             _dispatchProvider = dispatchProvider;
@@ -197,33 +199,14 @@ namespace TordeNia.Widget.MessagingWindow
             _greetingsAndSignaturesRepository = greetingsAndSignaturesRepository;
             _selfbookSlotTypeRepository = selfbookSlotTypeRepository;
             _clinicalSystemBackgroundWriter = clinicalSystemBackgroundWriter;
-            _workFolder = directoryLocationProvider.WorkDirectory;
+            _workFolder = directoryLocationProvider.WorkFolder;
         }
 
         private void PatientDetailsViewModel_PatientContactChannelChanged(object sender, EventArgs e)
         {           
             OnPropertyChanged(nameof(CanSendMessage));
-            if(PatientDetailsViewModel.ContactChannelToUse == PatientContactChannel.Redirect || PatientDetailsViewModel.ContactChannelToUse == PatientContactChannel.ReceiveOnly)
-            {
-                if (MessageInputViewModel.Attachments.Where(s => s.GetType() == typeof(SelfbookAttachment)).Count() > 0)
-                {
-                    //Unset selfbook attachment as user cant send use a redirect method
-                    var selfbookAttachment = MessageInputViewModel.Attachments.Where(s => s.GetType() == typeof(SelfbookAttachment)).First();
-                    MessageInputViewModel.Attachments.Remove(selfbookAttachment);
-                    _attachmentSelector.ResetSelfbookAttachment();
-                    MessageInputViewModel.RefreshAttachments();
-                }
-            }
-
-            if (PatientDetailsViewModel.ContactChannelToUse == PatientContactChannel.RedirectWithSelfbook)
-            {
-                DisabledSelfbookButtonTooltip = "";
-            }
-            else
-            {
-                DisabledSelfbookButtonTooltip = "";
-            }
-            MessageInputViewModel.SetContactChannel(PatientDetailsViewModel.ContactChannelToUse);
+            MessageInputViewModel.PatientContactChannel = PatientDetailsViewModel.PatientContactChannel;
+            SendMessageCommand.RaiseCanExecuteChanged();
         }
 
         public string DisabledSelfbookButtonTooltip { get; set; }
@@ -232,17 +215,16 @@ namespace TordeNia.Widget.MessagingWindow
         {
             this.IsSelfbookAttachmentDisabled = !IsPatientAllowedToReply;
 
-            var previousAttachmentId = _attachmentSelector.PreviousGuid;
-
-            if (MessageInputViewModel.Attachments.Count(a => a.Id == _attachmentSelector.PreviousGuid) == 0)
+            foreach (var previousAttachment in MessageInputViewModel.Attachments.OfType<SelfbookAttachment>().ToList())
             {
-                previousAttachmentId = MessageInputViewModel.Attachments.Where(s => s.AttachmentType == AttacmentType.SecureSelfbook).First().Id;                
+                MessageInputViewModel.DeleteAttachment(previousAttachment.Id);
             }
             var attachment = new SelfbookAttachment();
-            attachment.LinkUrl = _attachmentSelector.SelfbookAttachmentUrl;
-            attachment.LinkText = _attachmentSelector.SelfbookAttachmentTitle;
-            MessageInputViewModel.SetAttachment(attachment, previousAttachmentId);
-            _selfbookAppointmentType = _attachmentSelector.SelectedSelfbookAppointmentType;            
+            attachment.SelfbookSlotType = _attachmentSelector.SelfbookSlot;
+            attachment.RequestedClinicians = _attachmentSelector.SelfbookRequestedClinicians;
+            MessageInputViewModel.AddAttachment(attachment);
+            ShowSelfbookSelectLinkButtonSpinner = false;
+            _selfbookAppointmentType = _attachmentSelector.SelfbookAppointmentType ?? _selfbookAppointmentType;            
             OnPropertyChanged(nameof(CanSendMessage));
             OnPropertyChanged(nameof(DisabledSelfbookButtonTooltip));
             OnPropertyChanged(nameof(CanImproveWithAI));
@@ -270,13 +252,12 @@ namespace TordeNia.Widget.MessagingWindow
         public RelayCommand ScheduleMessageCommand { get; }
         private bool CanExecuteSendMessage(object arg)
         {
-            if(!string.IsNullOrWhiteSpace(MessageInputViewModel.ValidationError) || MessageInputViewModel.AIValidationError || 
-                    ((PatientDetailsViewModel.ContactChannelToUse == PatientContactChannel.ReceiveAndReply || PatientDetailsViewModel.ContactChannelToUse == PatientContactChannel.ReceiveAndReplyDirect)
-                        && !CanSendMessageSandpoint && MessageInputViewModel.IsAttachmentTypeSet(AttacmentType.SecureSelfbook) == false))
+            if(MessageInputViewModel.HasInputError || string.IsNullOrWhiteSpace(MessageInputViewModel.MessageText) ||
+                    string.IsNullOrWhiteSpace(PatientDetailsViewModel.PatientContactDetails) || IsExecutingSend)
             {
                 return false;
             }
-            return PatientDetailsViewModel.ContactChannelToUse != PatientContactChannel.RefusedConsentToContact;
+            return PatientDetailsViewModel.Consent != ClinicalSystemConsent.ConsentDeclined;
         }
 
         public DateTime? ScheduledDateTime { get; set; }
@@ -284,120 +265,90 @@ namespace TordeNia.Widget.MessagingWindow
         public async Task ExecuteSendMessageAsync()
         {      
             var sendMessageParameters = this.SetMessageParametersFromViewModel();                                         
-            await ProceedSendMessageAsync(sendMessageParameters);
+            await ExecuteSendMessageAsyncOnBackground(sendMessageParameters);
         }
 
         protected override async Task ProceedSendMessageAsync(ISendMessageParams sendMessageParameters)
         {           
-            var sendMessageViewModel = this.CreateSendMessageViewModel(sendMessageParameters);
-            //Remove any secure attachment link payload before sending to online consult
-            if (PatientDetailsViewModel.ContactChannelToUse == PatientContactChannel.RedirectWithSelfbook)
+            SetIsExecutingSend(true);
+            WaitWindow waitWindow = null;
+            _dispatchProvider.Invoke(() =>
             {
-                var attachment = sendMessageParameters.Attachments.SingleOrDefault(x => x.AttachmentType == AttacmentType.SecureSelfbook);
-                if(attachment != null)
+                if (OwningWindow != null)
                 {
-                    attachment.LinkUrl = null;
-                    attachment.LinkText = null;
-                    attachment.Data = null;
-                    attachment.MimeType = null;                    
-                    if(!sendMessageParameters.Attachments.Any(x =>x.AttachmentType == AttacmentType.NormalFile))
-                    {
-                        sendMessageParameters.MessageBody += _instructionToAddSecureNoteToAppointment;
-                    }
-                }                
-            }
-
-            if (sendMessageParameters.ClearDown)
-            {
-                IsBusy = true;
-                BusyMessage = "Archiving...";
-                if (sendMessageParameters.ArchiveMessage)
-                {
-                    try
-                    {
-                        Exception exceptionResult = null;
-
-                        var request = new ArchivedIntrayItemRequest(sendMessageParameters.SerialNumber, sendMessageParameters.ArchiveComment);
-
-                        //Setting timeout at top level so it applies to whole block
-                        bool timeoutOccured = await PerformTalnoVikOperationWith3MinTimeout(_inTrayRepository.Archive(request), result => { exceptionResult = result; });
-
-                        exceptionResult = exceptionResult ?? await _userConfirmationProvider.HandleConfirmationResult(_inTrayRepository.UserConfirmationResult, StatusResponseType.Posted);
-                    }
-                    catch (Exception ex)
-                    {
-                        _logger.LogError(ex, 1090);                       
-                    }
+                    waitWindow = new WaitWindow("Sending message...") { Owner = OwningWindow };
+                    waitWindow.Show();
                 }
-                IsBusy = false;
-                BusyMessage = string.Empty;
-            }
+            });
+            try
+            {
+                var sendMessageViewModel = await this.CreateSendMessageViewModel(sendMessageParameters);
+                _logger.Info($"Message {sendMessageViewModel} sent");
 
-            if (ShouldShowMessageSentScreen)
-            {
-                WindowState = DialogWindowStates.MessageSent;
-                _messageSentViewModel = this.CreateMessageSentViewModel(sendMessageViewModel);                
-                sendMessageParameters.PatientWillReply = sendMessageViewModel.WillPatientReply;
-                _messageSentViewModel.UpdateState(sendMessageParameters);
-                _messageSentViewModel.LoadData();
-                ShowSendMessageAsTab = false;
-                ShowMessageSentAsTab = true;
-            }
-            else if (sendMessageParameters.PatientDetailsSource != null || sendMessageParameters.ClearDown)
-            {
-                if (sendMessageParameters.ErrorId != -2)
+                _dispatchProvider.Invoke(() =>
                 {
-                    await ShowSendMessage(sendMessageParameters.PatientDetailsSource);
-                }
+                    _messageSentViewModel = this.CreateMessageSentViewModel((SendMessageParameters)sendMessageParameters);
+                    WindowTitle = "Message sent";
+                    ContentViewModel = _messageSentViewModel;
+                });
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "The message could not be sent");
+                _dispatchProvider.Invoke(() =>
+                {
+                    WindowTitle = "Send message";
+                    ContentViewModel = this;
+                });
+                ShowSendError(ex);
+            }
+            finally
+            {
+                _dispatchProvider.Invoke(() => waitWindow?.Close());
+                ScheduledDateTime = null;
+                SetIsExecutingSend(false);
+                SetDisabled(false);
             }
         }
 
-        protected override async Task InitializeMessageInputAsync(SMSSettings smsSettings, EmailSettings emailSettings)
+        protected override Task InitializeMessageInputAsync(SMSSettings smsSettings, EmailSettings emailSettings)
         {
-            await base.InitializeMessageInputAsync(smsSettings, emailSettings);
-            _addAttachmentToPatientRecordViewModel.InitializeViewModel(PatientDetailsSource, null);            
-            _settingsManager.ChangeMessageTo = string.Empty;
-            CopySignature(PatientDetailsSource);
+            MessageInputViewModel.Initialize(smsSettings, emailSettings);
+            MessageInputViewModel.PatientContactChannel = PatientDetailsViewModel.PatientContactChannel;
+            ResetMessageText();
+            return Task.CompletedTask;
         }
         
         public override async Task InitializeAsync()
         {            
             await base.InitializeAsync();
 
-            IsPatientQueryResponse = false; // Reinitialize to clear any settings related to a patient query response
             _greetingsAndSignatures = null;            
-            var practiceSettings = _settingsManager.PracticeSettings ?? _settingsManager.GetPracticeSettings(SettingsManagerScope.SettingsOnly);
-            var practiceRecord = (await PopulatePracticeRecordAsync(_logger).ConfigureAwait(false)) ?? _settingsManager.PracticeRecord;
-            var uid = _settingsManager.BuddyUserDetails.Uid;
-
-            _greetingsAndSignatures = await _greetingsAndSignaturesRepository.GetGreetingsAndSignatures().ConfigureAwait(false);
-
-            if(PatientDetailsSource?.ConnectContactData?.Email == null)
+            try
             {
-                //This can happen due to a bug where the email is returned as empty even though it is on GP connect. Rare occurance so just wrapping in debug for now..
-                System.Diagnostics.Debug.WriteLine($"SendMessage InitializeAsync patient email null for {this.PatientDetailsSource.PatientDb.SerialNumber}");
+                _greetingsAndSignatures = await _greetingsAndSignaturesRepository.GetGreetingsAndSignatures();
             }
-            var userDetails = _settingsManager.BuddyUserDetails;
-            DataAccess.SelfCare.OnlineConsultSettings result = await _messagingRepository.GetOnlineConsultSettingsAsync(practiceRecord.OdsCode, practiceSettings, userDetails.Uid, PatientDetailsSource.ConnectContactData.Email).ConfigureAwait(false);
-            await _dispatchProvider.InvokeInUIDispatcherAsync((Action)(() => InitializeMessageInputAsync(result.SMSSettings, result.EmailSettings))).ConfigureAwait(false);
-                        
-            await _dispatchProvider.InvokeInUIDispatcherAsync(
-               () =>
-               {
-                   var stopTimer = false;
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "The greetings and signatures could not be loaded");
+            }
 
-                   ScheduleDateTimeSelectorViewModel.SetRecipient(this.PatientDetailsSource);
+            var practiceInfo = await Task.Run(() => _connectRepository.GetPracticeInfo(BuddyState.LoggedInToken));
+            _messageAppendixTemplates = practiceInfo?.GlobalSystemSettings?.Appendices;
+            ShowAITextRewrite = practiceInfo?.EnableAITextRewrite ?? false;
+            if (MessageInputViewModel is MessageInputViewModel messageInput)
+            {
+                messageInput.PracticeName = practiceInfo?.PracticeName;
+            }
 
-                   if (!stopTimer)
-                   {
-                       this.StartTimer();
-                       this.TemplateSelectionViewModel.LoadTemplates();
-                   }
+            await TemplateSelectionViewModel.InitializeAsync();
 
-                   TemplateSelectionViewModel.MessageRecipientPatientName = GetPatientFullName(PatientDetailsSource.PatientDb);
-               }).ConfigureAwait(false);
-                        
-            _settingsManager.MessagingSettings.QueryResponseFrom = string.Empty;            
+            _dispatchProvider.Invoke(() =>
+            {
+                WindowTitle = "Send message";
+                UpdateAttachmentRecordType();
+                OnPropertyChanged(nameof(CanImproveWithAI));
+            });
         }
     }
 }

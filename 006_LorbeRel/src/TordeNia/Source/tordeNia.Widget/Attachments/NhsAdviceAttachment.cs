@@ -36,5 +36,7 @@ namespace TordeNia.Widget.MessagingWindow
         /// </summary>
         public string ConditionName => ConditionInfo?.Name;
 
+        public override string ToString() => "NHS advice: " + ConditionName;
+
     }
 }

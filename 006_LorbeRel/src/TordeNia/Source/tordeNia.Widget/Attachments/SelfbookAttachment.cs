@@ -40,5 +40,7 @@ namespace TordeNia.Widget.MessagingWindow
         /// The list of requested Clinicians
         /// </summary>
         public List<int> RequestedClinicians { get; set; }
+
+        public override string ToString() => "Self-book link: " + Name;
     }
 }

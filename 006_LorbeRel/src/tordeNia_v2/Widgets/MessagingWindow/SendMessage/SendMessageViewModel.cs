@@ -6,10 +6,20 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using TordeNia.ClinicalSystems;
+using TordeNia.ClinicalSystems.Common;
+using TordeNia.ClinicalSystems.Implementation.Entities;
+using TordeNia.ClinicalSystems.Implementation.Observables;
 using TordeNia.DataAccess;
+using TordeNia.DataAccess.Attachments;
 using TordeNia.DataAccess.MessageTemplates;
+using TordeNia.Logic.AI;
 using TordeNia.Widget.ClinicalSystems;
+using TordeNia.Widget.ClinicalSystems.ConfigManager;
 using TordeNia.Widget.Common;
+using TordeNia.Widget.Common.CustomControls;
+using TordeNia.Widget.Common.Utilities;
+using TordeNia.Widget.SelfbookLink;
+using TordeNia.Widget.SelfConfigManager;
 
 namespace TordeNia.Widget.MessagingWindow
 {
