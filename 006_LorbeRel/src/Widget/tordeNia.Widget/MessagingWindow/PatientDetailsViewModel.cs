@@ -407,7 +407,7 @@ namespace TordeNia.Widget.MessagingWindow
 
                 AttemptingPatientLoad = true;
 
-                if (CommunicationChannels.Count() > 1)
+                if (CommunicationChannels.Count() > 0)
                 {
                     if (SelectedCommunicationChannel is null)
                     {

@@ -101,9 +101,11 @@ namespace TordeNia.Widget.MessagingWindow
             _dispatchProvider = dispatchProvider;
         }
 
-        private void patientSelectionViewModel_PatientSelected(object sender, PatientUpdate patientUpdate)
+        private async void patientSelectionViewModel_PatientSelected(object sender, PatientUpdate patientUpdate)
         {
             BuddyState.CurrentPatient = patientUpdate;
+            await PatientDetailsSource.RefreshAsync(true);
+            PatientDetailsViewModel.UpdatePatientDetalis();
 
             OnPropertyChanged(string.Empty);
 
