@@ -235,7 +235,8 @@ namespace TordeNia.Widget.MessagingWindow
             }
 
             IsPatientAllowedToReply = template.canReply ?? IsPatientAllowedToReply;
-            MessageInputViewModel.ApplyMarkup(GetGreetingText() + template.body);
+            var greeting = PatientDetailsSource.SelectedPatientUpdate?.DateOfBirth != null ? GetGreetingText() : string.Empty;
+            MessageInputViewModel.ApplyMarkup(string.IsNullOrEmpty(greeting) ? template.body : greeting + "<br>" + template.body);
             ResetMessageText();
         }
 
