@@ -85,5 +85,11 @@ namespace TordeNia.Widget.DataAccess
         string RetrievePatientCareSummary { get; }
         string TemplateCategories { get; }
         string CampaignTemplates { get; }
+
+        /// <summary>The practice's clinical system, from the practice information.</summary>
+        string GpTargetSystem { get; set; }
+
+        /// <summary>The channel the practice messages patients on, from the practice information.</summary>
+        string CommunicationTargetSystem { get; set; }
     }
 }

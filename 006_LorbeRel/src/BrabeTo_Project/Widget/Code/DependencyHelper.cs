@@ -184,6 +184,10 @@ namespace TordeNia.Widget
 
             container.RegisterType<ISelectInviteViewModel, SelectInviteViewModel>();
 
+            container.RegisterType<IJoinCallViewModel, JoinCallViewModel>();
+
+            container.RegisterType<IStartInstantVideoRoomViewModel, StartInstantVideoRoomViewModel>();
+
             container.RegisterType<IGeneralSettingsViewModel, GeneralSettingsViewModel>();
 
             container.RegisterType<IMessagingSettingsViewModel, MessagingSettingsViewModel>();
@@ -246,6 +250,11 @@ namespace TordeNia.Widget
 
         private static void ConfigureState(IUnityContainer container)
         {
+            container.RegisterSingleton<IBuddyState, BuddyState>();
+
+            var state = container.Resolve<IBuddyState>();
+
+            container.RegisterInstance<ILoggedInTokenProvider>(state);
         }
 
         private static void ConfigureEmis(IUnityContainer container)
@@ -267,10 +276,18 @@ namespace TordeNia.Widget
 
         private static void ConfigureTpp(IUnityContainer container)
         {
+            container.RegisterSingleton<ISystmOneClient, SystmOneClient>();
+
+            container.RegisterSingleton<ISystmOneAttendant, SystmOneAttendant>();
+
+            container.RegisterSingleton<ISystmOneSessionRepository, SystmOneSessionRepository>();
+
+            container.RegisterType<SystmOne>();
         }
 
         private static void ConfigureIllusionPractice(IUnityContainer container)
         {
+            container.RegisterType<global::TordeNia.ClinicalSystems.Illusion.IllusionClinicalSystem>();
         }
 
         private static void ConfigureWidgetManager(IUnityContainer container)
