@@ -22,6 +22,15 @@ namespace TordeNia.Widget.Properties
         internal static string Login_Failed_NHSMail_Login_HTML_Message_Header => "<html><head><title>talnoVik</title></head><body><p>";
 
         internal static string Login_Failed_NHSMail_Login_HTML_Message_Footer => "</p><p>You can close this page.</p></body></html>";
+        internal static string PrimeCare => "Prime care";
+        internal static string Appointment => "Appointment";
+        internal static string Procedure => "Procedure";
+        internal static string FailedLoadStaffMessage => "The clinicians for this slot type could not be loaded.";
+        internal static string SelfBookingNameIsMissingErrorMessage => "Choose a slot type";
+        internal static string SelfBookingZeroSlotErrorMessage => "There are no free slots of this type";
+        internal static string SelfBookingSensitiveSlotErrorMessage => "Sensitive slot types cannot be offered for self-booking";
+        internal static string SelfBookingSelectAppointmentTypeMessage => "Choose an appointment type";
+        internal static string AddToView => "Add the self-book link to the message";
 
         private static Icon LoadIcon(string name)
         {

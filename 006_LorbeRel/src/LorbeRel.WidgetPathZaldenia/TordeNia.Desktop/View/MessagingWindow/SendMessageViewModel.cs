@@ -1,25 +1,13 @@
 using TordeNia.Common;
-using TordeNia.Common.Extensions;
 using TordeNia.DataAccess;
 using TordeNia.DataAccess.InTray;
-using TordeNia.DataAccess.Misc;
 using TordeNia.DataAccess.Selfbook;
-using TordeNia.Desktop.Services;
 using TordeNia.Widget.Common;
-using TordeNia.Widget.Common.Interfaces;
-using TordeNia.Widget.Common.ServiceLocator;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.BuddyCommon.Threading;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.DataAccess;
 using TordeNia.Widget.DataAccess.Messaging;
-using TordeNia.Widget.DataAccess.Patients;
-using TordeNia.Widget.FrameworkLogic.KnowledgeLinks;
-using TordeNia.Widget.FrameworkLogic.OdsApi;
-using TordeNia.Widget.FrameworkLogic.OdsApi.HttpClient.PublicApi;
-using TordeNia.Widget.FrameworkLogic.Patients;
-using TordeNia.Widget.MessagingWindow.Config;
-using NotifyTaskCompletion;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -33,47 +21,46 @@ namespace TordeNia.Widget.MessagingWindow
         {
             var proceedViewModel = new ProceedViewModel(
                 BuddyState,
-                MapClinicalSystemPatientSelectionSetting(
-                    UserSettings.ClinicalSystemConsent == ClinicalSystemConsent.Consent,
+                GetProceedInfo(
+                    PatientDetailsViewModel.Consent == ClinicalSystemConsent.ConsentGiven,
                     sendMessageParameters,
-                    sendMessageParameters.EnableMessageSchedulePerPatient),
+                    sendMessageParameters.ScheduledDateTime),
                 SettingsProvider);
 
-            proceedViewModel.Subject = Subject;
-            proceedViewModel.ProceedCompleted += async (s, args) =>
+            proceedViewModel.Subject = string.Empty;
+            proceedViewModel.Confirmed += async (s, args) =>
             {
                 IsProgressVisible = true;
-                await ExecuteSendMessage(sendMessageParameters);
+                await ProceedSendMessageAsync(sendMessageParameters);
             };
-            proceedViewModel.ExceptionOccurred += (s, args) =>
+            proceedViewModel.Canceled += (s, args) =>
             {
                 _dispatchProvider.Invoke(() =>
                 {
-                    LogInfo($@"{nameof(ProceedViewModel)} called {nameof(ProceedViewModel.ExceptionOccurred)} event.");
-                    CurrentViewModel = this;
-                    DateSent = null;
+                    _logger.Info($@"{nameof(ProceedViewModel)} called {nameof(ProceedViewModel.Canceled)} event.");
+                    ContentViewModel = this;
+                    ScheduledDateTime = null;
                 });
             };
             _dispatchProvider.Invoke(() =>
             {
-                CurrentViewModel = proceedViewModel;
-                LogInfo($@"{nameof(ProceedViewModel)} shown.");
+                ContentViewModel = proceedViewModel;
+                _logger.Info($@"{nameof(ProceedViewModel)} shown.");
                 IsProgressVisible = false;
-                IsSendMessageVisible = false;
             });
         }
 
         private async Task ImproveWithAI()
         {
             IsProgressVisible = true;
-            var improveWithAIWindow = _improveWithAIWindowFactory.Create();
-            improveWithAIWindow.PracticeCode = UserSettings.PracticeCode;
-            improveWithAIWindow.Message = MessageInput.Message;
-            improveWithAIWindow.Patient = Patient;
+            var improveWithAIWindow = _improveWithAIWindowFactory();
+            improveWithAIWindow.PatientContactChannel = PatientDetailsViewModel.PatientContactChannel;
+            improveWithAIWindow.SourceText = MessageInputViewModel.MessageText;
+            improveWithAIWindow.Owner = OwningWindow;
             improveWithAIWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             if (improveWithAIWindow.ShowDialog() == true)
             {
-                MessageInput.Message = improveWithAIWindow.ImprovedMessage;
+                MessageInputViewModel.MessageText = improveWithAIWindow.RewrittenText;
             }
             IsProgressVisible = false;
         }

@@ -34,7 +34,9 @@ namespace TordeNia.Widget.MessagingWindow
         /// The Name of the condition
         /// associated with this Attachment.
         /// </summary>
-        public string ConditionName => ConditionInfo?.name;
+        public string ConditionName => ConditionInfo?.Name;
+
+        public override string ToString() => "NHS advice: " + ConditionName;
 
     }
 }

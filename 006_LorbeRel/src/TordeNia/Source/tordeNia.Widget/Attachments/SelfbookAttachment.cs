@@ -34,11 +34,13 @@ namespace TordeNia.Widget.MessagingWindow
         /// <summary>
         /// Inheritated from IAttachment.
         /// </summary>
-        public string Name => SelfbookSlotType?.Description;
+        public string Name => SelfbookSlotType?.FriendlyName;
 
         /// <summary>
         /// The list of requested Clinicians
         /// </summary>
         public List<int> RequestedClinicians { get; set; }
+
+        public override string ToString() => "Self-book link: " + Name;
     }
 }
