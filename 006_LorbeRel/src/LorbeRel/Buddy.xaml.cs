@@ -351,28 +351,23 @@ namespace TordeNia.Widget
 
         private async Task<Window> CreateInboxWindowAsync(object parameters = null)
         {
-#if INBOX_WINDOW
             var window = (TitleWindow)_inboxViewModelFactory().CreateNativeView();
 
             window.SetWindowTitle(AppConstants.ApplicationName);
 
             return window;
-#else
-            return null;
-#endif
         }
 
         private async Task<Window> CreateSendMessageWindowAsync(object parameters = null)
         {
-#if MESSAGING_WINDOW
             var showMessagingWindowEvent = parameters as ShowMessagingWindowEvent;
             var sendMessageViewModel = _sendMessageViewModelFactory();
 
-            await sendMessageViewModel.LoadAsync();
+            await sendMessageViewModel.InitializeAsync();
 
             if (parameters != null)
             {
-                await sendMessageViewModel.Initialise(showMessagingWindowEvent?.ConversationId,
+                await sendMessageViewModel.Prepopulate(showMessagingWindowEvent?.ConversationId,
                     showMessagingWindowEvent?.PatientName,
                     showMessagingWindowEvent?.Subject,
                     showMessagingWindowEvent?.MessageType,
@@ -381,7 +376,7 @@ namespace TordeNia.Widget
                     showMessagingWindowEvent?.ConversationSelfbook);
             }
 
-            var window = (SlimWindow)new SendMessageView(sendMessageViewModel);
+            var window = new SlimWindow(new SendMessageView(sendMessageViewModel));
             window.SetWindowTitle(sendMessageViewModel.WindowTitle);
 
             sendMessageViewModel.WindowTitleChanged += (s, args) => window.SetWindowTitle(sendMessageViewModel.WindowTitle);
@@ -394,16 +389,12 @@ namespace TordeNia.Widget
             window.Closed += (s, args) => sendMessageViewModel.CleanUp();
 
             return window;
-#else
-            return null;
-#endif
         }
 
         private async Task<Window> CreateInitiateVideoConversationWindowAsync(object parameters = null)
         {
-#if VIDEO_WINDOW
             var conversationViewmModel = _initiateVideoConversationViewModelFactory();
-            var window = (SlimWindow)new InitiateVideoConversationView(conversationViewmModel);
+            var window = new SlimWindow(new InitiateVideoConversationView(conversationViewmModel));
             window.SetWindowTitle(AppConstants.ApplicationName);
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             window.ShowInTaskbar = true;
@@ -413,7 +404,7 @@ namespace TordeNia.Widget
             {
                 var showVideoMessagingWindowEvent = parameters as ShowVideoMessagingWindowEvent;
 
-                await conversationViewmModel.Initialise(showVideoMessagingWindowEvent?.ConversationMO, 
+                await conversationViewmModel.Prepopulate(showVideoMessagingWindowEvent?.ConversationMO, 
                     showVideoMessagingWindowEvent?.ConversationOld, 
                     showVideoMessagingWindowEvent?.Reply, 
                     showVideoMessagingWindowEvent?.MsgType ?? string.Empty);
@@ -422,30 +413,25 @@ namespace TordeNia.Widget
             window.Closed += (s, args) => conversationViewmModel.CleanUp();
 
             return window;
-#else
-            return null;
-#endif
         }
 
         private async Task<Window> CreateSendEmailWindowAsync(object parameters = null)
         {
-#if CLINICIAN_EMAIL_WINDOW
             var emailViewModel = _initiateEmailMessageViewModelFactory();
             var showClinicianEmailWindowEvent = parameters as ShowClinicianEmailWindowEvent;
 
-            await emailViewModel.LoadAsync();
+            await emailViewModel.InitializeAsync();
 
             if (parameters != null)
             {
-                await emailViewModel.Initialise(showClinicianEmailWindowEvent?.EmailId,
+                await emailViewModel.Prepopulate(showClinicianEmailWindowEvent?.EmailId,
                     showClinicianEmailWindowEvent?.RecipientName,
                     showClinicianEmailWindowEvent?.EmailAddress,
                     showClinicianEmailWindowEvent?.BriefResponse,
-                    showClinicianEmailWindowEvent?.ConversationId,
-                    showClinicianEmailWindowEvent?.MessageType ?? string.Empty);
+                    showClinicianEmailWindowEvent?.ConversationId);
             }
 
-            var window = (SlimWindow)new SendEmailView(emailViewModel);
+            var window = new SlimWindow(new SendEmailView(emailViewModel));
             window.SetWindowTitle(emailViewModel.WindowTitle);
 
             emailViewModel.WindowTitleChanged += (s, args) => window.SetWindowTitle(emailViewModel.WindowTitle);
@@ -458,9 +444,6 @@ namespace TordeNia.Widget
             window.Closed += (s, args) => emailViewModel.CleanUp();
 
             return window;
-#else
-            return null;
-#endif
         }
 
         private async Task<Window> CreateTemplateImportWindowAsync(object parameters = null)

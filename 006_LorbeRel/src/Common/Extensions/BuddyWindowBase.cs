@@ -37,6 +37,11 @@ namespace TordeNia.Widget.Common
             CloseCancelled?.Invoke(this, EventArgs.Empty);
         }
 
+        public void SetWindowTitle(string title)
+        {
+            Title = title;
+        }
+
         // Helper Functions
 
         private void ApplyScale()

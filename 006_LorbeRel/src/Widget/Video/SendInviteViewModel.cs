@@ -6,24 +6,15 @@ using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.MessagingWindow;
 using System.Threading.Tasks;
 using TordeNia.Widget.BuddyCommon;
-using TordeNia.Widget.BuddyCommon.ErrorHandling;
-using TordeNia.Widget.Common.ConfirmationWindow;
-using TordeNia.DataAccess.Customer;
 using TordeNia.Widget.DataAccess.Video;
 using TordeNia.Widget.Manager;
-using TordeNia.Widget.Rtm.Client.Factory;
-using TordeNia.Widget.BuddyCommon.Data;
-using TordeNia.Widget.Common.DataAccess.Exceptions;
 using TordeNia.Widget.DataAccess.Messaging;
 using TordeNia.Widget.MessageDialogs;
-using TordeNia.Widget.Patients;
 using TordeNia.Widget.PatientSelection;
-using TordeNia.Widget.BuddyCommon.Api.Data;
 using TordeNia.Widget.BuddyCommon.Exceptions;
 using TordeNia.Widget.Common.UserConfirmation;
-using TordeNia.Widget.Serialization;
-using CustomerLogger = TordeNia.Widget.BuddyCommon.Logger.CustomerLogger;
 using TordeNia.Widget.BuddyCommon.Threading;
+using TordeNia.Widget.Common.Logging;
 using TordeNia.DataAccess.Patient;
 
 namespace TordeNia.Widget.Video
@@ -36,6 +27,7 @@ namespace TordeNia.Widget.Video
         private string                       _defaultMessageText;
         private string                       _defaultMessageAppendix;
         private readonly IDispatchProvider _dispatchProvider;
+        private readonly IBuddyLogger _logger;
 
         public SendInviteViewModel(
             Func<IPatientDetailsSource, IPatientDetailsViewModel>  patientDetailsViewModelFactory,
@@ -54,7 +46,8 @@ namespace TordeNia.Widget.Video
             IVideoRepository                                       videoRepository,
             ITimeProvider                                          timeProvider,
             IPatientRepository                                     patientRepository,
-            IDispatchProvider                                    dispatchProvider)
+            IDispatchProvider                                    dispatchProvider,
+            IBuddyLoggerFactory                                  loggerFactory)
             : base(patientDetailsViewModelFactory,
                    messageInputViewModelFactory,
                    patientDetailsSourceFactory,
@@ -74,11 +67,20 @@ namespace TordeNia.Widget.Video
             _videoRepository   = videoRepository;
             _messageSentViewModel   = messageSentViewModelFactory();
             _dispatchProvider       = dispatchProvider;
+            _logger                 = loggerFactory.GetLoggerFor<SendInviteViewModel>();
 
             this.SendMessageCommand = new RelayCommand(async _ => await ExecuteSendMessageAsync(), this.CanExecuteSendMessage);
         }
 
         public RelayCommand SendMessageCommand { get; }
+
+        private bool IsSending { get => IsExecutingSend; set => SetIsExecutingSend(value); }
+
+        private bool IsLoading { get; set; }
+
+        private bool IsCheckingConnectSmsConsent => ContentViewModel is IConnectSmsConsentViewModel;
+
+        private Patient.PatientUpdate CurrentPatient() => PatientDetailsSource.SelectedPatientUpdate ?? BuddyState.CurrentPatient;
 
         private bool CanExecuteSendMessage(object arg)
         {
@@ -107,15 +109,14 @@ namespace TordeNia.Widget.Video
             try
             {
                 CreateVideoSessionReponse videoSessionData = await _videoRepository.CreateVideoSessionAsync(CreateCreateVideoSessionRequest());
-                _dispatchProvider.InvokeAsync(() =>
+                _dispatchProvider.Invoke(() =>
                 {
-                    _messageSentViewModel.Patient = this.CurrentPatient();
-                    this.Title = "Video invite sent";
-                    _messageSentViewModel.SetVideoInviteSent(
+                    this.WindowTitle = "Video invite sent";
+                    _messageSentViewModel.RefreshData(
                         this.PatientDetailsViewModel.PatientNameAgeGender,
-                        formattedParameters.CustomEmailAddress ?? formattedParameters.Recipient.EmailAddress,
+                        formattedParameters.Recipient.PatientContactDetails,
                         videoSessionData);
-                    this.CurrentViewModel = _messageSentViewModel;
+                    this.ContentViewModel = _messageSentViewModel;
                 });
             }
             catch (BuddyNonCriticalException)
@@ -124,38 +125,27 @@ namespace TordeNia.Widget.Video
             }
             catch (SendMessageException ex)
             {
-                if (ex.HttpStatusCode == 400)
+                if ((int)ex.StatusCode == 400)
                 {
-                    _dispatchProvider.InvokeNoWait(async () => MessageDialog.Show(
+                    _dispatchProvider.BeginInvoke(() => DialogHandler.DisplayErrorMessage(
                         "Video invite",
                         "The video invite could not be sent.",
                         string.Empty,
-                        "OK",
-                        this.CurrentPatient(),
-                        DisplayMessageType.Error));
+                        string.Empty,
+                        OwningWindow));
                 }
                 else
                 {
-                    CustomerLogger.Error(
-                        $"class: {this.GetType().Name}, func: {nameof(this.ProceedSendMessageAsync)}",
-                        ex.Message,
-                        ex.InnerException?.Message ?? string.Empty,
-                        "Video",
-                        "SendInvite",
-                        this.CurrentPatient());
+                    _logger.Error(ex,
+                        $"class: {this.GetType().Name}, func: {nameof(this.ProceedSendMessageAsync)}");
                 }
 
             }
             catch (Exception ex)
             {
-                CustomerLogger.Error(
-                    $"class: {this.GetType().Name}, func: {nameof(this.ProceedSendMessageAsync)}",
-                    ex.Message,
-                    ex.InnerException?.Message ?? string.Empty,
-                    "Video",
-                    "SendInvite",
-                    this.CurrentPatient());
-                throw new BuddyCriticalException(ex.Message, ex);
+                _logger.Error(ex,
+                    $"class: {this.GetType().Name}, func: {nameof(this.ProceedSendMessageAsync)}");
+                throw new SendMessageCommandException(ex.Message, ex);
             }
 
             IsSending = false;
@@ -165,7 +155,7 @@ namespace TordeNia.Widget.Video
         public override async Task InitializeAsync()
         {
             await base.InitializeAsync();
-            this.Title = "Send video invite";
+            this.WindowTitle = "Send video invite";
         }
 
         public async Task ExecuteSendMessageAsync()
@@ -174,18 +164,16 @@ namespace TordeNia.Widget.Video
             {
                 if (!IsCheckingConnectSmsConsent)
                 {
-                    _dispatchProvider.InvokeAsync(() =>
+                    _dispatchProvider.Invoke(() =>
                     {
                         IsSending = true;
                         IsLoading = true;
                     });
                     var sendMessageParameters = new SendMessageParameters();
-                    sendMessageParameters.PatientClinicalSystemId                    = CurrentPatient().PatientClinicalSystemId;
-                    sendMessageParameters.PatientId                                  = Convert.ToInt32(CurrentPatient().PatientId).ToString();
+                    sendMessageParameters.PatientClinicalSystemId                    = CurrentPatient().ClinicalSystemId;
+                    sendMessageParameters.PatientId                                  = PatientDetailsSource.SelectedPatientV2.id.ToString();
                     sendMessageParameters.Recipient                                  = this.PatientDetailsViewModel;
-                    sendMessageParameters.PatientNameAgeGender                       = CurrentPatient().PatientNameAgeGender;
-                    sendMessageParameters.ScheduledDateTime                          = ShowSchedule ? this.ScheduledDateTime : null;
-                    sendMessageParameters.OptionalNote                               = this.OptionalNote;
+                    sendMessageParameters.PatientNameAgeGender                       = PatientDetailsViewModel.PatientNameAgeGender;
 
                     await Task.Run(() => ProceedSendMessageAsync(sendMessageParameters));
                 }
@@ -212,22 +200,17 @@ namespace TordeNia.Widget.Video
         protected override ProcessMessageRequestInfo GetProceedInfo(bool isConsentGiven, ISendMessageParams sendMessageParams, DateTime? messageTime = null)
         {
             var formattedParameters = (SendMessageParameters)sendMessageParams;
-            ClinicalSystemPatientIdResponse clinicalSystemPatientIdResponse = (this.CurrentPatient().PatientClinicalSystemId != SettingsHelper.DefaultClinicalSystemPatientId)
-                                                                                                ? this.CurrentPatient().ClinicalSystemPatientId
+            ClinicalSystemPatientIdResponse clinicalSystemPatientIdResponse = (this.CurrentPatient()?.ClinicalSystemId != null)
+                                                                                                ? new ClinicalSystemPatientIdResponse(TordeNia.Common.CALL_RESULT.OK, this.CurrentPatient().ClinicalSystemId, BuddyState.ClinicalSystemName)
                                                                                                 : new ClinicalSystemPatientIdResponse(TordeNia.Common.CALL_RESULT.NO, this.CurrentPatient().PatientId.ToString(), string.Empty);
 
             var request = new ProcessMessageRequestInfo();
-            request.ClinicalSystemPatientResponse = clinicalSystemPatientIdResponse;
-            request.ImportMessageMessageText = this.CurrentPatient().PatientId.ToString();
-            request.ProceedWithSend = isConsentGiven;
-            request.IsCancelled = false;
-            request.PatientDetailsError = string.Empty;
-            request.MesageText = formattedParameters.MessageText;
-            request.MessageTextForPatientRecord = formattedParameters.MessageTextForPatientRecord;
+            request.CurrentPatientId = clinicalSystemPatientIdResponse;
+            request.IsConsentGiven = isConsentGiven;
             request.DoesPhoneNumberMatch = formattedParameters.DoesPhoneNumberMatch;
             request.DoesEmailMatch = formattedParameters.DoesEmailMatch;
-            request.MessageType = TordeNia.Common.Enums.MessageType.Video;
-            request.MessageTime = this.CalculateMessageTime(messageTime);
+            request.MessageType = TordeNia.Common.Enums.MessageType.ClinicianToPatient;
+            request.IsOutOfHours = IsMesageTimeOutOfHours(messageTime);
             return request;
         }
 
@@ -243,7 +226,7 @@ namespace TordeNia.Widget.Video
         private CreateVideoSessionRequest CreateCreateVideoSessionRequest()
         {
             CreateVideoSessionRequest request = new CreateVideoSessionRequest();
-            request.PatientId = Convert.ToInt32(CurrentPatient().PatientId);
+            request.PatientId = PatientDetailsSource.SelectedPatientV2.id;
             request.Message = this.MessageInputViewModel.MessageText;
             request.CustomPatientPhoneNumber = CustomMobileNumber;
 

@@ -150,6 +150,8 @@ namespace TordeNia.Widget
 
             container.RegisterType<ISendMessageViewModel, SendMessageViewModel>();
 
+            container.RegisterType<ISendInviteViewModel, SendInviteViewModel>();
+
             container.RegisterType<INoPatientViewModel, NoPatientViewModel>();
 
             container.RegisterType<IPatientChangedViewModel, PatientChangedViewModel>();
@@ -225,6 +227,8 @@ namespace TordeNia.Widget
             container.RegisterType<IJoinCallViewModel, JoinCallViewModel>();
 
             container.RegisterType<IStartInstantVideoRoomViewModel, StartInstantVideoRoomViewModel>();
+
+            container.RegisterType<IInitiateVideoConversationViewModel, InitiateVideoConversationViewModel>();
 
             container.RegisterType<IGeneralSettingsViewModel, GeneralSettingsViewModel>();
 

@@ -95,6 +95,8 @@ namespace TordeNia.Widget.MessagingWindow {
 			}
 		}
 
+		public bool CanAddDefaultTemplate { get; set; }
+
 		public string AdditionalTerm {
 			get { return _additionalTerm; }
 			set { SetProperty(ref _additionalTerm, value); }

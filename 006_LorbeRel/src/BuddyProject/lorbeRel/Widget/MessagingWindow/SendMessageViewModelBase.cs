@@ -19,6 +19,7 @@ using TordeNia.Widget.Manager;
 using TordeNia.Widget.MyGPService.Repository;
 using TordeNia.Widget.Patient;
 using TordeNia.Widget.PatientSelection;
+using TordeNia.Widget.Video;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.DataAccess.Patient;
 using System.ComponentModel;
@@ -136,7 +137,7 @@ namespace TordeNia.Widget.MessagingWindow
             get => _contentViewModel;
             protected set
             {
-                if (value == this && !(value is SendMessageViewModel) && !(value is Email.SendEmailViewModel))
+                if (value is SendInviteViewModel)
                 {
                     PatientDetailsViewModel.AllowedPatientContactChannels.Clear();
                     PatientDetailsViewModel.AllowedPatientContactChannels.Add(PatientContactChannel.SMS);
@@ -290,6 +291,8 @@ namespace TordeNia.Widget.MessagingWindow
         {
             SendMessageCommand.RaiseCanExecuteChanged();
         }
+
+        protected bool CanTransmit => CanExecuteSendMessage(null);
 
         private bool CanExecuteSendMessage(object arg) =>
             !string.IsNullOrEmpty(MessageInputViewModel.MessageText) &&
@@ -473,7 +476,9 @@ namespace TordeNia.Widget.MessagingWindow
                 await ResetAsync();
                 ContentViewModel = this;
             };
-            if (ContentViewModel == this)
+            if (ContentViewModel is SendMessageViewModel
+                || ContentViewModel is SendInviteViewModel
+                || ContentViewModel is SendEmailViewModel)
             {
                 ContentViewModel = contentViewModel;
             }

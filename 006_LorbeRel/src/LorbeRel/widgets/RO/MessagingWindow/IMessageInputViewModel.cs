@@ -34,6 +34,8 @@ namespace TordeNia.Widget.MessagingWindow
 
         string AdditionalTerm { get; set; }
 
+        bool CanAddDefaultTemplate { get; set; }
+
         event EventHandler<Guid> DeleteAttachmentRequested;
         event EventHandler<Guid> EditAttachmentRequested;
 
