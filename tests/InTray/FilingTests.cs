@@ -85,6 +85,20 @@ namespace TordeNia.Tests.InTray
         }
 
         [Fact]
+        public async Task ASentMessageWrittenToTheRecordIsMarkedReadCoded()
+        {
+            var (writer, _, practiceId, filed) = await CreateWriterAsync(_hosts.Hosts.SystmOne.Port);
+            var request = new ClinicalSystemUpdateRequest(Patient, PatientContactChannel.SMS, "Your blood test results are normal.", "m-3001-1",
+                null, true, false, false, null);
+
+            writer.Enqueue("m-3001-1", null, false, PatientContactChannel.SMS, request, practiceId);
+
+            Assert.Equal("m-3001-1", (await filed.WaitAsync(TimeSpan.FromSeconds(30))).Id);
+            Assert.Equal("Your blood test results are normal.", _hosts.Hosts.SystmOne.Unit.Events(Patient).Last().Element("ClinicalCode").Value);
+            Assert.True((bool)_hosts.Backend.Items("conversations").SelectMany(c => c["messages"].AsArray()).Single(m => (string)m["id"] == "m-3001-1")["readCoded"]);
+        }
+
+        [Fact]
         public async Task WhenTheClinicalSystemCannotBeReachedTheBackendFilesTheMessage()
         {
             var (writer, inTray, practiceId, filed) = await CreateWriterAsync(FreePort());

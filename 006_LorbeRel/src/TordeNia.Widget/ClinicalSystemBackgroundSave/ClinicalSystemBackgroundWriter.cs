@@ -313,6 +313,10 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
             {
                 await MarkMessageAsAddingToPatientRecord(item); 
                 await SaveToClinicalSystem(item);
+                if (item.ClinicalSystemUpdateRequest.IsOutgoing && item.Actions.Any(ac => ac.ActionType == ActionTypeEnum.SaveToClinicalSystemLocally && ac.Succeeded))
+                {
+                    await MarkMessageAsReadCoded(item);
+                }
                 await MarkMessageAsAddedToPatientRecordAsync(item);
             }
             catch (Exception ex)
