@@ -13,7 +13,6 @@ using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Common.UserConfirmation;
 using TordeNia.Widget.Common.ViewModels;
-using TordeNia.Widget.Controls;
 using TordeNia.Widget.DataAccess;
 using TordeNia.Widget.DataAccess.InTray;
 using TordeNia.Widget.Diagnostics;
@@ -120,7 +119,7 @@ namespace TordeNia.Widget.InTray.Triage
             _buddyState.ClinicalSystem.PatientChanged += ClinicalSystem_PatientChanged;
             _buddyState.ClinicalSystem.PatientRefreshed += ClinicalSystem_PatientRefreshed;
 
-            _workFolder = directoryLocationProvider.WidgetWorkFolder;
+            _workFolder = directoryLocationProvider.WorkFolder;
             AppendixTemplates = new ObservableCollection<RichText>();
 
             LoadAppendixTemplates();
@@ -154,7 +153,7 @@ namespace TordeNia.Widget.InTray.Triage
 
         public int FileAttachmentCount => Attachments.OfType<FileAttachment>().Count();
 
-        public int MaxFileAttachments => Global.MAX_ATTACHMENTS;
+        public int MaxFileAttachments => 4;
 
         public bool HasAttachments => Attachments.Count() > 0;
 
@@ -254,7 +253,7 @@ namespace TordeNia.Widget.InTray.Triage
 
         protected bool CanAutoRefresh { get; set; }
 
-        public bool HasPatientRefreshError => _buddyState.PatientRefreshFailure();
+        public bool HasPatientRefreshError => _buddyState.HasPatientRefreshError;
 
         public async void Initialise(string patientId, string triageId, string clinicalSystemId, string mobileNumber)
         {
@@ -262,7 +261,7 @@ namespace TordeNia.Widget.InTray.Triage
             ConversationId = triageId;
             ClinicalSystemId = clinicalSystemId;
 
-            var monitor = _buddyState.GetPatient();
+            var monitor = _buddyState.CurrentPatient;
             if (monitor != null)
             {
                 InitialisePatientDetails(monitor);
@@ -275,8 +274,7 @@ namespace TordeNia.Widget.InTray.Triage
             {
                 _patientPhone = mobileNumber;
                 
-                _logger.LogInformation(Logs.UpdatePatientCheckForComplaint);
-                _orchestrator.MonitorForComplaint(true);
+                _logger.Info("Showing the patient without a triage request");
                 UpdatePatientDetalis();
 
                 PatientReplyText = "";
@@ -285,7 +283,7 @@ namespace TordeNia.Widget.InTray.Triage
                 if (ClinicalSystemId == null)
                 {
                     NoClinicalSystemFound = true;
-                    _logger.LogDebug(Logs.NoPatientMatchFound, LogType.ClinicalSystem);
+                    _logger.Debug("No patient match found in the clinical system");
                     return;
                 }
                 return;
@@ -297,10 +295,10 @@ namespace TordeNia.Widget.InTray.Triage
             }
             catch (Exception ex)
             {
-                LogException(ex, nameof(ClinicalSystemConfigurationViewModel.RefreshClinicalSystemStatus));
+                LogException(ex, nameof(RefreshPatientState));
             }
 
-            _logger.LogInformation(Logs.PatientReplyPagePresenting, ConversationId, PatientId);
+            _logger.Info($"Presenting the reply to triage request {ConversationId} of patient {PatientId}");
         }
 
         void ExecuteShowDiagnostics(object args)
@@ -310,19 +308,17 @@ namespace TordeNia.Widget.InTray.Triage
 
         async void ClinicalSystem_PatientChanged(object sender, PatientUpdate patientUpdate)
         {
-            if (_buddyState.AlnelixPatientChanged(patientUpdate))
+            if (patientUpdate == null || string.Equals(patientUpdate.ClinicalSystemId, ClinicalSystemId))
             {
                 return;
             }
 
-            _logger.LogInformation(Logs.ClinicalSystemPatientChanged);
+            _logger.Info("The clinical system's patient changed");
 
-            var monitor = patientUpdate.PatientId != null ? patientUpdate : _buddyState.GetPatient();
+            var monitor = patientUpdate.PatientId != null ? patientUpdate : _buddyState.CurrentPatient;
 
             try
             {
-                _orchestrator.MonitorForComplaint(false);
-
                 ConversationId = null;
                 ClinicalSystemId = monitor.ClinicalSystemId;
 
@@ -334,21 +330,20 @@ namespace TordeNia.Widget.InTray.Triage
                 {
                     LogException(ex, nameof(ClinicalSystem_PatientChanged));
                     PresentProgressViewState(
-                        $"{Lookup("InTray.Triage.PatientReply.UnableToRetrievePatientRecord")} {ex.Message}", true, true);
+                        $"The patient record could not be read: {ex.Message}", true, true);
                     return;
                 }
 
-                var patientReply = monitor.GetCurrentReply() as IPatientReplyWithMobileNumber;
+                var patientReply = monitor;
 
-                if (patientReply != null)
+                if (patientReply.MobileNumber != null)
                     MobileNumber = patientReply.MobileNumber;
                 else
                 {
-                    _logger.LogWarning(Logs.UnableToRetrieveMobile);
+                    _logger.Warn("The patient's mobile number could not be read");
                 }
 
-                _logger.LogInformation(Logs.UpdatePatientCheckForComplaint);
-                _orchestrator.MonitorForComplaint(true);
+                _logger.Info("Showing the patient without a triage request");
                 UpdatePatientDetalis();
 
                 PatientReplyText = "";
@@ -356,7 +351,7 @@ namespace TordeNia.Widget.InTray.Triage
             }
             catch (Exception ex)
             {
-                _logger.LogException(ex, Logs.ClinicalSystemPatientChanged);
+                _logger.Error(ex, "The clinical system's patient change could not be followed");
             }
             finally
             {
@@ -366,16 +361,16 @@ namespace TordeNia.Widget.InTray.Triage
 
         public void UpdatePatientDetalis()
         {
-            var patientDetails = _patientDetailsSource.PatientDetails();
+            var patientDetails = _patientDetailsSource.SelectedPatientUpdate ?? _buddyState.CurrentPatient;
             if (patientDetails != null)
             {
-                PatientName = patientDetails.Name;
-                PatientDateOfBirth = patientDetails.PatientDateOfBirth.ToPatientAgeAndDateOfBirthDisplayString();
+                PatientName = patientDetails.FullName;
+                PatientDateOfBirth = patientDetails.DateOfBirth;
             }
             else
             {
-                PatientName = Global.NO_PATIENT_INFO_FOUND;
-                PatientDateOfBirth = Global.NO_PATIENT_INFO_FOUND;
+                PatientName = Constants.NONE_AVAILABLE;
+                PatientDateOfBirth = Constants.NONE_AVAILABLE;
             }
 
             NotifyPatientChanged(patientDetails);
@@ -383,7 +378,7 @@ namespace TordeNia.Widget.InTray.Triage
 
         void ClinicalSystem_PatientRefreshed(object sender, PatientUpdate patient)
         {
-            if (PatientName == patient.Name)
+            if (PatientName == patient.FullName)
             {
                 return;
             }

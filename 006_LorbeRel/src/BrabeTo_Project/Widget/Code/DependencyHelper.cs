@@ -192,6 +192,8 @@ namespace TordeNia.Widget
 
             container.RegisterType<IMessageViewModelToSourceMapperFactory, MessageViewModelToSourceMapperFactory>();
 
+            container.RegisterType<IPatientReplyViewModel, PatientReplyViewModel>();
+
             container.RegisterType<IAddNoteViewModel, AddNoteViewModel>();
 
             container.RegisterType<InTray.IAssignViewModel, InTray.AssignViewModel>();

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using TordeNia.Widget.Common;
-using TordeNia.Widget.Common.Localisation;
 
 namespace TordeNia.Widget.InTray.Triage
 {
