@@ -150,6 +150,8 @@ namespace TordeNia.Widget
 
             container.RegisterType<ISendMessageViewModel, SendMessageViewModel>();
 
+            container.RegisterType<ISendInviteViewModel, SendInviteViewModel>();
+
             container.RegisterType<INoPatientViewModel, NoPatientViewModel>();
 
             container.RegisterType<IPatientChangedViewModel, PatientChangedViewModel>();
@@ -190,6 +192,8 @@ namespace TordeNia.Widget
 
             container.RegisterType<IMessageViewModelToSourceMapperFactory, MessageViewModelToSourceMapperFactory>();
 
+            container.RegisterType<IPatientReplyViewModel, PatientReplyViewModel>();
+
             container.RegisterType<IAddNoteViewModel, AddNoteViewModel>();
 
             container.RegisterType<InTray.IAssignViewModel, InTray.AssignViewModel>();
@@ -225,6 +229,8 @@ namespace TordeNia.Widget
             container.RegisterType<IJoinCallViewModel, JoinCallViewModel>();
 
             container.RegisterType<IStartInstantVideoRoomViewModel, StartInstantVideoRoomViewModel>();
+
+            container.RegisterType<IInitiateVideoConversationViewModel, InitiateVideoConversationViewModel>();
 
             container.RegisterType<IGeneralSettingsViewModel, GeneralSettingsViewModel>();
 
