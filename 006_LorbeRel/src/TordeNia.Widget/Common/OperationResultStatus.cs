@@ -24,4 +24,9 @@ public enum OperationResultStatus
     /// Has an error and an operation did not complete.
     /// </summary>
     Error,
+
+    /// <summary>
+    /// The operation is still running.
+    /// </summary>
+    InProgress,
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Data;
 
 namespace TordeNia.Widget.Launcher
@@ -20,12 +22,19 @@ namespace TordeNia.Widget.Launcher
             return dict[val ?? false];
         }
 
+        private static Dictionary<bool, string> GetDictionaryFromParameter(string parameter)
+            => parameter.Split(ParamSeparator)
+                .Select(pair => pair.Split(PairSeparator))
+                .ToDictionary(pair => bool.Parse(pair[0].Trim()), pair => pair[1].Trim());
+
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             => throw new NotSupportedException();
     }
 
     public partial class BooleanToStatusLightConverter : IValueConverter
     {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => (bool?)value == true ? StatusLight.Status.Good : StatusLight.Status.Bad;
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             => throw new NotSupportedException();

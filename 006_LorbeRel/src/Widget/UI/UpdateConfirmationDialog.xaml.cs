@@ -1,6 +1,6 @@
 namespace TordeNia.Widget.Launcher.UI
 {
-    using Environment;
+    using Common;
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows;
