@@ -260,39 +260,12 @@ namespace TordeNia.Widget.Maintenance
             {
               if (item.Individual && item.Batch) 
               {
-                requests.Add(new ImportTemplateRequest
-                {
-                  name = item.Title,
-                  body = item.Body,
-                  categoryId = tc.id,
-                  type = filter.ToString().ToLower(),
-                  term = item.SnomedTerm,
-                  code = item.SnomedCode,
-                  isBatch = item.Individual
-                });
-                requests.Add(new ImportTemplateRequest
-                {
-                  name = item.Title,
-                  body = item.Body,
-                  categoryId = tc.id,
-                  type = filter.ToString().ToLower(),
-                  term = item.SnomedTerm,
-                  code = item.SnomedCode,
-                  isBatch = !item.Individual
-                });
+                requests.Add(CreateImportRequest(item, tc.id, filter, item.Individual));
+                requests.Add(CreateImportRequest(item, tc.id, filter, !item.Individual));
               }
               else
               {
-                requests.Add(new ImportTemplateRequest
-                {
-                  name = item.Title,
-                  body = item.Body,
-                  categoryId = tc.id,
-                  type = filter.ToString().ToLower(),
-                  term = item.SnomedTerm,
-                  code = item.SnomedCode,
-                  isBatch = item.Batch
-                });
+                requests.Add(CreateImportRequest(item, tc.id, filter, item.Batch));
               }              
             }
           }          
@@ -364,6 +337,20 @@ namespace TordeNia.Widget.Maintenance
         _logger.Error(ex, "Unable to import templates.");
         DialogHandler.DisplayInformationMessage("Unable to import templates, please check network connection and try again.", OwningWindow, DisplayMessageType.Warning);
       }            
+    }
+
+    private static ImportTemplateRequest CreateImportRequest(ImportedTemplate item, int categoryId, TemplateFilter filter, bool isBatch)
+    {
+      return new ImportTemplateRequest
+      {
+        name = item.Title,
+        body = item.Body,
+        categoryId = categoryId,
+        type = filter.ToString().ToLower(),
+        term = item.SnomedTerm,
+        code = item.SnomedCode,
+        isBatch = isBatch
+      };
     }
 
     private bool CanExecuteImportTemplates(object arg)
