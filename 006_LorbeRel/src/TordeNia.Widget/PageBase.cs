@@ -4,21 +4,12 @@ using TordeNia.Widget.Common.Logging;
 namespace TordeNia.Widget
 {
     /// <summary>
-    /// Base of the toolbar's pages: the services they share, set once at start.
+    /// Sets, once at start, the services the toolbar's message dialogs share.
     /// </summary>
-    public abstract class PageBase
+    public static class PageBase
     {
-        protected static IBuddyLoggerFactory LoggerFactory { get; private set; }
-
-        protected static IReportingService ReportingService { get; private set; }
-
-        protected static IDispatchProvider DispatchProvider { get; private set; }
-
         public static void InitialiseStatics(IBuddyLoggerFactory loggerFactory, IReportingService reportingService, IDispatchProvider dispatchProvider)
         {
-            LoggerFactory = loggerFactory;
-            ReportingService = reportingService;
-            DispatchProvider = dispatchProvider;
             MessageDialogs.DialogHandler.Initialize(loggerFactory, reportingService, dispatchProvider);
         }
     }
