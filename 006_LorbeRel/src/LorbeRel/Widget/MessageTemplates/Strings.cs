@@ -13,8 +13,6 @@ namespace TordeNia.Widget.messages
 
         public const string CouldNotFindSelectedTemplate = "The selected template could not be found.";
 
-        public const string ProblemOccurredRetrieving = "A problem occurred retrieving the template";
-
         public const string UnableToRetrieveTheSelectedTemplate = "Unable to retrieve the selected template. Please try again.";
 
         public const string TemplateIsNotSavedProceed = "The template has not been saved. Do you want to continue without saving?";
