@@ -24,8 +24,6 @@ namespace TordeNia.Widget.Toolbar
         private readonly IInboxObserver _inboxObserver;
         private readonly ITriageInboxObserver _triageInboxObserver;
         private readonly IDispatchProvider _dispatchProvider;
-        private readonly ISettingsManager _settingsManager;
-        private readonly IEventAggregator _eventAggregator;
         private readonly ITordeNiaConnectRepository _connectRepository;
         private readonly ILoggedInTokenProvider _tokenProvider;
         private readonly IBuddyState _buddyState;
@@ -48,8 +46,6 @@ namespace TordeNia.Widget.Toolbar
             _inboxObserver = inboxObserver;
             _triageInboxObserver = triageInboxObserver;
             _dispatchProvider = dispatchProvider;
-            _settingsManager = settingsManager;
-            _eventAggregator = eventAggregator;
             _connectRepository = connectRepository;
             _tokenProvider = tokenProvider;
             _buddyState = buddyState;
