@@ -15,24 +15,15 @@ namespace Hosts.Backend
         public static void Map(WebApplication app, BackendStore store)
         {
             // the toolbar has asked for the list with GET and with POST
-            app.MapMethods("api/greetings-and-signatures", new[] { "GET", "POST" }, (HttpRequest request) =>
+            app.MapMethods("api/greetings-and-signatures", new[] { "GET", "POST" }, (HttpRequest request) => InTrayRoutes.AsSignedInUser(store, request, user =>
             {
-                lock (store.Sync)
+                var items = store.Items("greetings").Where(i => (string)i["username"] == (string)user["username"]).ToList();
+                return InTrayRoutes.Json(new JsonObject
                 {
-                    var user = store.SignedInUser(request);
-                    if (user == null)
-                    {
-                        return BackendStore.NotSignedIn();
-                    }
-
-                    var items = store.Items("greetings").Where(i => (string)i["username"] == (string)user["username"]).ToList();
-                    return Results.Text(new JsonObject
-                    {
-                        ["greetings"] = new JsonArray(items.Where(i => !IsSignature(i)).Select(Item).ToArray()),
-                        ["signatures"] = new JsonArray(items.Where(IsSignature).Select(Item).ToArray()),
-                    }.ToJsonString(), "application/json");
-                }
-            });
+                    ["greetings"] = new JsonArray(items.Where(i => !IsSignature(i)).Select(Item).ToArray()),
+                    ["signatures"] = new JsonArray(items.Where(IsSignature).Select(Item).ToArray()),
+                });
+            }));
 
             app.MapPost("api/greetings", (HttpRequest request) => SaveAsync(store, request, null, signature: false));
             app.MapPut("api/greetings/{id:int}", (HttpRequest request, int id) => SaveAsync(store, request, id, signature: false));
@@ -44,14 +35,8 @@ namespace Hosts.Backend
         private static async Task<IResult> SaveAsync(BackendStore store, HttpRequest request, int? id, bool signature)
         {
             var body = await BackendStore.ReadJsonAsync(request);
-            lock (store.Sync)
+            return InTrayRoutes.AsSignedInUser(store, request, user =>
             {
-                var user = store.SignedInUser(request);
-                if (user == null)
-                {
-                    return BackendStore.NotSignedIn();
-                }
-
                 var itemType = (string)body?["itemType"];
                 if (string.IsNullOrEmpty(itemType) || (itemType == SignatureType) != signature)
                 {
@@ -76,8 +61,8 @@ namespace Hosts.Backend
                 item["itemType"] = itemType;
                 item["itemContent"] = (string)body["itemContent"];
                 item["hasAutomaticPlaceholders"] = (bool?)body["hasAutomaticPlaceholders"] ?? false;
-                return Results.Text(new JsonObject { ["greetings"] = true, ["data"] = Item(item) }.ToJsonString(), "application/json");
-            }
+                return InTrayRoutes.Json(new JsonObject { ["greetings"] = true, ["data"] = Item(item) });
+            });
         }
 
         private static bool IsSignature(JsonNode item) => (string)item["itemType"] == SignatureType;

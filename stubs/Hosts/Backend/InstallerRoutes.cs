@@ -22,7 +22,7 @@ namespace Hosts.Backend
                         info.Remove("content");
                         return info;
                     });
-                    return Results.Text(new JsonArray(infos.ToArray()).ToJsonString(), "application/json");
+                    return InTrayRoutes.Json(new JsonArray(infos.ToArray()));
                 }
             });
 

@@ -17,19 +17,14 @@ namespace Hosts.Backend
             {
                 var body = HttpMethods.IsPost(request.Method) ? await BackendStore.ReadJsonAsync(request) : null;
                 var searchText = ((string)body?["searchText"] ?? text).Trim();
-                lock (store.Sync)
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
-                    if (store.SignedInUser(request) == null)
-                    {
-                        return BackendStore.NotSignedIn();
-                    }
-
                     var found = store.Items("patients")
                         .Where(p => FullName(p).Contains(searchText, StringComparison.OrdinalIgnoreCase) || (string)p["nhsNumber"] == searchText.Replace(" ", ""))
                         .Select(p => new { name = FullName(p), clientId = ((int)p["id"]).ToString(), nhsNumber = (string)p["nhsNumber"] })
                         .ToList();
                     return Results.Json(found);
-                }
+                });
             });
 
             app.MapGet("Patient/GetCombinedPatientInfo/{patientNumber}", (HttpRequest request, string patientNumber) =>
@@ -48,13 +43,8 @@ namespace Hosts.Backend
             app.MapPost("Patient/AddPatient", async (HttpRequest request) =>
             {
                 var body = await BackendStore.ReadJsonAsync(request);
-                lock (store.Sync)
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
-                    if (store.SignedInUser(request) == null)
-                    {
-                        return BackendStore.NotSignedIn();
-                    }
-
                     var id = store.NewId();
                     store.Items("patients").Add(new JsonObject
                     {
@@ -73,20 +63,15 @@ namespace Hosts.Backend
                         ["hasMyGp"] = false,
                     });
                     return Results.Json(new { Output = id.ToString() });
-                }
+                });
             });
 
             // SMS consent: the path keeps its "{0}", the patient is named in the body
             app.MapPost("api/conversations/{id}/exclude", async (HttpRequest request) =>
             {
                 var body = await BackendStore.ReadJsonAsync(request);
-                lock (store.Sync)
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
-                    if (store.SignedInUser(request) == null)
-                    {
-                        return BackendStore.NotSignedIn();
-                    }
-
                     var patient = store.Items("patients").FirstOrDefault(p => (int)p["id"] == (int?)body?["patientId"]);
                     if (patient == null)
                     {
@@ -95,7 +80,7 @@ namespace Hosts.Backend
 
                     patient["excludeSending"] = (bool)body["excludeSending"];
                     return Results.Ok();
-                }
+                });
             });
         }
 
@@ -105,20 +90,13 @@ namespace Hosts.Backend
                 || (string)p["clinicalSystemId"] == patientNumber || ((int)p["id"]).ToString() == patientNumber);
 
         private static IResult WithPatient(BackendStore store, HttpRequest request, string patientNumber, Func<JsonNode, JsonNode> shape)
-        {
-            lock (store.Sync)
+            => InTrayRoutes.AsSignedInUser(store, request, user =>
             {
-                if (store.SignedInUser(request) == null)
-                {
-                    return BackendStore.NotSignedIn();
-                }
-
                 var patient = Find(store, patientNumber);
                 return patient == null
                     ? BackendStore.Error(StatusCodes.Status404NotFound, "ERROR_CODE_3", "NHS number unknown")
-                    : Results.Text(shape(patient).ToJsonString(), "application/json");
-            }
-        }
+                    : InTrayRoutes.Json(shape(patient));
+            });
 
         private static string FullName(JsonNode p) => $"{(string)p["title"]} {(string)p["firstName"]} {(string)p["surname"]}".Trim();
 

@@ -10,29 +10,17 @@ namespace Hosts.Backend
     {
         public static void Map(WebApplication app, BackendStore store)
         {
-            app.MapGet("Practice/PracticeInfo", (HttpRequest request) =>
-            {
-                lock (store.Sync)
-                {
-                    return store.SignedInUser(request) == null
-                        ? BackendStore.NotSignedIn()
-                        : Results.Text(store.Object("practice").ToJsonString(), "application/json");
-                }
-            });
+            app.MapGet("Practice/PracticeInfo", (HttpRequest request) => InTrayRoutes.AsSignedInUser(store, request, user =>
+                InTrayRoutes.Json(store.Object("practice"))));
 
             app.MapPost("Practice/UpdateVersionAvailable", async (HttpRequest request) =>
             {
                 var body = await BackendStore.ReadJsonAsync(request);
-                lock (store.Sync)
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
-                    if (store.SignedInUser(request) == null)
-                    {
-                        return BackendStore.NotSignedIn();
-                    }
-
                     store.Items("updatesavailable").Add(new JsonObject { ["version"] = (string)body?["version"] });
                     return Results.Ok();
-                }
+                });
             });
 
             app.MapGet("Mobile/VersionCheck2/{version}", (string version) =>

@@ -25,14 +25,8 @@ namespace Hosts.Backend
                     files.Add(new JsonObject { ["fileName"] = file.FileName, ["content"] = await reader.ReadToEndAsync() });
                 }
 
-                lock (store.Sync)
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
-                    var user = store.SignedInUser(request);
-                    if (user == null)
-                    {
-                        return BackendStore.NotSignedIn();
-                    }
-
                     var id = store.NewId();
                     store.Items("supportrequests").Add(new JsonObject
                     {
@@ -43,7 +37,7 @@ namespace Hosts.Backend
                         ["files"] = files,
                     });
                     return Results.Json(new { id });
-                }
+                });
             });
         }
     }

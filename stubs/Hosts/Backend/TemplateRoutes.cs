@@ -12,23 +12,23 @@ namespace Hosts.Backend
     {
         public static void Map(WebApplication app, BackendStore store)
         {
-            app.MapGet("api/templates", (HttpRequest request) => Signed(store, request, () =>
+            app.MapGet("api/templates", (HttpRequest request) => InTrayRoutes.AsSignedInUser(store, request, user =>
             {
                 string type = request.Query["type"];
                 var templates = store.Items("templates").Where(t => type == null || (string)t["type"] == type).Select(t => Template(store, t));
-                return Json(new JsonObject { ["templates"] = new JsonArray(templates.ToArray()) });
+                return InTrayRoutes.Json(new JsonObject { ["templates"] = new JsonArray(templates.ToArray()) });
             }));
 
-            app.MapGet("api/templates/{id:int}", (HttpRequest request, int id) => Signed(store, request, () =>
+            app.MapGet("api/templates/{id:int}", (HttpRequest request, int id) => InTrayRoutes.AsSignedInUser(store, request, user =>
             {
                 var template = Find(store, "templates", id);
-                return template == null ? NotFound("Template") : Json(new JsonObject { ["template"] = Template(store, template) });
+                return template == null ? NotFound("Template") : InTrayRoutes.Json(new JsonObject { ["template"] = Template(store, template) });
             }));
 
             app.MapPost("api/templates", async (HttpRequest request) =>
             {
                 var body = await BackendStore.ReadJsonAsync(request);
-                return Signed(store, request, () =>
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
                     if (Find(store, "templatecategories", (int?)body?["categoryId"] ?? 0) == null)
                     {
@@ -44,7 +44,7 @@ namespace Hosts.Backend
             app.MapPut("api/templates/{id:int}", async (HttpRequest request, int id) =>
             {
                 var body = await BackendStore.ReadJsonAsync(request);
-                return Signed(store, request, () =>
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
                     var templates = store.Items("templates");
                     var template = Find(store, "templates", id);
@@ -55,11 +55,11 @@ namespace Hosts.Backend
 
                     var updated = Stored(id, body);
                     templates[templates.IndexOf(template)] = updated;
-                    return Json(new JsonObject { ["template"] = Template(store, updated) });
+                    return InTrayRoutes.Json(new JsonObject { ["template"] = Template(store, updated) });
                 });
             });
 
-            app.MapDelete("api/templates/{id:int}", (HttpRequest request, int id) => Signed(store, request, () =>
+            app.MapDelete("api/templates/{id:int}", (HttpRequest request, int id) => InTrayRoutes.AsSignedInUser(store, request, user =>
             {
                 var template = Find(store, "templates", id);
                 if (template == null)
@@ -75,7 +75,7 @@ namespace Hosts.Backend
             app.MapPost("api/templates/import", async (HttpRequest request) =>
             {
                 var body = await BackendStore.ReadJsonAsync(request) as JsonArray;
-                return Signed(store, request, () =>
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
                     var succeeded = new JsonArray();
                     var failed = new JsonArray();
@@ -105,25 +105,25 @@ namespace Hosts.Backend
                         (result == "imported" ? succeeded : failed).Add(new JsonObject { ["name"] = name, ["result"] = result, ["isBatch"] = isBatch });
                     }
 
-                    return Json(new JsonObject { ["succeeded"] = succeeded, ["failed"] = failed });
+                    return InTrayRoutes.Json(new JsonObject { ["succeeded"] = succeeded, ["failed"] = failed });
                 });
             });
 
-            app.MapGet("api/templates/campaigns", (HttpRequest request) => Signed(store, request, () =>
-                Json(new JsonObject { ["templates"] = store.Items("campaigntemplates").DeepClone() })));
+            app.MapGet("api/templates/campaigns", (HttpRequest request) => InTrayRoutes.AsSignedInUser(store, request, user =>
+                InTrayRoutes.Json(new JsonObject { ["templates"] = store.Items("campaigntemplates").DeepClone() })));
 
-            app.MapGet("api/template-categories", (HttpRequest request) => Signed(store, request, () =>
+            app.MapGet("api/template-categories", (HttpRequest request) => InTrayRoutes.AsSignedInUser(store, request, user =>
             {
                 string type = request.Query["type"];
                 var categories = store.Items("templatecategories").Where(c => type == null || (string)c["type"] == type).Select(c => Category(store, c));
-                return Json(new JsonObject { ["templateCategories"] = new JsonArray(categories.ToArray()) });
+                return InTrayRoutes.Json(new JsonObject { ["templateCategories"] = new JsonArray(categories.ToArray()) });
             }));
 
             // a category of that name and type that is there already is answered as it stands
             app.MapPost("api/template-categories", async (HttpRequest request) =>
             {
                 var body = await BackendStore.ReadJsonAsync(request);
-                return Signed(store, request, () =>
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
                     var name = ((string)body?["name"])?.Trim();
                     if (string.IsNullOrEmpty(name))
@@ -133,14 +133,14 @@ namespace Hosts.Backend
 
                     var existing = store.Items("templatecategories").FirstOrDefault(c => SameCategory(c, name, (string)body["type"]));
                     var category = existing ?? CategoryNamed(store, name, (string)body["type"]);
-                    return Json(new JsonObject { ["templateCategory"] = Category(store, category), ["xreason"] = existing == null ? null : "exists" });
+                    return InTrayRoutes.Json(new JsonObject { ["templateCategory"] = Category(store, category), ["xreason"] = existing == null ? null : "exists" });
                 });
             });
 
             app.MapPut("api/template-categories/{id:int}", async (HttpRequest request, int id) =>
             {
                 var body = await BackendStore.ReadJsonAsync(request);
-                return Signed(store, request, () =>
+                return InTrayRoutes.AsSignedInUser(store, request, user =>
                 {
                     var category = Find(store, "templatecategories", id);
                     if (category == null)
@@ -150,12 +150,12 @@ namespace Hosts.Backend
 
                     category["name"] = (string)body?["name"] ?? (string)category["name"];
                     category["type"] = (string)body?["type"] ?? (string)category["type"];
-                    return Json(new JsonObject { ["templateCategory"] = Category(store, category) });
+                    return InTrayRoutes.Json(new JsonObject { ["templateCategory"] = Category(store, category) });
                 });
             });
 
             // a category is deleted only once no template is left in it
-            app.MapDelete("api/template-categories/{id:int}", (HttpRequest request, int id) => Signed(store, request, () =>
+            app.MapDelete("api/template-categories/{id:int}", (HttpRequest request, int id) => InTrayRoutes.AsSignedInUser(store, request, user =>
             {
                 var category = Find(store, "templatecategories", id);
                 if (category == null)
@@ -172,23 +172,12 @@ namespace Hosts.Backend
                 return Results.Json(new { });
             }));
 
-            app.MapGet("api/clinical-questionnaire-templates", (HttpRequest request) => Signed(store, request, () =>
-                Json(store.Items("pqtemplates").DeepClone())));
+            app.MapGet("api/clinical-questionnaire-templates", (HttpRequest request) => InTrayRoutes.AsSignedInUser(store, request, user =>
+                InTrayRoutes.Json(store.Items("pqtemplates").DeepClone())));
 
-            app.MapGet("viewer/questionnaire", (HttpRequest request) => Signed(store, request, () =>
-                Json(new JsonObject { ["pq-url"] = $"{request.Scheme}://{request.Host}/viewer/" })));
+            app.MapGet("viewer/questionnaire", (HttpRequest request) => InTrayRoutes.AsSignedInUser(store, request, user =>
+                InTrayRoutes.Json(new JsonObject { ["pq-url"] = $"{request.Scheme}://{request.Host}/viewer/" })));
         }
-
-        /// <summary>Answers for a signed-in user only, holding the store's lock.</summary>
-        private static IResult Signed(BackendStore store, HttpRequest request, Func<IResult> answer)
-        {
-            lock (store.Sync)
-            {
-                return store.SignedInUser(request) == null ? BackendStore.NotSignedIn() : answer();
-            }
-        }
-
-        private static IResult Json(JsonNode node) => Results.Text(node.ToJsonString(), "application/json");
 
         private static IResult NotFound(string what) => BackendStore.Error(StatusCodes.Status404NotFound, "ERROR_CODE_7", what + " not found");
 
