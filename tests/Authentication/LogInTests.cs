@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using TordeNia.DataAccess.Http;
 using TordeNia.Tests.Hosts;
@@ -70,7 +69,7 @@ namespace TordeNia.Tests.Authentication
         [Fact]
         public async Task LogOffEndsTheSessionAndLoggingInAgainKeepsTheNewSessionForTheNextStart()
         {
-            var accounts = new UserAccountRepository(new FolderLocations());
+            var accounts = NewAccounts();
             var state = NewState(new EventAggregator());
             var manager = NewAccountManager(accounts, state);
             var account = await AddAccountAsync(accounts, await _hosts.SignInAsync("c.singh", "Riverside-3"), isCurrent: true);
@@ -96,7 +95,7 @@ namespace TordeNia.Tests.Authentication
         [Fact]
         public async Task SwitchAccountSignsInTheOtherStoredAccountAndTheToolbarFollowsTheNewUser()
         {
-            var accounts = new UserAccountRepository(new FolderLocations());
+            var accounts = NewAccounts();
             var events = new EventAggregator();
             var changes = new List<CurrentUserChangedEvent>();
             events.Subscribe<CurrentUserChangedEvent>(this, changes.Add);
@@ -126,10 +125,7 @@ namespace TordeNia.Tests.Authentication
         [Fact]
         public async Task NhsMailSignInComesBackToTheToolbarWithAReferenceItSignsInWith()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = HostsFixture.FreePort();
             var callback = new LocalHttpServer();
             var received = new TaskCompletionSource<HttpRequestData>();
             callback.DataRecieved += (sender, data) => received.TrySetResult(data);
@@ -148,10 +144,16 @@ namespace TordeNia.Tests.Authentication
             Assert.Equal("/login/", request.Path);
             var token = Uri.UnescapeDataString(request.Query.Substring("?token=".Length));
             var state = NewState(new EventAggregator());
-            var session = await NewAccountManager(new UserAccountRepository(new FolderLocations()), state)
+            var session = await NewAccountManager(NewAccounts(), state)
                 .AuthenticateAsync(new UserAccount { UserReference = token, IsNHSMailAccount = true });
             Assert.Equal("a.carter", session.User.Id);
             Assert.Contains("Signed in", page);
+        }
+
+        /// <summary>The accounts file on a new computer: the toolbar's data folder is not there yet.</summary>
+        private static UserAccountRepository NewAccounts()
+        {
+            return new UserAccountRepository(new FolderLocations(Path.Combine(HostsFixture.NewFolder(), "files") + Path.DirectorySeparatorChar));
         }
 
         private BuddyState NewState(EventAggregator events)
@@ -183,22 +185,6 @@ namespace TordeNia.Tests.Authentication
             };
             await accounts.AddAccountAsync(account);
             return account;
-        }
-
-        private sealed class FolderLocations : IDirectoryLocationProvider
-        {
-            // a new computer: the toolbar's data folder is not there yet
-            private readonly string _folder = Path.Combine(HostsFixture.NewFolder(), "files") + Path.DirectorySeparatorChar;
-
-            public string LocalDataFolder => _folder;
-            public string CompanyFolder => _folder;
-            public string BuddyFolder => _folder;
-            public string WorkFolder => _folder;
-            public string ImageCache => _folder;
-            public string StorageFolder => _folder;
-            public string WebBrowserProfilesFolder => _folder;
-            public string DataFolder => _folder;
-            public string AppParentFolder => _folder;
         }
     }
 }

@@ -7,10 +7,10 @@ using System.Security;
 using System.Threading.Tasks;
 using TordeNia.Common;
 using TordeNia.Common.Enums;
+using TordeNia.Tests.Hosts;
 using TordeNia.Widget;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Common.Logging;
-using TordeNia.Widget.DataAccess.FileSystem;
 using TordeNia.Widget.Patient;
 using TordeNia.Widget.TargetSystems;
 using TordeNia.Widget.TargetSystems.Emis;
@@ -40,7 +40,7 @@ namespace TordeNia.Tests.Clinical
         {
             var loggerFactory = new BuddyNLoggerFactory();
             Func<SecureString, string, EmisAPIManager> emisApiManagerFactory = (apiKey, address) =>
-                _emisApiManager = new EmisAPIManager(apiKey, address, new EmisResultMapper(), loggerFactory, new FileSystem());
+                _emisApiManager = new EmisAPIManager(apiKey, address, new EmisResultMapper(), loggerFactory, new CacheFolder());
 
             var emisWeb = new EmisWeb(loggerFactory, Settings(), emisApiManagerFactory);
             emisWeb.SetIpAddress("127.0.0.1");
@@ -172,25 +172,6 @@ namespace TordeNia.Tests.Clinical
                 return Values.TryGetValue(targetMethod.Name.Replace("get_", ""), out var value) ? value
                     : targetMethod.ReturnType.IsValueType ? Activator.CreateInstance(targetMethod.ReturnType) : null;
             }
-        }
-
-        // the part of the App's FileSystemRepository that EmisAPIManager uses
-        private class FileSystem : IFileSystemRepository
-        {
-            public string ImageCache => throw new NotSupportedException();
-            public List<FileInfo> GetFileInfo() => throw new NotSupportedException();
-            public Task SaveFileAsync(Stream stream, string filepath) => throw new NotSupportedException();
-            public void CopyToDownloads(string source, string dest, bool openInExplorer = false) => throw new NotSupportedException();
-            public void CheckCacheDirectory() => throw new NotSupportedException();
-            public Task DeleteFilesAsync(IEnumerable<string> filePaths) => throw new NotSupportedException();
-            public Task CleanCacheAsync() => throw new NotSupportedException();
-            public void SaveFile(byte[] fileData, string fileName) => File.WriteAllBytes(fileName, fileData);
-            public string AttachmentCacheFolder => throw new NotSupportedException();
-            public void EnsureAttachmentCacheFolderExists() => throw new NotSupportedException();
-            public void ClearAttachmentCacheFolder() => throw new NotSupportedException();
-            public void SaveCachedAttachmentAt(string cachedFilePath, TordeNia.Widget.ViewModels.InTray.GetMessageAttachmentRequest request, bool opensImmediately) => throw new NotSupportedException();
-            public Task RunFileActionAsync(string filePath, string fileName, bool opensImmediately) => throw new NotSupportedException();
-            public List<FileInfo> GetFile() => throw new NotSupportedException();
         }
     }
 }

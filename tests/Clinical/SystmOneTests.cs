@@ -142,7 +142,7 @@ namespace TordeNia.Tests.Clinical
 
             // nothing listening
             var systmOne = CreateSystmOne();
-            systmOne.AddPort(FreePort());
+            systmOne.AddPort(HostsFixture.FreePort());
             Assert.False(systmOne.GetSystemState().IsAvailable);
             Assert.Equal(CALL_RESULT.UNABLE_TO_CONNECT_SYSTMONE, systmOne.GetTargetSystemPatientID(out _));
 
@@ -154,35 +154,6 @@ namespace TordeNia.Tests.Clinical
             var request = new ClinicalSystemUpdateRequest("1111111111", PatientContactChannel.SMS, "text", "m-2", null, true, false, false, null);
             Assert.False(await systmOne.TryAddToClinicalRecordAsync(request));
             Assert.Empty(await Sessions.GetPendingFilingOperationsAsync());
-        }
-
-        private static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private sealed class FolderLocations : IDirectoryLocationProvider
-        {
-            private readonly string _folder;
-
-            public FolderLocations(string folder)
-            {
-                _folder = folder;
-            }
-
-            public string LocalDataFolder => _folder;
-            public string CompanyFolder => _folder;
-            public string BuddyFolder => _folder;
-            public string WorkFolder => _folder;
-            public string ImageCache => _folder;
-            public string StorageFolder => _folder;
-            public string WebBrowserProfilesFolder => _folder;
-            public string DataFolder => _folder;
-            public string AppParentFolder => _folder;
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Hosts;
 using Hosts.Backend;
@@ -64,6 +66,16 @@ namespace TordeNia.Tests.Hosts
             var folder = Path.Combine(Path.GetTempPath(), "tordenia-tests", Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        /// <summary>A port on 127.0.0.1 that nothing listens on when it is asked for.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public async Task DisposeAsync()

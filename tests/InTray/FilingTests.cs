@@ -101,7 +101,7 @@ namespace TordeNia.Tests.InTray
         [Fact]
         public async Task WhenTheClinicalSystemCannotBeReachedTheBackendFilesTheMessage()
         {
-            var (writer, inTray, practiceId, filed) = await CreateWriterAsync(FreePort());
+            var (writer, inTray, practiceId, filed) = await CreateWriterAsync(HostsFixture.FreePort());
             var entries = _hosts.Hosts.SystmOne.Unit.Events(Patient).Count();
             var request = new ClinicalSystemUpdateRequest(Patient, PatientContactChannel.SMS, "Please book a blood test.", "m-3002-1",
                 null, true, false, false, null);
@@ -121,35 +121,6 @@ namespace TordeNia.Tests.InTray
             {
                 await Task.Delay(100);
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private sealed class FolderLocations : IDirectoryLocationProvider
-        {
-            private readonly string _folder;
-
-            public FolderLocations(string folder)
-            {
-                _folder = folder;
-            }
-
-            public string LocalDataFolder => _folder;
-            public string CompanyFolder => _folder;
-            public string BuddyFolder => _folder;
-            public string WorkFolder => _folder;
-            public string ImageCache => _folder;
-            public string StorageFolder => _folder;
-            public string WebBrowserProfilesFolder => _folder;
-            public string DataFolder => _folder;
-            public string AppParentFolder => _folder;
         }
     }
 }

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using TordeNia.Tests.Hosts;
-using TordeNia.Widget.DataAccess.FileSystem;
 using TordeNia.Widget.DataAccess.Messaging;
 using TordeNia.Widget.ViewModels.InTray;
 using Xunit;
@@ -49,24 +47,5 @@ namespace TordeNia.Tests.Messaging
             Assert.Empty(Directory.GetFiles(_cache.AttachmentCacheFolder));
             Assert.False(File.Exists(Path.Combine(_cache.AttachmentCacheFolder, "..", "bp-readings.txt")));
         }
-    }
-
-    /// <summary>The attachment cache of the App's FileSystemRepository, in a folder of the test's own.</summary>
-    internal sealed class CacheFolder : IFileSystemRepository
-    {
-        public string AttachmentCacheFolder { get; } = Path.Combine(HostsFixture.NewFolder(), "attachments");
-        public void EnsureAttachmentCacheFolderExists() => Directory.CreateDirectory(AttachmentCacheFolder);
-        public void ClearAttachmentCacheFolder() => Directory.CreateDirectory(AttachmentCacheFolder);
-        public string ImageCache => throw new NotSupportedException();
-        public List<FileInfo> GetFileInfo() => throw new NotSupportedException();
-        public Task SaveFileAsync(Stream stream, string filepath) => throw new NotSupportedException();
-        public void CopyToDownloads(string source, string dest, bool openInExplorer = false) => throw new NotSupportedException();
-        public void CheckCacheDirectory() => throw new NotSupportedException();
-        public Task DeleteFilesAsync(IEnumerable<string> filePaths) => throw new NotSupportedException();
-        public Task CleanCacheAsync() => throw new NotSupportedException();
-        public void SaveFile(byte[] fileData, string fileName) => throw new NotSupportedException();
-        public void SaveCachedAttachmentAt(string cachedFilePath, GetMessageAttachmentRequest request, bool opensImmediately) => throw new NotSupportedException();
-        public Task RunFileActionAsync(string filePath, string fileName, bool opensImmediately) => throw new NotSupportedException();
-        public List<FileInfo> GetFile() => throw new NotSupportedException();
     }
 }
