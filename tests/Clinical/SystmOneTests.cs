@@ -39,15 +39,17 @@ namespace TordeNia.Tests.Clinical
             _hosts.Hosts.SystmOne.Unit.OpenPatient(OpenPatient);
         }
 
+        private SystmOne CreateSystmOne(string apiKey = ApiKey) => Create(_hosts, _folder, _hosts.Hosts.SystmOne.Port, apiKey);
+
         // as DependencyHelper.ConfigureTpp registers it and ApplicationManager.CreateTargetSystem sets it up
-        private SystmOne CreateSystmOne(string apiKey = ApiKey)
+        internal static SystmOne Create(HostsFixture hosts, string folder, int port, string apiKey = ApiKey)
         {
-            var client = new SystmOneClient(new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
-            var systmOne = new SystmOne(_hosts.LoggerFactory, client, Sessions);
+            var client = new SystmOneClient(new Widget.Common.TimeProvider(), hosts.LoggerFactory);
+            var systmOne = new SystmOne(hosts.LoggerFactory, client, new SystmOneSessionRepository(new FolderLocations(folder)));
             systmOne.AddSupplierKey(apiKey);
             systmOne.AddPracticeCode("P81001");
             systmOne.AddIpAddress("127.0.0.1");
-            systmOne.AddPort(_hosts.Hosts.SystmOne.Port);
+            systmOne.AddPort(port);
             systmOne.CodingDetails = new Coding("XaIrN", "XaIrO", "SMS from patient", "SMS to patient", "XaPzS", "Email to patient",
                 "XaQ7y", "Email to clinician", ReadCodeVersion.ReadCodeV3_SystemOne);
             return systmOne;

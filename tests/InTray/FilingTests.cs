@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using TordeNia.Common;
 using TordeNia.Common.Enums;
 using TordeNia.Tests.Hosts;
 using TordeNia.Widget.BuddyCommon;
@@ -13,9 +12,6 @@ using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Common.Data;
 using TordeNia.Widget.DataAccess.InTray;
 using TordeNia.Widget.DataAccess.Messaging;
-using TordeNia.Widget.TargetSystems;
-using TordeNia.Widget.TargetSystems.SystmOne;
-using TordeNia.Widget.TargetSystems.SystmOne.Session;
 using Xunit;
 
 namespace TordeNia.Tests.InTray
@@ -45,15 +41,7 @@ namespace TordeNia.Tests.InTray
             var events = new EventAggregator();
             var state = new BuddyState(_hosts.Settings, events, new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
             state.SetCurrentUser(user.Session.User);
-            var systmOne = new SystmOne(_hosts.LoggerFactory, new SystmOneClient(new Widget.Common.TimeProvider(), _hosts.LoggerFactory),
-                new SystmOneSessionRepository(new FolderLocations(_folder)));
-            systmOne.AddSupplierKey(Clinical.SystmOneTests.ApiKey);
-            systmOne.AddPracticeCode("P81001");
-            systmOne.AddIpAddress("127.0.0.1");
-            systmOne.AddPort(systmOnePort);
-            systmOne.CodingDetails = new Coding("XaIrN", "XaIrO", "SMS from patient", "SMS to patient", "XaPzS", "Email to patient",
-                "XaQ7y", "Email to clinician", ReadCodeVersion.ReadCodeV3_SystemOne);
-            state.SetClinicalSystem(systmOne);
+            state.SetClinicalSystem(Clinical.SystmOneTests.Create(_hosts, _folder, systmOnePort));
 
             var filed = new TaskCompletionSource<ConversationMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
             events.Subscribe<MessageFilingStatusChangedEvent>(this, e => filed.TrySetResult(e.Message));
