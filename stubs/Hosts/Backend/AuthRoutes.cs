@@ -1,6 +1,7 @@
 // Stands in for the talnoVik sign-in service: password sign-in, refresh by user reference, sign-out, and the NHSmail
 // sign-in page that hands the toolbar a user reference on this machine; mints unsigned JWTs.
 using System;
+using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -47,18 +48,15 @@ namespace Hosts.Backend
                 var form = await request.ReadFormAsync();
                 lock (store.Sync)
                 {
-                    foreach (var user in store.Items("users"))
+                    var user = User(store, form["username"], form["password"]);
+                    if (user == null)
                     {
-                        if (string.Equals((string)user["username"], form["username"], StringComparison.OrdinalIgnoreCase)
-                            && (string)user["password"] == form["password"])
-                        {
-                            var reference = Guid.NewGuid().ToString();
-                            store.SignIn((JsonObject)user, MintToken(store, (JsonObject)user, reference), reference);
-                            return Results.Redirect(NhsMailCallback + "?token=" + Uri.EscapeDataString(reference));
-                        }
+                        return Results.Redirect(NhsMailCallback + "?error=" + Uri.EscapeDataString("The NHSmail address or password is wrong"));
                     }
 
-                    return Results.Redirect(NhsMailCallback + "?error=" + Uri.EscapeDataString("The NHSmail address or password is wrong"));
+                    var reference = Guid.NewGuid().ToString();
+                    store.SignIn(user, MintToken(store, user, reference), reference);
+                    return Results.Redirect(NhsMailCallback + "?token=" + Uri.EscapeDataString(reference));
                 }
             });
             app.MapGet("api/sessions/logout", (string userReference) =>
@@ -76,21 +74,23 @@ namespace Hosts.Backend
         {
             lock (store.Sync)
             {
-                foreach (var user in store.Items("users"))
+                var user = User(store, (string)body["username"], (string)body["password"]);
+                if (user == null)
                 {
-                    if (string.Equals((string)user["username"], (string)body["username"], StringComparison.OrdinalIgnoreCase)
-                        && (string)user["password"] == (string)body["password"])
-                    {
-                        var reference = Guid.NewGuid().ToString();
-                        var token = MintToken(store, (JsonObject)user, reference);
-                        store.SignIn((JsonObject)user, token, reference);
-                        return Results.Json(new { Token = token, Guid = reference, UserLevel = (string)user["userLevel"] });
-                    }
+                    return BackendStore.Error(StatusCodes.Status401Unauthorized, "ERROR_CODE_7", "The user name or password is wrong");
                 }
 
-                return BackendStore.Error(StatusCodes.Status401Unauthorized, "ERROR_CODE_7", "The user name or password is wrong");
+                var reference = Guid.NewGuid().ToString();
+                var token = MintToken(store, user, reference);
+                store.SignIn(user, token, reference);
+                return Results.Json(new { Token = token, Guid = reference, UserLevel = (string)user["userLevel"] });
             }
         }
+
+        /// <summary>The user of that user name (in any case) and password, or null.</summary>
+        private static JsonObject User(BackendStore store, string userName, string password)
+            => (JsonObject)store.Items("users").FirstOrDefault(u => string.Equals((string)u["username"], userName, StringComparison.OrdinalIgnoreCase)
+                && (string)u["password"] == password);
 
         private static IResult Refresh(BackendStore store, JsonNode body)
         {
