@@ -39,15 +39,17 @@ namespace TordeNia.Tests.Clinical
             _hosts.Hosts.SystmOne.Unit.OpenPatient(OpenPatient);
         }
 
+        private SystmOne CreateSystmOne(string apiKey = ApiKey) => Create(_hosts, _folder, _hosts.Hosts.SystmOne.Port, apiKey);
+
         // as DependencyHelper.ConfigureTpp registers it and ApplicationManager.CreateTargetSystem sets it up
-        private SystmOne CreateSystmOne(string apiKey = ApiKey)
+        internal static SystmOne Create(HostsFixture hosts, string folder, int port, string apiKey = ApiKey)
         {
-            var client = new SystmOneClient(new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
-            var systmOne = new SystmOne(_hosts.LoggerFactory, client, Sessions);
+            var client = new SystmOneClient(new Widget.Common.TimeProvider(), hosts.LoggerFactory);
+            var systmOne = new SystmOne(hosts.LoggerFactory, client, new SystmOneSessionRepository(new FolderLocations(folder)));
             systmOne.AddSupplierKey(apiKey);
             systmOne.AddPracticeCode("P81001");
             systmOne.AddIpAddress("127.0.0.1");
-            systmOne.AddPort(_hosts.Hosts.SystmOne.Port);
+            systmOne.AddPort(port);
             systmOne.CodingDetails = new Coding("XaIrN", "XaIrO", "SMS from patient", "SMS to patient", "XaPzS", "Email to patient",
                 "XaQ7y", "Email to clinician", ReadCodeVersion.ReadCodeV3_SystemOne);
             return systmOne;
@@ -142,7 +144,7 @@ namespace TordeNia.Tests.Clinical
 
             // nothing listening
             var systmOne = CreateSystmOne();
-            systmOne.AddPort(FreePort());
+            systmOne.AddPort(HostsFixture.FreePort());
             Assert.False(systmOne.GetSystemState().IsAvailable);
             Assert.Equal(CALL_RESULT.UNABLE_TO_CONNECT_SYSTMONE, systmOne.GetTargetSystemPatientID(out _));
 
@@ -154,35 +156,6 @@ namespace TordeNia.Tests.Clinical
             var request = new ClinicalSystemUpdateRequest("1111111111", PatientContactChannel.SMS, "text", "m-2", null, true, false, false, null);
             Assert.False(await systmOne.TryAddToClinicalRecordAsync(request));
             Assert.Empty(await Sessions.GetPendingFilingOperationsAsync());
-        }
-
-        private static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private sealed class FolderLocations : IDirectoryLocationProvider
-        {
-            private readonly string _folder;
-
-            public FolderLocations(string folder)
-            {
-                _folder = folder;
-            }
-
-            public string LocalDataFolder => _folder;
-            public string CompanyFolder => _folder;
-            public string BuddyFolder => _folder;
-            public string WorkFolder => _folder;
-            public string ImageCache => _folder;
-            public string StorageFolder => _folder;
-            public string WebBrowserProfilesFolder => _folder;
-            public string DataFolder => _folder;
-            public string AppParentFolder => _folder;
         }
     }
 }

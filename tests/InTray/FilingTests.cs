@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using TordeNia.Common;
 using TordeNia.Common.Enums;
 using TordeNia.Tests.Hosts;
 using TordeNia.Widget.BuddyCommon;
@@ -13,9 +12,6 @@ using TordeNia.Widget.Common.Composition;
 using TordeNia.Widget.Common.Data;
 using TordeNia.Widget.DataAccess.InTray;
 using TordeNia.Widget.DataAccess.Messaging;
-using TordeNia.Widget.TargetSystems;
-using TordeNia.Widget.TargetSystems.SystmOne;
-using TordeNia.Widget.TargetSystems.SystmOne.Session;
 using Xunit;
 
 namespace TordeNia.Tests.InTray
@@ -45,15 +41,7 @@ namespace TordeNia.Tests.InTray
             var events = new EventAggregator();
             var state = new BuddyState(_hosts.Settings, events, new Widget.Common.TimeProvider(), _hosts.LoggerFactory);
             state.SetCurrentUser(user.Session.User);
-            var systmOne = new SystmOne(_hosts.LoggerFactory, new SystmOneClient(new Widget.Common.TimeProvider(), _hosts.LoggerFactory),
-                new SystmOneSessionRepository(new FolderLocations(_folder)));
-            systmOne.AddSupplierKey(Clinical.SystmOneTests.ApiKey);
-            systmOne.AddPracticeCode("P81001");
-            systmOne.AddIpAddress("127.0.0.1");
-            systmOne.AddPort(systmOnePort);
-            systmOne.CodingDetails = new Coding("XaIrN", "XaIrO", "SMS from patient", "SMS to patient", "XaPzS", "Email to patient",
-                "XaQ7y", "Email to clinician", ReadCodeVersion.ReadCodeV3_SystemOne);
-            state.SetClinicalSystem(systmOne);
+            state.SetClinicalSystem(Clinical.SystmOneTests.Create(_hosts, _folder, systmOnePort));
 
             var filed = new TaskCompletionSource<ConversationMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
             events.Subscribe<MessageFilingStatusChangedEvent>(this, e => filed.TrySetResult(e.Message));
@@ -101,7 +89,7 @@ namespace TordeNia.Tests.InTray
         [Fact]
         public async Task WhenTheClinicalSystemCannotBeReachedTheBackendFilesTheMessage()
         {
-            var (writer, inTray, practiceId, filed) = await CreateWriterAsync(FreePort());
+            var (writer, inTray, practiceId, filed) = await CreateWriterAsync(HostsFixture.FreePort());
             var entries = _hosts.Hosts.SystmOne.Unit.Events(Patient).Count();
             var request = new ClinicalSystemUpdateRequest(Patient, PatientContactChannel.SMS, "Please book a blood test.", "m-3002-1",
                 null, true, false, false, null);
@@ -121,35 +109,6 @@ namespace TordeNia.Tests.InTray
             {
                 await Task.Delay(100);
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private sealed class FolderLocations : IDirectoryLocationProvider
-        {
-            private readonly string _folder;
-
-            public FolderLocations(string folder)
-            {
-                _folder = folder;
-            }
-
-            public string LocalDataFolder => _folder;
-            public string CompanyFolder => _folder;
-            public string BuddyFolder => _folder;
-            public string WorkFolder => _folder;
-            public string ImageCache => _folder;
-            public string StorageFolder => _folder;
-            public string WebBrowserProfilesFolder => _folder;
-            public string DataFolder => _folder;
-            public string AppParentFolder => _folder;
         }
     }
 }
