@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using TordeNia.DataAccess.talnoVikApi;
 using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.MessagingWindow;
 using TordeNia.Widget.Patient;
@@ -17,7 +16,6 @@ namespace TordeNia.Widget.InTray.Triage
     /// </summary>
     public partial class PatientReplyViewModel
     {
-        private MessageAppendixTemplates _appendices;
         private string _patientName;
         private string _patientDateOfBirth;
         private string _progressText;
@@ -44,11 +42,7 @@ namespace TordeNia.Widget.InTray.Triage
             }
         }
 
-        public string Appendix => _appendices == null
-            ? null
-            : IsPatientAllowedToReply
-                ? (HasFileAttachments ? _appendices.ReplyAndAttachment : _appendices.Reply)
-                : (HasFileAttachments ? _appendices.Attachment : null);
+        public string Appendix => _messageAppendixTemplates?.For(IsPatientAllowedToReply, HasFileAttachments);
 
         public string FullText => string.IsNullOrEmpty(Appendix) ? PatientReplyText : PatientReplyText + _newLine + Appendix;
 
@@ -112,7 +106,7 @@ namespace TordeNia.Widget.InTray.Triage
             try
             {
                 var practiceInfo = await Task.Run(() => _connectRepository.GetPracticeInfo(_buddyState.LoggedInToken));
-                _appendices = practiceInfo?.GlobalSystemSettings?.Appendices;
+                _messageAppendixTemplates = practiceInfo?.GlobalSystemSettings?.Appendices;
                 OnPropertyChanged(nameof(Appendix));
             }
             catch (Exception ex)

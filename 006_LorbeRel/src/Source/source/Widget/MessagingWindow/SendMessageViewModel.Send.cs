@@ -323,10 +323,7 @@ namespace TordeNia.Widget.MessagingWindow
                 return;
             }
 
-            var hasAttachment = MessageInputViewModel.Attachments.OfType<IFileSystemAttachment>().Any();
-            MessageInputViewModel.Appendix = IsPatientAllowedToReply
-                ? (hasAttachment ? _messageAppendixTemplates.ReplyAndAttachment : _messageAppendixTemplates.Reply)
-                : (hasAttachment ? _messageAppendixTemplates.Attachment : null);
+            MessageInputViewModel.Appendix = _messageAppendixTemplates.For(IsPatientAllowedToReply, FileAttachmentCount > 0);
         }
 
         private void RaiseAttachmentsChanged()
