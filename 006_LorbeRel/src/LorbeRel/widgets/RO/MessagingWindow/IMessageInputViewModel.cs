@@ -41,6 +41,9 @@ namespace TordeNia.Widget.MessagingWindow
 
         bool HasAttachments { get; }
 
+        int FileAttachmentCount { get; }
+        int MaxFileAttachments { get; }
+
         void RequeryAttachmentCountInfo();
 
         PatientContactChannel PatientContactChannel { get; set; }

@@ -21,8 +21,6 @@ namespace TordeNia.Widget.MessagingWindow
     /// </summary>
     public partial class SendMessageViewModel
     {
-        private const int MaxFileAttachments = 4;
-
         public bool CanSendMessage { get; set; } = true;
 
         public bool CanImproveWithAI => ShowAITextRewrite && CanExecuteImproveWithAI(null);
@@ -33,7 +31,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         public bool SaveToPatientRecord { get; set; } = true;
 
-        public int FileAttachmentCount => MessageInputViewModel.Attachments.OfType<IFileSystemAttachment>().Count();
+        public int FileAttachmentCount => MessageInputViewModel.FileAttachmentCount;
 
         public bool ShowNhsSelectionButtonSpinner { get; set; }
 
@@ -122,7 +120,7 @@ namespace TordeNia.Widget.MessagingWindow
                 OptionalNote = _optionalNote,
                 PqTemplateId = PqTemplateId,
                 TemplateId = TemplateId,
-                HasAttachment = MessageInputViewModel.Attachments.OfType<IFileSystemAttachment>().Any(),
+                HasAttachment = FileAttachmentCount > 0,
                 Attachments = MessageInputViewModel.Attachments.ToList(),
                 HasSelfbookLink = selfbookAttachment != null,
                 SelfbookSlot = selfbookAttachment?.SelfbookSlotType,
@@ -301,13 +299,13 @@ namespace TordeNia.Widget.MessagingWindow
 
         private void ExecuteAttachFileFromDesktop(object obj)
         {
-            _attachmentSelector.AttachFileFromDesktop(FileAttachmentCount, MaxFileAttachments);
+            _attachmentSelector.AttachFileFromDesktop(FileAttachmentCount, MessageInputViewModel.MaxFileAttachments);
         }
 
         private void ExecuteAttachFileFromClinicalSystem(object obj)
         {
             var patient = PatientDetailsSource.SelectedPatientUpdate;
-            _attachmentSelector.AttachFileFromClinicalSystem(patient?.FullName, patient?.ClinicalSystemId, FileAttachmentCount, MaxFileAttachments);
+            _attachmentSelector.AttachFileFromClinicalSystem(patient?.FullName, patient?.ClinicalSystemId, FileAttachmentCount, MessageInputViewModel.MaxFileAttachments);
         }
 
         private bool CanExecuteImproveWithAI(object arg)
