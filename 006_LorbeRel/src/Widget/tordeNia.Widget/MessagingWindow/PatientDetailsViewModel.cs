@@ -252,7 +252,7 @@ namespace TordeNia.Widget.MessagingWindow
                 var dob = Convert.ToDateTime(patient.DateOfBirth);
                 DateOfBirth = dob.ToString("dd-MM-yyyy");
                 var gender = string.IsNullOrEmpty(patient.Gender) ? "?" : patient.Gender[0].ToString();
-                PatientNameAgeGender = string.Format("{0} ({1}, {2})", PatientName, CalculateAge(dob, _timeProvider.Now), gender);
+                PatientNameAgeGender = string.Format("{0} ({1}, {2})", PatientName, dob.GetAgeAt(_timeProvider.Now), gender);
                 ResetIsEdited();
                 UpdateContactChannelWarningStatus(_patientDetailsSource.LastMessageStatus);
             }
@@ -493,12 +493,6 @@ namespace TordeNia.Widget.MessagingWindow
             }
 
             UpdateConsentStatus(patient);
-        }
-
-        static int CalculateAge(DateTime dateOfBirth, DateTime now)
-        {
-            var age = now.Year - dateOfBirth.Year;
-            return dateOfBirth.Date > now.Date.AddYears(-age) ? age - 1 : age;
         }
 
         public void Dispose()
