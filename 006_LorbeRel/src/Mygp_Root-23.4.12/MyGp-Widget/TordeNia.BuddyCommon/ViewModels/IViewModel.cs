@@ -7,5 +7,6 @@ namespace TordeNia.Widget.Common.ViewModels
 	{
 		bool IsInputEnabled { get; set; }
 		Window OwningWindow { get; set; }
+		void SetWindow(Window window);
 	}
 }

@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using System.Windows;
 using TordeNia.Widget.BuddyCommon;
 
 namespace TordeNia.Widget.Email
@@ -12,7 +11,6 @@ namespace TordeNia.Widget.Email
 	{
 		string WindowTitle { get; }
 		event EventHandler WindowTitleChanged;
-		void SetWindow(Window window);
 
 		ICommand AttachFileFromClinicalSystemCommand { get; }
 		ICommand AttachFileFromDesktopCommand { get; }

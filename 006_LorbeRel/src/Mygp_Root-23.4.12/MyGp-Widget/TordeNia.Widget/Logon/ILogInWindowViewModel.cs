@@ -2,7 +2,6 @@ using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.Common.ViewModels;
 using System;
 using System.ComponentModel;
-using System.Windows;
 
 namespace TordeNia.Widget.Logon
 {
@@ -14,6 +13,5 @@ namespace TordeNia.Widget.Logon
 
 		event EventHandler<EventArgs> Finished;
 		void HandleActiveAccountSelection();
-		void SetWindow(Window window);
 	}
 }

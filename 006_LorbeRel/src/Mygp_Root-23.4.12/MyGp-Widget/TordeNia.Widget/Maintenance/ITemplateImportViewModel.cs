@@ -1,7 +1,6 @@
 using TordeNia.Widget.Common.ViewModels;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using System.Windows;
 
 namespace TordeNia.Widget.Maintenance
 {
@@ -13,6 +12,5 @@ namespace TordeNia.Widget.Maintenance
 		bool IsDisabled { get;  }
 
 		Task<bool> ClearDownPendingDataAsync();
-		void SetWindow(Window window);
 	}
 }

@@ -3,7 +3,6 @@ using TordeNia.Widget.Common.ViewModels;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using TordeNia.DataAccess.InTray;
-using System.Windows;
 using TordeNia.Widget.BuddyCommon;
 
 namespace TordeNia.Widget.MessagingWindow
@@ -15,6 +14,5 @@ namespace TordeNia.Widget.MessagingWindow
         Task InitializeAsync();
         Task Prepopulate(string patientId,string messageText,string originalMessageId,string originalMessageDate, bool? replyRequested, int? pqTemplateId, ConversationSelfbook selfbook);
         event EventHandler WindowTitleChanged;
-        void SetWindow(Window window);
     }
 }

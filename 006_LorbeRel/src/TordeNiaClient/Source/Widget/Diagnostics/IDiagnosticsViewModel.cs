@@ -1,10 +1,8 @@
-using System.Windows;
 using TordeNia.Widget.Common.ViewModels;
 
 namespace TordeNia.Widget.Diagnostics
 {
     public interface IDiagnosticsViewModel : IViewModel
     {
-        void SetWindow(Window window);
     }
 }

@@ -2,7 +2,6 @@ using TordeNia.Widget.Common.ViewModels;
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using System.Windows;
 using TordeNia.Widget.BuddyCommon;
 
 namespace TordeNia.Widget.Video
@@ -10,6 +9,5 @@ namespace TordeNia.Widget.Video
     public interface IInitiateVideoConversationViewModel : IViewModel, INotifyPropertyChanged, IDisposable, ICleanable
     {
         Task Prepopulate(string patientId, string messageText, string originalMessageId, string originalMessageDate);
-        void SetWindow(Window window);
     }
 }

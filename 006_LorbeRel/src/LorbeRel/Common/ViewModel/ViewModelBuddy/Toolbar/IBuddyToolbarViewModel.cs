@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Windows;
 using TordeNia.Widget.Common.ViewModels;
 
 namespace TordeNia.Widget.Toolbar
@@ -15,7 +14,5 @@ namespace TordeNia.Widget.Toolbar
         event EventHandler CloseRequested;
         event EventHandler PatientListRequested;
         event EventHandler NHSServiceDirectoryRequested;
-
-        void SetWindow(Window window);
     }
 }

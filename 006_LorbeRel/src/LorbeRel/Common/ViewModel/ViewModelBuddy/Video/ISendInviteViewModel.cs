@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using System.Windows;
 
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.MessagingWindow;
@@ -17,6 +16,5 @@ namespace TordeNia.Widget.Video
         event EventHandler WindowTitleChanged;
 
         Task InitializeAsync();
-        void SetWindow(Window window);
     }
 }
