@@ -1,14 +1,9 @@
-using Newtonsoft.Json;
-
 namespace TordeNia.DataAccess.GreetingsAndSignatures
 {
-    public class UpdateSignatureOrGreetingResultData
+    /// <summary>
+    /// The greeting or signature as the backend holds it after an add or an update.
+    /// </summary>
+    public class UpdateSignatureOrGreetingResultData : GreetingAndSignatureItem
     {
-        [JsonProperty("id")]
-        public int Id { get; set; }
-        [JsonProperty("itemType")]
-        public string ItemType { get; set; }
-        [JsonProperty("itemContent")]
-        public string ItemContent { get; set; }
     }
 }
