@@ -35,10 +35,6 @@ namespace TordeNia.Widget.DataAccess.Messaging
 
         public async Task UploadAsync(string messageId, FileInfo info)
         {
-            var token = TokenProvider.LoggedInToken;
-
-            var client = GetNewHttpClient(BaseUrl);
-
             Stream stream = null;
 
             try
@@ -64,16 +60,11 @@ namespace TordeNia.Widget.DataAccess.Messaging
             finally
             {
                 stream   ?.Dispose();
-                client.Dispose();
             }
         }
 
         public async Task UploadFileForClinicianEmailAsync(string messageId, FileInfo info)
         {
-            var token = TokenProvider.LoggedInToken;
-
-            var client = GetNewHttpClient(BaseUrl);
-
             Stream stream = null;
 
             try
@@ -99,7 +90,6 @@ namespace TordeNia.Widget.DataAccess.Messaging
             finally
             {
                 stream?.Dispose();
-                client.Dispose();
             }
         }
 
