@@ -355,14 +355,6 @@ namespace TordeNia.Widget.Manager
 
             var response = _myGpRepository.AddPatient(_buddyState.LoggedInToken, patientUpdate);
 
-            if (response.StatusCode != 0)
-            {
-                if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
-                {
-                    response.StatusCode = HttpStatusCode.BadRequest;
-                }
-            }
-
             if (response.StatusCode != HttpStatusCode.OK)
             {
                 _logger.Error($"Status:{response.StatusCode} - Message:{response.Output} - Error:{response.ErrorMessage}", "ApplicationManager.AddPatient");
@@ -384,7 +376,6 @@ namespace TordeNia.Widget.Manager
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                response.Patient = response.Patient;
                 return response;
             }
             else if (response.StatusCode == HttpStatusCode.NotFound)
