@@ -10,7 +10,7 @@ namespace TordeNia.Widget.ClinicalSystems
         private const string EmisProcessName = "EmisWeb";
         private const string SystmOneProcessName = "java";
         private const string SystmOneWindowBeginsWith = "SystmOne";
-        private const string DemoPracticeProcessName = "talnoVikPractice";
+        internal const string DemoPracticeProcessName = "talnoVikPractice";
         private const string IllusionDesktopClientProcessName = "IllusionDesktopClient";
 
         private readonly ITimer _timer;

@@ -10,6 +10,7 @@ using TordeNia.DataAccess;
 using TordeNia.DataAccess.Authentication;
 using TordeNia.DataAccess.MessageTemplates;
 using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.DataAccess;
@@ -48,7 +49,6 @@ namespace TordeNia.Widget.Manager
 
         private const string ERROR_CATCHALL_CREDENTIALS = "Sorry there has been a problem checking credentials.";
         private const string ERROR_PRACTICE_INFO = "Sorry there has been a problem retrieving the practice information.";
-        private const string DemoPracticeProcessName = "talnoVikPractice";
 
         private SMSSettings _smsSettings;
         private EmailSettings _emailSettings;
@@ -246,7 +246,7 @@ namespace TordeNia.Widget.Manager
             {
                 var demoClinicalSystem = new DemoClinicalSystem(_loggerFactory);
 
-                demoClinicalSystem.ProcessName = DemoPracticeProcessName;
+                demoClinicalSystem.ProcessName = ClinicalSystemMonitor.DemoPracticeProcessName;
                 demoClinicalSystem.CodingDetails = CreateCoding(getPracticeInfoResponse.Coding);
 
                 targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.IsSMSActivated && getPracticeInfoResponse.IsHTTPActivated;
