@@ -70,8 +70,6 @@ namespace TordeNia.Widget.DataAccess.Video
         {
             var endPoint = this.EndPoints.GetVideoInviteTemplate;
 
-            HttpContent httpContent = null;
-
             var responseEntity = await this.GetAsync(endPoint, null, true);
 
             var result = await GetDataFromContentAsync<GetVideoInviteTemplateResponse>(responseEntity);
