@@ -38,7 +38,6 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
         private string _consumerKey;
         private string _siteNumber;
         private string _userInPatientApp;
-        private string _ipAddress;
         private int _port = Constants.SERVER_PORT;
         private string _endpoint;
 
@@ -75,15 +74,14 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
 
         public void AddIpAddress(string ipAddress)
         {
-            _ipAddress = ipAddress;
             Address = ipAddress;
-            _systmOneClient.SetServer(_ipAddress, _port);
+            _systmOneClient.SetServer(Address, _port);
         }
 
         public void AddPort(int port)
         {
             _port = port;
-            _systmOneClient.SetServer(_ipAddress, _port);
+            _systmOneClient.SetServer(Address, _port);
         }
 
         public void AddUrlEndpoints(string endpoint) => _endpoint = endpoint;
