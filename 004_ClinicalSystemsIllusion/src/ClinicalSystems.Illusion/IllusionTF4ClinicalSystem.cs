@@ -48,16 +48,7 @@ namespace TordeNia.ClinicalSystems.Illusion
 
         public void AddApp(string app) => _app = app;
 
-        public void AddSupplierKey(string supplierKey)
-        {
-            var key = new System.Security.SecureString();
-            foreach (var c in supplierKey ?? string.Empty)
-            {
-                key.AppendChar(c);
-            }
-
-            TargetAPIKey = key;
-        }
+        public void AddSupplierKey(string supplierKey) => TargetAPIKey = (supplierKey ?? string.Empty).ToSecureString();
 
         public void AddConsumerKey(string consumerKey) => _consumerKey = consumerKey;
 

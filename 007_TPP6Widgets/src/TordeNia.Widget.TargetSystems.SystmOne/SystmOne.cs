@@ -9,6 +9,7 @@ using TordeNia.Common;
 using TordeNia.Common.Enums;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Common.Logging;
+using TordeNia.Widget.Manager;
 using TordeNia.Widget.Patient;
 using TordeNia.Widget.TargetSystems.SystmOne.Request;
 using TordeNia.Widget.TargetSystems.SystmOne.Response;
@@ -88,12 +89,7 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
 
         private static SecureString CreateKey(string key)
         {
-            var secureKey = new SecureString();
-            foreach (var c in key ?? string.Empty)
-            {
-                secureKey.AppendChar(c);
-            }
-
+            var secureKey = (key ?? string.Empty).ToSecureString();
             secureKey.MakeReadOnly();
             return secureKey;
         }

@@ -6,6 +6,7 @@ using TordeNia.Common;
 using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.Patient;
+using TordeNia.Widget.Manager;
 
 namespace TordeNia.Widget.TargetSystems.Emis
 {
@@ -63,12 +64,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
 
         public static SecureString CreateToken(string securityKey, string practiceCode)
         {
-            var token = new SecureString();
-            foreach (var c in securityKey ?? string.Empty)
-            {
-                token.AppendChar(c);
-            }
-
+            var token = (securityKey ?? string.Empty).ToSecureString();
             token.MakeReadOnly();
             return token;
         }
