@@ -31,7 +31,7 @@ namespace TordeNia.Tests.Authentication
         }
 
         [Fact]
-        public async Task LogInWithTheRightPasswordGivesTheUserAndAReferenceToRefreshWith()
+        public async Task LogInWithTheRightPasswordGivesTheUserOfThePracticeAndAReferenceToRefreshWith()
         {
             var session = await _hosts.Authentication.AuthenticateAsync("a.carter", "Riverside-1", HostsFixture.Version, HostsFixture.InstallationContext);
 
@@ -39,6 +39,8 @@ namespace TordeNia.Tests.Authentication
             Assert.Equal("Alice", session.User.FirstName);
             Assert.Equal("Carter", session.User.LastName);
             Assert.Equal("Clinician", session.User.UserLevel);
+            Assert.Equal("P81001", session.User.OdsCode);
+            Assert.Equal("P81001", session.User.PracticeId);
             Assert.True(session.User.TokenValidTo > DateTime.Now);
             Assert.False(string.IsNullOrEmpty(session.UserReference));
             Assert.Equal(session.UserReference, new JwtSecurityTokenHandler().ReadJwtToken(session.User.LoggedInToken).Claims.First(c => c.Type == "user_ref").Value);

@@ -123,11 +123,11 @@ namespace TordeNia.DataAccess.Authentication
             var firstName = claims.GetClaimValue("fn");
             var lastName = claims.GetClaimValue("ln");
             var userToken = tokenString;
-            var email = claims.GetClaimValue("em");
-            var memberId = claims.GetClaimValue("mi");
+            var odsCode = claims.GetClaimValue("EGU_1_BIN");
+            var practiceId = claims.GetClaimValue("Claim.TenantId");
             DateTime expireClaim = jsonToken.ValidTo.ToLocalTime();
 
-            return BuddyUser.GetUser(userName, firstName, lastName, userToken, email, memberId, expireClaim, userLevel);
+            return BuddyUser.GetUser(userName, firstName, lastName, userToken, odsCode, practiceId, expireClaim, userLevel);
         }
     }
 }

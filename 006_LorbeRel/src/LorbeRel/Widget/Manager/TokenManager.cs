@@ -154,7 +154,7 @@ namespace TordeNia.Widget.Manager
             var tokenHandler = new BuddyTokenHandler(token);
             var currentUserReference = tokenHandler.GetClaimValue("user_ref");
             var currentTokenExpiryTime = tokenHandler.GetTokenExpiry();
-            _buddyState.SetCurrentUser(BuddyUser.GetUser(tokenHandler.GetClaimValue("un"), tokenHandler.GetClaimValue("fn"), tokenHandler.GetClaimValue("ln"), token, tokenHandler.GetClaimValue("em"), tokenHandler.GetClaimValue("mi"), currentTokenExpiryTime, userLevel));
+            _buddyState.SetCurrentUser(BuddyUser.GetUser(tokenHandler.GetClaimValue("un"), tokenHandler.GetClaimValue("fn"), tokenHandler.GetClaimValue("ln"), token, tokenHandler.GetClaimValue("EGU_1_BIN"), tokenHandler.GetClaimValue("Claim.TenantId"), currentTokenExpiryTime, userLevel));
         }
     }
 }
