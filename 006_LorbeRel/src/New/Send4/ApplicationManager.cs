@@ -268,6 +268,8 @@ namespace TordeNia.Widget.Manager
                 return targetSystemResponse;
             }
 
+            ((TargetSystems.TargetApplicationBase)targetSystemResponse.TargetSystem).PracticeName = getPracticeInfoResponse.PracticeName;
+
             return targetSystemResponse;
         }
 
