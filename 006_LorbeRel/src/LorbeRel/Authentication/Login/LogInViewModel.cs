@@ -220,6 +220,7 @@ namespace TordeNia.Widget.Logon
 
             if (userSession == null)
             {
+                IsAuthenticationError = true;
                 IsLoginEnabled = false;
                 return;
             }
