@@ -254,6 +254,7 @@ namespace TordeNia.Widget.Logon
                 newUserAccount.LastLoggedIn = DateTime.Now;
 
                 newUserAccount.PracticeId = userSession.User.PracticeId;
+                newUserAccount.PracticeName = new Manager.BuddyTokenHandler(userSession.User.LoggedInToken).GetClaimValue("EGU_1_DISPLAY");
                 newUserAccount.AccessToken = userSession.User.LoggedInToken;
                 newUserAccount.UserReference = userSession.UserReference;
                 newUserAccount.IsNHSMailAccount = isNHSMailAccount;
