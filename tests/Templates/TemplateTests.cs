@@ -55,12 +55,17 @@ namespace TordeNia.Tests.Templates
 
             var category = (await templates.PostTemplateCategoryAsync("Smoking cessation", "user")).TemplateCategory;
             var again = (await templates.PostTemplateCategoryAsync("smoking cessation", "user")).TemplateCategory;
-            await templates.CreateTemplateAsync("Stop smoking service", "Our stop smoking service can help.", "user", category.id, null, null, null, false, false, null);
+            var created = await templates.CreateTemplateAsync("Stop smoking service", "Our stop smoking service can help.", "user", category.id, null, null, null, false, false, null);
 
             Assert.Equal(category.id, again.id);
             var listed = templates.GetTemplatesCategories(true).TemplateCategories.Single(c => c.name == "Smoking cessation");
             Assert.Equal(1, listed.templateCount);
             Assert.Contains(templates.GetTemplatesCategories(false).TemplateCategories, c => c.name == "Appointments" && c.templateCount == 2);
+
+            // as the template window does once a category's last template is deleted
+            await templates.DeleteTemplateAsync(int.Parse(created.Id));
+            await templates.DeleteTemplateCategoryAsync(category.id.ToString());
+            Assert.DoesNotContain(templates.GetTemplatesCategories(true).TemplateCategories, c => c.id == category.id);
         }
 
         [Fact]

@@ -469,6 +469,10 @@ namespace TordeNia.Widget.MessageTemplates
             _templateId = template.id;
             TemplateName = template.name;
             TemplateBody = template.body;
+            IsNoTemplateSelected = false;
+            IsCreateNewTemplate = false;
+            _originalCategoryId = categoryId;
+            MessageCategoryViewModels = categories;
             SelectedMessageCategory = categories.FirstOrDefault(t => t.TemplateCategory.id == categoryId);
 
             _timer.Stop();
@@ -586,12 +590,12 @@ namespace TordeNia.Widget.MessageTemplates
 
         private async void ExecuteSaveTemplateAsync(object obj)
         {
-            LoadStateChange?.Invoke(this, false);
-
             if (!ValidateCreateTemplateInput())
             {
                 return;
             }
+
+            LoadStateChange?.Invoke(this, false);
 
             if (_isCreateNewTemplate)
             {
@@ -619,7 +623,7 @@ namespace TordeNia.Widget.MessageTemplates
             }
             IsCategoryNotSelected = SelectedCategoryName == string.Empty;
             IsMessageEmpty = TemplateBody == string.Empty;
-            if (IsTemplateNameEmpty || IsMessageEmpty || IsCategoryNotSelected)
+            if (IsTemplateNameEmpty || IsTemplateNameValidationError || IsMessageEmpty || IsCategoryNotSelected)
             {
                 return false;
             }
@@ -714,6 +718,7 @@ namespace TordeNia.Widget.MessageTemplates
                     ShowAlert("Template has been created");
 
                     IsNoTemplateSelected = true;
+                    IsCreateNewTemplate = false;
                 }
                 else
                 {
