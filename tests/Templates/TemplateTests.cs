@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using TordeNia.DataAccess.MessageTemplates;
 using TordeNia.Tests.Hosts;
 using Xunit;
@@ -73,10 +74,10 @@ namespace TordeNia.Tests.Templates
         {
             var templates = await SignInAsync();
 
-            // as the import window reads the file: a header line, then name, category and message
-            var requests = File.ReadAllLines(Path.Combine("Templates", "templates-import.csv")).Skip(1)
-                .Select(line => line.Split(new[] { ',' }, 3))
-                .Select(fields => new ImportTemplateRequest { name = fields[0], categoryName = fields[1], body = fields[2].Trim('"'), type = "user" })
+            // as the import window reads the file: an HTML table, a row per template of title, message (which may end in [[group:code|term]]) and category
+            var requests = XDocument.Load(Path.Combine("Templates", "templates-import.html")).Descendants("tr")
+                .Select(row => row.Elements("td").Select(cell => cell.Value).ToArray())
+                .Select(cells => new ImportTemplateRequest { name = cells[0], body = cells[1], categoryName = cells[2], type = "user" })
                 .ToList();
             var response = await templates.ImportTemplatesAsync(requests);
 

@@ -335,6 +335,7 @@ namespace TordeNia.Widget.Maintenance
       catch (Exception ex)
       {
         _logger.Error(ex, "Unable to import templates.");
+        WaitVisible = false;
         DialogHandler.DisplayInformationMessage("Unable to import templates, please check network connection and try again.", OwningWindow, DisplayMessageType.Warning);
       }            
     }
@@ -401,7 +402,7 @@ namespace TordeNia.Widget.Maintenance
                 var group = content.Substring(groupStart + "[[group:".Length);
                 var separator = group.IndexOf("|");
                 var groupCode = group.Substring(0, separator);
-                var groupDisplay = group.Substring(separator + 1, group.Length - separator - 1);
+                var groupDisplay = group.Substring(separator + 1).Split(new[] { "]]" }, StringSplitOptions.None)[0];
                 template.Body = _formatKnownTags ? FormatKnownTags(body) : body;
                 template.Snomed = group;
                 template.SnomedCode = groupCode;
