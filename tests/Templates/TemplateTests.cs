@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using TordeNia.DataAccess.MessageTemplates;
@@ -98,6 +99,9 @@ namespace TordeNia.Tests.Templates
 
             Assert.Equal(new[] { "Asthma review", "Blood pressure readings" }, questionnaires.Select(q => q.name).OrderBy(n => n));
             Assert.Equal(_hosts.Hosts.Backend.Url + "viewer/", viewer.PqViewerRootUrl);
+            using var browser = new HttpClient();
+            Assert.Contains("Asthma review", await browser.GetStringAsync(viewer.PqViewerRootUrl + "#/questionnaire/502?back=true&buttonPanel=false"));
+            Assert.Contains("Blood pressure readings", await browser.GetStringAsync(viewer.PqViewerRootUrl + "questionnaires"));
         }
     }
 }

@@ -2,6 +2,7 @@
 // questionnaire (PQ) templates and viewer, campaign templates.
 using System;
 using System.Linq;
+using System.Net;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -177,6 +178,19 @@ namespace Hosts.Backend
 
             app.MapGet("viewer/questionnaire", (HttpRequest request) => InTrayRoutes.AsSignedInUser(store, request, user =>
                 InTrayRoutes.Json(new JsonObject { ["pq-url"] = $"{request.Scheme}://{request.Host}/viewer/" })));
+
+            // the viewer's pages: its root (a browser keeps "#/questionnaire/<id>" to itself) and its list; opened in a browser, without a token
+            foreach (var page in new[] { "viewer/", "viewer/questionnaires" })
+            {
+                app.MapGet(page, () =>
+                {
+                    lock (store.Sync)
+                    {
+                        var names = store.Items("pqtemplates").Select(q => $"<li>{WebUtility.HtmlEncode((string)q["name"])}</li>");
+                        return Results.Content($"<html><body><h1>Patient questionnaires</h1><ul>{string.Concat(names)}</ul></body></html>", "text/html");
+                    }
+                });
+            }
         }
 
         private static IResult NotFound(string what) => BackendStore.Error(StatusCodes.Status404NotFound, "ERROR_CODE_7", what + " not found");
