@@ -40,14 +40,20 @@ namespace TordeNia.Tests.InTray
         }
 
         [Fact]
-        public async Task ARetrySendsTheMessageAgainUnlessThePatientCannotBeReached()
+        public async Task AFailedMessageOpensWithRetryAllowedWhileNotDoneAndARetrySendsItAgainUnlessThePatientCannotBeReached()
         {
             var inTray = await SignInAsync();
 
+            var failed = await inTray.GetConversationDetailByOutgoingIdAsync("f-5001");
+            var done = await inTray.GetConversationDetailByOutgoingIdAsync("f-5004");
             var sent = await inTray.RetryFailedMessageAsync("f-5001");
             var refused = await inTray.RetryFailedMessageAsync("f-5003");
             var conversation = await inTray.GetConversationDetailAsync("c-3001");
 
+            Assert.True(failed.ResetAllowed);
+            Assert.False(done.ResetAllowed);
+            Assert.Equal("9434765919", failed.PatientNhsNumber);
+            Assert.Equal(("Your appointment on Monday has been moved to 11:00.", "failed"), (failed.Messages.Single().MessageText, failed.Messages.Single().DeliveryStatus));
             Assert.True(sent.Succeeded);
             Assert.Equal("Your appointment on Monday has been moved to 11:00.", conversation.Messages.Last().MessageText);
             Assert.False(refused.Succeeded);

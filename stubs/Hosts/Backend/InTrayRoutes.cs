@@ -17,6 +17,8 @@
 //                   recipientPhoneNumber, recipientEmailAddress; patient messages once read: readAt, readById, readByName }]
 // A message sent to a patient is appended with store.AddOutgoingMessage(user, patientId, text, channel): to the patient's
 // latest open conversation, or to a new one (always a new one when it is scheduled).
+// A failed message's id (collection "failedMessages") opens by the outgoing-message route as its patient with that one
+// undelivered message, retry allowed while it is not done.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,6 +61,12 @@ namespace Hosts.Backend
             app.MapGet("api/conversations/outgoing/{messageId}", (HttpRequest request, string messageId) => AsSignedInUser(store, request, user =>
             {
                 var conversation = store.Items("conversations").FirstOrDefault(c => FindMessage(c, messageId) != null);
+                var failed = store.Items("failedMessages").FirstOrDefault(f => (string)f["id"] == messageId);
+                if (conversation == null && failed != null)
+                {
+                    return Json(FailedDetail(store, failed));
+                }
+
                 return conversation == null ? NotFound("conversation") : Json(Detail(store, conversation));
             }));
 
@@ -332,6 +340,34 @@ namespace Hosts.Backend
                 ["has_video"] = c["video"] != null,
                 ["pq"] = c["pq"] == null ? null : new JsonObject(),
             };
+        }
+
+        /// <summary>A failed message as its details view reads it: its patient and the message that was not delivered.</summary>
+        private static JsonNode FailedDetail(BackendStore store, JsonNode failed)
+        {
+            var detail = Detail(store, new JsonObject
+            {
+                ["patientId"] = int.Parse((string)failed["patientId"]),
+                ["isRead"] = true,
+                ["assigned"] = new JsonObject { ["users"] = new JsonArray(), ["teams"] = new JsonArray() },
+                ["statusChangeLog"] = new JsonArray(),
+                ["messages"] = new JsonArray(new JsonObject
+                {
+                    ["id"] = (string)failed["id"],
+                    ["authorType"] = "clinician",
+                    ["authorFirstName"] = (string)failed["sender"],
+                    ["messageText"] = (string)failed["body"],
+                    ["createdAt"] = (string)failed["sent_at"],
+                    ["sentAt"] = (string)failed["sent_at"],
+                    ["clinicalRecordStatus"] = "not saved",
+                    ["attachments"] = new JsonArray(),
+                    ["sentViaChannel"] = "sms",
+                    ["deliveryStatus"] = "failed",
+                    ["recipientPhoneNumber"] = (string)failed["mobile"],
+                }),
+            });
+            detail["reset_allowed"] = !(bool)failed["done"];
+            return detail;
         }
 
         /// <summary>A conversation as its details view reads it.</summary>
