@@ -464,6 +464,8 @@ namespace TordeNia.Widget.InTray.FailedMessages
             string.IsNullOrEmpty(details.PatientGender) ? ' ' : details.PatientGender[0]);
 
          PatientClinicalSystemId = details.PatientClinicalSystemId;
+         // the address the message failed to reach: a resent clinician email goes to it again
+         Title = RecipientPhoneNumber;
          HasStatusChanges = details.StatusChangeLog.Any();
          _selfbookDetails = details.Selfbook;
          ResendAllowed = details.ResendAllowed;
@@ -715,7 +717,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
             _eventAggregator.Publish(new ShowClinicianEmailWindowEvent(
                this,
                PatientId,
-               Messages.First().Id,
+               Messages.First().MessageText,
                ConversationId,
                messageDateTime.ToString(),
                Title));
@@ -728,7 +730,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
             _eventAggregator.Publish(new ShowVideoMessagingWindowEvent(
                this,
                PatientId,
-               Messages.First().Id,
+               Messages.First().MessageText,
                ConversationId,
                messageDateTime.ToString()));
             return;
@@ -738,7 +740,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
          _eventAggregator.Publish(new ShowMessagingWindowEvent(
             this,
             PatientId,
-            Messages.First().Id,
+            Messages.First().MessageText,
             ConversationId,
             messageDateTime.ToString(),
             ReplyRequested,
