@@ -520,11 +520,11 @@ namespace TordeNia.Widget.InTray.Triage
 
         private string GetAssignedDetails(Assigned assigned)
         {
-            if (assigned.Teams != null)
+            if (assigned.Teams != null && assigned.Teams.Count > 0)
             {
                 return string.Join("; ", assigned.Teams.Select(t => t.Name));
             }
-            if (assigned.Users != null)
+            if (assigned.Users != null && assigned.Users.Count > 0)
             {
                 return string.Join("; ", assigned.Users.Select(u => u.Name));
             }
