@@ -397,6 +397,8 @@ namespace TordeNia.Widget.ViewModels.InTray
                 OnPropertyChanged(nameof(MessageFilter));
                 if (value == ConversationFilter.TriageRequests)
                 {
+                    IsTriageAvailable = true;
+                    _eventAggregator.Publish(new TriageInboxOpenedEvent(this));
                     TriageTypeFilter = TriageTypeFilter.All;
                     _ = RefreshConversationListAsync();
                 }
