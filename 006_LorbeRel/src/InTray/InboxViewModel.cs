@@ -430,7 +430,8 @@ namespace TordeNia.Widget.ViewModels.InTray
                 {
                     IsLoading = true;
                 });
-                var results = await _orchestrator.GetConversations(MessageFilter, ConversationStatusFilter, TriageTypeFilter, page, HideSentAndScheduled);
+                var extendedFilter = new ConversationExtendedFilter { UserIdFilter = (SelectedItem as UserItem)?.Id };
+                var results = await _orchestrator.GetConversations(MessageFilter, ConversationStatusFilter, TriageTypeFilter, page, HideSentAndScheduled, extendedFilter);
                 AreNewConversationsAvailable = await _orchestrator.UnreadMessageCount() > 0;
                 var oldSelectedConversation = SelectedConversation;
                 _dispatchProvider.Invoke(() =>

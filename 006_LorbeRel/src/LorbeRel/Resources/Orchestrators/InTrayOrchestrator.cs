@@ -168,7 +168,7 @@ namespace TordeNia.Widget.DataAccess.InTray
             return UpdateConversationStatusAsync(conversationId, ConversationStatus.Reopened);
         }
 
-        public Task<IGetConversationsResponse> GetConversations(ConversationFilter filter, ConversationStatusFilter statusFilter, TriageTypeFilter triageTypeFilter, int page, bool hideSentAndScheduled)
+        public Task<IGetConversationsResponse> GetConversations(ConversationFilter filter, ConversationStatusFilter statusFilter, TriageTypeFilter triageTypeFilter, int page, bool hideSentAndScheduled, ConversationExtendedFilter extendedFilter)
         {
             var isClosedList = statusFilter == ConversationStatusFilter.Closed;
 
@@ -179,12 +179,22 @@ namespace TordeNia.Widget.DataAccess.InTray
                 case ConversationFilter.FailedMessages:
                     return GetFailedMessagesAsync(isClosedList ? FailedMessageStatusFilter.Done : FailedMessageStatusFilter.Open, page);
                 case ConversationFilter.MyReplies:
-                    return GetCliniciansConversationsAsync(statusFilter, null, page);
+                    return GetCliniciansConversationsAsync(statusFilter, extendedFilter, page);
                 case ConversationFilter.PatientQuestionnaires:
-                    return GetAllConversationsAsync(statusFilter, ConversationTypeFilter.PatientQuestionnaires, null, page);
+                    return GetAllConversationsAsync(statusFilter, ConversationTypeFilter.PatientQuestionnaires, extendedFilter, page);
+                case ConversationFilter.CurrentPatientReplies:
+                    return GetCurrentPatientConversationsAsync(statusFilter, extendedFilter, page);
                 default:
-                    return GetAllConversationsAsync(statusFilter, hideSentAndScheduled ? ConversationTypeFilter.Messages : ConversationTypeFilter.All, null, page);
+                    return GetAllConversationsAsync(statusFilter, hideSentAndScheduled ? ConversationTypeFilter.Messages : ConversationTypeFilter.All, extendedFilter, page);
             }
+        }
+
+        private async Task<IGetConversationsResponse> GetCurrentPatientConversationsAsync(ConversationStatusFilter statusFilter, ConversationExtendedFilter extendedFilter, int page)
+        {
+            var response = await GetAllConversationsAsync(statusFilter, ConversationTypeFilter.All, extendedFilter, page);
+            var patientId = _buddyState.CurrentPatient?.PatientId;
+
+            return new GetConversationResponse(response.Conversations.Where(c => ((ConversationSummary)c).PatientConnectId == patientId), response.PageSize, response.PageCount);
         }
 
         public Task<int> UnreadMessageCount()

@@ -20,7 +20,7 @@ namespace TordeNia.Widget.DataAccess.InTray
 		Task UpdateConversationStatusAsync(string selectedConversationConversationId, ConversationStatus status);
 		Task CompleteConversationAsync(string conversationId);
 		Task UnCompleteConversationAsync(string conversationId);
-		Task<IGetConversationsResponse> GetConversations(ConversationFilter filter, ConversationStatusFilter statusFilter, TriageTypeFilter triageTypeFilter, int page, bool hideSentAndScheduled);
+		Task<IGetConversationsResponse> GetConversations(ConversationFilter filter, ConversationStatusFilter statusFilter, TriageTypeFilter triageTypeFilter, int page, bool hideSentAndScheduled, ConversationExtendedFilter extendedFilter);
 		Task<int> UnreadMessageCount();
 		Task<IGetConversationsResponse> GetAllConversationsAsync(ConversationStatusFilter statusFilter, ConversationTypeFilter conversationTypeFilter, ConversationExtendedFilter conversationExtendedFilter, int page);
 		Task<IGetConversationsResponse> GetCliniciansConversationsAsync(ConversationStatusFilter statusFilter, ConversationExtendedFilter conversationExtendedFilter, int page);
