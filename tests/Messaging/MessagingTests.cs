@@ -72,6 +72,18 @@ namespace TordeNia.Tests.Messaging
         }
 
         [Fact]
+        public async Task AScheduledSmsGoesOutAtTheUkTimeChosen()
+        {
+            var (_, messaging, _) = await SignInAsync();
+            var summerMorning = new DateTime(DateTime.Now.Year + 1, 7, 1, 9, 30, 0);
+
+            var id = await messaging.SendMessageAsync("2001", "Your flu clinic is tomorrow.", null, true, null, null, null, null, null, null, false, "SMS", summerMorning);
+
+            var message = _hosts.Backend.Items("conversations").SelectMany(c => c["messages"].AsArray()).Single(m => (string)m["id"] == id);
+            Assert.Equal(($"{summerMorning.Year}-07-01T08:30:00.0000000Z", "scheduled"), ((string)message["sentAt"], (string)message["deliveryStatus"]));
+        }
+
+        [Fact]
         public async Task ASelfbookMessageOffersTheSlotTypeAndStaffMemberChosen()
         {
             var (user, messaging, inTray) = await SignInAsync();

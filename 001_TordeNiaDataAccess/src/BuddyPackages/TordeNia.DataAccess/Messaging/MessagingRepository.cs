@@ -457,16 +457,28 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
         return exception.StatusCode != 0 ? exception.StatusCode : HttpStatusCode.InternalServerError;
     }
 
+    private static TimeZoneInfo FindLondonTimeZone()
+    {
+        try
+        {
+            return TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
+        }
+        catch (TimeZoneNotFoundException)
+        {
+            return TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
+        }
+    }
+
     private DateTime? ConvertToLondonTime(DateTime dateTime)
     {
-        var pacificTimeZone = TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
+        var pacificTimeZone = FindLondonTimeZone();
         var pacificTime = new DateTimeOffset(dateTime, pacificTimeZone.GetUtcOffset(dateTime));
         return pacificTime.UtcDateTime;
     }
 
     private string ConvertToLondonTimeAsString(DateTime dateTime)
     {
-        var pacificTimeZone = TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
+        var pacificTimeZone = FindLondonTimeZone();
         var pacificTime = new DateTimeOffset(dateTime, pacificTimeZone.GetUtcOffset(dateTime));
         return pacificTime.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffffffK");
     }
