@@ -186,6 +186,8 @@ namespace TordeNia.Widget.MessagingWindow
 			}
 		}
 
+		internal const string NhsAdviceText = "The attached document can be found in your Conditions tab for this patient on their personal dashboard, you will need to log back into MyGP if you are not now logged in";
+
 		private string ProcessConditions(IMessageInputViewModel messageInputViewModel)
 		{
 			var nhsAdviceAttachments = messageInputViewModel.Attachments.Where(s => s.GetType() == typeof(NHSAdviceAttachment));
@@ -195,7 +197,9 @@ namespace TordeNia.Widget.MessagingWindow
 			}
 
 			return string.Concat(
-				"The attached document can be found in your Conditions tab for this patient on their personal dashboard, you will need to log back into MyGP if you are not now logged in",
+				string.IsNullOrEmpty(messageInputViewModel.FullText) ? string.Empty : Environment.NewLine,
+				NhsAdviceText,
+				Environment.NewLine,
 				nhsAdviceAttachments.Select(s => ((NHSAdviceAttachment) s).ConditionInfo.FormattedUrl(_endPoints)).First());
 		}
 

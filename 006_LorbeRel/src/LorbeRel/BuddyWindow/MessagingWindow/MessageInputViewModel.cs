@@ -236,7 +236,7 @@ namespace TordeNia.Widget.MessagingWindow {
 
 			selfbookAttachments.ForEach(s => expectedText = expectedText + "\r\n" + _settingsProvider.SelfbookUrlExample);
 			selfbookAttachments.ForEach(s => AppendixTextPreview = AppendixTextPreview + "\r\n" + _settingsProvider.SelfbookUrlExample + "\r\n");
-			nhsAdviceAttachments.ForEach(s => expectedText = expectedText + "\r\n" + ((NHSAdviceAttachment)s).ConditionInfo.FormattedUrl(_endPoints));
+			nhsAdviceAttachments.ForEach(s => expectedText = expectedText + (string.IsNullOrEmpty(FullText) ? string.Empty : "\r\n") + SendMessageViewModel.NhsAdviceText + "\r\n" + ((NHSAdviceAttachment)s).ConditionInfo.FormattedUrl(_endPoints));
 			nhsAdviceAttachments.ForEach(s => AppendixTextPreview = AppendixTextPreview + "\r\n" + ((NHSAdviceAttachment)s).ConditionInfo.FormattedUrl(_endPoints) + "\r\n");
 
 			if (Appendix != null) {
