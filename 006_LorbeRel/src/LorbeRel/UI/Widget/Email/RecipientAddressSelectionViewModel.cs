@@ -75,6 +75,7 @@ namespace TordeNia.Widget.Email
                 this.OnPropertyChanged("TooltipTextName");
                 this.OnPropertyChanged(nameof(SelectedRecipientText));
                 _ = this.UpdateRecipientList(false);
+                IsDropDownOpen = !string.IsNullOrEmpty(value) && Items.Any();
             }
         }
 
@@ -318,6 +319,7 @@ namespace TordeNia.Widget.Email
             if (value != null)
             {
                 SelectedRecipient = value;
+                IsDropDownOpen = false;
                 if (value.GetType() == typeof(Individual))
                 {
                     TooltipTextType = IndividualRecipientType;
@@ -365,7 +367,8 @@ namespace TordeNia.Widget.Email
 
         private bool IsSelectedRecipientMatch(IRecipient s)
         {
-            return string.Equals(s.DisplayName, this.SelectedRecipientText) || string.Equals(s.EmailAddress, this.SelectedRecipientText);
+            var text = this.SelectedRecipientText ?? string.Empty;
+            return s.DisplayName?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 || s.EmailAddress?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
         }
     }
 }
