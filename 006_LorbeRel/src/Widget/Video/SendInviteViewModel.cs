@@ -116,6 +116,7 @@ namespace TordeNia.Widget.Video
                         this.PatientDetailsViewModel.PatientNameAgeGender,
                         formattedParameters.Recipient.PatientContactDetails,
                         videoSessionData);
+                    _messageSentViewModel.OwningWindow = OwningWindow;
                     this.ContentViewModel = _messageSentViewModel;
                 });
             }
