@@ -6,6 +6,7 @@ using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.MessagingWindow;
 using System.Threading.Tasks;
 using TordeNia.Widget.BuddyCommon;
+using TordeNia.Widget.DataAccess;
 using TordeNia.Widget.DataAccess.Video;
 using TordeNia.Widget.Manager;
 using TordeNia.Widget.DataAccess.Messaging;
@@ -141,6 +142,15 @@ namespace TordeNia.Widget.Video
                         $"class: {this.GetType().Name}, func: {nameof(this.ProceedSendMessageAsync)}");
                 }
 
+            }
+            catch (UpdateDataException)
+            {
+                _dispatchProvider.BeginInvoke(() => DialogHandler.DisplayErrorMessage(
+                    "Video invite",
+                    "The video invite could not be sent.",
+                    string.Empty,
+                    string.Empty,
+                    OwningWindow));
             }
             catch (Exception ex)
             {
