@@ -34,7 +34,7 @@ namespace TordeNia.Tests.Video
             Assert.StartsWith(_hosts.Hosts.Backend.Url + "video/rooms/", instant.GuestUrl);
             Assert.NotEqual(session.GuestUrl, instant.GuestUrl);
             Assert.Equal((session.GuestUrl, session.PractitionerUrl), (conversation.VideoCall.GuestUrl, conversation.VideoCall.PractitionerUrl));
-            Assert.Equal($"{template.Editable} {session.GuestUrl}", conversation.Messages.Last().MessageText);
+            Assert.Equal($"{template.Editable} {session.GuestUrl}\n{template.NonEditable}", conversation.Messages.Last().MessageText);
         }
 
         [Fact]

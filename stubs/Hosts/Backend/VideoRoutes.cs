@@ -16,7 +16,8 @@ namespace Hosts.Backend
     {
         public static void Map(WebApplication app, BackendStore store)
         {
-            // {patient_id, message, customPatientPhoneNumber}: the invite goes to the patient by SMS with the guest address
+            // {patient_id, message, customPatientPhoneNumber}: the invite goes to the patient by SMS with the guest address,
+            // then the template's non-editable line, which the toolbar shows under the message but does not send
             app.MapPost("api/video", async (HttpRequest request) =>
             {
                 var body = await BackendStore.ReadJsonAsync(request);
@@ -28,7 +29,7 @@ namespace Hosts.Backend
                     }
 
                     var room = NewRoom(store, request, user, body?["patient_id"]);
-                    var text = $"{(string)body?["message"]} {(string)room["guest_video_url"]}".Trim();
+                    var text = $"{(string)body?["message"]} {(string)room["guest_video_url"]}".Trim() + "\n" + (string)store.Object("videoInviteTemplate")["nonEditable"];
                     var (message, refusal) = MessagingRoutes.AddToConversation(store, user, body?["patient_id"], text, "sms",
                         (string)body?["customPatientPhoneNumber"], null, null);
                     if (refusal != null)
