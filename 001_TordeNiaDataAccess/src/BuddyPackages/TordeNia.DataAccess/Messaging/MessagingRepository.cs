@@ -95,7 +95,7 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
         };
         request.MessageText = messageText;
         request.CustomMobileNumber = customMobileNumber;
-        request.ScheduledTime = scheduledTime == null ? ConvertToLondonTimeAsString(DateTime.Now) : ConvertToLondonTimeAsString((DateTime)scheduledTime);
+        request.ScheduledTime = scheduledTime == null ? ConvertToLondonTimeAsString(TimeZoneInfo.ConvertTime(DateTime.Now, FindLondonTimeZone())) : ConvertToLondonTimeAsString((DateTime)scheduledTime);
         request.SlotTypeId = slotType.Id;
         request.AppointmentType = appointmentType?.Value;
         request.CustomSlotTypeName = slotType.FriendlyName;
