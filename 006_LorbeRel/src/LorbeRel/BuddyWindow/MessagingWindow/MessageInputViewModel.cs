@@ -3,6 +3,8 @@ using TordeNia.Widget.BuddyCommon;
 using TordeNia.Widget.Common;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.DataAccess;
+using TordeNia.Widget.DocumentViewer;
+using TordeNia.Widget.ViewModels.DocumentViewer;
 using TordeNia.Widget.talnoVikApi;
 using TordeNia.Widget.Manager;
 using TordeNia.Widget.Patient;
@@ -203,8 +205,19 @@ namespace TordeNia.Widget.MessagingWindow {
 				if (attachment != null) {
 					if (attachment as IFileSystemAttachment != null) {
 						var file = attachment as IFileSystemAttachment;
-						var open = Process.Start(Path.GetFullPath(file.AttachmentInfo.FullName));
-						return;
+						var extension = Path.GetExtension(file.AttachmentInfo.FullName).ToUpperInvariant().Substring(1); //SubString to remove the dot!!
+						
+						if (ImageExtensions.Contains(extension) || PreviewableDocumentExtensions.Contains(extension)) {
+							var d = new DocumentViewerWindow(new DocumentViewerViewModel(file.AttachmentInfo.FullName, true)) { WindowStartupLocation = WindowStartupLocation.CenterScreen };
+							d.Owner = Application.Current.MainWindow;
+							var response = d.ShowDialog();
+							return;
+						}
+						else //All other file extensions that we cannot preview go to second choice
+						{
+							var open = Process.Start(Path.GetFullPath(file.AttachmentInfo.FullName));
+							return;
+						}
 					}
 				}
 			}

@@ -15,6 +15,7 @@ using TordeNia.Widget.ClinicalSystems;
 using TordeNia.Widget.Common.ViewModels;
 using TordeNia.Widget.Common.UserConfirmation;
 using TordeNia.Widget.DocumentViewer;
+using TordeNia.Widget.ViewModels.DocumentViewer;
 using TordeNia.Widget.Common.Logging;
 using TordeNia.Widget.TargetSystems;
 
@@ -324,7 +325,22 @@ namespace TordeNia.Widget.MessagingWindow
             var result = string.Empty;
             await Task.Run(() => result = GetSelectedAttachment(_instanceId, attachment.DisplayName, attachment.DocumentUID));
 
-            var process = Process.Start(result);
+            var extName = Path.GetExtension(result).ToLower();
+            if (ImageExtensions.Contains(extName) || PreviewableDocumentExtensions.Contains(extName))
+            {
+                var doc = new DocumentViewerWindow(new DocumentViewerViewModel(result, false));
+                doc.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                doc.Owner = OwningWindow;
+                var dialogResult = doc.ShowDialog();
+                if (dialogResult == true)
+                {
+                    AttachPreviewedAttachment?.Invoke(this, result);
+                }
+            }
+            else
+            {
+                var process = Process.Start(result);
+            }
         }
 
         /// <summary>
