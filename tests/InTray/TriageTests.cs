@@ -4,9 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
+using TordeNia.DataAccess.File;
 using TordeNia.DataAccess.InTray.Triage;
 using TordeNia.Tests.Hosts;
 using TordeNia.Widget.DataAccess.InTray.Triage;
+using TordeNia.Widget.ViewModels.InTray;
 using Xunit;
 
 namespace TordeNia.Tests.InTray
@@ -116,6 +118,17 @@ namespace TordeNia.Tests.InTray
                 var stored = _hosts.Backend.Items("files").Single(f => (string)f["id"] == attachment.Id.ToString());
                 Assert.Equal("Fit note: unfit for work until 30 November.", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)stored["content"])));
             }
+        }
+
+        [Fact]
+        public async Task ARequestsPhotoIsDownloadedAsTheImageViewerAsksForIt()
+        {
+            var photo = (await (await SignInAsync()).GetTriageDetailAsync("t-4003")).Attachments.Single();
+            var files = new FileRepository(_hosts.ClientFactory, await _hosts.SignInAsync("a.carter", "Riverside-1"), new CacheFolder(), _hosts.LoggerFactory, _hosts.EndPoints);
+
+            var path = await files.GetFilePathAsync(new GetMessageAttachmentRequestAsDownload(photo.Filename, photo.Id.ToString()));
+
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(path).Take(2));
         }
 
         [Fact]

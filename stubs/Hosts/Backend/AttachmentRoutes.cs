@@ -4,6 +4,7 @@
 //   { id "a-…", messageId (a conversation message or a clinician email), fileName, content (base64), expired }
 // and lists it on its message ({id,fileName,fileSizeBytes,clinicalRecordStatus,expired}), where the in-tray reads it.
 // An expired attachment is listed but its content is gone: its download is refused with 410.
+// The download also serves the triage files of the collection "files" (seed: Seed/files.json, a request's photo).
 using System;
 using System.IO;
 using System.Linq;
@@ -51,13 +52,13 @@ namespace Hosts.Backend
 
             app.MapGet("api/attachments/{id}/download", (HttpRequest request, string id) => InTrayRoutes.AsSignedInUser(store, request, user =>
             {
-                var attachment = store.Items("attachments").FirstOrDefault(a => (string)a["id"] == id);
+                var attachment = store.Items("attachments").Concat(store.Items("files")).FirstOrDefault(a => (string)a["id"] == id);
                 if (attachment == null)
                 {
                     return InTrayRoutes.NotFound("attachment");
                 }
 
-                return (bool)attachment["expired"]
+                return (bool?)attachment["expired"] == true
                     ? BackendStore.Error(StatusCodes.Status410Gone, "ERROR_CODE_7", "The attachment has expired")
                     : Results.File(Convert.FromBase64String((string)attachment["content"]), "application/octet-stream", (string)attachment["fileName"]);
             }));
