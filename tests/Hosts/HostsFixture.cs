@@ -92,7 +92,8 @@ namespace TordeNia.Tests.Hosts
             Session = session;
         }
 
-        public UserSession Session { get; }
+        /// <summary>Set to another user's session when another user logs in.</summary>
+        public UserSession Session { get; set; }
         public string LoggedInToken => Session.User.LoggedInToken;
         public string LoggedInUserId => Session.User.Id;
         public DateTime TokenValidTo => Session.User.TokenValidTo;

@@ -77,6 +77,41 @@ namespace TordeNia.Tests.InTray
             Assert.Equal(1, observer.UnreadCount);
         }
 
+        [Fact]
+        public async Task AfterLogOffAndLogInAsAnotherUserWithNothingNewNothingIsNotified()
+        {
+            var user = await _hosts.SignInAsync("a.carter", "Riverside-1");
+            var (timer, triageTimer) = (new ManualTimer(), new ManualTimer());
+            var inbox = new InboxObserver(new InTrayRepository(user, _hosts.EndPoints, _hosts.ClientFactory, _hosts.LoggerFactory),
+                _hosts.LoggerFactory, timer, _hosts.Settings, user, new EventAggregator());
+            var triage = new TriageInboxObserver(new InTrayTriageRepository(user, _hosts.EndPoints, _hosts.ClientFactory, _hosts.LoggerFactory),
+                new TordeNiaConnectRepository(_hosts.EndPoints, user, _hosts.ClientFactory, null, _hosts.LoggerFactory),
+                _hosts.LoggerFactory, triageTimer, user, new EventAggregator());
+            var (notified, failure) = (0, (Exception)null);
+            inbox.NewMyReply += (s, e) => notified++;
+            triage.TriageAssigned += (s, e) => notified++;
+            inbox.ObservingException += (s, e) => failure = e;
+            triage.ObservingException += (s, e) => failure = e;
+
+            inbox.Start();
+            triage.Start();
+            await timer.TickAsync();
+            await triageTimer.TickAsync();
+            inbox.Stop();
+            triage.Stop();
+            user.Session = (await _hosts.SignInAsync("b.okafor", "Riverside-2")).Session;
+            // the new user's log-in refreshes the stopped observers (CurrentUserChangedEvent), as a tick does
+            await timer.TickAsync();
+            await triageTimer.TickAsync();
+            inbox.Start();
+            triage.Start();
+            await timer.TickAsync();
+            await triageTimer.TickAsync();
+
+            Assert.Null(failure);
+            Assert.Equal(0, notified);
+        }
+
         /// <summary>Adds to the backend what a patient sends: to a list of one item of a collection, or to the collection.</summary>
         private void Add(string collection, string id, string list, JsonObject item)
         {

@@ -746,6 +746,14 @@ namespace TordeNia.Widget
             _eventAggregator.Unsubscribe<CloseWidgetEvent>(this);
             _eventAggregator.Unsubscribe<ShowDiagnosticsEvent>(this);
             _eventAggregator.Unsubscribe<ManageTemplatesEvent>(this);
+            _eventAggregator.Unsubscribe<EditGreetingsAndSignatureEvent>(this);
+            _eventAggregator.Unsubscribe<ShowMessagingWindowEvent>(this);
+            _eventAggregator.Unsubscribe<ShowClinicianEmailWindowEvent>(this);
+            _eventAggregator.Unsubscribe<ShowVideoMessagingWindowEvent>(this);
+
+            _inboxObserver.NewMyReply -= InboxObserver_NewMyReply;
+            _triageInboxObserver.TriageAssigned -= TriageInboxObserver_TriageAssigned;
+            _triageInboxObserver.Stop();
         }
     }
 }

@@ -60,6 +60,7 @@ public class TriageInboxObserver : ITriageInboxObserver
     {
         var refreshInterval = TimeSpan.FromMinutes(_connectRepository.GetTriageInboxRefreshIntervalMinutes(_tokenProvider));
         _notifiedConversations = new List<string>();
+        _hasRun = false;
         _timer.Set(TryRefreshAsync, TimeSpan.Zero, refreshInterval);
         _timer.Start();
     }

@@ -59,6 +59,7 @@ namespace TordeNia.Widget.DataAccess.InTray
         public void Stop()
         {
             _timer.Stop();
+            _unreadMessageIds = null;
         }
 
         public async Task RefreshAsync()
