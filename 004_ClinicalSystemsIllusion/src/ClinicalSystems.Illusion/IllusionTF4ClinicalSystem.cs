@@ -172,7 +172,7 @@ namespace TordeNia.ClinicalSystems.Illusion
         {
             var result = CALL_RESULT.SUCCESS;
 
-            if (Process.GetProcessesByName(TargetSystem).ToList().Count <= 0)
+            if (Process.GetProcessesByName(ProcessName).ToList().Count <= 0)
             {
                 result = CALL_RESULT.NOT_CONNECTED;
                 return result;

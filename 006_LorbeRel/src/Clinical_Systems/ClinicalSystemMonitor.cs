@@ -11,7 +11,7 @@ namespace TordeNia.Widget.ClinicalSystems
         private const string SystmOneProcessName = "java";
         private const string SystmOneWindowBeginsWith = "SystmOne";
         internal const string DemoPracticeProcessName = "talnoVikPractice";
-        private const string IllusionDesktopClientProcessName = "IllusionDesktopClient";
+        internal const string IllusionDesktopClientProcessName = "IllusionDesktopClient";
 
         private readonly ITimer _timer;
         private readonly ISettingsProvider _settingsProvider;

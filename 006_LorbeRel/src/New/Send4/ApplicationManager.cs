@@ -233,6 +233,7 @@ namespace TordeNia.Widget.Manager
                 illusionClinicalSystem.AddIpAddress(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.IpAddress);
                 illusionClinicalSystem.AddPort(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.Port);
                 illusionClinicalSystem.AddUrlEndpoints(getPracticeInfoResponse.PrimaryComms.SystmOneSettings.Endpoint);
+                illusionClinicalSystem.ProcessName = ClinicalSystemMonitor.IllusionDesktopClientProcessName;
 
                 targetSystemResponse.IsHttpAndSmsActivated = getPracticeInfoResponse.IsSMSActivated && getPracticeInfoResponse.IsHTTPActivated;
 
