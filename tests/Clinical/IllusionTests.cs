@@ -67,6 +67,20 @@ namespace TordeNia.Tests.Clinical
         }
 
         [Fact]
+        public async Task FilesOnlyIntoTheRecordOfTheMessagesPatient()
+        {
+            var illusion = await CreateIllusionAsync();
+            var filed = _hosts.Hosts.Illusion.ReadCodes(OpenPatient).Length;
+            _hosts.Hosts.Illusion.OpenPatient("P1002");
+
+            var request = new ClinicalSystemUpdateRequest(OpenPatient, PatientContactChannel.SMS, "text", "m-3", null, true, false, false, null);
+            Assert.False(await illusion.TryAddToClinicalRecordAsync(request));
+
+            Assert.Empty(_hosts.Hosts.Illusion.ReadCodes("P1002"));
+            Assert.Equal(filed, _hosts.Hosts.Illusion.ReadCodes(OpenPatient).Length);
+        }
+
+        [Fact]
         public async Task AnswersWhenNoPatientIsOpen()
         {
             var illusion = await CreateIllusionAsync();

@@ -193,7 +193,8 @@ namespace TordeNia.ClinicalSystems.Illusion
 
         public async Task<bool> TryAddToClinicalRecordAsync(ClinicalSystemUpdateRequest request)
         {
-            return await _illusionApiManager.SaveReadCodeDataAsync(GetReadCodeData(request));
+            return GetCurrentPatientId().PatientId == request.PatientClinicalSystemId
+                && await _illusionApiManager.SaveReadCodeDataAsync(GetReadCodeData(request));
         }
 
         private ReadCodeData GetReadCodeData(ClinicalSystemUpdateRequest request)
@@ -201,8 +202,8 @@ namespace TordeNia.ClinicalSystems.Illusion
             var readCodeData = new ReadCodeData();
 
             readCodeData.Term = request.ConsultationText;
-            readCodeData.ClinicalSystemPatientId = GetCurrentPatientId().PatientId;
-            readCodeData.PatientNumber = Patient?.PatientNumber;
+            readCodeData.ClinicalSystemPatientId = request.PatientClinicalSystemId;
+            readCodeData.PatientNumber = Patient?.ClinicalSystemPatientId == request.PatientClinicalSystemId ? Patient.PatientNumber : null;
             readCodeData.IsCompleted = request.IsCompleted;
 
             return readCodeData;
