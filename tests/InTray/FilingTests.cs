@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TordeNia.Common.Enums;
@@ -75,11 +76,13 @@ namespace TordeNia.Tests.InTray
         [Fact]
         public async Task ASentMessageWrittenToTheRecordIsMarkedReadCoded()
         {
+            // as the messaging window enqueues a message sent with no file attached
             var (writer, _, practiceId, filed) = await CreateWriterAsync(_hosts.Hosts.SystmOne.Port);
+            var attachments = new List<AttachmentUploadRecord>();
             var request = new ClinicalSystemUpdateRequest(Patient, PatientContactChannel.SMS, "Your blood test results are normal.", "m-3001-1",
-                null, true, false, false, null);
+                attachments, true, false, false, null);
 
-            writer.Enqueue("m-3001-1", null, false, PatientContactChannel.SMS, request, practiceId);
+            writer.Enqueue("m-3001-1", attachments, false, PatientContactChannel.SMS, request, practiceId);
 
             Assert.Equal("m-3001-1", (await filed.WaitAsync(TimeSpan.FromSeconds(30))).Id);
             Assert.Equal("Your blood test results are normal.", _hosts.Hosts.SystmOne.Unit.Events(Patient).Last().Element("ClinicalCode").Value);

@@ -82,7 +82,7 @@ namespace TordeNia.Widget.MessagingWindow
                sendMessageParameters.MessageTextForPatientRecord,
                messageId,
                attachments,
-               false,
+               true,
                false,
                false,
                sendMessageParameters.AdditionalCode);
