@@ -106,6 +106,20 @@ namespace TordeNia.Tests.InTray
             Assert.Equal(MessageFilingStatus.Filed, conversation.Messages.Single(m => m.Id == "m-3002-1").FilingStatus);
         }
 
+        [Fact]
+        public async Task AFilingNeitherTheClinicalSystemNorTheBackendTakesEndsAsNotFiled()
+        {
+            // the backend files only messages sent to patients, not a patient's reply
+            var (writer, _, practiceId, filed) = await CreateWriterAsync(HostsFixture.FreePort());
+            var request = new ClinicalSystemUpdateRequest("9434765870", PatientContactChannel.SMS, "Can my wife collect it for me?", "m-3006-2",
+                null, false, true, false, null);
+
+            writer.Enqueue("m-3006-2", null, false, PatientContactChannel.SMS, request, practiceId);
+
+            var message = await filed.WaitAsync(TimeSpan.FromSeconds(45));
+            Assert.Equal(("m-3006-2", MessageFilingStatus.NotFiled), (message.Id, message.FilingStatus));
+        }
+
         private static async Task WaitUntilAsync(Func<bool> condition)
         {
             for (var i = 0; i < 100 && !condition(); i++)

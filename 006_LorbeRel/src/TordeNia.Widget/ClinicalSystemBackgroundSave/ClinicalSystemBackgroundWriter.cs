@@ -435,6 +435,11 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
             Logger.Info($"Bad status code saving conversation {item.MessageId} from Practice {item.PracticeId} with messagetype {item.ContainsSelfbookLink} to EMIS server", nameof(SaveToClinicalSystem));
             Logger.Info(result.Error?.GetFullMessage(), nameof(SaveToClinicalSystem));
             item.Actions.Add(new Action(ActionTypeEnum.SaveToClinicalSystemViaCloud, false, result.Error?.GetFullMessage() ?? string.Empty));
+            if (!item.CanSaveToPatientRecord)
+            {
+                var message = await _inTrayRepository.MarkMessageAsNotFiledToPatientRecordAsync(item.MessageId);
+                _eventAggregator.Publish(new MessageFilingStatusChangedEvent(this, message));
+            }
         }
 
         private async Task MarkMessageAsReadCoded(QueueItem item)
