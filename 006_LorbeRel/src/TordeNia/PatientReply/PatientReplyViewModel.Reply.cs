@@ -210,12 +210,21 @@ namespace TordeNia.Widget.InTray.Triage
 
         private void ExecuteCancelSaveAttachments(object obj) => InvokeConfirmSend();
 
-        private void ExecuteSaveAttachmentsToPatientRecord(object obj)
+        private async void ExecuteSaveAttachmentsToPatientRecord(object obj)
         {
             var patient = _patientDetailsSource.SelectedPatientUpdate ?? _buddyState.CurrentPatient;
-            foreach (var attachment in Attachments.OfType<FileAttachment>())
+            try
             {
-                _buddyState.ClinicalSystem.SaveAttachmentToClinicalSystem(attachment.AttachmentInfo.FullName, patient);
+                foreach (var attachment in Attachments.OfType<FileAttachment>())
+                {
+                    _buddyState.ClinicalSystem.SaveAttachmentToClinicalSystem(attachment.AttachmentInfo.FullName, patient);
+                }
+            }
+            catch (NotSupportedException ex)
+            {
+                LogException(ex, nameof(ExecuteSaveAttachmentsToPatientRecord));
+                await _userConfirmationProvider.ConfirmAsync(this,
+                    $"{_buddyState.ClinicalSystemName} does not take files: the attachments were not added to the patient record. The reply is sent with them.", "OK");
             }
 
             InvokeConfirmSend();
