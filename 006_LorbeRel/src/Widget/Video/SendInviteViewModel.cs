@@ -129,12 +129,7 @@ namespace TordeNia.Widget.Video
             {
                 if ((int)ex.StatusCode == 400)
                 {
-                    _dispatchProvider.BeginInvoke(() => DialogHandler.DisplayErrorMessage(
-                        "Video invite",
-                        "The video invite could not be sent.",
-                        string.Empty,
-                        string.Empty,
-                        OwningWindow));
+                    ShowInviteNotSent();
                 }
                 else
                 {
@@ -145,12 +140,7 @@ namespace TordeNia.Widget.Video
             }
             catch (UpdateDataException)
             {
-                _dispatchProvider.BeginInvoke(() => DialogHandler.DisplayErrorMessage(
-                    "Video invite",
-                    "The video invite could not be sent.",
-                    string.Empty,
-                    string.Empty,
-                    OwningWindow));
+                ShowInviteNotSent();
             }
             catch (Exception ex)
             {
@@ -161,6 +151,16 @@ namespace TordeNia.Widget.Video
 
             IsSending = false;
             IsLoading = false;
+        }
+
+        private void ShowInviteNotSent()
+        {
+            _dispatchProvider.BeginInvoke(() => DialogHandler.DisplayErrorMessage(
+                "Video invite",
+                "The video invite could not be sent.",
+                string.Empty,
+                string.Empty,
+                OwningWindow));
         }
 
         public override async Task InitializeAsync()
