@@ -520,6 +520,7 @@ namespace TordeNia.Widget.MessageTemplates
             IsNoTemplateSelected = false;
             IsTemplateDetailsChanged = false;
             IsCreateNewTemplate = true;
+            _templateId = 0;
 
             MessageCategoryViewModels = categories;
             SelectedMessageCategory = null;
