@@ -53,6 +53,7 @@ namespace TordeNia.Widget.Video
 
             this.OwningWindow.Title = "";
             this.ContentViewModel = _sendInviteViewModel;
+            _sendInviteViewModel.SetWindow(this.OwningWindow);
 
             var updatedMessageText = messageText.DefaultTo(string.Empty);
             _sendInviteViewModel.MessageInputViewModel.MessageText = updatedMessageText;
