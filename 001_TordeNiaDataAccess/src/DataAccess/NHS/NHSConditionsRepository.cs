@@ -38,6 +38,13 @@ namespace TordeNia.DataAccess.NHS
 
             try
             {
+                if (string.IsNullOrEmpty(searchText))
+                {
+                    response.Conditions = new List<Condition>();
+                    response.StatusCode = HttpStatusCode.BadRequest;
+                    return response;
+                }
+
                 if (!_cachedData.ContainsKey(GetCategory(searchText)))
                 {
                     using (WebClient client = new WebClient())
