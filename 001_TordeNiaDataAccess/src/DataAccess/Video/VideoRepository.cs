@@ -126,7 +126,7 @@ namespace TordeNia.Widget.DataAccess.Video
 
             if (errorMessage.Contains("174") || errorMessage.Contains("305") || errorMessage.Contains("309"))
             {
-                errorCode = Convert.ToInt32(connectException.ErrorMessage);
+                errorCode = errorMessage.Contains("174") ? 174 : errorMessage.Contains("305") ? 305 : 309;
             }
             else
             {
