@@ -91,7 +91,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 				{
 					var errResponse = ex.Response;
 
-					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
+					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && errResponse == null)
 					{
 						authenticationResponse.StatusCode = HttpStatusCode.Unauthorized;
 					}
@@ -233,7 +233,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 				{
 					var response = ex.Response;
 
-					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
+					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && (response as HttpWebResponse)?.StatusCode != HttpStatusCode.NotFound)
 					{
 						result.StatusCode = HttpStatusCode.Unauthorized;
 					}
@@ -298,7 +298,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 				var err = errResponse != null ? new StreamReader(errResponse.GetResponseStream()).ReadToEnd() : null;
 				var response = ex.Response;
 
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
+				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && response == null)
 				{
 					addPatientResult.StatusCode = HttpStatusCode.Unauthorized;
 				}
@@ -383,7 +383,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			{
 				var response = ex.Response;
 
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
+				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && (response as HttpWebResponse)?.StatusCode != HttpStatusCode.NotFound)
 				{
 					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
@@ -459,7 +459,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			}
 			catch (System.Net.WebException ex)
 			{
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
+				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && ex.Response == null)
 				{
 					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
@@ -496,7 +496,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 				catch (WebException ex)
 				{
-					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError) // HTTP 5xx or 4xx
+					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && ex.Response == null) // HTTP error without a response
 					{
 						result.StatusCode = HttpStatusCode.Unauthorized;
 					}
@@ -525,7 +525,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			}
 			catch (WebException ex)
 			{
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
+				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && ex.Response == null)
 				{
 					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
@@ -565,7 +565,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			}
 			catch (WebException ex)
 			{
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
+				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && ex.Response == null)
 				{
 					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
