@@ -140,6 +140,12 @@ namespace TordeNia.DataAccess.GreetingsAndSignatures
         {
             //Get greetings
             var greetings = await GetGreetingsAndSignatures();
+            if (greetings.Greetings == null)
+            {
+                UpdateSignatureOrGreetingResult failed = new UpdateSignatureOrGreetingResult();
+                failed.SetStatus(HttpStatusCode.BadRequest);
+                return failed;
+            }
             if(greetings.Greetings.Where(g => g.ItemType == request.ItemType).Count() == 1)
             {
                 return await UpdateGreeting(greetings.Greetings.Where(g => g.ItemType == request.ItemType).First().Id, request);
@@ -199,6 +205,12 @@ namespace TordeNia.DataAccess.GreetingsAndSignatures
         {
             //Get signatures
             var greetings = await GetGreetingsAndSignatures();
+            if (greetings.Signatures == null)
+            {
+                UpdateSignatureOrGreetingResult failed = new UpdateSignatureOrGreetingResult();
+                failed.SetStatus(HttpStatusCode.BadRequest);
+                return failed;
+            }
             if (greetings.Signatures.Where(g => g.ItemType == request.ItemType).Count() == 1)
             {
                 return await UpdateSignature(greetings.Signatures.Where(g => g.ItemType == request.ItemType).First().Id, request);
