@@ -126,10 +126,6 @@ namespace TordeNia.Widget.DataAccess.Http
             return await _retryPolicy.ExecuteAsync(async () =>
             {
                 var response = await client.GetAsync(requestUri);
-                if (!response.IsSuccessStatusCode)
-                {
-                    throw new HttpRequestException($"Request to {requestUri} failed with status code {response.StatusCode}.");
-                }
                 return response;
             });
         }
