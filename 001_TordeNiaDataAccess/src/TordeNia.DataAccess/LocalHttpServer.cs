@@ -19,9 +19,17 @@ namespace TordeNia.DataAccess.Http
         public async void OpenSocket(string ipAddress, int port)
         {
             serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            var _ipAddress = System.Net.IPAddress.Parse(ipAddress);
-            serverSocket.Bind(new System.Net.IPEndPoint(_ipAddress, port));
-            serverSocket.Listen(20);
+            try
+            {
+                var _ipAddress = System.Net.IPAddress.Parse(ipAddress);
+                serverSocket.Bind(new System.Net.IPEndPoint(_ipAddress, port));
+                serverSocket.Listen(20);
+            }
+            catch (Exception)
+            {
+                serverSocket.Close();
+                return;
+            }
 
             try
             {
