@@ -24,6 +24,6 @@ namespace TordeNia.DataAccess.Selfbook
 
         public int AvailableSlots => Slots - SlotsBooked;
 
-        public bool AnySlotsAvailable => Slots > 0;
+        public bool AnySlotsAvailable => AvailableSlots > 0;
     }
 }
