@@ -22,6 +22,6 @@ namespace TordeNia.DataAccess.Selfbook
 
         public int SlotsAvailable => TotalSlotsAvailable - Booked;
 
-        public bool AnySlotsAvailable => TotalSlotsAvailable > 0;
+        public bool AnySlotsAvailable => SlotsAvailable > 0;
     }
 }
