@@ -47,6 +47,7 @@ namespace TordeNia.DataAccess.Selfbook
                     if (httpResponse.IsSuccessStatusCode)
                     {
                         response = await httpResponse.Content.ReadAsAsync<GetSelfbookSlotTypesResponse>();
+                        response.StatusCode = httpResponse.StatusCode;
 
                     }
                 }
@@ -87,6 +88,7 @@ namespace TordeNia.DataAccess.Selfbook
                     if (httpResponse.IsSuccessStatusCode)
                     {
                         response = await httpResponse.Content.ReadAsAsync<GetSelfbookSlotStaffResponse>();
+                        response.StatusCode = httpResponse.StatusCode;
 
                     }
                 }
