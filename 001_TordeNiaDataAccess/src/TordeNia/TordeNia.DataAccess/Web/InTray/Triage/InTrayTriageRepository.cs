@@ -244,6 +244,8 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
                 var message = string.Concat("Removal failed for User: ", userId, " Conversation: ", conversationId, " Reason: ");
 
                 Logger.Error(ex, message, nameof(RemoveConversationUserAssignmentAsync));
+
+                throw;
             }
         }
 
@@ -264,6 +266,8 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
                 var message = string.Concat("Removal failed for Team: ", teamId, " Conversation: ", conversationId, " Reason: ");
 
                 Logger.Error(ex, message, nameof(RemoveConversationTeamAssignmentAsync));
+
+                throw;
             }
         }
 
@@ -284,6 +288,8 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
                 var message = string.Concat("Assignment failed for Conversation: ", conversationId, " Team: ", teamId, " Reason: ");
 
                 Logger.Error(ex, message, nameof(AssignConversationToTeamAsync));
+
+                throw;
             }
         }
 
@@ -304,6 +310,8 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
                 var message = string.Concat("Assignment failed for Conversation: ", conversationId, " User: ", userId, " Reason: ");
 
                 Logger.Error(ex, message, nameof(AssignConversationToUserAsync));
+
+                throw;
             }
         }
 
