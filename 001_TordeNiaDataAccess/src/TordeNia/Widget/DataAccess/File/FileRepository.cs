@@ -63,11 +63,19 @@ namespace TordeNia.DataAccess.File
 
     private async Task CacheAsync(string id, string cachedFilePath)
     {
-      using (HttpContent content = await GetAsync(EndPoints.DownloadFile(id), null, true))
-      using (Stream ms = await content.ReadAsStreamAsync())
-      using (var fs = new FileStream(cachedFilePath, FileMode.Create, FileAccess.Write, FileShare.Read, 4096, true))
+      try
       {
-        await ms.CopyToAsync(fs);
+        using (HttpContent content = await GetAsync(EndPoints.DownloadFile(id), null, true))
+        using (Stream ms = await content.ReadAsStreamAsync())
+        using (var fs = new FileStream(cachedFilePath, FileMode.Create, FileAccess.Write, FileShare.Read, 4096, true))
+        {
+          await ms.CopyToAsync(fs);
+        }
+      }
+      catch
+      {
+        System.IO.File.Delete(cachedFilePath);
+        throw;
       }
     }
 
