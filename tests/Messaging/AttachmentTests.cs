@@ -32,7 +32,7 @@ namespace TordeNia.Tests.Messaging
 
             var path = await attachments.GetAttachmentPathAsync(new GetMessageAttachmentRequest("bp-readings.txt", "a-3002-1", "m-3002-2", "2002"));
 
-            Assert.Equal(Path.Combine(_cache.AttachmentCacheFolder, "bp-readings.txt"), path);
+            Assert.Equal(Path.Combine(_cache.AttachmentCacheFolder, "a-3002-1", "bp-readings.txt"), path);
             Assert.StartsWith("Morning 138/86", File.ReadAllText(path));
         }
 

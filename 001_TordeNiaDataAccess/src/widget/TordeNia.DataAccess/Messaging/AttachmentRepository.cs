@@ -101,9 +101,9 @@ namespace TordeNia.Widget.DataAccess.Messaging
             {
                 _fileRepository.ClearAttachmentCacheFolder();
 
-                var cachedPath = Path.Combine(_fileRepository.AttachmentCacheFolder, request.AttachmentName);
+                var cachedPath = Path.Combine(_fileRepository.AttachmentCacheFolder, request.Id, request.AttachmentName);
 
-                if (!IsInsideFolder(_fileRepository.AttachmentCacheFolder, cachedPath))
+                if (!IsInsideFolder(Path.Combine(_fileRepository.AttachmentCacheFolder, request.Id), cachedPath))
                 {
                     throw new InvalidOperationException($"Invalid attachment file name {request.AttachmentName}");
                 }
@@ -135,9 +135,20 @@ namespace TordeNia.Widget.DataAccess.Messaging
 
             using var stream = await content.ReadAsStreamAsync();
 
-            using var file = new FileStream(cachedFilePath, FileMode.Create, FileAccess.Write, FileShare.None, bufferSize: 1024*4, useAsync: true);
+            Directory.CreateDirectory(Path.GetDirectoryName(cachedFilePath));
 
-            await stream.CopyToAsync(file);
+            try
+            {
+                using (var file = new FileStream(cachedFilePath, FileMode.Create, FileAccess.Write, FileShare.None, bufferSize: 1024*4, useAsync: true))
+                {
+                    await stream.CopyToAsync(file);
+                }
+            }
+            catch
+            {
+                File.Delete(cachedFilePath);
+                throw;
+            }
         }
 
         private static bool IsInsideFolder(string folder, string path)

@@ -66,7 +66,7 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 		public void ClearAttachmentCacheFolder()
 		{
 			EnsureAttachmentCacheFolderExists();
-			DeleteFiles(new DirectoryInfo(AttachmentCacheFolder).GetFiles()
+			DeleteFiles(new DirectoryInfo(AttachmentCacheFolder).GetFiles("*", SearchOption.AllDirectories)
 				.Where(file => file.LastWriteTimeUtc < DateTime.UtcNow - AttachmentCacheLifetime)
 				.Select(file => file.FullName));
 		}
