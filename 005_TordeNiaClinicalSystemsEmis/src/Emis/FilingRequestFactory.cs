@@ -163,7 +163,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
 
             var sequenceNumber = new IntegerCodeType
             {
-                value = Convert.ToString(false)
+                value = Convert.ToString(1)
             };
 
             attachmentElementTypeRecord.SequenceNumber = sequenceNumber;
