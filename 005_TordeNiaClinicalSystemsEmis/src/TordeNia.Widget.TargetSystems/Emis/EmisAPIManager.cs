@@ -155,9 +155,9 @@ namespace TordeNia.Widget.TargetSystems.Emis
 
             result = (EmisWebEnums.EMIS_GET_PATIENTID_OUTCOME)Convert.ToInt32(oOutcome.ToString());
 
-            if ((result == EmisWebEnums.EMIS_GET_PATIENTID_OUTCOME.Success) ||
+            if (!((result == EmisWebEnums.EMIS_GET_PATIENTID_OUTCOME.Success) ||
                 (result == EmisWebEnums.EMIS_GET_PATIENTID_OUTCOME.NoPatientSelected) ||
-                (result == EmisWebEnums.EMIS_GET_PATIENTID_OUTCOME.NoPatientSessions))
+                (result == EmisWebEnums.EMIS_GET_PATIENTID_OUTCOME.NoPatientSessions)))
             {
                 ErrorInformation = String.Format("GetCurrentPatientID call failed. SessionID - {0}, PatientID - {1}, oError - {2}, oOutcome - {3}", SessionID,
                     PatientID, oError.ToString(), oOutcome.ToString());
