@@ -35,17 +35,17 @@ namespace TordeNia.Widget.MessagingWindow
                 {
                     await _sendProvider.SendTasksWithAttachmentForDataStore(messageId, sendMessageParameters,
                         AttachmentContainer.GenericViewModel as IAttachmentContainer);
-
-                    _dispatchProvider.Dispatch(() =>
-                    {
-                        OnMessageSent();
-                    });
-
-                    if (_isResend)
-                        await _inTrayRepository.ToggleFailedMessage(_originalMessageId);
-
-                    SetRetryButtonVisibility(false);
                 }
+
+                _dispatchProvider.Dispatch(() =>
+                {
+                    OnMessageSent();
+                });
+
+                if (_isResend)
+                    await _inTrayRepository.ToggleFailedMessage(_originalMessageId);
+
+                SetRetryButtonVisibility(false);
             }
             catch (SendMessageException e)
             {
@@ -99,7 +99,7 @@ namespace TordeNia.Widget.MessagingWindow
                     (int)defaultErrorMessage.MessageBoxButton,
                     (int)defaultErrorMessage.MessageBoxImage, _serviceLocator);
                 
-                SetRetryButtonVisibility(false);
+                SetRetryButtonVisibility(true);
                 SetIsBusySending(false);
             }
 	    }
