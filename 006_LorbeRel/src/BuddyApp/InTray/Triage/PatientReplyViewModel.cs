@@ -47,7 +47,7 @@ namespace TordeNia.Widget.InTray.Triage
 
             if (canSend)
             {
-                await Task.Run(new Action(UploadAttachments));
+                await Task.Run(new Func<Task>(UploadAttachments));
             }
             else
             {
@@ -56,7 +56,7 @@ namespace TordeNia.Widget.InTray.Triage
             }
         }
 
-        private async void UploadAttachments()
+        private async Task UploadAttachments()
         {
             BusyMessage = "Sending message...";
 
