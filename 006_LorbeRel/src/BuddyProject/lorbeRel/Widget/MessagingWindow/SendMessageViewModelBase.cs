@@ -105,7 +105,15 @@ namespace TordeNia.Widget.MessagingWindow
         private async void patientSelectionViewModel_PatientSelected(object sender, PatientUpdate patientUpdate)
         {
             BuddyState.CurrentPatient = patientUpdate;
-            await PatientDetailsSource.RefreshAsync(true);
+            try
+            {
+                await PatientDetailsSource.RefreshAsync(true);
+            }
+            catch (PatientInfoV2Exception)
+            {
+                ShowPatientNotInConnectView();
+                return;
+            }
             PatientDetailsViewModel.UpdatePatientDetalis();
 
             OnPropertyChanged(string.Empty);
@@ -159,14 +167,22 @@ namespace TordeNia.Widget.MessagingWindow
         {
             try
             {
+                var isPatientNotInConnect = false;
                 if (!BuddyState.IsClinicalRecordsSystemLoaded)
                 {
                     BuddyState.ClearCurrentPatient();
                 }
                 else
                 {
-                    await PatientDetailsSource.RefreshAsync(true);
-                    PatientDetailsViewModel.UpdatePatientDetalis();
+                    try
+                    {
+                        await PatientDetailsSource.RefreshAsync(true);
+                        PatientDetailsViewModel.UpdatePatientDetalis();
+                    }
+                    catch (PatientInfoV2Exception)
+                    {
+                        isPatientNotInConnect = true;
+                    }
                 }
 
                 _smsSettings = await _settingsService.GetSmsSettingsAsync();
@@ -176,7 +192,14 @@ namespace TordeNia.Widget.MessagingWindow
 
                 MessageInputViewModel.PropertyChanged += MessageInputViewModel_PropertyChanged;
 
-                UpdatePatient();
+                if (isPatientNotInConnect)
+                {
+                    ShowPatientNotInConnectView();
+                }
+                else
+                {
+                    UpdatePatient();
+                }
             }
             catch (BuddyNonCriticalException)
             {
