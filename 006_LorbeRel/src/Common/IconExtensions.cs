@@ -16,6 +16,7 @@ namespace TordeNia.Widget.Common
 
                 BitmapImage result = new();
                 result.BeginInit();
+                result.CacheOption = BitmapCacheOption.OnLoad;
                 result.StreamSource = stream;
                 result.EndInit();
 
