@@ -11,7 +11,7 @@ namespace TordeNia.Widget.Common
             string[] prefixes =  new string[3];
             prefixes[0] = "+44";
             prefixes[1] = "0044";
-            prefixes[2] = "00" + "44";
+            prefixes[2] = "0";
             Prefixes = prefixes;
         }
 
