@@ -45,7 +45,16 @@ namespace TordeNia.Widget.Common
 
         private void ExecuteLearnMoreHere(object obj)
         {
-            Process.Start(_settingsProvider.BuddyHelpUrl);
+            try
+            {
+                ProcessStartInfo info = new ProcessStartInfo(_settingsProvider.BuddyHelpUrl);
+                info.UseShellExecute = true;
+                Process.Start(info);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, nameof(NeedHelpView), nameof(ExecuteLearnMoreHere));
+            }
         }
 
         private bool CanExecuteLearnMoreHere(object arg)
