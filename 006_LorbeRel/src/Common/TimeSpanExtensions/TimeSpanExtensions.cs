@@ -35,7 +35,7 @@ namespace TordeNia.Widget.Common
                 conversionLetters = "am";
             }
 
-            var timeString = $"{timeConversion}:{timeSpan.Minutes} {conversionLetters}";
+            var timeString = $"{timeConversion}:{timeSpan.Minutes:00} {conversionLetters}";
 
             return timeString;
         }
