@@ -114,7 +114,7 @@ namespace TordeNia.Widget.MessagingWindow
 
             processMessageRequestInfo.OriginalClinicalSystemMessageId = ReplyToEHRMessageID;
             processMessageRequestInfo.SendMessageRequest = CreateSendMessageRequest(ConversationID, this.IsUrgentMessage, this.Recipient, this.EHRConversationId, this.NHSNumber, this.AttachmentUploadViewModel.Attachments, this.AttachmentUploadViewModel.NHSAdviceAttachments, this.AttachmentUploadViewModel.OriginalAttachments,
-                acceptNoContact, PatientQuestionnaireRequired, AreClinicalSystemGuiCommsEnabled, replyInfo, this.EditTextMessageViewModel.EditableText, Title, Surname, ConversationLinks, MessageId, messageTime, MessageType.Message, OriginalSelfbookLinkClicked, (SelfbookMethod)Enum.Parse(typeof(SelfbookMethod), Clinicalsystem), CareRequestHeader);
+                acceptNoContact, PatientQuestionnaireRequired, AreClinicalSystemGuiCommsEnabled, replyInfo, this.EditTextMessageViewModel.EditableText, Title, Surname, ConversationLinks, MessageId, messageTime, MessageType.Message, OriginalSelfbookLinkClicked, ClinicalSystemSelfbookUtilities.GetSelfbookMethod(Clinicalsystem), CareRequestHeader);
 
             processMessageRequestInfo.MsgSuccess = replyInfo.result;
         }
@@ -178,7 +178,6 @@ namespace TordeNia.Widget.MessagingWindow
                 {
                     EditTextMessageViewModel.InputEnabled = !(PatientQuestionnaireRequired && FeatureFlags.IM1PatientQuestionnairesEnabled);
                     UpdateCommandsCanExecute();
-                    EditTextMessageViewModel.InputEnabled = true;
                 }
             }
         }
