@@ -256,6 +256,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             if (detail == null)
             {
                 _logger.Info("Message not found.");
+                _selectedConversation = null;
                 await RefreshConversationListAsync();
                 return null;
             }
@@ -268,6 +269,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             if (detail == null)
             {
                 _logger.Info("Message not found.");
+                _selectedConversation = null;
                 await RefreshConversationListAsync();
                 return null;
             }
@@ -282,6 +284,7 @@ namespace TordeNia.Widget.ViewModels.InTray
                 if (detail == null)
                 {
                     _logger.Info("Message not found.");
+                    _selectedConversation = null;
                     await RefreshConversationListAsync();
 
                     return null;
