@@ -245,7 +245,17 @@ namespace TordeNia.Widget.Maintenance
 
         private void ExecuteLearnMoreHere(object obj)
         {
-            var p = Process.Start(_settingsManager.VariableFieldsHelpUrl);
+            try
+            {
+                var psi = new ProcessStartInfo(_settingsManager.VariableFieldsHelpUrl);
+                psi.UseShellExecute = true;
+                var p = Process.Start(psi);
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, nameof(LearnMoreHereCommand),
+                    nameof(Process));
+            }
         }
 
         private bool CanExecuteLearnMoreHere(object arg) => true;
