@@ -97,6 +97,8 @@ namespace TordeNia.Widget.PatientSelection
 
         public async void GetPatientInfo()
         {
+            try
+            {
             if (_selectedItem != null)
             {
                 var result = await _tordeNiaConnectRepository.GetPatientInfoV2Async(_buddyState.LoggedInToken, _selectedItem.ClientId);
@@ -134,6 +136,12 @@ namespace TordeNia.Widget.PatientSelection
                 {
                     InvalidPatientSelected = true;
                 }
+            }
+            }
+            catch (Exception e)
+            {
+                InvalidPatientSelected = true;
+                _logger.Error(e, "Error retrieving patient info");
             }
         }
 
