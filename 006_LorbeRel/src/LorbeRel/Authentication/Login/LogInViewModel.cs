@@ -345,28 +345,37 @@ namespace TordeNia.Widget.Logon
 
             var userSession = _accountManager.AuthenticateAsync(new UserAccount() { UserReference = token, IsNHSMailAccount = true });
 
-            await Task.Run(() =>
+            try
             {
-                if (userSession.Result != null)
+                await Task.Run(() =>
                 {
-                    UserName = userSession.Result.User.Id;
-                    _buddyState.SetCurrentUser(userSession.Result.User);
-                    ProcessLogin(userSession.Result, true);
-                    _localHttpServer.FileResponse = "<!DOCTYPE html>" + successHtmlResponse;
-                }
-                else
-                {
-                    _dispatchProvider.BeginInvoke(() =>
+                    if (userSession.Result != null)
                     {
-                        _ = _userConfirmationProvider.ConfirmAsync(this, Properties.Resources.Login_Failed_NHSMail_Login_Text, Properties.Resources.TordeNia_Warning);
-                    });
+                        UserName = userSession.Result.User.Id;
+                        _buddyState.SetCurrentUser(userSession.Result.User);
+                        ProcessLogin(userSession.Result, true);
+                        _localHttpServer.FileResponse = "<!DOCTYPE html>" + successHtmlResponse;
+                    }
+                    else
+                    {
+                        _dispatchProvider.BeginInvoke(() =>
+                        {
+                            _ = _userConfirmationProvider.ConfirmAsync(this, Properties.Resources.Login_Failed_NHSMail_Login_Text, Properties.Resources.TordeNia_Warning);
+                        });
 
-                    _localHttpServer.FileResponse = "<!DOCTYPE html>" + GetFailureMessage("");
-                }
-            });
-
-            WaitingForExternalAuth = false;
-            _localHttpServer.Close();
+                        _localHttpServer.FileResponse = "<!DOCTYPE html>" + GetFailureMessage("");
+                    }
+                });
+            }
+            catch (Exception)
+            {
+                _localHttpServer.FileResponse = "<!DOCTYPE html>" + GetFailureMessage("");
+            }
+            finally
+            {
+                WaitingForExternalAuth = false;
+                _localHttpServer.Close();
+            }
         }
 
         public string GetFailureMessage(string message = "")
