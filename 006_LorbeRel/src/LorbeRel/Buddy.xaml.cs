@@ -180,6 +180,7 @@ namespace TordeNia.Widget
             {
                 _isEditGreetingsAndSignature = true;
                 await _buddyToolSetManager.SettingsTool.OpenAsync(null);
+                _isEditGreetingsAndSignature = false;
             });
             _eventAggregator.Subscribe<ShowMessagingWindowEvent>(this, OnShowMessagingWindowEvent);
             _eventAggregator.Subscribe<ShowClinicianEmailWindowEvent>(this, OnShowClinicianEmailWindowEvent);
@@ -325,6 +326,7 @@ namespace TordeNia.Widget
             if (_isEditGreetingsAndSignature)
             {
                 (settingsView.ViewModel as ISettingsViewModel).SettingsFilter = SettingsFilter.Messaging;
+                _isEditGreetingsAndSignature = false;
             }
 
             var window = new TitleWindow(settingsView);
