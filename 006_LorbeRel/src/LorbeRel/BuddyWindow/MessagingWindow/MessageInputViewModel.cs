@@ -205,7 +205,7 @@ namespace TordeNia.Widget.MessagingWindow {
 				if (attachment != null) {
 					if (attachment as IFileSystemAttachment != null) {
 						var file = attachment as IFileSystemAttachment;
-						var extension = Path.GetExtension(file.AttachmentInfo.FullName).ToUpperInvariant().Substring(1); //SubString to remove the dot!!
+						var extension = Path.GetExtension(file.AttachmentInfo.FullName).ToUpperInvariant().TrimStart('.'); //TrimStart to remove the dot!!
 						
 						if (ImageExtensions.Contains(extension) || PreviewableDocumentExtensions.Contains(extension)) {
 							var d = new DocumentViewerWindow(new DocumentViewerViewModel(file.AttachmentInfo.FullName, true)) { WindowStartupLocation = WindowStartupLocation.CenterScreen };
@@ -271,12 +271,14 @@ namespace TordeNia.Widget.MessagingWindow {
 			OnPropertyChanged(nameof(HasAttachments));
 			OnPropertyChanged(nameof(FileAttachmentCount));
 			OnPropertyChanged(nameof(TotalAttachmentCount));
+			ValidateInput();
         }
 		public void DeleteAttachment(Guid id) {
 			var rv = Attachments.Remove(Attachments.Where(s => s.Id == id).First());
 			OnPropertyChanged(nameof(HasAttachments));
 			OnPropertyChanged(nameof(FileAttachmentCount));
             OnPropertyChanged(nameof(TotalAttachmentCount));
+			ValidateInput();
         }
 		public void RequeryAttachmentCountInfo() {
 			OnPropertyChanged(nameof(FileAttachmentCount));
