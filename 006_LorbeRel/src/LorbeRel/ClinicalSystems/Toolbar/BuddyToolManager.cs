@@ -42,6 +42,7 @@ namespace TordeNia.Widget.Toolbar
         private readonly Func<object, Task<Window>> _windowFactory;
         private readonly Action<Window> _openWindow;
         private Window _window;
+        private bool _opening;
 
         public BuddyToolManager(Func<object, Task<Window>> windowFactory, Action<Window> openWindow)
         {
@@ -63,7 +64,19 @@ namespace TordeNia.Widget.Toolbar
                 return;
             }
 
-            var window = await _windowFactory(parameters);
+            if (_opening)
+                return;
+
+            _opening = true;
+            Window window;
+            try
+            {
+                window = await _windowFactory(parameters);
+            }
+            finally
+            {
+                _opening = false;
+            }
             if (window == null)
                 return;
 
