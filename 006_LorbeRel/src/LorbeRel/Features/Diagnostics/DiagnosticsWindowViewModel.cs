@@ -155,7 +155,7 @@ namespace TordeNia.Widget.Diagnostics
         {
             GetPatientV2Result result = new GetPatientV2Result();
 
-            if (!_tokenManager.RetrieveTokensAsync().Result)//retrieve latest cookie 
+            if (!await _tokenManager.RetrieveTokensAsync())//retrieve latest cookie 
                 throw new InvalidOperationException("Unable to refresh tokens");
             
                 result = await _myGpRepository.GetPatientDetailsV2Async(_buddyState.Practice.Id, patientId); 
