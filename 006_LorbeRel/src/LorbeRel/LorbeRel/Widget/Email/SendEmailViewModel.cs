@@ -164,7 +164,7 @@ namespace TordeNia.Widget.Email
             if (patient is not null)
             {
                 _logger.Info(
-                    $"Recieved Patient Changed event with {nameof(patient.NhsNumber)}: {patient.NhsNumber}, {nameof(patient.ClinicalSystemId)}: {patient.ClinicalSystemId}, {nameof(patient.MobileNumber)}: {patient.MobileNumber}");
+                    $"Recieved Patient Changed event with {nameof(patient.ClinicalSystemId)}: {patient.ClinicalSystemId}");
 
                 // To refresh preferred contact method
                 PatientDetailsViewModel.RefreshCommunicationChannels();
