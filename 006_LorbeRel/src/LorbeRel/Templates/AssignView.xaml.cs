@@ -15,6 +15,8 @@ namespace TordeNia.Widget.InTray
 
     public partial class AssignView : UserControl
     {
+        Window _window;
+
         public AssignView()
         {
             InitializeComponent();
@@ -25,6 +27,7 @@ namespace TordeNia.Widget.InTray
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
                 var window = Window.GetWindow(sender as UIElement);
+                _window = window;
 
                 window.LocationChanged += Window_LocationChanged;
                 window.PreviewMouseDown += Window_PreviewMouseDown;
@@ -35,6 +38,14 @@ namespace TordeNia.Widget.InTray
 
         void Root_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (_window != null)
+            {
+                _window.LocationChanged -= Window_LocationChanged;
+                _window.PreviewMouseDown -= Window_PreviewMouseDown;
+                _window = null;
+            }
+
+            App.Current.Deactivated -= App_Deactivated;
             DropDown.IsOpen = false;
         }
 

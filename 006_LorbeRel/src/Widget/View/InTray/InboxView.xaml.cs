@@ -10,6 +10,7 @@ namespace TordeNia.Widget.InTray
     public partial class InboxView : UserControl, IInboxView
     {
         private IInboxViewModel _viewModel;
+        private Window _window;
 
         public InboxView(IInboxViewModel viewModel)
         {
@@ -24,6 +25,7 @@ namespace TordeNia.Widget.InTray
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
                 var window = Window.GetWindow((DependencyObject) sender);
+                _window = window;
                 window.LocationChanged += Window_LocationChanged;
                 window.PreviewMouseDown += Window_PreviewMouseDown;
             }
@@ -39,6 +41,15 @@ namespace TordeNia.Widget.InTray
         private void InTrayWindow1_Unloaded(object sender, RoutedEventArgs e)
         {
             _viewModel.UnsetView();
+
+            if (_window != null)
+            {
+                _window.LocationChanged -= Window_LocationChanged;
+                _window.PreviewMouseDown -= Window_PreviewMouseDown;
+                _window = null;
+            }
+
+            System.Windows.Application.Current.Deactivated -= App_Deactivated;
         }
 
         private void App_Deactivated(object sender, EventArgs e)
