@@ -47,6 +47,9 @@ namespace TordeNia.Widget.InTray.Triage
                     ShowPreviouslyReceivedToMessageToSend = false;
                     ShowReceivedMessageToSenderAttachment = false;
                     ShowReceivedMessageToTemplateAttachment = false;
+
+                    await SendNotificationToDoctor();
+                    replyCompleted?.Invoke(this, EventArgs.Empty);
                 }
                 else
                 {
