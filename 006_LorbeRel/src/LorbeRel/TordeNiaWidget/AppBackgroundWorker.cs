@@ -93,6 +93,8 @@ namespace TordeNia.Widget
             get
             {
                 var clinicalSystemType = _buddyState.TargetSystemType;
+                if (clinicalSystemType == null)
+                    return _systmOneCycle;
                 if (clinicalSystemType != null)
                     switch (clinicalSystemType.Value)
                     {
