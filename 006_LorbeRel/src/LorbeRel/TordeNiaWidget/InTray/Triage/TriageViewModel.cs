@@ -611,7 +611,18 @@ namespace TordeNia.Widget.InTray.Triage
         {
             AssignViewModel.AssignViewRequestClose += AssignViewModel_AssignViewRequestClose;
             AssignViewModel.AssignViewAssignTriage += AssignViewModel_AssignViewAssignTriage;
-            AssignViewModel.Items = await _orchestrator.GetTriageUsersAndTeams(ConversationId);
+            try
+            {
+                AssignViewModel.Items = await _orchestrator.GetTriageUsersAndTeams(ConversationId);
+            }
+            catch (Exception ex)
+            {
+                AssignViewModel.AssignViewRequestClose -= AssignViewModel_AssignViewRequestClose;
+                AssignViewModel.AssignViewAssignTriage -= AssignViewModel_AssignViewAssignTriage;
+                _logger.Error(ex, ErrorText, "Failed to load triage users and teams");
+                ShowError(10000, ex);
+                return;
+            }
             AssignViewModel.RefreshUsersAndTeams();
             IsEditing = true;
             IsAssigning = true;
