@@ -172,7 +172,8 @@ namespace TordeNia.Widget.InTray.Triage
 
             // ADO # 188, Reset fields if assign is clicked
             AssignCommentText = string.Empty;
-            SelectedItem = null;
+            _selectedItem = null;
+            OnPropertyChanged(nameof(SelectedItem));
         }
 
         private async Task ExecuteCancelEditCommand()
@@ -181,7 +182,8 @@ namespace TordeNia.Widget.InTray.Triage
 
             // ADO #188, Reset fields if cancel is clicked
             AssignCommentText = string.Empty;
-            SelectedItem = null;
+            _selectedItem = null;
+            OnPropertyChanged(nameof(SelectedItem));
         }
 
         private bool CanExecuteAssignCommand(object parameter)
@@ -196,7 +198,8 @@ namespace TordeNia.Widget.InTray.Triage
 
         public void Reset()
         {
-            SelectedItem = null;
+            _selectedItem = null;
+            OnPropertyChanged(nameof(SelectedItem));
             SelectedItemText = null;
             OnPropertyChanged(nameof(AssignCommentText));
         }
