@@ -99,8 +99,16 @@ namespace TordeNia.Widget.Maintenance
             }
             else
             {
-                if (File.Exists(buddyStart))
-                    File.Delete(buddyStart);
+                try
+                {
+                    if (File.Exists(buddyStart))
+                        File.Delete(buddyStart);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log("SettingsWindow.xaml.cs", "cbLaunchBuddyAtWindowStart_Click", ex.GetType().Name, "", "Failed to delete startup shortcut", this);
+                    GetCurrentSettings();
+                }
             }
         }
 
