@@ -27,12 +27,14 @@ public partial class ConversationListView : UserControl
     private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         _viewModel = (InboxViewModel)((UserControl)sender).DataContext;
-        _viewModel.Refreshed += ViewModel_Refreshed;
+        if (_viewModel != null)
+            _viewModel.Refreshed += ViewModel_Refreshed;
     }
 
     private void UserControl_Unloaded(object sender, RoutedEventArgs e)
     {
-        _viewModel.Refreshed -= ViewModel_Refreshed;
+        if (_viewModel != null)
+            _viewModel.Refreshed -= ViewModel_Refreshed;
     }
 
     private void ViewModel_Refreshed(object sender, EventArgs e)
