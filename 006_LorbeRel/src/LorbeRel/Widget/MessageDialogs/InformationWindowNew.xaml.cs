@@ -51,7 +51,7 @@ namespace TordeNia.Widget.MessageDialogs
             DataContext = this;
             OpenLinkCommand = new RelayCommand(ExecuteOpenLink, CanExecuteOpenLink);
             OpenMailLinkCommand = new RelayCommand(ExecuteOpenMailLink, CanExecuteOpenLink);
-            TitleBar.Visibility = showTitleBar ? Visibility.Collapsed : Visibility.Visible;
+            TitleBar.Visibility = showTitleBar ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private static void OnDisplayMessageTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
