@@ -93,9 +93,10 @@ namespace TordeNia.Widget.MessageTemplates
                 _additionalCodeSelectionCache.ResponseCache[SearchText] = null;
             }
 
+            var searchText = SearchText;
             try
             {
-                response = await _referenceDataService.GetCodedTermsAsync(SearchText);
+                response = await _referenceDataService.GetCodedTermsAsync(searchText);
                 _additionalCodeSelectionCache.ResponseCache[response.SearchQuery] = response;
 
                 if (SearchText == response.SearchQuery)
@@ -107,6 +108,7 @@ namespace TordeNia.Widget.MessageTemplates
             }
             catch (Exception)
             {
+                _additionalCodeSelectionCache.ResponseCache.Remove(searchText);
             }
         }
 
