@@ -136,7 +136,7 @@ namespace TordeNia.Widget.ViewModels.InTray
             await this.LoadPage(this.CurrentConversationPage - 1);
         }
 
-        private async Task<IConversation> GetConversationDetail(string conversationId)
+        private async Task<IConversation> GetConversationDetailForView(string conversationId)
         {
             try
             {
