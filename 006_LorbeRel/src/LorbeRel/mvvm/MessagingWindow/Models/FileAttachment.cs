@@ -40,7 +40,7 @@ namespace TordeNia.Widget.MessagingWindow
             get
             {
                 return AttachmentInfo != null 
-                    ? AttachmentInfo.Extension.Remove(0, 1).ToUpper() 
+                    ? AttachmentInfo.Extension.TrimStart('.').ToUpper() 
                     : null;
             }
         }
