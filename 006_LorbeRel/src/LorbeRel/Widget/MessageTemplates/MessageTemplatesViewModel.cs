@@ -87,7 +87,7 @@ namespace TordeNia.Widget.MessageTemplates
 
         private void TemplateDetailsViewModel_LoadStateChange(object sender, bool e)
         {
-            IsLoading = e;
+            IsLoading = !e;
         }
 
         private void TemplateListViewModel_HidePQPreview(object sender, EventArgs e)

@@ -499,7 +499,7 @@ namespace TordeNia.Widget.MessageTemplates
 
             if (customTemplate?.pqTemplateId.HasValue == true)
             {
-                SelectedQuestionnaire = PatientQuestionnaires.FirstOrDefault(pq => pq.id == customTemplate.pqTemplateId.Value);
+                SelectedQuestionnaire = PatientQuestionnaires?.FirstOrDefault(pq => pq.id == customTemplate.pqTemplateId.Value);
             }
             else
             {
@@ -603,6 +603,8 @@ namespace TordeNia.Widget.MessageTemplates
                 await CreateTemplateAsync();
 
                 IsTemplateDetailsChanged = false;
+
+                LoadStateChange?.Invoke(this, true);
             }
             else
             {
@@ -985,6 +987,13 @@ namespace TordeNia.Widget.MessageTemplates
                 "No"))
             {
                 SetProperty(ref _isTeamTemplate, false, nameof(IsTeamTemplate));
+                return;
+            }
+
+            SetProperty(ref _isTeamTemplate, true, nameof(IsTeamTemplate));
+
+            if (_isCreateNewTemplate)
+            {
                 return;
             }
 
