@@ -169,6 +169,13 @@ namespace TordeNia.Widget.Manager
                 _endPoints.GpTargetSystem = getPracticeInfoResponse.ClinicalSystemInfo.ClinicalSystem;
                 _endPoints.CommunicationTargetSystem = getPracticeInfoResponse.PrimaryMessagingChannel;
             }
+            else
+            {
+                targetSystemResponse.Success = false;
+                targetSystemResponse.SetMessage(ERROR_PRACTICE_INFO);
+
+                return targetSystemResponse;
+            }
 
             if (getPracticeInfoResponse.ClinicalSystemInfo.ClinicalSystem.ToLower().Contains("emis"))
             {
