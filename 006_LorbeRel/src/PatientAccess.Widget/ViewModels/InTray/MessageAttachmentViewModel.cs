@@ -34,7 +34,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         private bool CanExecuteViewAttachmentCommand(object parameter)
         {
-            return IsIdle == false;
+            return IsIdle;
         }
 
         private void ExecuteViewAttachmentCommand(object parameter)
@@ -53,7 +53,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         private bool CanExecuteDownloadAttachmentCommand(object parameter)
         {
-            return IsIdle == false;
+            return IsIdle;
         }
 
         private static IMessageCommandHandler GetAttachmentCommandHandler(object parameter)
