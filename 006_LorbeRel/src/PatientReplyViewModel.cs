@@ -96,7 +96,7 @@ public partial class PatientReplyViewModel : EditableViewModelBase, IPatientRepl
 
     private bool CanExecuteSendPatientReply()
     {
-        return OutOfHours || HasInputError;
+        return !HasInputError;
     }
 
     private async Task ExecuteCancelSaveAttachmentsCommand()
