@@ -109,7 +109,8 @@ namespace TordeNia.Widget.MessagingWindow
             }
             catch (Exception ex)
             {
-                throw ex;
+                _logger.Error(ex, "Load attachments", "Error loading attachments from the clinical system");
+                IsLoading = false;
             }
         }
         
@@ -316,30 +317,39 @@ namespace TordeNia.Widget.MessagingWindow
         /// </summary>
         private async void ExecutePreviewAttachment(object obj)
         {
-            ActionHint = "Downloading the document from the clinical system...";
-            IsLoading = true;
-            OnPropertyChanged(nameof(ActionHint));
-            OnPropertyChanged(nameof(IsLoading));
-
-            var attachment = obj as Attachment;
-            var result = string.Empty;
-            await Task.Run(() => result = GetSelectedAttachment(_instanceId, attachment.DisplayName, attachment.DocumentUID));
-
-            var extName = Path.GetExtension(result).ToLower();
-            if (ImageExtensions.Contains(extName) || PreviewableDocumentExtensions.Contains(extName))
+            try
             {
-                var doc = new DocumentViewerWindow(new DocumentViewerViewModel(result, false));
-                doc.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                doc.Owner = OwningWindow;
-                var dialogResult = doc.ShowDialog();
-                if (dialogResult == true)
+                ActionHint = "Downloading the document from the clinical system...";
+                IsLoading = true;
+                OnPropertyChanged(nameof(ActionHint));
+                OnPropertyChanged(nameof(IsLoading));
+
+                var attachment = obj as Attachment;
+                var result = string.Empty;
+                await Task.Run(() => result = GetSelectedAttachment(_instanceId, attachment.DisplayName, attachment.DocumentUID));
+
+                var extName = Path.GetExtension(result).ToLower();
+                if (ImageExtensions.Contains(extName) || PreviewableDocumentExtensions.Contains(extName))
                 {
-                    AttachPreviewedAttachment?.Invoke(this, result);
+                    var doc = new DocumentViewerWindow(new DocumentViewerViewModel(result, false));
+                    doc.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                    doc.Owner = OwningWindow;
+                    var dialogResult = doc.ShowDialog();
+                    if (dialogResult == true)
+                    {
+                        AttachPreviewedAttachment?.Invoke(this, result);
+                    }
+                }
+                else if (extName != string.Empty)
+                {
+                    var process = Process.Start(result);
                 }
             }
-            else
+            catch (Exception ex)
             {
-                var process = Process.Start(result);
+                _logger.Error(ex, "Preview attachment", "Error previewing attachment");
+                IsLoading = false;
+                await _userConfirmationProvider.ConfirmAsync(OwningWindow, "The attachment could not be previewed.", "Attachments");
             }
         }
 
@@ -485,6 +495,11 @@ namespace TordeNia.Widget.MessagingWindow
                                     }
 
                                     var saveLocation = Path.Combine(_workFolder, instanceId.ToString(), safeFileName);
+                                    var copyIndex = 1;
+                                    while (filepath.Contains(saveLocation))
+                                    {
+                                        saveLocation = Path.Combine(_workFolder, instanceId.ToString(), Path.GetFileNameWithoutExtension(safeFileName) + " (" + copyIndex++ + ")" + Path.GetExtension(safeFileName));
+                                    }
 
                                     //Delete file if it already exists prior to saving again
                                     if (File.Exists(saveLocation))
@@ -512,6 +527,10 @@ namespace TordeNia.Widget.MessagingWindow
                         else if (documentResponse.CallResult == CALL_RESULT.ADAPTER_NOT_FOUND)
                         {
                             throw new Exception("The clinical system is not available");
+                        }
+                        else
+                        {
+                            throw new Exception(string.Format("Failed to download attachment '{0}' Code:'{1}'", fileName, documentResponse.CallResult));
                         }
                     }
                 }
