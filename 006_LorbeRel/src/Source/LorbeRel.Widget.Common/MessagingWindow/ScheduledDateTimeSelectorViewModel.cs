@@ -90,7 +90,7 @@ namespace TordeNia.Widget.MessagingWindow
             SelectedDate = dateTime < now ? now : dateTime;
             var selectedHour = dateTime.Hour;
             ScheduleMessageHour = Hours.First(t => t.Value == selectedHour);
-            ScheduleMessageMinute = Minutes.First(t => t.Value == now.Minute);
+            ScheduleMessageMinute = Minutes.First(t => t.Value == dateTime.Minute);
             IsTimeInPast = false;
         }
 
