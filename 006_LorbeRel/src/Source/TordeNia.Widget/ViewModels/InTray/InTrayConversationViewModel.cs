@@ -286,6 +286,8 @@ namespace TordeNia.Widget.ViewModels.InTray
             PatientClinicalSystemId = conversation.PatientClinicalSystemId;
             NhsNumber = conversation.PatientNhsNumber;
             PatientGender = conversation.PatientGender;
+            _messageDateTime = conversation.Messages.Select(m => (DateTime?)m.MessageDateTime).Max();
+            RaisePropertyChanged(nameof(MessageDateTime));
             SetFilingStatus(conversation);
             SetConversationStatusMessage(conversation);
             Messages.Clear();
