@@ -16,7 +16,7 @@ namespace TordeNia.Widget.Themes
                                                             'b', 'c', 'd', 'e', 'f', 'g', 'h', 'i', 'j', 'k', 'l', 'm', 'n', 'o', 'p', 'q',
                                                             'r', 's', 't', 'u', 'v', 'w', 'x', 'y', 'z', '0', '1', '2', '3', '4', '5', '6',
                                                             '7', '8', '9' };
-        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(SmsMessageControl), new PropertyMetadata(true));
+        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(SmsMessageControl), new PropertyMetadata(true, OnIsEnabledChanged));
         public static readonly DependencyProperty MaxSmsPagesProperty = DependencyProperty.Register("MaxSmsPages", typeof(int), typeof(SmsMessageControl), new PropertyMetadata(15, OnIndicatedPropertyChanged));
 
         public static readonly DependencyProperty FullTextProperty = DependencyProperty.Register("FullText", typeof(string), typeof(SmsMessageControl), new PropertyMetadata(string.Empty));
@@ -89,19 +89,29 @@ namespace TordeNia.Widget.Themes
         {
             set
             {
-                TbMessageText.IsEnabled = value;
-                if (TbMessageText.IsEnabled)
-                {
-                    lblIndicator.Background = Brushes.White;
-                    TbMessageText.Background = Brushes.White;
-                    borderBack.Background = Brushes.White;
-                }
-                else
-                {
-                    lblIndicator.Background = Brushes.LightGray;
-                    TbMessageText.Background = Brushes.LightGray;
-                    borderBack.Background = Brushes.LightGray;
-                }
+                SetValue(IsEnabledProperty, value);
+            }
+        }
+
+        private static void OnIsEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((SmsMessageControl)d).ApplyIsEnabled((bool)e.NewValue);
+        }
+
+        private void ApplyIsEnabled(bool value)
+        {
+            TbMessageText.IsEnabled = value;
+            if (TbMessageText.IsEnabled)
+            {
+                lblIndicator.Background = Brushes.White;
+                TbMessageText.Background = Brushes.White;
+                borderBack.Background = Brushes.White;
+            }
+            else
+            {
+                lblIndicator.Background = Brushes.LightGray;
+                TbMessageText.Background = Brushes.LightGray;
+                borderBack.Background = Brushes.LightGray;
             }
         }
 
