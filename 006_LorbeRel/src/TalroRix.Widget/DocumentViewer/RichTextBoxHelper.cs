@@ -47,7 +47,7 @@ namespace TordeNia.Widget.DocumentViewer
             {
                 TextRange range = new TextRange(inFlowDocument.ContentStart, inFlowDocument.ContentEnd);
 
-                System.IO.FileStream fStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, FileShare.ReadWrite);
+                System.IO.FileStream fStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.ReadWrite);
                 range.Load(fStream, System.Windows.DataFormats.Rtf);
                 fStream.Close();
             }
