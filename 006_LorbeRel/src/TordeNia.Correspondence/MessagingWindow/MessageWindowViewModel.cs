@@ -722,8 +722,8 @@ namespace TordeNia.Widget.MessagingWindow
 
         public bool IsValidPhoneNumber(string mobileNumber, out string updateMobileNumber)
         {
-            var isValid = mobileNumber.Length < 11 ? true : false;
             MobileNumberResult mobileResult = FormatMobileNumber(mobileNumber);
+            var isValid = mobileResult.IsValid && mobileResult.MobileNumber.Length < 11 ? true : false;
             if (!mobileResult.IsValid)
             {
                 isValid = false;
