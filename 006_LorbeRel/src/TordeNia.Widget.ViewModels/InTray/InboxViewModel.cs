@@ -56,6 +56,7 @@ namespace TordeNia.Widget.ViewModels.InTray
                 var teamsToAdd = new List<IUserSearchItem>();
                 var usersToAdd = new List<IUserSearchItem>();
 
+                if (_userAndTeamsResponse.Teams != null)
                 foreach (var team in _userAndTeamsResponse.Teams)
                 {
                     if (team.Name.ToLower().Contains(SelectedItemText.ToLower()))
@@ -72,6 +73,7 @@ namespace TordeNia.Widget.ViewModels.InTray
                     teamsToAdd.ForEach(ti => { UsersAndTeams.Add(ti); });
                 }
 
+                if (_userAndTeamsResponse.Users != null)
                 foreach (var user in _userAndTeamsResponse.Users)
                 {
                     if (user.Name.ToLower().Contains(SelectedItemText.ToLower()))
