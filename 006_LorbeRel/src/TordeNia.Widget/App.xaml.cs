@@ -69,8 +69,6 @@ namespace TordeNia.Widget
         {
             try
             {
-                CefSharp.Cef.GetGlobalCookieManager().DeleteCookies();
-
                 var cefSetting = new CefSettings() { SchemeHandlerFactories = { new Manager.myGPSchemeHandlerFactory() } };
                 cefSetting.RegisterScheme(new CefCustomScheme
                 {
@@ -84,6 +82,10 @@ namespace TordeNia.Widget
                         Debugger.Break();
                     else
                         MessageBox.Show($"Failed to initialise Cef Subsystem.");
+                }
+                else
+                {
+                    CefSharp.Cef.GetGlobalCookieManager()?.DeleteCookies();
                 }
             }
             catch (Exception ex)
