@@ -304,13 +304,13 @@ namespace TordeNia.Widget.ClinicalSystemBackgroundSave
             // Any errors should be logged to disk as it's permitted that the buddy will try to write this message at a future date.
             var updatedWithAttachments = false;
 
-            if (!item.ContainsSelfbookLink && item.Attachments != null)
-            {
-                await _messagingRepository.MarkAttachmentsAsKeptInCloudAsync(item.MessageId);
-            }
-
             try
             {
+                if (!item.ContainsSelfbookLink && item.Attachments != null)
+                {
+                    await _messagingRepository.MarkAttachmentsAsKeptInCloudAsync(item.MessageId);
+                }
+
                 await MarkMessageAsAddingToPatientRecord(item); 
                 await SaveToClinicalSystem(item);
                 if (item.ClinicalSystemUpdateRequest.IsOutgoing && item.Actions.Any(ac => ac.ActionType == ActionTypeEnum.SaveToClinicalSystemLocally && ac.Succeeded))
