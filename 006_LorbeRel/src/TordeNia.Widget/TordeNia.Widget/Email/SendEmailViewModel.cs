@@ -47,21 +47,44 @@ namespace TordeNia.Widget.Email
             if (clinicalSystemEnabled)
             {
                 this._clinicalSystemBackgroundWriter.ShouldContinue = false;
-                string folder = this.CreateTemporaryFolder(this._workFolder, Guid.NewGuid());
-                sendMessageParameters.Attachments.OfType<IFileSystemAttachment>()
-                    .Select(t => new AttachmentUploadRecord(t.File.Name, t.File.FullName))
-                    .ToList()
-                    .ForEach(item => File.Copy(item.FilePath, Path.Combine(folder, "", Path.GetFileName(item.FilePath))));
+                string folder = null;
+                try
+                {
+                    folder = this.CreateTemporaryFolder(this._workFolder, Guid.NewGuid());
+                    sendMessageParameters.Attachments.OfType<IFileSystemAttachment>()
+                        .Select(t => new AttachmentUploadRecord(t.File.Name, t.File.FullName))
+                        .ToList()
+                        .ForEach(item => File.Copy(item.FilePath, Path.Combine(folder, "", Path.GetFileName(item.FilePath))));
 
-                await this.SendMessageAsync(messageId, sendMessageParameters, sendMessageParameters.Attachments.OfType<IFileSystemAttachment>().Select(t => new AttachmentUploadRecord(t.File.Name, folder)), true, PatientContactChannel.Email);
-                this.UpdateStatus("");
-                this._messageSentViewModel.SetDetail(sendMessageParameters.PatientName, string.IsNullOrEmpty(sendMessageParameters.Recipient.DisplayName) ? sendMessageParameters.Recipient.EmailAddress : sendMessageParameters.Recipient.DisplayName, sendMessageParameters.Recipient.EmailAddress, sendMessageParameters.Subject, sendMessageParameters.Message, PatientContactChannel.Email, null);
-                Directory.Delete(folder, true);
-                await this._messagingRepository.UninitialisedMessageByMetadataKeyAsync(messageId);
-                this.SendMessageCompleted(this._messageSentViewModel);
-                this.ShowSendStatus();
-                this.RefreshAllRecords(saveClientSystem: true);
-                this._clinicalSystemBackgroundWriter.ShouldContinue = true;
+                    await this.SendMessageAsync(messageId, sendMessageParameters, sendMessageParameters.Attachments.OfType<IFileSystemAttachment>().Select(t => new AttachmentUploadRecord(t.File.Name, folder)), true, PatientContactChannel.Email);
+                    this.UpdateStatus("");
+                    this._messageSentViewModel.SetDetail(sendMessageParameters.PatientName, string.IsNullOrEmpty(sendMessageParameters.Recipient.DisplayName) ? sendMessageParameters.Recipient.EmailAddress : sendMessageParameters.Recipient.DisplayName, sendMessageParameters.Recipient.EmailAddress, sendMessageParameters.Subject, sendMessageParameters.Message, PatientContactChannel.Email, null);
+                    Directory.Delete(folder, true);
+                    await this._messagingRepository.UninitialisedMessageByMetadataKeyAsync(messageId);
+                    this.SendMessageCompleted(this._messageSentViewModel);
+                    this.ShowSendStatus();
+                    this.RefreshAllRecords(saveClientSystem: true);
+                }
+                catch (Exception exception)
+                {
+                    this.ReportSendError(exception);
+                }
+                finally
+                {
+                    try
+                    {
+                        if (folder != null && Directory.Exists(folder))
+                        {
+                            Directory.Delete(folder, true);
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        this.ReportSendError(exception);
+                    }
+
+                    this._clinicalSystemBackgroundWriter.ShouldContinue = true;
+                }
             }
         }
     }
