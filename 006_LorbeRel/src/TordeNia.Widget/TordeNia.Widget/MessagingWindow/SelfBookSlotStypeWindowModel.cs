@@ -151,7 +151,7 @@ namespace TordeNia.Widget.MessagingWindow
                         FriendlyAppointmentName = _selectedItem.FriendlyName;
                         OnPropertyChanged(nameof(HasZeroSlots));
                         OnPropertyChanged(nameof(IsSensitiveSlot));
-                        _ = System.Threading.Tasks.Task.Run(async () => RefreshSlotTypeStaff(value.Id.ToString()));
+                        _ = RefreshSlotTypeStaff(value.Id.ToString());
                     }
                     IsDropDownOpen = false;
                     OnPropertyChanged(nameof(IsValid));
@@ -315,7 +315,7 @@ namespace TordeNia.Widget.MessagingWindow
         {
             if (_sourceClinicians != null)
             {
-                if(_sourceClinicians.OfType<Clinician>()?.Where(s=>s.Id == clinician.Id)?.Count()>1)
+                if(_sourceClinicians.OfType<Clinician>()?.Where(s=>s.Id == clinician.Id)?.Count()>0)
                 {
                     _sourceClinicians.OfType<Clinician>().Where(s => s.Id == clinician.Id).First().IsSelected = !clinician.IsSelected;
                 }
