@@ -228,13 +228,14 @@ namespace TordeNia.Widget.BuddyCommon
                     var systemState =
                         ClinicalSystem.GetSystemState().GetErrorCode();
 
-                    if (systemState != _clincalSystemState)
+                    var previousState = _clincalSystemState;
+                    _clincalSystemState = systemState;
+
+                    if (systemState != previousState)
                     {
                         _eventAggregator.Publish(
                             new ClinicalSystemRunningStateChangedEvent(null));
                     }
-
-                    _clincalSystemState = systemState;
 
                     switch (_clincalSystemState)
 
@@ -259,6 +260,7 @@ namespace TordeNia.Widget.BuddyCommon
                                 switch (currentPatientResult)
                                 {
                                     case CALL_RESULT.SUCCESS:
+                                    case CALL_RESULT.GET_PATIENT_NO_PATIENT_SELECTED:
                                         RefreshPatientDetails(force, cancellationToken);
                                         break;
                                     case CALL_RESULT.USER_NOT_LOGGED_IN:
