@@ -361,7 +361,7 @@ namespace TordeNia.Widget
 
             try
             {
-                RegistryKey rk = localKey.OpenSubKey(@"SOFTWARE\Wow6432Node\GPBuddyV2", writable: true);
+                RegistryKey rk = localKey.OpenSubKey(@"SOFTWARE\Wow6432Node\GPBuddyV2", writable: false);
 
                 try
                 {
