@@ -28,6 +28,8 @@ namespace TordeNia.Widget.ViewModels.InTray
         private void SaveFilters()
         {
             _filterLock.Wait();
+            try
+            {
 
             var filterList = new List<FilterItem>();
 
@@ -157,8 +159,11 @@ namespace TordeNia.Widget.ViewModels.InTray
             {
                 _logger.Error(ex, LogTags.Logic, "Failed to write filters to application data directory");
             }
-
+            }
+            finally
+            {
             _filterLock.Release();
+            }
         }
 
         private void ClearCurrentFilters()
