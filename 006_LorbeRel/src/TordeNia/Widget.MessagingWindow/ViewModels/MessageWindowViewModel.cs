@@ -240,7 +240,7 @@ namespace TordeNia.Widget.MessagingWindow
                 OnPropertyChanged("InnerText");
 
                 if (triggerChanged)
-                    _ = ApplySelectedTemplateAsync();
+                    ApplySelectedTemplate();
             }
         }
 
@@ -250,6 +250,11 @@ namespace TordeNia.Widget.MessagingWindow
             set => _ = SetSelectedItemAsync(value);
         }
         
+        private async void ApplySelectedTemplate()
+        {
+            await ApplySelectedTemplateAsync();
+        }
+
         private async Task ApplySelectedTemplateAsync()
         {
             if (SelectedTemplate != null)
@@ -364,7 +369,7 @@ namespace TordeNia.Widget.MessagingWindow
                 return;
             }
 
-            var nonPqTemplate = Templates.OfType<PqTemplate>().Where(s => s.id == id).FirstOrDefault();
+            var nonPqTemplate = _categories.SelectMany(c => c.TemplateViewModels).Where(s => s.Template.id == id).FirstOrDefault();
 
             await SetSelectedItemAsync((ITemplateListItemViewModel)nonPqTemplate);
         }
