@@ -121,9 +121,7 @@ namespace TordeNia.Widget.Maintenance
 
         public void ShowHideTemplate()
         {
-            Succeeded = IsExpanded == true;
-            
-            TemplateImportResults.ToList().ForEach(item => item.IsVisible = item.HasImportedCompletedSuccesfully == true);
+            TemplateImportResults.ToList().ForEach(item => item.IsVisible = IsExpanded == true);
         }
     }
 
