@@ -351,9 +351,9 @@ namespace TordeNia.Widget.Diagnostics
             { 
                 if (IsDisconnected == false)
                 {
-                    if (IsWarning == false)
+                    if (IsWarning != true)
                     {
-                        if (_isPatientAccessDenied == false)
+                        if (_isPatientAccessDenied != true && IsPatientAssociatedWithClinicalSystem == true)
                         {
                             return
                             $"{AppConstants.ApplicationName} is accessible and able to connect to your patient record. {AppStrings.TestingSuccessful}";
