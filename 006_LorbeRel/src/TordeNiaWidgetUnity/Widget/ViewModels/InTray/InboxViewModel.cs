@@ -48,13 +48,13 @@ namespace TordeNia.Widget.ViewModels.InTray
                             extendedFilter.IncludeOpen = true;
                             extendedFilter.IncludeClosed = false;
                             IsFiltered = true;
-                            ActiveFilterCount = ActiveFilterCount + 1;
+                            ActiveFilterCount = 1;
                             break;
                         case 2:
                             extendedFilter.IncludeOpen = false;
                             extendedFilter.IncludeClosed = true;
                             IsFiltered = true;
-                            ActiveFilterCount = ActiveFilterCount + 1;
+                            ActiveFilterCount = 1;
                             break;
                     }
 
