@@ -13,8 +13,12 @@ namespace IWshRuntimeLibrary
     [DispId(0)]
     string FullName { [DispId(0), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; }
 
+    void _VtblGap1_2();
+
     [DispId(1001)]
     string Description { [DispId(1001), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(1001), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+
+    void _VtblGap2_5();
 
     [DispId(1005)]
     string TargetPath { [DispId(1005), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(1005), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
@@ -24,6 +28,8 @@ namespace IWshRuntimeLibrary
 
     [DispId(1007)]
     string WorkingDirectory { [DispId(1007), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(1007), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+
+    void _VtblGap3_1();
 
     [DispId(2001)]
     [MethodImpl(MethodImplOptions.InternalCall)]
