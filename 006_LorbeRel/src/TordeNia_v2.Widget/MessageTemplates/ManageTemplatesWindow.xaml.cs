@@ -314,7 +314,7 @@ namespace TordeNia.Widget.MessageTemplates
                     {
                         if (category.DisplayText == selectedTemplate.TemplateCategory)
                         {
-                            ipcboTemplateCategory.SelectedItem = selectedTemplate.TemplateCategory;
+                            ipcboTemplateCategory.SelectedItem = category;
                             break;
                         }
                     }
@@ -349,6 +349,8 @@ namespace TordeNia.Widget.MessageTemplates
                 WidgetMethods.INSTANCE.ApplyTheme(this);
 
                 var result = templateImportWindow.ShowDialog();
+
+                WidgetMethods.INSTANCE.RemoveTheme(this);
 
                 LoadList(selectedCategory);
                 ipcboTemplateTypeFilter.SelectedItem = selectedTemplateTypeFilter;
