@@ -165,6 +165,7 @@ public partial class PatientReplyViewModel : EditableViewModelBase, IPatientRepl
                     ShowError(90410, null);
                     return;
                 });
+                return;
             }
         }
         catch (Exception)
@@ -174,6 +175,7 @@ public partial class PatientReplyViewModel : EditableViewModelBase, IPatientRepl
                 ShowError(90434, null);
                 return;
             });
+            return;
         }
 
         System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(RaiseReplyCompleted);
