@@ -122,7 +122,7 @@ namespace TordeNia.Widget.DataAccess.FileSystem
 		/// <exception cref="Exceptions.FileSystemException">If an exception occurs during copying.</exception>
 		public void CopyToDownloads(string source, string destinationFileName, bool openInExplorer = false)
 		{
-			var destination = GetDestinationFileName(DownloadsFolder, destinationFileName);
+			var destination = GetDestinationFileName(DownloadsFolder, Path.GetFileName(destinationFileName));
 			CopyFile(source, destination);
 			if (!openInExplorer) return;
 
