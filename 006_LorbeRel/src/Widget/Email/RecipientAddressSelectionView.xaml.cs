@@ -80,7 +80,7 @@ namespace TordeNia.Widget.Email
             var _ = Task.Factory.StartNew(async () =>
             {
                 await Task.Delay(1);
-                scrollViewer.ScrollToBottom();
+                scrollViewer.Dispatcher.BeginInvoke(new Action(scrollViewer.ScrollToBottom));
             });
         }
 
