@@ -627,6 +627,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
          _backgroundTask = Task.Run(() =>
          {
             SwitchPatient();
+            _dispatchProvider.Invoke(() => IsSwitchingPatient = false);
          } );
          }
          catch (Exception ex)
