@@ -33,7 +33,7 @@ namespace TordeNia.Widget.MessagingWindow
 			DateTime recipientDOB = DateTime.Parse(PatientDetailsSource.SelectedPatientUpdate.DateOfBirth);
 			if (_settingsManager.IsMessageGreetingsEnabled)
 			{
-				if ((_timeProvider.Now - recipientDOB).TotalDays >= 504)
+				if (recipientDOB.AddYears(18) <= _timeProvider.Now)
 				{
 					if (string.IsNullOrWhiteSpace(PatientDetailsSource.SelectedPatientUpdate.Title))
 					{
