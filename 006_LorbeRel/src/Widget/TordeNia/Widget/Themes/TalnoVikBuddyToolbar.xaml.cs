@@ -167,6 +167,7 @@ namespace TordeNia.Widget.Themes
             get { return btnMenu.IsEnabled; }
             set
             {
+                btnMenu.IsEnabled = value;
                 if (value)
                     menu.MyGpLogoColor = _IconColourEnabled;
                 else
@@ -290,8 +291,15 @@ namespace TordeNia.Widget.Themes
 
         private async void SendLogs_Click(object sender, RoutedEventArgs e)
         {
-            await _reportingService.SendLogsAsync(null, ReportSeverity.Logs);
-            MessageDialogService.ShowMessageDialog(SidePanelDictionary.SidePanel_SendLogsSucceeded_Message, Window.GetWindow(this), DisplayMessageType.Information);
+            try
+            {
+                await _reportingService.SendLogsAsync(null, ReportSeverity.Logs);
+                MessageDialogService.ShowMessageDialog(SidePanelDictionary.SidePanel_SendLogsSucceeded_Message, Window.GetWindow(this), DisplayMessageType.Information);
+            }
+            catch (Exception ex)
+            {
+                MessageDialogService.ShowMessageDialog(ex.GetFullExceptionMessage(), Window.GetWindow(this), DisplayMessageType.Information);
+            }
         }
 
         private void GrayoutOverlay_PreviewMouseDown(object sender, MouseButtonEventArgs e)
