@@ -63,7 +63,7 @@ namespace TordeNia.Widget.ViewModels.InTray
                 var extension = System.IO.Path.GetExtension(FileName);
                 if (!string.IsNullOrEmpty(extension))
                 {
-                    var extn = extension.Substring(1);
+                    var extn = extension;
 
                     if (ImageExtensions.Contains(extn))
                     {
