@@ -234,18 +234,18 @@ namespace TordeNia.Widget.Maintenance
         {
           filter = TemplateFilter.User;
         }
-        WaitVisible = true;
+        WaitVisible = itemsToImport != null && itemsToImport.Count() > 0;
         WaitMessage = "Please wait, importing templates...";
         if (itemsToImport != null && itemsToImport.Count() > 0)
         {
           foreach (var item in itemsToImport)
           {
-            if (_existingTemplateCategories.Where(s => s.name.Trim().ToLower() == item.Group.ToLower()).Count() == 0)
+            if (_existingTemplateCategories.Where(s => s.name.Trim().ToLower() == item.Group.Trim().ToLower()).Count() == 0)
             {
               var categoryId = await CreateNewCategoryAsync(item.Group);
               _existingTemplateCategories.Add(new TemplateCategory { name = item.Group, id = categoryId });
             }
-            TemplateCategory tc = _existingTemplateCategories.Where(s => s.name.Trim().ToLower() == item.Group.ToLower()).FirstOrDefault();            
+            TemplateCategory tc = _existingTemplateCategories.Where(s => s.name.Trim().ToLower() == item.Group.Trim().ToLower()).FirstOrDefault();            
             if (item.Snomed != null)
             {
               var snomedExists = await IsValidSnomed(item);
@@ -397,7 +397,7 @@ namespace TordeNia.Widget.Maintenance
               template.Title = display;
               if (content.ToLower().Contains("[[group:"))
               {
-                var groupStart = content.IndexOf("[[group:");
+                var groupStart = content.IndexOf("[[group:", StringComparison.OrdinalIgnoreCase);
                 var body = content.Substring(0, groupStart);
                 var group = content.Substring(groupStart + "[[group:".Length);
                 var separator = group.IndexOf("|");
@@ -457,11 +457,18 @@ namespace TordeNia.Widget.Maintenance
 
     private async void LoadCategoriesAsync()
     {
-      var tmpResponse = await Task.Run(() => _templateRepository.GetTemplatesCategories(BaseServices.IsVisionSystem));
-      tmpResponse.TemplateCategories.ForEach(tc =>
+      try
       {
-        _existingTemplateCategories.Add(tc);
-      });
+        var tmpResponse = await Task.Run(() => _templateRepository.GetTemplatesCategories(BaseServices.IsVisionSystem));
+        tmpResponse.TemplateCategories.ForEach(tc =>
+        {
+          _existingTemplateCategories.Add(tc);
+        });
+      }
+      catch (Exception ex)
+      {
+        _logger.Error(ex, "Unable to load template categories.");
+      }
     }
      
     private async void LoadExistingTemplatesAsync()
