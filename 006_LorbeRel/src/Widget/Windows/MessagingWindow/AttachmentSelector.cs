@@ -184,7 +184,7 @@ namespace TordeNia.Widget.MessagingWindow
             var dialogResult = patientCareSummaryWindow.ShowDialog();
             if (dialogResult == true)
             {
-                if (currentFileCount > maxFileCount)
+                if (currentFileCount + 1 > maxFileCount)
                 {
                     _userConfirmationProvider.ConfirmAsync(
                         OwningWindow,
@@ -229,6 +229,8 @@ namespace TordeNia.Widget.MessagingWindow
             if (result == true)
             {
                 SelfbookSlot = selfbookWindow.SelectedSlotType;
+                SelfbookAppointmentType = selfbookWindow.SelectedAppointmentType;
+                SelfbookRequestedClinicians = selfbookWindow.SelectedClinicians;
                 SelfbookAttachmentChanged?.Invoke(this, EventArgs.Empty);
             }
             else
