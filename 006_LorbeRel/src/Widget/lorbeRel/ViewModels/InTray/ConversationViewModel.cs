@@ -774,6 +774,9 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             catch (Exception ex)
             {
+                AssignViewModel.AssignViewRequestClose -= AssignViewModel_AssignViewRequestClose;
+                AssignViewModel.AssignViewAssignTriage -= AssignViewModel_AssignViewAssignTriage;
+                IsEditing = false;
                 _logger.Error(ex, ex.Message);
                 ShowError((int)ErrorReference.AssignConversation, ex);
             }
@@ -809,6 +812,8 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
             catch (Exception ex)
             {
+                IsAssigning = false;
+                IsEditing = false;
                 _logger.Error(ex, ex.Message);
                 ShowError((int)ErrorReference.AssignConversation, ex);
             }
