@@ -165,14 +165,25 @@ namespace TordeNia.Widget.ViewModels.InTray
             }
 
             IsBusyConversation = true;
+            var selectedConversation = _selectedConversation;
 
-            var conversation = await GetConversationDetailAsync(conversationId);
+            Common.Data.Conversation conversation;
+
+            try
+            {
+                conversation = await GetConversationDetailAsync(conversationId);
+            }
+            catch
+            {
+                IsBusyConversation = false;
+                throw;
+            }
 
             void updateConversation()
             {
                 IsBusyConversation = false;
-                _selectedConversation.Update(conversation);
-                _selectedConversation.AreMessagesShown = true;
+                selectedConversation.Update(conversation);
+                selectedConversation.AreMessagesShown = true;
 
                 SetViewState();
                 CommandManager.InvalidateRequerySuggested();
@@ -338,7 +349,7 @@ namespace TordeNia.Widget.ViewModels.InTray
         {
             get
             {
-                if (IsBusyConversation)
+                if (!IsBusyConversation && SelectedConversation != null)
                 {
                     return SelectedConversation.Attachments;
                 }
@@ -355,7 +366,7 @@ namespace TordeNia.Widget.ViewModels.InTray
         public ICommand RefreshConversationsCommand { get; }
         private bool CanExecuteCloseConversationCommand()
         {
-            if (IsBusyConversation && SelectedConversation != null)
+            if (!IsBusyConversation && SelectedConversation != null)
             {
                 return SelectedConversation.Status != ConversationStatus.Deleted;
             }
@@ -375,7 +386,7 @@ namespace TordeNia.Widget.ViewModels.InTray
 
         private bool CanExecuteReOpenConversationCommand()
         {
-            if (IsBusyConversation && SelectedConversation != null)
+            if (!IsBusyConversation && SelectedConversation != null)
             {
                 return SelectedConversation.Status == ConversationStatus.Deleted;
             }
@@ -450,15 +461,15 @@ namespace TordeNia.Widget.ViewModels.InTray
 
                 _dispatchProvider.TryInvoke(() =>
                 {
-                    var conversation = SelectedConversation;
+                    var conversation = Conversations.FirstOrDefault(c => string.Equals(c.ConversationId, request.ConversationId));
 
-                    conversation.RefreshMessageStatus(message);
+                    conversation?.RefreshMessageStatus(message);
                 });
             }
             catch (UpdateMessageStatusFailedException)
             {
                 _logger.LogError($"Failed to update message status of conversation {request.ConversationId}.");
-                SelectedConversation.ResetMessageStatus();
+                _dispatchProvider.TryInvoke(() => Conversations.FirstOrDefault(c => string.Equals(c.ConversationId, request.ConversationId))?.ResetMessageStatus());
                 throw;
             }
             finally
@@ -570,9 +581,19 @@ namespace TordeNia.Widget.ViewModels.InTray
         {
             IsUpdatingConversation = true;
 
-            var response = await GetConversationsAsync(MessageFilter, PageOperation.Add);
-            PopulateConversationList(response);
-            IsUpdatingConversation = false;
+            try
+            {
+                var response = await GetConversationsAsync(MessageFilter, PageOperation.Add);
+                PopulateConversationList(response);
+            }
+            catch (Exception ex)
+            {
+                ShowError((int)ErrorNumber.RefreshConversationsFailed, ex);
+            }
+            finally
+            {
+                IsUpdatingConversation = false;
+            }
         }
 
         private void OnClinicalSystemRunningStateChanged(ClinicalSystemRunningStateChangedEvent actionInfo)
