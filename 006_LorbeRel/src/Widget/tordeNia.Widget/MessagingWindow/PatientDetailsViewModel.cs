@@ -230,10 +230,20 @@ namespace TordeNia.Widget.MessagingWindow
         async Task ExecuteRefreshPatientDetailsAsync()
         {
             IsRefreshing = true;
-            await Task.Run(() => _buddyState.RefreshClinicalSystemState(true, System.Threading.CancellationToken.None)).ConfigureAwait(true);
-            await _patientDetailsSource.RefreshAsync(true).ConfigureAwait(true);
-            UpdatePatientDetalis();
-            IsRefreshing = false;
+            try
+            {
+                await Task.Run(() => _buddyState.RefreshClinicalSystemState(true, System.Threading.CancellationToken.None)).ConfigureAwait(true);
+                await _patientDetailsSource.RefreshAsync(true).ConfigureAwait(true);
+                UpdatePatientDetalis();
+            }
+            catch (Exception)
+            {
+                PatientNotInConnect?.Invoke(this, EventArgs.Empty);
+            }
+            finally
+            {
+                IsRefreshing = false;
+            }
         }
 
         private bool CanExecuteRefreshPatientDetails(object parameter)
