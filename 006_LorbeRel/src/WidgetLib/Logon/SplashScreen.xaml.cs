@@ -95,6 +95,7 @@ namespace TordeNia.Widget.Logon
                 else
                 {
                     Dispatcher.BeginInvoke((Action)HandleCouldNotContactServerMessage);
+                    StartTimer();
                 }
                 break;
 
