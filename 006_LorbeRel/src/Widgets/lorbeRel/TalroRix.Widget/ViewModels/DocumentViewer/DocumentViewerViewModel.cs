@@ -176,7 +176,7 @@ namespace TordeNia.Widget.ViewModels.DocumentViewer
             BitmapImage bitmap = new BitmapImage();
             bitmap.BeginInit();
             bitmap.CacheOption = BitmapCacheOption.OnLoad;
-            bitmap.UriSource = new Uri(ImageFilePath, UriKind.Relative);
+            bitmap.UriSource = new Uri(ImageFilePath, UriKind.RelativeOrAbsolute);
             bitmap.EndInit();
             ImageSource = bitmap;
         }
