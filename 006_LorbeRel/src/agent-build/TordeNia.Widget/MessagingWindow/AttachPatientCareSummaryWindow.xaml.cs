@@ -31,6 +31,7 @@ namespace TordeNia.Widget.MessagingWindow
 
         public async void RetrievePatientCareSummary()
         {
+            try
             { 
                 cancellationTokenSource = new System.Threading.CancellationTokenSource();
 
@@ -54,6 +55,10 @@ namespace TordeNia.Widget.MessagingWindow
                     }
                 }, cancellationTokenSource.Token);
             }     
+            catch (Exception ex)
+            {
+                MessageDialogs.DialogHandler.DisplayErrorMessage("Load", "Error", ex.ToString(), "", "", Window.GetWindow(this));
+            }
         }
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
