@@ -108,7 +108,7 @@ namespace TordeNia.Widget.InTray.Triage
 
         public bool IsAttachmentButtonEnabled => Attachments.Count(s => s.GetType() == typeof(FileAttachment)) < 50;
 
-        public bool IsNHSAdviceAttachmentButtonEnabled => !IsAttachmentButtonEnabled ? true : false;
+        public bool IsNHSAdviceAttachmentButtonEnabled => IsAttachmentButtonEnabled ? true : false;
 
         protected IClinicalSystemAdapter ClinicalSystem => _buddyState.ClinicalSystem;
 
