@@ -179,7 +179,8 @@ namespace TordeNia.Widget.InTray
 
             AssignViewAssignTriage?.Invoke(this, args);
             AssignCommentText = string.Empty;
-            SelectedItem = null;
+            _selectedItem = null;
+            OnPropertyChanged(nameof(SelectedItem));
         }
 
         private async Task ExecuteCancelEditCommand()
@@ -188,7 +189,8 @@ namespace TordeNia.Widget.InTray
 
             IsDropDownOpen = false;
             AssignCommentText = string.Empty;
-            SelectedItem = null;
+            _selectedItem = null;
+            OnPropertyChanged(nameof(SelectedItem));
         }
 
         private void ExecuteReset(object obj)
@@ -198,7 +200,8 @@ namespace TordeNia.Widget.InTray
 
         public void Reset()
         {
-            SelectedItem = null;
+            _selectedItem = null;
+            OnPropertyChanged(nameof(SelectedItem));
             SelectedItemText = null;
             OnPropertyChanged(nameof(CanExecuteAssign));
         }
@@ -264,6 +267,7 @@ namespace TordeNia.Widget.InTray
                 List<TriageEntity> _teams = new List<TriageEntity>();
                 List<TriageEntity> _users = new List<TriageEntity>();
 
+                if (Items.Teams != null)
                 foreach (Team team in Items.Teams)
                 {
                     if (team.Name.IndexOf(SelectedItemText, StringComparison.OrdinalIgnoreCase) >= 0)
@@ -289,6 +293,7 @@ namespace TordeNia.Widget.InTray
                     });
                 }
 
+                if (Items.Users != null)
                 foreach (User user in Items.Users)
                 {
                     if (user.Name.IndexOf(SelectedItemText, StringComparison.OrdinalIgnoreCase) >= 0)
