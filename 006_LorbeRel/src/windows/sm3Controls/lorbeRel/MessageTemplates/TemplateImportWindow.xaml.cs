@@ -112,6 +112,17 @@ namespace TordeNia.Widget.MessageTemplates
           while (!parser.EndOfData)
           {
             var fields = parser.ReadFields();
+            if (fields.Length < 6 || fields.Length <= Strings.MSG_TEMPLATE_DEFIN_VARIABLE_COLUMN)
+            {
+              Abort = true;
+              ListViewItem shortRow = new ListViewItem();
+              shortRow.Content = new Template();
+              shortRow.Foreground = System.Windows.Media.Brushes.Red;
+              shortRow.ToolTip = $"Warning Template Not Valid - Incorrect number of fields ({fields.Length}) - Should be 6-9";
+              lvTemplates.Items.Add(shortRow);
+              ID += 1;
+              continue;
+            }
             var errorMsgCellIssue = false;
             var errorMessage = new StringBuilder();
             // Name is column 0
