@@ -79,7 +79,9 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
         {
             var isGetPatientRecord = request.Function == SystmOneFunctions.GetPatientRecord;
 
-            return SendRequestImmediately<TFunctionParameters, TResponse>(request);
+            return isGetPatientRecord
+                ? SendRequestWithDelay<TFunctionParameters, TResponse>(request)
+                : SendRequestImmediately<TFunctionParameters, TResponse>(request);
         }
 
         private ClientIntegrationResponse<TResponse> SendRequestWithDelay<TFunctionParameters, TResponse>(ClientIntegrationRequest<TFunctionParameters> request)
@@ -130,6 +132,8 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
             }
             catch (Exception ex)
             {
+                _tcpClient?.Close();
+                _tcpClient = null;
                 throw ex;
             }
         }
