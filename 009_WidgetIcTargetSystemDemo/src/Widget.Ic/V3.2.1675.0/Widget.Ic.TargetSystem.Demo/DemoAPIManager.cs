@@ -16,6 +16,10 @@ namespace TordeNia.Widget.TargetSystems.Demo
             try
             {
                 //creating client object and connecting 
+                if (client != null)
+                {
+                    client.Dispose();
+                }
                 client = new SimpleTcpClient();
                 client.StringEncoder = Encoding.UTF8;
                 client.Delimiter = 0x13;
