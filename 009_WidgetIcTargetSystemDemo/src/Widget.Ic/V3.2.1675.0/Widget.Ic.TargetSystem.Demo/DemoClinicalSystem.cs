@@ -151,7 +151,7 @@ namespace TordeNia.Widget.TargetSystems.Demo
 
         public CALL_RESULT IsPatientStillInFocus(string patientID)
         {
-            CALL_RESULT result = CALL_RESULT.STILL_PATIENT_CONTEXT;
+            CALL_RESULT result = CALL_RESULT.NOT_CURRENT_PATIENT_CONTEXT;
             DemoAPIResponse dar = dam.GetDemoSystemPatientID();
             if (dar.CallResult == DEMO_RESULT.SUCCESS)
             {
@@ -172,7 +172,6 @@ namespace TordeNia.Widget.TargetSystems.Demo
         {
             GetDocumentResponse result = new GetDocumentResponse();
             result = dam.GetPatientAttachment(patientId, documentUid, WriteToPath);
-            result.CallResult = CALL_RESULT.SUCCESS;
             return result;
         }
 
