@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using TordeNia.Tests.Hosts;
 using TordeNia.Widget.DataAccess.Messaging;
@@ -34,6 +36,24 @@ namespace TordeNia.Tests.Messaging
 
             Assert.Equal(Path.Combine(_cache.AttachmentCacheFolder, "a-3002-1", "bp-readings.txt"), path);
             Assert.StartsWith("Morning 138/86", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public async Task AnAttachmentNamedLikeOneOfAnEarlierMessageIsDownloadedAsItsOwnFile()
+        {
+            string id;
+            lock (_hosts.Backend.Sync)
+            {
+                id = "a-" + _hosts.Backend.NewId();
+                _hosts.Backend.Items("attachments").Add(new JsonObject { ["id"] = id, ["messageId"] = "m-3009-1", ["fileName"] = "bp-readings.txt", ["content"] = Convert.ToBase64String(Encoding.UTF8.GetBytes("Morning 152/94")), ["expired"] = false });
+            }
+            var attachments = await SignInAsync();
+
+            var earlier = await attachments.GetAttachmentPathAsync(new GetMessageAttachmentRequest("bp-readings.txt", "a-3002-1", "m-3002-2", "2002"));
+            var later = await attachments.GetAttachmentPathAsync(new GetMessageAttachmentRequest("bp-readings.txt", id, "m-3009-1", "2002"));
+
+            Assert.StartsWith("Morning 138/86", File.ReadAllText(earlier));
+            Assert.Equal("Morning 152/94", File.ReadAllText(later));
         }
 
         [Fact]
