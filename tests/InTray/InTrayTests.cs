@@ -106,6 +106,15 @@ namespace TordeNia.Tests.InTray
         }
 
         [Fact]
+        public async Task AnAssignmentTheServerFailsComesBackAsAnError()
+        {
+            var (_, triage) = await SignInAsync();
+            _hosts.Backend.FailNext("/" + string.Format(_hosts.EndPoints.AssignConversationToTeam, "c-3004"), 503);
+
+            await Assert.ThrowsAnyAsync<Exception>(() => triage.AssignConversationToTeamAsync("c-3004", "11"));
+        }
+
+        [Fact]
         public async Task FilingAMessageInThePatientRecordIsRecordedOnTheMessage()
         {
             var (inTray, _) = await SignInAsync();
