@@ -105,6 +105,24 @@ namespace TordeNia.Tests.Clinical
         }
 
         [Fact]
+        public async Task FilesAMessageWithItsAttachmentAsANumberedElementOfTheConsultation()
+        {
+            var emisWeb = CreateEmisWeb();
+            emisWeb.GetSystemState();
+            var file = Path.Combine(_folder, "Results.pdf");
+            File.WriteAllBytes(file, new byte[] { 37, 80, 68, 70, 1 });
+            var request = new ClinicalSystemUpdateRequest(OpenPatient, PatientContactChannel.SMS, "Your results are attached", "m-3",
+                new[] { new AttachmentUploadRecord("Results.pdf", file) }, true, false, false, null);
+
+            Assert.True(await emisWeb.TryAddToClinicalRecordAsync(request));
+
+            var consultation = Assert.Single(_emisApiManager.GetPatientMedicalRecord(OpenPatient).patientType.Item);
+            var attachment = consultation.ElementList.Single(e => e.Item is AttachmentType);
+            Assert.Equal("Results.pdf", ((AttachmentType)attachment.Item).attachmentLabel);
+            Assert.Equal("1", attachment.SequenceNumber.value);
+        }
+
+        [Fact]
         public void AddsADocumentToTheRecordAndFetchesItBack()
         {
             var emisWeb = CreateEmisWeb();
