@@ -120,6 +120,21 @@ namespace TordeNia.Tests.InTray
             Assert.Equal(("m-3006-2", MessageFilingStatus.NotFiled), (message.Id, message.FilingStatus));
         }
 
+        [Fact]
+        public async Task AFilingWhoseAttachmentsTheBackendWillNotKeepDoesNotHoldUpTheFilingsQueuedAfterIt()
+        {
+            // the backend keeps the attachments of messages sent to patients only, not those of a patient's reply
+            var (writer, _, practiceId, filed) = await CreateWriterAsync(_hosts.Hosts.SystmOne.Port);
+            var attachments = new List<AttachmentUploadRecord> { new AttachmentUploadRecord("bp-readings.txt", System.IO.Path.Combine(_folder, "bp-readings.txt")) };
+            writer.Enqueue("m-3002-2", attachments, false, PatientContactChannel.SMS, new ClinicalSystemUpdateRequest("9434765870", PatientContactChannel.SMS,
+                "I will call the surgery this afternoon.", "m-3002-2", attachments, false, true, false, null), practiceId);
+            writer.Enqueue("m-3004-2", null, false, PatientContactChannel.SMS, new ClinicalSystemUpdateRequest(Patient, PatientContactChannel.SMS,
+                "Booked for Friday, thanks.", "m-3004-2", null, false, true, false, null), practiceId);
+
+            var message = await filed.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(("m-3004-2", MessageFilingStatus.Filed), (message.Id, message.FilingStatus));
+        }
+
         private static async Task WaitUntilAsync(Func<bool> condition)
         {
             for (var i = 0; i < 100 && !condition(); i++)
