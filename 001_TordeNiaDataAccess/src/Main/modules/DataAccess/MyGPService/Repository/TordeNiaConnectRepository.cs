@@ -37,7 +37,7 @@ namespace TordeNia.Widget.MyGPService.Repository
         private Dictionary<string, DateTime> CachedPracticeInfoResponseTimes
             = new Dictionary<string, DateTime>();
 
-        private readonly double _cacheValidity = (double)TimeSpan.FromSeconds(60).TotalMilliseconds;
+        private readonly double _cacheValidity = TimeSpan.FromSeconds(60).TotalMilliseconds;
 
         private Dictionary<string, UsersAndTeamsResponse> CachedUsersAndTeamsResponse
           = new Dictionary<string, UsersAndTeamsResponse>();
@@ -91,7 +91,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 				{
 					var errResponse = ex.Response;
 
-					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && errResponse == null)
+					if (ex.Status == WebExceptionStatus.ProtocolError && errResponse == null)
 					{
 						authenticationResponse.StatusCode = HttpStatusCode.Unauthorized;
 					}
@@ -99,15 +99,15 @@ namespace TordeNia.Widget.MyGPService.Repository
 					else if(errResponse != null)
 					{
 
-						if ((int)((HttpWebResponse)errResponse).StatusCode == 400)
+						if (((HttpWebResponse)errResponse).StatusCode == HttpStatusCode.BadRequest)
 						{
 							authenticationResponse.StatusCode = HttpStatusCode.BadRequest;
 						}
-						else if ((int)((HttpWebResponse)errResponse).StatusCode == 401)
+						else if (((HttpWebResponse)errResponse).StatusCode == HttpStatusCode.Unauthorized)
 						{
 							authenticationResponse.StatusCode = HttpStatusCode.Unauthorized;
 						}
-						else if ((int)((HttpWebResponse)errResponse).StatusCode == 404)
+						else if (((HttpWebResponse)errResponse).StatusCode == HttpStatusCode.NotFound)
 						{
 							authenticationResponse.StatusCode = HttpStatusCode.NotFound;
 						}
@@ -233,7 +233,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 				{
 					var response = ex.Response;
 
-					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && (response as HttpWebResponse)?.StatusCode != HttpStatusCode.NotFound)
+					if (ex.Status == WebExceptionStatus.ProtocolError && (response as HttpWebResponse)?.StatusCode != HttpStatusCode.NotFound)
 					{
 						result.StatusCode = HttpStatusCode.Unauthorized;
 					}
@@ -241,7 +241,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 					{
 						var statusCode = ((HttpWebResponse)response).StatusCode;
 
-						if ((int)statusCode == 404)
+						if (statusCode == HttpStatusCode.NotFound)
 						{
 							result.StatusCode = HttpStatusCode.NotFound;
 						}
@@ -298,13 +298,13 @@ namespace TordeNia.Widget.MyGPService.Repository
 				var err = errResponse != null ? new StreamReader(errResponse.GetResponseStream()).ReadToEnd() : null;
 				var response = ex.Response;
 
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && response == null)
+				if (ex.Status == WebExceptionStatus.ProtocolError && response == null)
 				{
 					addPatientResult.StatusCode = HttpStatusCode.Unauthorized;
 				}
 				else if(response != null)
 				{
-					if ((int)((HttpWebResponse)response).StatusCode == 400)
+					if (((HttpWebResponse)response).StatusCode == HttpStatusCode.BadRequest)
 					{
 						addPatientResult.StatusCode = HttpStatusCode.BadRequest;
 					}
@@ -383,7 +383,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			{
 				var response = ex.Response;
 
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && (response as HttpWebResponse)?.StatusCode != HttpStatusCode.NotFound)
+				if (ex.Status == WebExceptionStatus.ProtocolError && (response as HttpWebResponse)?.StatusCode != HttpStatusCode.NotFound)
 				{
 					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
@@ -391,7 +391,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 				{
 					var statusCode = ((HttpWebResponse)response).StatusCode;
 
-					if ((int)statusCode == 404)
+					if (statusCode == HttpStatusCode.NotFound)
 					{
 						result.StatusCode = HttpStatusCode.NotFound;
 					}
@@ -459,7 +459,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			}
 			catch (System.Net.WebException ex)
 			{
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && ex.Response == null)
+				if (ex.Status == WebExceptionStatus.ProtocolError && ex.Response == null)
 				{
 					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
@@ -496,7 +496,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 
 				catch (WebException ex)
 				{
-					if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && ex.Response == null) // HTTP error without a response
+					if (ex.Status == WebExceptionStatus.ProtocolError && ex.Response == null) // HTTP error without a response
 					{
 						result.StatusCode = HttpStatusCode.Unauthorized;
 					}
@@ -525,7 +525,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			}
 			catch (WebException ex)
 			{
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && ex.Response == null)
+				if (ex.Status == WebExceptionStatus.ProtocolError && ex.Response == null)
 				{
 					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
@@ -565,7 +565,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			}
 			catch (WebException ex)
 			{
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError && ex.Response == null)
+				if (ex.Status == WebExceptionStatus.ProtocolError && ex.Response == null)
 				{
 					result.StatusCode = HttpStatusCode.Unauthorized;
 				}
@@ -639,7 +639,7 @@ namespace TordeNia.Widget.MyGPService.Repository
 			catch (System.Net.WebException ex)
 			{
 				Logger.Error(ex, ex.Message, nameof(VersionCheck2));
-				if ((int)ex.Status == (int)WebExceptionStatus.ProtocolError)
+				if (ex.Status == WebExceptionStatus.ProtocolError)
 				{
 					response.StatusCode = HttpStatusCode.Forbidden;
 				}
