@@ -54,12 +54,12 @@ namespace TordeNia.Widget.DataAccess.InTray.Triage
 
             if (triageTypeFilter != TriageTypeFilter.All)
             {
-                triageItem = response.Items.Where(i => (int)i.Status == (int)statusFilter).Where(i => (int) i.Type == (int) triageTypeFilter).Select(i => i.Get()).ToArray();
+                triageItem = response.Items.Where(i => i.Status == statusFilter).Where(i => i.Type == triageTypeFilter).Select(i => i.Get()).ToArray();
 
             }
             else
             {
-               triageItem = response.Items.Where(i => (int)i.Status == (int)statusFilter).Select(i => i.Get()).ToArray();
+               triageItem = response.Items.Where(i => i.Status == statusFilter).Select(i => i.Get()).ToArray();
 
             }
             var data = new GetConversationResponse(triageItem, response.PageSize, response.PageCount);
