@@ -100,7 +100,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
             try
             {
                 ErrorInformation = "";
-                object InitialiseWithSystemInfoResult = _epa.InitialiseWithSystemInfo(applicationType, address, uci, volumeGroup, databaseName, supplierID,
+                _epa.InitialiseWithSystemInfo(applicationType, address, uci, volumeGroup, databaseName, supplierID,
                     out oCDB, out oProductName, out oProductVersion, out oLoginID, out oError, out oOutcome, out oSessionID);
             }
             catch
@@ -139,7 +139,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
 
             try
             {
-                object GetPatientIDResult = _epa.GetCurrentPatientID(SessionID, out PatientID, out oError,
+                _epa.GetCurrentPatientID(SessionID, out PatientID, out oError,
                     out oOutcome);
             }
             catch (System.Exception)
@@ -179,7 +179,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
 
             try
             {
-                object GetCurrentUserResult = _epa.GetCurrentUser(SessionID, out personType, out oError,
+                _epa.GetCurrentUser(SessionID, out personType, out oError,
                     out callOutcome);
             }
             catch
@@ -231,7 +231,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
             object callOutcome;
             try
             {
-                object GetCurrentOrganisationResult = _epa.GetCurrentOrganisation(SessionID, out organisationXMLInfo, out organisationError, out callOutcome);
+                _epa.GetCurrentOrganisation(SessionID, out organisationXMLInfo, out organisationError, out callOutcome);
             }
             catch
             {
@@ -259,7 +259,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
             object callOutcome;
             try
             {
-                object SwapPatientUsingPatientIDResult = _epa.SwapPatientUsingPatientID(SessionID, patientId, out oError, out callOutcome);
+                _epa.SwapPatientUsingPatientID(SessionID, patientId, out oError, out callOutcome);
             }
             catch
             {
@@ -284,7 +284,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
             int patientIDint = Convert.ToInt32(patientID);
             try
             {
-                object GetPatientMedicalRecordResult = _epa.GetPatientMedicalRecord(SessionID, patientIDint, out oPatientDemographic, out oError,
+                _epa.GetPatientMedicalRecord(SessionID, patientIDint, out oPatientDemographic, out oError,
                     out oOutcome);
             }
             catch (System.Exception criticalError)
@@ -390,7 +390,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
 
             try
             {
-                object GetAttachmentsResult = _epa.GetAttachmentsSummaryForPatientIDWithError(SessionID, patientId, out attachments, out errorCode,
+                _epa.GetAttachmentsSummaryForPatientIDWithError(SessionID, patientId, out attachments, out errorCode,
                     out callOutcome);
             }
             catch
@@ -446,7 +446,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
             object callOutcome;
             try
             {
-                object retrieveAlertCallResult = _epa.RetrieveAttachmentUsingPatientIDWithError(SessionID, patientId, documentId, out documentDataSection,
+                _epa.RetrieveAttachmentUsingPatientIDWithError(SessionID, patientId, documentId, out documentDataSection,
                     out attachmentError, out callOutcome);
             }
             catch
