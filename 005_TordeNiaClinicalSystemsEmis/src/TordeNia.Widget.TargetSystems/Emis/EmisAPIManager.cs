@@ -266,7 +266,7 @@ namespace TordeNia.Widget.TargetSystems.Emis
                 if (_isDisposed)
                 {
                     ErrorInformation = DisposedMessage;
-                    return SwapPatientResponse.Failure((EmisWebEnums.EMIS_SWAP_PATIENT_OUTCOME)EmisWebEnums.EMIS_SWAP_PATIENT_OUTCOME.OtherError, false);
+                    return SwapPatientResponse.Failure(EmisWebEnums.EMIS_SWAP_PATIENT_OUTCOME.OtherError, false);
                 }
                 else
                     throw;
