@@ -70,15 +70,15 @@ namespace TordeNia.Widget.TargetSystems.Emis
 
         private string GetString(SecureString ss)
         {
-            IntPtr mystring = new System.IntPtr();
+            IntPtr bstr = new System.IntPtr();
             try
             {
-                mystring = Marshal.SecureStringToBSTR(ss);
-                return Marshal.PtrToStringBSTR(mystring);
+                bstr = Marshal.SecureStringToBSTR(ss);
+                return Marshal.PtrToStringBSTR(bstr);
             }
             finally
             {
-                Marshal.ZeroFreeBSTR(mystring);
+                Marshal.ZeroFreeBSTR(bstr);
             }
         }
         /// <summary>
