@@ -68,8 +68,7 @@ namespace TordeNia.Widget.InTray.Triage
             {
                 if (_selectedItem != value)
                 {
-                    // ADO #797: On selection of the 'splitter' item
-                    //           do nothing.
+                    // On selection of the 'splitter' item do nothing.
                     if (value != null)
                     {
                         SetProperty(ref _selectedItem, value);
@@ -170,7 +169,7 @@ namespace TordeNia.Widget.InTray.Triage
 
             AssignViewAssignTriage?.Invoke(this, args);
 
-            // ADO # 188, Reset fields if assign is clicked
+            // Reset fields if assign is clicked
             AssignCommentText = string.Empty;
             _selectedItem = null;
             OnPropertyChanged(nameof(SelectedItem));
@@ -180,7 +179,7 @@ namespace TordeNia.Widget.InTray.Triage
         {
             AssignViewRequestClose?.Invoke(this, EventArgs.Empty);
 
-            // ADO #188, Reset fields if cancel is clicked
+            // Reset fields if cancel is clicked
             AssignCommentText = string.Empty;
             _selectedItem = null;
             OnPropertyChanged(nameof(SelectedItem));
