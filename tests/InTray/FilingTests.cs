@@ -18,7 +18,7 @@ using Xunit;
 namespace TordeNia.Tests.InTray
 {
     /// <summary>
-    /// Filing a message into the patient record (job 7) as the in-tray hands it on: ClinicalSystemBackgroundWriter keeps
+    /// Filing a message into the patient record as the in-tray hands it on: ClinicalSystemBackgroundWriter keeps
     /// the filing in its queue and, on its timer, writes it to the clinical system (SystmOne's stand-in, where
     /// patient 9434765919 of conversation c-3001 is open) or has the backend file it, and tells the backend.
     /// </summary>
