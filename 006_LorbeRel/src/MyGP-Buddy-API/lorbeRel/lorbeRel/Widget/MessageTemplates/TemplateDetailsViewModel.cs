@@ -774,14 +774,14 @@ namespace TordeNia.Widget.MessageTemplates
         {
             IsBusy = true;
 
-            var shurr = _improveWithAIWindowFactory();
-            shurr.SourceText = TemplateBody;
-            shurr.Owner = OwningWindow;
-            shurr.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
-            var result = shurr.ShowDialog();
+            var improveWithAIWindow = _improveWithAIWindowFactory();
+            improveWithAIWindow.SourceText = TemplateBody;
+            improveWithAIWindow.Owner = OwningWindow;
+            improveWithAIWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
+            var result = improveWithAIWindow.ShowDialog();
             if (result == true)
             {
-                TemplateBody = shurr.RewrittenText;
+                TemplateBody = improveWithAIWindow.RewrittenText;
             }
 
             IsBusy = false;
