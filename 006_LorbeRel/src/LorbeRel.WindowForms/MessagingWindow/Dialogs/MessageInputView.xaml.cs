@@ -76,14 +76,14 @@ namespace TordeNia.Widget.MessagingWindow
             decimal w = Convert.ToDecimal(-MessagePreviewPopup.Width - 40) / 96 * dpiX;
             decimal y = Convert.ToDecimal(-90) / 96 * dpiY;
 
-            CustomPopupPlacement[] ttplaces =
+            CustomPopupPlacement[] placements =
                 new CustomPopupPlacement[] {
                     // Per vertical / horizontal defaults,
                     new CustomPopupPlacement(new Point(Convert.ToDouble(x), Convert.ToDouble(y)), PopupPrimaryAxis.Vertical),
                     new CustomPopupPlacement(new Point(Convert.ToDouble(w), Convert.ToDouble(y)), PopupPrimaryAxis.Vertical),//default
                 };
 
-            return ttplaces;
+            return placements;
         }
 
         /// <summary>
