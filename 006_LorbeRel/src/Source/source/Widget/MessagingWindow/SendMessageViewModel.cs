@@ -147,43 +147,43 @@ namespace TordeNia.Widget.MessagingWindow
             AttachSelfbookLinkCommand = new RelayCommand(_ => ExecuteAttachLinkFromSelfbook(_));   
             ImproveWithAICommand = new RelayCommand(async _ =>
             {
-                string appealState = "";
+                string activityState = "";
                 try
                 {
-                    appealState = _logger.LogElementStartActivity(1070);
+                    activityState = _logger.LogElementStartActivity(1070);
                     await ImproveWithAI();
                 }
                 finally
                 {
-                    _logger.LogElementEndActivity(1070, appealState);
+                    _logger.LogElementEndActivity(1070, activityState);
                 }
             },
                 CanExecuteImproveWithAI);
             this.SendMessageCommand = new RelayCommand(async _ =>
             {
-                string appealState = "";
+                string activityState = "";
                 try
                 {
-                    appealState = _logger.LogElementStartActivity(1078);
+                    activityState = _logger.LogElementStartActivity(1078);
                     await ExecuteSendMessageAsync();
                 }
                 finally
                 {
-                    _logger.LogElementEndActivity(1078, appealState);
+                    _logger.LogElementEndActivity(1078, activityState);
                 }
             },
                 CanExecuteSendMessage);
             this.ScheduleMessageCommand = new RelayCommand(async _ =>
             {
-                string appealState = "";
+                string activityState = "";
                 try
                 {
-                    appealState = _logger.LogElementStartActivity(1084);
+                    activityState = _logger.LogElementStartActivity(1084);
                     await ExecuteScheduleMessageAsync();
                 }
                 finally
                 {
-                    _logger.LogElementEndActivity(1084, appealState);
+                    _logger.LogElementEndActivity(1084, activityState);
                 }
             }, 
                 CanExecuteSendMessageLater);
