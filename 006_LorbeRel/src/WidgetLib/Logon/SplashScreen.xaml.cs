@@ -56,11 +56,11 @@ namespace TordeNia.Widget.Logon
             yesCancelWindow.AddCancelButton(true);
             yesCancelWindow.Owner = this;
             bool? result = yesCancelWindow.ShowDialog();
-            bool? nullable1 = yesCancelWindow.GetUserInput();
-            if (nullable1.HasValue)
+            bool? userInput = yesCancelWindow.GetUserInput();
+            if (userInput.HasValue)
             {
-                nullable1 = yesCancelWindow.GetUserInput();
-                if (nullable1.GetValueOrDefault())
+                userInput = yesCancelWindow.GetUserInput();
+                if (userInput.GetValueOrDefault())
                 {
                     DialogResult = true;
                     Close();
