@@ -122,9 +122,9 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
                     using (var xmlReader = System.Xml.XmlReader.Create(ns))
                     {
                         var nodeType = xmlReader.MoveToContent();
-	                    using (var xmlReader2 = xmlReader.ReadSubtree())
+	                    using (var subtreeReader = xmlReader.ReadSubtree())
 	                    {
-		                    var response = (ClientIntegrationResponse<TResponse>)new XmlSerializer(typeof(ClientIntegrationResponse<TResponse>)).Deserialize(xmlReader2);
+		                    var response = (ClientIntegrationResponse<TResponse>)new XmlSerializer(typeof(ClientIntegrationResponse<TResponse>)).Deserialize(subtreeReader);
 		                    return response;
 	                    }
                     }
