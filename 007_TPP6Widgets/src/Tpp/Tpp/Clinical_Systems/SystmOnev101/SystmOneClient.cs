@@ -121,7 +121,7 @@ namespace TordeNia.Widget.TargetSystems.SystmOne
 
                     using (var xmlReader = System.Xml.XmlReader.Create(ns))
                     {
-                        var nodeType = xmlReader.MoveToContent();
+                        xmlReader.MoveToContent();
 	                    using (var subtreeReader = xmlReader.ReadSubtree())
 	                    {
 		                    var response = (ClientIntegrationResponse<TResponse>)new XmlSerializer(typeof(ClientIntegrationResponse<TResponse>)).Deserialize(subtreeReader);
