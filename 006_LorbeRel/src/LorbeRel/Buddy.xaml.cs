@@ -508,9 +508,9 @@ namespace TordeNia.Widget
                 {
                     window.Closing -= closingHandler;
 
-                    var croppedCallback = new Action(() => (window as Window).Close());
+                    var closedCallback = new Action(() => (window as Window).Close());
 
-                    Dispatcher.BeginInvoke(DispatcherPriority.Render, croppedCallback);
+                    Dispatcher.BeginInvoke(DispatcherPriority.Render, closedCallback);
                 }
                 else
                 {
