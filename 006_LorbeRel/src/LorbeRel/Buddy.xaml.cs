@@ -471,7 +471,7 @@ namespace TordeNia.Widget
                 {
                     window.Closing -= closingHandler;
 
-                    var closedCallback = new Action(() => (window as Window).Close());
+                    var closedCallback = new Action(() => window.Close());
 
                     Dispatcher.BeginInvoke(DispatcherPriority.Render, closedCallback);
                 }
@@ -508,7 +508,7 @@ namespace TordeNia.Widget
                 {
                     window.Closing -= closingHandler;
 
-                    var closedCallback = new Action(() => (window as Window).Close());
+                    var closedCallback = new Action(() => window.Close());
 
                     Dispatcher.BeginInvoke(DispatcherPriority.Render, closedCallback);
                 }
