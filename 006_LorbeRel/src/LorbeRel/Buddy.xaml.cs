@@ -536,14 +536,14 @@ namespace TordeNia.Widget
             newWindow.Show();
 
             var gap = Buddy_Window_Offset * scaleFactor;
-            var newTopPossibility = this.Top + this.ActualHeight + gap;
-            if (newTopPossibility + (newWindow.ActualHeight * scaleFactor) <= screenRectangle.Bottom)
+            var topBelow = this.Top + this.ActualHeight + gap;
+            if (topBelow + (newWindow.ActualHeight * scaleFactor) <= screenRectangle.Bottom)
                 // Aligns window underneath buddy
-                newWindow.Top = newTopPossibility;
+                newWindow.Top = topBelow;
             else
             {
-                var newTopPossibility2 = this.Top - (newWindow.ActualHeight * scaleFactor) - gap;
-                newWindow.Top = newTopPossibility2 >= screenRectangle.Top ? newTopPossibility2 : newTopPossibility;
+                var topAbove = this.Top - (newWindow.ActualHeight * scaleFactor) - gap;
+                newWindow.Top = topAbove >= screenRectangle.Top ? topAbove : topBelow;
             }
             if (this.Left - (newWindow.ActualWidth * scaleFactor) + this.ActualWidth <
                         screenRectangle.Left)
