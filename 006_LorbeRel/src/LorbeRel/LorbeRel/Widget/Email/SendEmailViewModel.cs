@@ -193,7 +193,7 @@ namespace TordeNia.Widget.Email
         {
             SendMessageParameters sendEmailParameters = (SendMessageParameters)sendMessageParams;
 
-            var psUrNumber = new ClinicalSystemPatientIdResponse(
+            var currentPatientId = new ClinicalSystemPatientIdResponse(
                 BuddyState.ClinicalSystem?.Patient != null ? CALL_RESULT.SUCCESSFUL : CALL_RESULT.FAILED,
                 BuddyState.ClinicalSystem?.Patient?.ClinicalSystemId, BuddyState.ClinicalSystemName);
 
@@ -210,7 +210,7 @@ namespace TordeNia.Widget.Email
             result.DoesPhoneNumberMatch = true;
             result.DoesEmailMatch = true;
             result.ClinicalSystemState = new ClinicalSystemStateResponse(BuddyState.ClinicalSystemState, BuddyState.ClinicalSystemName);
-            result.CurrentPatientId = psUrNumber;
+            result.CurrentPatientId = currentPatientId;
             result.RecipientIdentityText = sendEmailParameters.Recipient.DisplayName;
             result.Subject = sendEmailParameters.Subject;
             result.MessageType = MessageType.ClinicianToClinician;
