@@ -64,9 +64,9 @@ namespace TordeNia.Widget.MessagingWindow
             System.Threading.Thread.Sleep(333);
             var patientCareSummaryFetchTime = DateTime.Now.AddMilliseconds(9000);
 
-            var randValue = new Random();
+            var random = new Random();
 
-            var workingFileName = Path.Combine(_workFolder, string.Format(@"{0}.pdf", randValue.Next(100000, 999999)));
+            var workingFileName = Path.Combine(_workFolder, string.Format(@"{0}.pdf", random.Next(100000, 999999)));
 
             var retrieveSummary = false;
             var errorDetails = string.Empty;
