@@ -58,7 +58,7 @@ namespace TordeNia.Widget.MessagingWindow
             }
             if (!Directory.Exists(Path.Combine(_workFolder, instanceId.ToString())))
             {
-                DirectoryInfo di = Directory.CreateDirectory(Path.Combine(_workFolder, instanceId.ToString()));
+                Directory.CreateDirectory(Path.Combine(_workFolder, instanceId.ToString()));
             }
 
             System.Threading.Thread.Sleep(333);
@@ -135,7 +135,7 @@ namespace TordeNia.Widget.MessagingWindow
             {
                 if (!Directory.Exists(directory))
                 {
-                    DirectoryInfo di = Directory.CreateDirectory(directory);
+                    Directory.CreateDirectory(directory);
                 }
             }
             catch (Exception e)
