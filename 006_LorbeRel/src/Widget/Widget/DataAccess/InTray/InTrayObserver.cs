@@ -50,9 +50,9 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         public void Start()
         {
-            TimeSpan intrayPollIntervalx = TimeSpan.FromSeconds(_settingsProvider.IntrayPollingIntervalSeconds);
+            TimeSpan intrayPollInterval = TimeSpan.FromSeconds(_settingsProvider.IntrayPollingIntervalSeconds);
 
-            _timer.Set(TryRefreshAsync, TimeSpan.Zero, intrayPollIntervalx);
+            _timer.Set(TryRefreshAsync, TimeSpan.Zero, intrayPollInterval);
             _timer.Start();
         }
 
