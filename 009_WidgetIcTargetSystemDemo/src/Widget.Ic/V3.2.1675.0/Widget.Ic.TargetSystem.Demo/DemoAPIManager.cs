@@ -131,14 +131,14 @@ namespace TordeNia.Widget.TargetSystems.Demo
             var attachmentstrings = reply.MessageString.Trim().Split("|".ToCharArray());
             foreach(var str in attachmentstrings)
             {
-                var desections = str.Trim().Split(",".ToCharArray());
+                var fields = str.Trim().Split(",".ToCharArray());
                 Attachment a = new Attachment()
                 {
-                    DocumentUID = desections[0],
-                    FileName = desections[1],
-                    FileSize = desections[2],
-                    DateWritten = DateTime.Parse(desections[5]),
-                    Owner = desections[4]
+                    DocumentUID = fields[0],
+                    FileName = fields[1],
+                    FileSize = fields[2],
+                    DateWritten = DateTime.Parse(fields[5]),
+                    Owner = fields[4]
                 };
                 r.Attachments.Add(a);
             }
