@@ -129,9 +129,9 @@ namespace TordeNia.Widget.MessagingWindow
                 DialogResult = true;
                     Close();
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                MessageDialogs.DialogHandler.DisplayErrorMessage("Self-book link", xx.Message, xx.ToString(), string.Empty, string.Empty, this);
+                MessageDialogs.DialogHandler.DisplayErrorMessage("Self-book link", ex.Message, ex.ToString(), string.Empty, string.Empty, this);
             }
         }
 
