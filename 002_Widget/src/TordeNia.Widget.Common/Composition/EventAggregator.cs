@@ -33,11 +33,11 @@ namespace TordeNia.Widget.Common.Composition
                 return;
             }
 
-            var removed = subscribersDictionary.Remove(subscriber);
+            subscribersDictionary.Remove(subscriber);
 
             if (!subscribersDictionary.Any())
             {
-                var fixStyleToRemoveWarning = Subscriptions.Remove(eventKey);
+                Subscriptions.Remove(eventKey);
             }
         }
 
