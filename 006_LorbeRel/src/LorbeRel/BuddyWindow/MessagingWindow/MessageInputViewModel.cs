@@ -274,7 +274,7 @@ namespace TordeNia.Widget.MessagingWindow {
 			ValidateInput();
         }
 		public void DeleteAttachment(Guid id) {
-			var rv = Attachments.Remove(Attachments.Where(s => s.Id == id).First());
+			Attachments.Remove(Attachments.Where(s => s.Id == id).First());
 			OnPropertyChanged(nameof(HasAttachments));
 			OnPropertyChanged(nameof(FileAttachmentCount));
             OnPropertyChanged(nameof(TotalAttachmentCount));
