@@ -412,9 +412,9 @@ namespace TordeNia.Widget.Manager
             return response;
         }
 
-        public VersionCheckResponse VersionCheck2(string parm, string version)
+        public VersionCheckResponse VersionCheck2(string buddyRequest, string version)
         {
-            return _myGpRepository.VersionCheck2(parm, version);
+            return _myGpRepository.VersionCheck2(buddyRequest, version);
         }
 
         /// <summary>The read codes the practice files messages with.</summary>
