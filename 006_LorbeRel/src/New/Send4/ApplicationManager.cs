@@ -429,10 +429,9 @@ namespace TordeNia.Widget.Manager
         {
             SecureString s = new SecureString();
 
-            string buffer = inbound;
-            for (int lp = 0; lp < buffer.Length; lp++)
+            for (int lp = 0; lp < inbound.Length; lp++)
             {
-                char c = buffer[lp];
+                char c = inbound[lp];
                 s.AppendChar(c);
             }
 
