@@ -124,20 +124,15 @@ namespace TordeNia.Widget.InTray
             {
                 if (Items.Teams.Count > 0)
                 {
-                    ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
-
-                    TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
-                    assignToObservableCollection.Add(cat1);
+                    TriageUsersAndTeams.Add(new TriageEntityCategory() { CategoryName = "Assign to" });
 
                     foreach (Team team in Items.Teams)
                     {
-                        ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
-
                         TriageEntity entity = new TriageEntity();
                         entity.Name = team.Name;
                         entity.Id = team.Id;
                         entity.IsTeam = true;
-                        assignToObservableCollection2.Add(entity);
+                        TriageUsersAndTeams.Add(entity);
                     }
                 }
             }
@@ -146,19 +141,14 @@ namespace TordeNia.Widget.InTray
             {
                 if (Items.Users.Count > 0)
                 {
-                    ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
-
-                    TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
-                    assignToObservableCollection.Add(cat1);
+                    TriageUsersAndTeams.Add(new TriageEntityCategory() { CategoryName = "Assign to" });
 
                     foreach (User userRef in Items.Users)
                     {
-                        ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
-
                         TriageEntity entity = new TriageEntity();
                         entity.Name = userRef.Name;
                         entity.Id = userRef.Id;
-                        assignToObservableCollection2.Add(entity);
+                        TriageUsersAndTeams.Add(entity);
                     }
                 }
             }
@@ -223,20 +213,15 @@ namespace TordeNia.Widget.InTray
                 {
                     if (Items.Teams.Count > 0)
                     {
-                        ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
-
-                        TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
-                        assignToObservableCollection.Add(cat1);
+                        TriageUsersAndTeams.Add(new TriageEntityCategory() { CategoryName = "Assign to" });
 
                         Items.Teams.ForEach(item =>
                         {
-                            ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
-
                             TriageEntity entity = new TriageEntity();
                             entity.Name = item.Name;
                             entity.Id = item.Id;
                             entity.IsTeam = true;
-                            assignToObservableCollection2.Add(entity);
+                            TriageUsersAndTeams.Add(entity);
                         });
                     }
                 }
@@ -245,19 +230,14 @@ namespace TordeNia.Widget.InTray
                 {
                     if (Items.Users.Count > 0)
                     {
-                        ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
-
-                        TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
-                        assignToObservableCollection.Add(cat1);
+                        TriageUsersAndTeams.Add(new TriageEntityCategory() { CategoryName = "Assign to" });
 
                         Items.Users.ForEach(item =>
                         {
-                            ObservableCollection<ITriageEntity> assignToObservableCollection2 = TriageUsersAndTeams;
-
                             TriageEntity entity = new TriageEntity();
                             entity.Name = item.Name;
                             entity.Id = item.Id;
-                            assignToObservableCollection2.Add(entity);
+                            TriageUsersAndTeams.Add(entity);
                         });
                     }
                 }
@@ -282,10 +262,7 @@ namespace TordeNia.Widget.InTray
 
                 if (_teams.Count > 0)
                 {
-                    ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
-
-                    TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
-                    assignToObservableCollection.Add(cat1);
+                    TriageUsersAndTeams.Add(new TriageEntityCategory() { CategoryName = "Assign to" });
 
                     _teams.ForEach(ti => 
                     { 
@@ -307,10 +284,7 @@ namespace TordeNia.Widget.InTray
 
                 if (_users.Count > 0)
                 {
-                    ObservableCollection<ITriageEntity> assignToObservableCollection = TriageUsersAndTeams;
-
-                    TriageEntityCategory cat1 = new TriageEntityCategory() { CategoryName = "Assign to" };
-                    assignToObservableCollection.Add(cat1);
+                    TriageUsersAndTeams.Add(new TriageEntityCategory() { CategoryName = "Assign to" });
 
                     _users.ForEach(ti =>
                     {
