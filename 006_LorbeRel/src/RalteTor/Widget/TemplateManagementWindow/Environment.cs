@@ -5,20 +5,20 @@ namespace TordeNia.Widget.MessageTemplates
     /// </summary>
     public static class Environment
     {
-        public const string Obsolt_TemplateExitUnsavedChangesQuestion = "The template has unsaved changes. Do you want to leave it without saving?";
-        public const string Obsolt_TemplateSelectUnsavedChangesWarning = "Leave without saving";
+        public const string TemplateExitUnsavedChangesQuestion = "The template has unsaved changes. Do you want to leave it without saving?";
+        public const string TemplateSelectUnsavedChangesWarning = "Leave without saving";
 
-        public const string Obsolt_Tag_PatientTitleName = "[name]";
-        public const string Obsolt_Tag_PatientTitleNameDesc = "The patient's name";
-        public const string Obsolt_Tag_AppointmentDate = "[datetime]";
-        public const string Obsolt_Tag_AppointmentDateDesc = "The date";
-        public const string Obsolt_Tag_AppointmentTime = "[session]";
-        public const string Obsolt_Tag_AppointmentTimeDesc = "The session";
-        public const string Obsolt_Tag_AppointmentReason = "[gpname]";
-        public const string Obsolt_Tag_AppointmentReasonDesc = "The patient's GP";
-        public const string Obsolt_Tag_AppointmentDuration = "[practicename]";
-        public const string Obsolt_Tag_AppointmentDurationDesc = "The practice's name";
-        public const string Obsolt_Tag_PatientQuestionnaireDetails = "[phonenumber]";
-        public const string Obsolt_Tag_CreateableOnSend = "The number to call, filled in when the message is sent";
+        public const string Tag_Name = "[name]";
+        public const string Tag_NameDesc = "The patient's name";
+        public const string Tag_DateTime = "[datetime]";
+        public const string Tag_DateTimeDesc = "The date";
+        public const string Tag_Session = "[session]";
+        public const string Tag_SessionDesc = "The session";
+        public const string Tag_GpName = "[gpname]";
+        public const string Tag_GpNameDesc = "The patient's GP";
+        public const string Tag_PracticeName = "[practicename]";
+        public const string Tag_PracticeNameDesc = "The practice's name";
+        public const string Tag_PhoneNumber = "[phonenumber]";
+        public const string Tag_PhoneNumberDesc = "The number to call, filled in when the message is sent";
     }
 }

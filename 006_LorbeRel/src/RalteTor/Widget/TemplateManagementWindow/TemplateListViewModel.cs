@@ -281,7 +281,7 @@ namespace TordeNia.Widget.MessageTemplates
             }
             else if (oldValue is MessageTemplateViewModel lastSelectedItem && lastSelectedItem.IsEdited)
             {
-                if (await _userConfirmationProvider.ConfirmAsync(this, Environment.Obsolt_TemplateExitUnsavedChangesQuestion, Environment.Obsolt_TemplateSelectUnsavedChangesWarning, "Cancel"))
+                if (await _userConfirmationProvider.ConfirmAsync(this, Environment.TemplateExitUnsavedChangesQuestion, Environment.TemplateSelectUnsavedChangesWarning, "Cancel"))
                 {
                     RaiseTemplateChanged(value as MessageTemplateViewModel);
                 }

@@ -27,12 +27,12 @@ namespace TordeNia.Widget.MessageTemplates
         private void InitialiseTags()
         {
             var tags = new List<TemplateTag>();
-            tags.Add(new TemplateTag { Name = Environment.Obsolt_Tag_PatientTitleName, Description = Environment.Obsolt_Tag_PatientTitleNameDesc });
-            tags.Add(new TemplateTag { Name = Environment.Obsolt_Tag_AppointmentDate, Description = Environment.Obsolt_Tag_AppointmentDateDesc });
-            tags.Add(new TemplateTag { Name = Environment.Obsolt_Tag_AppointmentTime, Description = Environment.Obsolt_Tag_AppointmentTimeDesc });
-            tags.Add(new TemplateTag { Name = Environment.Obsolt_Tag_AppointmentReason, Description = Environment.Obsolt_Tag_AppointmentReasonDesc });            
-            tags.Add(new TemplateTag { Name = Environment.Obsolt_Tag_AppointmentDuration, Description = Environment.Obsolt_Tag_AppointmentDurationDesc });
-            tags.Add(new TemplateTag { Name = Environment.Obsolt_Tag_PatientQuestionnaireDetails, Description = Environment.Obsolt_Tag_CreateableOnSend });
+            tags.Add(new TemplateTag { Name = Environment.Tag_Name, Description = Environment.Tag_NameDesc });
+            tags.Add(new TemplateTag { Name = Environment.Tag_DateTime, Description = Environment.Tag_DateTimeDesc });
+            tags.Add(new TemplateTag { Name = Environment.Tag_Session, Description = Environment.Tag_SessionDesc });
+            tags.Add(new TemplateTag { Name = Environment.Tag_GpName, Description = Environment.Tag_GpNameDesc });            
+            tags.Add(new TemplateTag { Name = Environment.Tag_PracticeName, Description = Environment.Tag_PracticeNameDesc });
+            tags.Add(new TemplateTag { Name = Environment.Tag_PhoneNumber, Description = Environment.Tag_PhoneNumberDesc });
             _templateTags = tags;
         }
     }
