@@ -15,16 +15,16 @@ namespace TordeNia.Widget.MessagingWindow
     {
         private const string strNotificationSentBy = "The message will be sent by text message to";
         private const string strNotificationSentByEmail = "The message will be sent by email to";
-        private const string strPatientWillBePhoned = "The message will be sent to the patient's NHS App";
-        private const string strForInPerson = "text message";
+        private const string strNotificationSentByNhsApp = "The message will be sent to the patient's NHS App";
+        private const string strTextMessage = "text message";
         private const string strEmail = "email";
         private const string strNotification = "NHS App notification";
-        private const string strTheRequestWillNotPromptMessageCC = "The patient has not consented to messages; the {0} will not ask them to reply.";
+        private const string strPatientHasNotConsented = "The patient has not consented to messages; the {0} will not ask them to reply.";
         private const string strTheirPhoneNumberDoesNotMatch = "The mobile number differs from the one held in {0}.";
         private const string strTheirEmailAddressDoesNotMatch = "The email address differs from the one held in {0}.";
         private const string strPatientIdNotFound = "The patient could not be found in {0}.";
         private const string strPatientIdsInSOEAndEmisDoNotMatch = "The patient open in {0} is not the recipient of this message.";
-        private const string strZAttachedFileWillBeSent = "The attached files will be sent to the patient.";
+        private const string strAttachedFilesWillBeSent = "The attached files will be sent to the patient.";
         private const string strApiFailureAccessDeniedToPatientRecord = "{0} denied access to the patient's record.";
         private const string strApiFailureBuddyCanOnlyPushFilesWhenSOEIsOpen = "Files can only be saved to the record while {0} is open.";
         private const string strApiFailurePatientNotFound = "The patient was not found in {0}.";
@@ -86,9 +86,9 @@ namespace TordeNia.Widget.MessagingWindow
                     case PatientContactChannel.Email:
                         return strNotificationSentByEmail;
                     case PatientContactChannel.NHSApp:
-                        return strPatientWillBePhoned;
+                        return strNotificationSentByNhsApp;
                     default:
-                        return strForInPerson;
+                        return strTextMessage;
                 }
             }
         }
@@ -100,13 +100,13 @@ namespace TordeNia.Widget.MessagingWindow
                 switch (PatientContactChannel)
                 {
                     case PatientContactChannel.SMS:
-                        return strForInPerson;
+                        return strTextMessage;
                     case PatientContactChannel.Email:
                         return strEmail;
                     case PatientContactChannel.NHSApp:
                         return strNotification;
                     default:
-                        return strForInPerson;
+                        return strTextMessage;
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace TordeNia.Widget.MessagingWindow
 
             Warnings.Add(new RichText
             {
-                TemplateKey = strTheRequestWillNotPromptMessageCC,
+                TemplateKey = strPatientHasNotConsented,
                 Params = new[] { PatientContactChannelShortText }
             });
         }
@@ -206,7 +206,7 @@ namespace TordeNia.Widget.MessagingWindow
 
             Warnings.Add(new RichText
             {
-                TemplateKey = strZAttachedFileWillBeSent
+                TemplateKey = strAttachedFilesWillBeSent
             });
         }
 
