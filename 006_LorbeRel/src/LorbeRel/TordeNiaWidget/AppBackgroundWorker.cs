@@ -81,7 +81,7 @@ namespace TordeNia.Widget
             catch (Exception ex)
             {
                 _logger.Error(ex, "exception in do work", "Do_Work");
-                System.Windows.Application.Current.Dispatcher.Invoke(() => MessageBox.Show(string.Format("{0}:{1}", TordeNia.ClinicalSystems.Tpp.TordeNiaLanguage.AppBackForeSystem, AppConstants.ApplicationName), TordeNia.ClinicalSystems.Tpp.TordeNiaLanguage.ClosingProblems));
+                System.Windows.Application.Current.Dispatcher.Invoke(() => MessageBox.Show(string.Format("{0}:{1}", TordeNia.ClinicalSystems.Tpp.TordeNiaLanguage.StoppedFollowingClinicalSystem, AppConstants.ApplicationName), TordeNia.ClinicalSystems.Tpp.TordeNiaLanguage.ClosingProblems));
             }
         }
 

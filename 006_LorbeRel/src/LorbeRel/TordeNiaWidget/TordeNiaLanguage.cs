@@ -5,7 +5,7 @@ namespace TordeNia.ClinicalSystems.Tpp
     /// </summary>
     public static class TordeNiaLanguage
     {
-        public const string AppBackForeSystem = "The toolbar stopped following the clinical system and will close. Please start it again";
+        public const string StoppedFollowingClinicalSystem = "The toolbar stopped following the clinical system and will close. Please start it again";
 
         public const string ClosingProblems = "Closing problems";
     }
