@@ -15,6 +15,6 @@ namespace TordeNia.Common.GlobalConstants
 
         public const string LogsSent = "Logs sent";
 
-        public const string YouWillSoonBeHandsFreeWait = "Our support team will be in touch soon.";
+        public const string SupportWillBeInTouch = "Our support team will be in touch soon.";
     }
 }

@@ -407,7 +407,7 @@ namespace TordeNia.Widget.Diagnostics
                 return;
             }
 
-            DialogHandler.DisplayInformationMessage($"{AppStrings.LogsSent}.                     {AppStrings.YouWillSoonBeHandsFreeWait}",
+            DialogHandler.DisplayInformationMessage($"{AppStrings.LogsSent}.                     {AppStrings.SupportWillBeInTouch}",
                 OwningWindow,
                 DisplayMessageType.Success);
         }
