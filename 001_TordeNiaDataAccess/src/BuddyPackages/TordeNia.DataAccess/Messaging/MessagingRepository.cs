@@ -400,7 +400,7 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
             var response = new HttpResult<SaveToPatientRecordResponse>();
             response.Error = e;
 
-            response.StatusCode = ConvertFromSwiftToHttpCode(e);
+            response.StatusCode = GetHttpStatusCode(e);
             return response;
         }
         catch (Exception e)
@@ -441,7 +441,7 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
             var response = new HttpResult<SaveToPatientRecordResponse>();
             response.Error = e;
 
-            response.StatusCode = ConvertFromSwiftToHttpCode(e);
+            response.StatusCode = GetHttpStatusCode(e);
             return response;
         }
         catch (Exception e)
@@ -452,7 +452,7 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
         }
     }
 
-    private static HttpStatusCode ConvertFromSwiftToHttpCode(SendMessageException exception)
+    private static HttpStatusCode GetHttpStatusCode(SendMessageException exception)
     {
         return exception.StatusCode != 0 ? exception.StatusCode : HttpStatusCode.InternalServerError;
     }
