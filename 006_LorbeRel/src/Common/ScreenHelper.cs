@@ -32,7 +32,7 @@ namespace TordeNia.Widget.Common
                     x: (pixelBounds.Left * 96) / dpiX,
                     y: (pixelBounds.Top * 96) / dpiY,
                     width: (pixelBounds.Width * 96) / dpiX,
-                    height: (double)((pixelBounds.Height * 96) / dpiY)
+                    height: (pixelBounds.Height * 96) / dpiY
             );
             return bounds;
         }
