@@ -35,7 +35,7 @@ namespace TordeNia.Widget.ValidationRules
 		/// </summary>
 		public object Data
 		{
-			get { return (object)GetValue(DataProperty); }
+			get { return GetValue(DataProperty); }
 			set { SetValue(DataProperty, value); }
 		}
 		#endregion
