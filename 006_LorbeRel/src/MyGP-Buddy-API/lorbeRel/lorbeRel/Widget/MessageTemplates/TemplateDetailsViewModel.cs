@@ -443,7 +443,7 @@ namespace TordeNia.Widget.MessageTemplates
             {
                 SetProperty(ref _selectedQuestionnaire, value);
 
-                if ((object)value != null)
+                if (value != null)
                 {
                     IncludeSelfbook = true;
                 }
