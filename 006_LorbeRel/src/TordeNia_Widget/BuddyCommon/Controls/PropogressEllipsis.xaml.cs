@@ -26,7 +26,7 @@ public class PropgressEllipsis : UserControl, IComponentConnector
             return;
         this._contentLoaded = true;
         Uri resourceLocator = new Uri("BuddyCommon/Controls/PropogressEllipsis.xaml", UriKind.Relative);
-        Application.LoadComponent((object) this, resourceLocator);
+        Application.LoadComponent(this, resourceLocator);
     }
 
     [DebuggerNonUserCode]
