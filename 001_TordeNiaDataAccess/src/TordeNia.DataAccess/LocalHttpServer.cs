@@ -74,7 +74,7 @@ namespace TordeNia.DataAccess.Http
         public async void SendData(string httpResponse)
         {
             var bytes = Encoding.UTF8.GetBytes(httpResponse);
-            var sentBytes = clientSocket.Send(bytes);
+            clientSocket.Send(bytes);
             clientSocket.Shutdown(SocketShutdown.Both);
             clientSocket.Close();
         }
