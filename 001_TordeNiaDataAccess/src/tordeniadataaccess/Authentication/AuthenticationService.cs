@@ -108,7 +108,7 @@ namespace TordeNia.DataAccess.Authentication
                 httpClient.BaseAddress = new System.Uri(servicesUrl + _endPoints.DeleteAuthToken);
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Add("login-token-header", "login-token-prefix" + loginToken);
-                var response = await httpClient.GetAsync(servicesUrl + _endPoints.DeleteAuthToken + "/logout?userReference=" + userReference);
+                await httpClient.GetAsync(servicesUrl + _endPoints.DeleteAuthToken + "/logout?userReference=" + userReference);
             }
         }
     
