@@ -28,7 +28,7 @@ namespace TordeNia.Widget.Common.Logging
         public void ShutdownAllLogging()
         {
             LogManager.Shutdown();
-            IDisposable d = LogManager.DisableLogging();
+            LogManager.DisableLogging();
         }
     }
 }
