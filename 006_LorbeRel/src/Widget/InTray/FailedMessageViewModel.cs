@@ -492,7 +492,7 @@ namespace TordeNia.Widget.InTray.FailedMessages
          IsInputEnabled = false;
          try
          {
-            ToggleFailedMessageResult toggleFailedMessageResult = await _orchestrator.ToggleFailedMessageStatusAsync(ConversationId);
+            await _orchestrator.ToggleFailedMessageStatusAsync(ConversationId);
          }
          catch (Exception ex)
          {
