@@ -127,7 +127,7 @@ namespace TordeNia.Widget.Video
             }
             catch (SendMessageException ex)
             {
-                if ((int)ex.StatusCode == 400)
+                if (ex.StatusCode == System.Net.HttpStatusCode.BadRequest)
                 {
                     ShowInviteNotSent();
                 }
