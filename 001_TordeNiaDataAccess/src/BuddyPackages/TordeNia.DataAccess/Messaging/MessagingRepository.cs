@@ -471,15 +471,15 @@ public class MessagingRepository : HttpRepositoryBase, IMessagingRepository
 
     private DateTime? ConvertToLondonTime(DateTime dateTime)
     {
-        var pacificTimeZone = FindLondonTimeZone();
-        var pacificTime = new DateTimeOffset(dateTime, pacificTimeZone.GetUtcOffset(dateTime));
-        return pacificTime.UtcDateTime;
+        var londonTimeZone = FindLondonTimeZone();
+        var londonTime = new DateTimeOffset(dateTime, londonTimeZone.GetUtcOffset(dateTime));
+        return londonTime.UtcDateTime;
     }
 
     private string ConvertToLondonTimeAsString(DateTime dateTime)
     {
-        var pacificTimeZone = FindLondonTimeZone();
-        var pacificTime = new DateTimeOffset(dateTime, pacificTimeZone.GetUtcOffset(dateTime));
-        return pacificTime.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffffffK");
+        var londonTimeZone = FindLondonTimeZone();
+        var londonTime = new DateTimeOffset(dateTime, londonTimeZone.GetUtcOffset(dateTime));
+        return londonTime.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffffffK");
     }
 }
