@@ -191,10 +191,17 @@ namespace TordeNia.Widget.DataAccess.InTray
 
         private async Task<IGetConversationsResponse> GetCurrentPatientConversationsAsync(ConversationStatusFilter statusFilter, ConversationExtendedFilter extendedFilter, int page)
         {
-            var response = await GetAllConversationsAsync(statusFilter, ConversationTypeFilter.All, extendedFilter, page);
-            var patientId = _buddyState.CurrentPatient?.PatientId;
+            var response = await GetAllConversationsAsync(statusFilter, ConversationTypeFilter.All, extendedFilter, 1);
+            var conversations = response.Conversations.ToList();
+            for (var next = 2; next <= response.PageCount; next++)
+            {
+                conversations.AddRange((await GetAllConversationsAsync(statusFilter, ConversationTypeFilter.All, extendedFilter, next)).Conversations);
+            }
 
-            return new GetConversationResponse(response.Conversations.Where(c => ((ConversationSummary)c).PatientConnectId == patientId), response.PageSize, response.PageCount);
+            var patientId = _buddyState.CurrentPatient?.PatientId;
+            var patientConversations = conversations.Where(c => ((ConversationSummary)c).PatientConnectId == patientId).ToList();
+
+            return new GetConversationResponse(patientConversations.Skip((page - 1) * response.PageSize).Take(response.PageSize), response.PageSize, (patientConversations.Count + response.PageSize - 1) / response.PageSize);
         }
 
         public Task<int> UnreadMessageCount()
