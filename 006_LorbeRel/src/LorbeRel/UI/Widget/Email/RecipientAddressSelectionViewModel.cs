@@ -153,9 +153,9 @@ namespace TordeNia.Widget.Email
         /// </summary>
         public void Reset()
         {
+            SelectedRecipient = null;
             SelectedItem = null;
             SelectedRecipientText = null;
-            SelectedRecipient = null;
             templateReset?.Invoke(this, EventArgs.Empty);
         }
 
