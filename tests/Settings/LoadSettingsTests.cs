@@ -23,5 +23,14 @@ namespace TordeNia.Tests.Settings
             Assert.Equal(settings.InstallerHostName, settings.DeviceId);
             Assert.Null(ConfigurationManagerWrapper.AppSetting(SettingType.LoggedInUserDetails.ToString()));
         }
+
+        [Fact]
+        public void ThePatientListOpensAtItsOwnAddressAndNotAtTheHelpPage()
+        {
+            var settings = new SettingsManager();
+
+            Assert.Equal("http://127.0.0.1:5080/patient-list", settings.PatientListUrl + AppConstants.Buddy_Remote_Url_Patient_List);
+            Assert.NotEqual(settings.BuddyHelpUrl, settings.PatientListUrl);
+        }
     }
 }

@@ -102,7 +102,7 @@ namespace TordeNia.Widget
 
         public string BuddyHelpUrl => ConfigurationManagerWrapper.AppSetting("BuddyHelpUrl");
 
-        public string PatientListUrl => ConfigurationManagerWrapper.AppSetting("BuddyHelpUrl");
+        public string PatientListUrl => ConfigurationManagerWrapper.AppSetting("PatientListUrl");
 
         public string NHSServiceFinderUrl => ConfigurationManagerWrapper.AppSetting("NHSServiceFinderUrl");
 
