@@ -270,6 +270,8 @@ namespace TordeNia.Widget.InTray.Triage
                 IsTriageNotificationError = true;
             }
 
+            return false;
+
             return await _userConfirmationProvider.ShowConfirmationAsync(OwningWindow,
                 patientDetails is IPatientPreferredContactMethodDetails details &&
                 details.TriageConnectPreferPhone
