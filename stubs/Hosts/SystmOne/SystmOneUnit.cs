@@ -179,7 +179,7 @@ namespace Hosts.SystmOne
         private XElement Patient(string nhsNumber) =>
             _unit.Elements("Patient").FirstOrDefault(p => (string)p.Attribute("NHSNumber") == nhsNumber);
 
-        private static string NhsNumber(XElement parameters) => (string)parameters.Element("Identity")?.Element("NhsNumber");
+        private static string NhsNumber(XElement parameters) => (string)parameters.Element("Identity")?.Element("NHSNumber");
 
         private static XElement Identity(string nhsNumber) => new XElement("Identity", new XElement("NHSNumber", nhsNumber));
 

@@ -1,3 +1,5 @@
+using System.Xml.Serialization;
+
 namespace TordeNia.Widget.TargetSystems.SystmOne.Request
 {
 	/// <summary>
@@ -8,6 +10,7 @@ namespace TordeNia.Widget.TargetSystems.SystmOne.Request
 		/// <summary>
 		/// Gets/sets the NHS Number
 		/// </summary>
+		[XmlElement("NHSNumber")]
 		public string NhsNumber { get; set; }
 	}
 }
