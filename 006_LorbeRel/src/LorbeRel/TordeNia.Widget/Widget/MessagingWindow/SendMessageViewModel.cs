@@ -58,14 +58,20 @@ namespace TordeNia.Widget.MessagingWindow
                         this.IsSending = false;
                         _dispatchProvider.Invoke(async () =>
                         {
-                            await _userConfirmationProvider.ShowUserConfirmation
+                            if (await _userConfirmationProvider.ShowUserConfirmation
                             (
                                 this,
                                 Strings.RetryMessageToOtherOptions_Question,
                                 Strings.SendMessageFailed_Caption
-                            );
+                            ))
+                            {
+                                await ResendMessage();
+                            }
+                            else
+                            {
+                                this.CloseMessageWindow(this);
+                            }
                         });
-                        this.CloseMessageWindow(this);
                         break;
 
                     case (MessageDeliveryStatus.ProviderException):
@@ -73,14 +79,20 @@ namespace TordeNia.Widget.MessagingWindow
                         this.IsSending = false;
                         _dispatchProvider.Invoke(async () =>
                         {
-                            await _userConfirmationProvider.ShowUserConfirmation
+                            if (await _userConfirmationProvider.ShowUserConfirmation
                             (
                                 this,
                                 Strings.MessageProviderError_Question,
                                 Strings.SendMessageFailed_Caption
-                            );
+                            ))
+                            {
+                                await ResendMessage();
+                            }
+                            else
+                            {
+                                this.CloseMessageWindow(this);
+                            }
                         });
-                        this.CloseMessageWindow(this);
                         break;
 
                     case (MessageDeliveryStatus.Rejected):
@@ -88,14 +100,20 @@ namespace TordeNia.Widget.MessagingWindow
                         this.IsSending = false;
                         _dispatchProvider.Invoke(async () =>
                         {
-                            await _userConfirmationProvider.ShowUserConfirmation
+                            if (await _userConfirmationProvider.ShowUserConfirmation
                             (
                                 this,
                                 Strings.ConfirmResendMessage_Question,
                                 Strings.SendMessageFailed_Caption
-                            );
+                            ))
+                            {
+                                await ResendMessage();
+                            }
+                            else
+                            {
+                                this.CloseMessageWindow(this);
+                            }
                         });
-                        this.CloseMessageWindow(this);
                         break;
 
                     default:
