@@ -786,10 +786,10 @@ namespace TordeNia.Widget.MessageTemplates
                         {
                             GetTemplateResponse template = await WidgetApi.GetTemplate(WidgetMethods.INSTANCE.CurrentSessionID, selectedTemplate.Id.ToString());
 
-                            string templateString = $"{template.Template.Name}," +
-                                $"{template.Template.TemplateType}," +
-                                $"{selectedTemplate.TemplateCategory}," +
-                                $"{template.Template.Content}";
+                            string templateString = $"{CsvField(template.Template.Name)}," +
+                                $"{CsvField(template.Template.TemplateType)}," +
+                                $"{CsvField(selectedTemplate.TemplateCategory)}," +
+                                $"{CsvField(template.Template.Content)}";
 
 
                             sw.WriteLine(templateString);
@@ -808,6 +808,11 @@ namespace TordeNia.Widget.MessageTemplates
             {
                 Logger.Error("ManageTemplatesWindow", "btnExportTemplates_Click", ex.ToString(), "", "Error Exporting Templates", this);
             }
+        }
+
+        private static string CsvField(object value)
+        {
+            return $"\"{value?.ToString().Replace("\"", "\"\"")}\"";
         }
 
         private void Validate()
