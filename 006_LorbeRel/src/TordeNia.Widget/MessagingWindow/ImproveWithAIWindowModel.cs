@@ -108,21 +108,21 @@ namespace TordeNia.Widget.MessagingWindow
         /// </summary>
         public async void InitAsync()
         {
-            var smsSettings = await _settingsService.GetSmsSettingsAsync();
-            var emailSettings = await _settingsService.GetEmailSettingsAsync();
-
-            var sourceCharactersLeftText = MessageValidationHelper.GetMessageParts(SourceText, smsSettings, emailSettings, PatientContactChannel);
-            if (PatientContactChannel == PatientContactChannel.SMS)
-            {
-                SourceTextHint = string.Format("{1}\n\nInput Text ({0} chars)", SourceText.Length, sourceCharactersLeftText);
-            }
-            else
-            {
-                SourceTextHint = string.Format("Input Text ({0} chars)", SourceText.Length);
-            }
-
             try
             {
+                var smsSettings = await _settingsService.GetSmsSettingsAsync();
+                var emailSettings = await _settingsService.GetEmailSettingsAsync();
+
+                var sourceCharactersLeftText = MessageValidationHelper.GetMessageParts(SourceText, smsSettings, emailSettings, PatientContactChannel);
+                if (PatientContactChannel == PatientContactChannel.SMS)
+                {
+                    SourceTextHint = string.Format("{1}\n\nInput Text ({0} chars)", SourceText.Length, sourceCharactersLeftText);
+                }
+                else
+                {
+                    SourceTextHint = string.Format("Input Text ({0} chars)", SourceText.Length);
+                }
+
                 var improveMessageWithAIResponse = await _messagingRepository.ImproveMessageWithAI(new ImproveMessageWithAIRequest
                 {
                     OriginalMessage = SourceText
