@@ -229,7 +229,7 @@ namespace TordeNia.Widget.MessagingWindow
                     return FeatureFlags.IM1MessageAppendixEnabled;
                 }
 
-                if (OriginalMessageType == OriginalMessageType.App && !IsMessageSentByPatient)
+                if (OriginalMessageType == OriginalMessageType.App && ReplyRequested)
                 {
                     return FeatureFlags.IM1MessageAppendixAppQuestionEnabled;
                 }
